@@ -1,0 +1,9 @@
+namespace ValtaTo.BusinessLayer.Utils.FoundationsRequest
+{
+    public abstract class ClientDtoRequest
+    {
+        public ClientDtoRequest()
+        {
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using ValtaTo.DataTransferObjects;
+using ValtaTo.Utilities;
+using ValtaTo.DataLayer;
+
+using Foundations.ReportResultSets;
+using Foundations.CommonPlatform;
+using Foundations.CommonPlatform.Entities.Query;
+
+using ValtaTo.Utilities.Constants;
+using System.Collections.Generic;
+
+namespace ValtaTo.BusinessLayer
+{
+    public class HeatmapBL
+    {
+        public static void Initialize(string moreinfo)
+        {
+            HeatmapDAL.Initialize(moreinfo);
+        }
+
+        public static IDictionary<string, string> GetFIPSforHeatmap(string stateSQL)
+        {
+            return HeatmapDAL.GetFIPSforHeatmap(stateSQL);
+        }
+
+    }
+}

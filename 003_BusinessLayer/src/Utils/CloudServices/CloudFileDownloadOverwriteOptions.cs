@@ -1,0 +1,8 @@
+namespace ValtaTo.BusinessLayer
+{
+    public enum CloudFileDownloadOverwriteOptions
+    {
+        DO_NOT_OVERWRITE = 0,
+        OVERWRITE        = 1
+    }
+}

@@ -1,0 +1,10 @@
+using ValtaTo.DataTransferObjects;
+using System.Collections.Generic;
+
+namespace ValtaTo.BusinessLayer
+{
+    public class Response_GetAllUsers : ServiceResponse
+    {
+        public List<DTO_User> Users { get; set; }
+    }
+}

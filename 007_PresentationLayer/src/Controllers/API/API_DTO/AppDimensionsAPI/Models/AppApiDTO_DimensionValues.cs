@@ -1,0 +1,25 @@
+using ValtaTo.CommonPlatform;
+using ValtaTo.DataTransferObjects;
+
+namespace ValtaTo.PresentationLayer
+{
+    /// <summary>
+    ///  Does not have RoomDimensionItem
+    /// </summary>
+    public class AppApiDTO_DimensionValues : ApiDTO
+    {
+        public AppApiDTO_AppDimension AppDimension { get; set; }
+        public List<DTO_AppDimensionField> AppDimensionFields { get; set; }
+        public List<Dictionary<string, object>> AppDimensionRows { get; set; }
+        public int AppDimensionRowCount { get; set; }
+
+        public AppApiDTO_DimensionValues()
+        {
+            this.AppDimension = new AppApiDTO_AppDimension();
+            this.AppDimensionFields = new List<DTO_AppDimensionField>();
+            this.AppDimensionRows = new List<Dictionary<string, object>>();
+            this.AppDimensionRowCount = 0;
+        }
+
+    }
+}

@@ -1,0 +1,46 @@
+using ValtaTo.CommonPlatform;
+using System;
+
+namespace ValtaTo.PresentationLayer
+{
+	public class MetadataDrillThruColumnApiDTO_MDSC : ApiDTO
+	{
+		public int Id { get; set; }
+		public int? MetaDataDrillThruSetId { get; set; }
+		public int? MetaDataId { get; set; }
+		public string? DataType { get; set; }
+		public string? FieldName { get; set; }
+		public int DisplayOrder { get; set; }
+		public DateTime? CreatedOn { get; set; }
+		public DateTime? LastUpdatedOn { get; set; }
+		public string? TableName { get; set; }
+		public string? ColumnName { get; set; }
+		public string? EmptyColor { get; set; }
+		public string? JavascriptTarget { get; set; }
+		public string? JavascriptTargetParams { get; set; }
+		public bool? hideInDrillThru { get; set; }
+		public string? storedProcedureToFetchTargetObject { get; set; }
+		public int? EncryptforMDSCId { get; set; }
+		public int? MetadataIdForEncryptforMDSCId { get; set; }
+		public string? APIContext { get; set; }
+		public string? AllowedPrivileges { get; set; }
+		public int? fk_ocvid { get; set; }
+		public string? SortOrder { get; set; }	
+		public bool? DisplayTruncateColumn { get; set; } = true;
+		public MetadataDrillThruColumnApiDTO_MDSC()
+		{
+			fk_ocvid = -1;
+			DataType = String.Empty;
+			TableName = String.Empty;
+			EmptyColor = String.Empty;
+			JavascriptTarget = String.Empty;
+			JavascriptTargetParams = String.Empty;
+			storedProcedureToFetchTargetObject = String.Empty;
+			APIContext = String.Empty;
+			AllowedPrivileges = String.Empty;
+			SortOrder = string.Empty;
+			FieldName = String.Empty;
+			ColumnName = String.Empty;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using ValtaTo.CommonPlatform;
+
+
+namespace ValtaTo.PresentationLayer
+{
+    public class APiDTO_AddSecurityRole:ApiDTO
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using ValtaTo.CommonPlatform;
+
+namespace ValtaTo.PresentationLayer
+{
+    public class ApiDTO_AddAttributeRole : ApiDTO
+     {
+        public bool AddAttributeRole { get; set; }
+    }
+}

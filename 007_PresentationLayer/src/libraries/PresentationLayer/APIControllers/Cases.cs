@@ -1,0 +1,8 @@
+namespace ValtaTo.API
+{
+    public class Cases
+    {
+        public int AccessionNumber { get; set; }
+        public int PatientId { get; set; }
+    }
+}
