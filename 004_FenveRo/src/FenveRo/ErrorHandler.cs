@@ -6,7 +6,6 @@ using System.Net.Mail;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using ValtaTo.Logger;
 using ValtaTo.CommonPlatform;
 
 namespace ValtaTo.Utilities

@@ -1,6 +1,5 @@
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.Utilities.SecurityCipher;
 using Microsoft.AspNetCore.Http;
 using System.Collections.Generic;
 

@@ -1,6 +1,6 @@
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using System.Collections.Generic;
 
 namespace ValtaTo.PresentationLayer

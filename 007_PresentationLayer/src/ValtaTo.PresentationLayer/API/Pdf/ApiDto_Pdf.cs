@@ -1,5 +1,4 @@
 using ValtaTo.CommonPlatform;
-using ValtaTo.DataTransferObjects.Pdf;
 using ValtaTo.Utilities;
 
 

@@ -19,7 +19,7 @@ namespace ValtaTo.CommonPlatform
             Id = -1;
             UserId = -1;
             SessionId = String.Empty;
-            IPAddress = GlobalThreadStaticHandler.IpAddress != null ? GlobalThreadStaticHandler.IpAddress.ToString() : String.Empty;
+            IPAddress = GlobalThreadStaticHandler.RemoteClientIpAddress != null ? GlobalThreadStaticHandler.RemoteClientIpAddress.ToString() : String.Empty;
             AuditedOn = DateTime.Now;
             AuditType = AuditType.None;
             AuditMessage = String.Empty;

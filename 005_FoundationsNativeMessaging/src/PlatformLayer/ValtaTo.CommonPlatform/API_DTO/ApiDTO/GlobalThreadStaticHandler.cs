@@ -73,7 +73,7 @@ namespace ValtaTo.CommonPlatform
 
         [ThreadStatic]
         private static System.Net.IPAddress _IpAddress = null;
-        public static System.Net.IPAddress IpAddress
+        public static System.Net.IPAddress RemoteClientIpAddress
         {
             get => _IpAddress;
             set => _IpAddress = value;

@@ -1,0 +1,7 @@
+namespace ValtaTo.CommonPlatform
+{
+    public enum ActivityType
+    {
+        None
+    }
+}

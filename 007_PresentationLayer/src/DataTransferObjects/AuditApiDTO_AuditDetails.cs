@@ -1,0 +1,6 @@
+namespace ValtaTo.DataTransferObjects.APIDTOs
+{
+    public class AuditApiDTO_AuditDetails
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ValtaTo.CommonPlatform
+{
+    public enum AuditType
+    {
+        None
+    }
+}

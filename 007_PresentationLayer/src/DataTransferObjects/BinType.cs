@@ -1,0 +1,9 @@
+namespace ValtaTo.DataTransferObjects
+{
+    public enum BinType
+    {
+        None,
+        NoBins,
+        Other
+    }
+}

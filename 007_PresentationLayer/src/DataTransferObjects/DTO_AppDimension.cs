@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_AppDimension
+    {
+        public long Id { get; set; }
+        public string Guid { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string TableName { get; set; }
+        public string FilterSQL { get; set; }
+        public DateTime LastUpdatedOn { get; set; }
+    }
+}

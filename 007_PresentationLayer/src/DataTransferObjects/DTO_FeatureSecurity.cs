@@ -1,0 +1,6 @@
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_FeatureSecurity
+    {
+    }
+}

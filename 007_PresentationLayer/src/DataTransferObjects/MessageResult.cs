@@ -1,0 +1,27 @@
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    /// <summary>
+    /// One message of an answer: the field or area it is about, the text, its status and further detail.
+    /// </summary>
+    public class MessageResult
+    {
+        public string FieldType { get; set; }
+        public string Message { get; set; }
+        public Status HelpMessage { get; set; }
+        public string Details { get; set; }
+
+        public MessageResult()
+        {
+        }
+
+        public MessageResult(string fieldType, string message, Status helpMessage, string details)
+        {
+            FieldType = fieldType;
+            Message = message;
+            HelpMessage = helpMessage;
+            Details = details;
+        }
+    }
+}

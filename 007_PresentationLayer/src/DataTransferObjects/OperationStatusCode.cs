@@ -1,0 +1,13 @@
+namespace ValtaTo.DataTransferObjects
+{
+    public enum OperationStatusCode
+    {
+        None,
+        OK,
+        Success,
+        SUCCESS,
+        Failed,
+        Failure,
+        FAILURE
+    }
+}
