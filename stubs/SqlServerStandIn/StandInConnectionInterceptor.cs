@@ -1,0 +1,32 @@
+// Stand-in for Microsoft SQL Server (see StandIn.cs): registers, on each SQLite connection it opens,
+// the T-SQL functions that the program's SQL calls.
+using System;
+using System.Data.Common;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore.Diagnostics;
+
+namespace SqlServerStandIn
+{
+    public class StandInConnectionInterceptor : DbConnectionInterceptor
+    {
+        public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData)
+        {
+            if (connection is SqliteConnection sqlite)
+                RegisterFunctions(sqlite);
+        }
+
+        public override System.Threading.Tasks.Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, System.Threading.CancellationToken cancellationToken = default)
+        {
+            ConnectionOpened(connection, eventData);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        private static void RegisterFunctions(SqliteConnection connection)
+        {
+            connection.CreateFunction("ISNULL", (object value, object replacement) => value ?? replacement);
+            connection.CreateFunction("GETDATE", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF"));
+            connection.CreateFunction("NEWID", () => Guid.NewGuid().ToString());
+            connection.CreateFunction("LEN", (string text) => text?.TrimEnd().Length);
+        }
+    }
+}
