@@ -8,6 +8,11 @@ namespace SqlServerStandIn
 {
     public static class StandIn
     {
+        /// <summary>
+        /// Where the stand-in keeps the stored procedures that the program creates; it does not run them.
+        /// </summary>
+        public const string ProceduresTable = "StandInProcedures";
+
         public static void Use(DbContextOptionsBuilder optionsBuilder, string connectionString)
         {
             optionsBuilder.UseSqlite(connectionString)

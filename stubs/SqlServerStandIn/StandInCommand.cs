@@ -76,7 +76,11 @@ namespace SqlServerStandIn
                 if (value is SqliteParameter sqlite)
                     return sqlite;
                 DbParameter parameter = (DbParameter)value;
-                object parameterValue = parameter.Value is Guid guid ? guid.ToString() : parameter.Value ?? DBNull.Value;
+                object parameterValue = parameter.Value ?? DBNull.Value;
+                if (parameterValue is System.Data.SqlTypes.INullable sqlValue)
+                    parameterValue = sqlValue.IsNull ? DBNull.Value : parameterValue.GetType().GetProperty("Value").GetValue(parameterValue);
+                if (parameterValue is Guid guid)
+                    parameterValue = guid.ToString();
                 return new SqliteParameter(parameter.ParameterName, parameterValue);
             }
 

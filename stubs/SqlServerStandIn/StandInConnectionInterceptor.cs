@@ -12,7 +12,14 @@ namespace SqlServerStandIn
         public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData)
         {
             if (connection is SqliteConnection sqlite)
+            {
                 RegisterFunctions(sqlite);
+                using (SqliteCommand command = sqlite.CreateCommand())
+                {
+                    command.CommandText = "CREATE TABLE IF NOT EXISTS [" + StandIn.ProceduresTable + "] ([Name] TEXT PRIMARY KEY, [Definition] TEXT)";
+                    command.ExecuteNonQuery();
+                }
+            }
         }
 
         public override System.Threading.Tasks.Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, System.Threading.CancellationToken cancellationToken = default)
@@ -23,7 +30,7 @@ namespace SqlServerStandIn
 
         private static void RegisterFunctions(SqliteConnection connection)
         {
-            connection.CreateFunction("ISNULL", (object value, object replacement) => value ?? replacement);
+            connection.CreateCollation("BINARY", (x, y) => string.Compare(x, y, StringComparison.OrdinalIgnoreCase));
             connection.CreateFunction("GETDATE", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF"));
             connection.CreateFunction("NEWID", () => Guid.NewGuid().ToString());
             connection.CreateFunction("LEN", (string text) => text?.TrimEnd().Length);

@@ -9,7 +9,7 @@ using static ValtaTo.Utilities.Helper;
 
 namespace Foundations.CommonPlatform.DataLayer
 {
-    public class MetaDataDAL : BaseDAL
+    public partial class MetaDataDAL : BaseDAL
     {
         #region Other Methods
         public static List<DTO_MetaDataValue> GetMetaDataValueList(int metaDataId, HLMetaDataValueType metaDataValueType, string filterValueList, string AdditionalCondition)
@@ -413,46 +413,6 @@ namespace Foundations.CommonPlatform.DataLayer
 
         #region MetadataPalette
 
-        private const string metaDataSqlWithColNames = @"SELECT DISTINCT
-                                        MT.TableType as TableType,
-                                        M.FieldKey,
-                                        LTRIM(RTRIM(M.CategoryName)) as CategoryName, 
-                                        LTRIM(RTRIM(M.FieldName)) as FieldName, 
-                                        LTRIM(RTRIM(FieldDesc)) as FieldDesc, 
-                                        LTRIM(RTRIM(M.DataType)) as DataTypeString,
-                                        --M.FieldType,
-                                        M.ScaleId as ScaleIdSmallInt ,
-                                        M.RankOrganizer,
-                                        M.ShowInUserSettings as ShowInUserSettingsString,
-                                        M.ShowUserSettingsFilter as ShowUserSettingsFilterString,
-                                        LTRIM(RTRIM(M.FunctionName)) as FunctionName,
-                                        LTRIM(RTRIM(M.FunctionNameText)) as FunctionNameTextString,
-                                        LTRIM(RTRIM(MF.ColumnName)) as ColumnName,
-                                        LTRIM(RTRIM(MT.TableName)) as SqlTableName1,
-                                        LTRIM(RTRIM(MT.PrimaryKeyName)) as SqlTableName1_pk, LTRIM(RTRIM(isnull(MF.AliasName,MT.AliasName))) as AliasName, 
-                                       LTRIM(RTRIM(isnull(MTF.TableName, MF.TableName))) as FactTableName,
-	                                    LTRIM(RTRIM(isnull(MTF.PrimaryKeyName, MT.PrimaryKeyName))) as FactTableName_PK,
-                                        LTRIM(RTRIM(isnull(MTF.AliasName, MT.AliasName))) as FactTableAliasName,
-	                                    LTRIM(RTRIM(isnull(MF.FactTableJoinKey, MT.PrimaryKeyName))) as FactTableJoinKey,
-                                        LTRIM(RTRIM(MDFG.FactGroupName)) as FactDrillGroup,
-                                        LTRIM(RTRIM(MF.SqlFilter)) as SqlFilter,
-
-                                        MF.Get_FilterfromFact as Get_FilterfromFact,
-                                        LTRIM(RTRIM(MF.Fact_Filter)) as Fact_Filter,
-
-                                        --MF.SqlFieldName, 
-                                        MF.DrillThruDefault,
-                                        MDTT.DrillThruType as DrillThruType,
-                                        LTRIM(RTRIM(isnull(MF.DimensionTableJoinKey, MT.PrimaryKeyName))) as DimensionTableJoinKey,
-                                    	MF.IsFactColNonNullable
-                                        FROM MetaDataPaletteConfiguration M	 
-                                    inner join MetaDataField MF  on MF.FieldKey = M.FieldKey
-                                    inner join MetaDataTable MT on UPPER(LTRIM(RTRIM(MT.TableName))) = UPPER(LTRIM(RTRIM(MF.TableName)))
-                                    left join MetaDataTable MTF on  MTF.Id = MF.fk_factTable
-                                    left join MetaDataFactGroup MDFG on MTF.fk_FactGroup = MDFG._key
-                                    left join MetaDataDrillThruType MDTT on MDTT._key = MF.fk_DrillThruTypeId
-                                    -- left join MetaDataTable MTF on UPPER(LTRIM(RTRIM(MTF.TableName))) = UPPER(LTRIM(RTRIM(MF.FactTableName)))
-                                    WHERE M.Available = 1 AND M.DeletedOn is null AND MF.DeletedOn is null ";
 
         public List<DTO_MetaData> GetAddNewVUMetaData(char fieldType)
         {

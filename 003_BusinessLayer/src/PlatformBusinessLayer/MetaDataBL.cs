@@ -149,7 +149,7 @@ namespace ValtaTo.BusinessLayer
 
         public static bool CheckMetaDataExistsByFieldName(string fieldName)
         {
-            return MetaDataDAL.CheckMetaDataExistsByFieldName(fieldName);
+            return MetaDataDAL.CheckIfFieldNameExistsInMetadata(fieldName, 0) > 0;
         }
 
         public static void Initialize(string moreinfo, string defaultDatabase)
@@ -158,7 +158,7 @@ namespace ValtaTo.BusinessLayer
             {
                 MetaDataBL.defaultDatabase = defaultDatabase;
                 MetaDataDAL.Initialize(moreinfo, defaultDatabase);
-                MetaDataDAL.PrePopulateDefaultMatchBin(AppSettingBL.SafeConfiguredCulture);
+                MetaDataDAL.PrePopulateDefaultMatchBin();
                 if (UpdateCardinalityThread == null)
                 {
                     UpdateCardinalityThread = new Thread(UpdateCardinalityProcessor);

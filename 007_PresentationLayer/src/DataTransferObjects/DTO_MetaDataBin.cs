@@ -4,7 +4,11 @@ using static ValtaTo.Utilities.Helper;
 
 namespace ValtaTo.DataTransferObjects
 {
-    public class DTO_MetaDataBin
+    /// <summary>
+    /// A way of grouping a metadata field's values (ranges, intervals, custom groups) and the SQL that makes the groups.
+    /// The *toEnum members take the bin's text columns.
+    /// </summary>
+    public class DTO_MetaDataBin : ICloneable
     {
         public int Id { get; set; }
         public string Name { get; set; }
@@ -19,5 +23,17 @@ namespace ValtaTo.DataTransferObjects
         public string FieldNameSuffix { get; set; }
         public SortOrder SortOrder { get; set; }
         public string CanDrillThru { get; set; }
+        public List<DTO_MetaDataBinDetail> BinDetail { get; set; }
+
+        public bool DefaultBin { get => Default; set => Default = value; }
+        public string BinTypetoEnum { set => BinType = EnumParse<BinType>(value); }
+        public string DataTypetoEnum { set => DataType = EnumParse<HLDataType>(value); }
+        public string SqlDataTypetoEnum { set => SqlDataType = EnumParse<SqlDataType>(value); }
+        public string SortOrdertoEnum { set => SortOrder = EnumParse<SortOrder>(value); }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
     }
 }

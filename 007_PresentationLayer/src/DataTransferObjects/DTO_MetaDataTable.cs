@@ -1,15 +1,13 @@
-using System;
 using System.Collections.Generic;
-using static ValtaTo.Utilities.Helper;
 
 namespace ValtaTo.DataTransferObjects
 {
     public class DTO_MetaDataTable
     {
         public int Id { get; set; }
-        public string AliasName { get; set; }
-        public string PrimaryKeyName { get; set; }
         public string TableName { get; set; }
+        public string PrimaryKeyName { get; set; }
+        public string AliasName { get; set; }
         public string TableType { get; set; }
         public List<DTO_MetaDataTableRelation> MetaDataTableRelation { get; set; }
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using Microsoft.EntityFrameworkCore;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 
 namespace Foundations.CommonPlatform.DataLayer
 {

@@ -4,16 +4,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ValtaTo.Utilities.Model;
-using Foundations.Utilities;
 using static ValtaTo.Utilities.Helper;
 
-using ValtaTo.DataTransferObjects.v11.MDS;
 
 namespace Foundations.CommonPlatform.DataLayer
 {
     //Metadata Columns with Optionsets, list of values, etc...all pertain to MetaDataPaletteConfiguration
-    public class MetaDataDAL : BaseDAL
+    public partial class MetaDataDAL : BaseDAL
     {
         public static List<DTO_MetadataDrillThruColumn> GetMetaDataDrillThruColumns(int metaDataDrillThruSetId)
         {
@@ -154,7 +151,6 @@ namespace Foundations.CommonPlatform.DataLayer
             return dtoMDTCCollection;
         }
 
-        private static List<DTO_MetaDataBin> _internaldefaultmatchbinlist;
 
         public static List<DTO_MetaDataBin> GetMetaDataBinList(int metadataId)
         {

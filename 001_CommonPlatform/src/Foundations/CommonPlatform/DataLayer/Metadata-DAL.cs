@@ -5,11 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using static ValtaTo.Utilities.Helper;
 using ValtaTo.DataTransferObjects;
-using static ValtaTo.DataTransferObjects.AppSetting;
-using static ValtaTo.DataTransferObjects.Profile;
-using ValtaTo.DataTransferObjects.api;
 using System.Reflection.PortableExecutable;
-using static ValtaTo.DataTransferObjects.ResultSets;
 
 
 namespace Foundations.CommonPlatform.DataLayer

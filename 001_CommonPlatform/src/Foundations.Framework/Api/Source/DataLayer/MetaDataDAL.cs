@@ -406,7 +406,7 @@ namespace Foundations.CommonPlatform.DataLayer
 
             return mfkM >= mfk ? mfkM : mfk;
         }
-        private static int _getMaxMetaDataFieldKeyInTable(string tableName = null)
+        public static int _getMaxMetaDataFieldKeyInTable(string tableName = null)
         {
             var qry = "SELECT MAX(FieldKey) FROM " + (!string.IsNullOrEmpty(tableName) ? tableName : "MetaDataField");
             var max = SchemaInitHelper.runsql_returnValue(qry);

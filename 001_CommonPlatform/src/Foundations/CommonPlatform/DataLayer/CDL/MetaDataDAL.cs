@@ -1,8 +1,5 @@
-using Foundations.CommonPlatform.BusinessLogic.DataIngestion;
-using Foundations.CommonPlatform.DataHelper;
-using Foundations.CommonPlatform.PlatformDataModel;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.Utilities.Helpers;
+using ValtaTo.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;

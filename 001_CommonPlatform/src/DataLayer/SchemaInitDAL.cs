@@ -1,0 +1,229 @@
+using System.Collections.Generic;
+using System.Linq;
+using Foundations.CommonPlatform.DataLayer;
+using ValtaTo.Utilities;
+
+namespace ValtaTo.DataLayer
+{
+    /// <summary>
+    /// The schema that the platform creates at start, and the row and database checks its callers make.
+    /// </summary>
+    public class SchemaInitDAL : BaseDAL
+    {
+        public static bool check_row_exist(string tableName, string columnName, string value)
+        {
+            return SchemaInitHelper.check_row_exist(tableName, columnName, value);
+        }
+
+        public static bool check_row_combo_exist(string tableName, string firstColumnName, string firstValue, string secondColumnName, string secondValue)
+        {
+            return Query<int>("SELECT COUNT(*) FROM [" + tableName.Replace("]", "]]") + "] WHERE [" + firstColumnName.Replace("]", "]]") + "] = @firstValue AND ["
+                    + secondColumnName.Replace("]", "]]") + "] = @secondValue",
+                new Dictionary<string, object> { { "firstValue", firstValue }, { "secondValue", secondValue } }).Single() > 0;
+        }
+
+        public static bool check_database_exists(string databaseName)
+        {
+            return Query<int>("SELECT COUNT(*) FROM sys.databases WHERE name = @databaseName",
+                new Dictionary<string, object> { { "databaseName", databaseName } }).Single() > 0;
+        }
+
+        public static bool check_table_exist_in_DB(string databaseName, string tableName)
+        {
+            return Query<int>("SELECT COUNT(*) FROM [" + databaseName.Replace("]", "]]") + "].INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @tableName",
+                new Dictionary<string, object> { { "tableName", tableName } }).Single() > 0;
+        }
+
+        /// <summary>
+        /// The id of the drill-through set of a system type; 0 when there is none.
+        /// </summary>
+        public static int check_Id_DrillThruSet(string hlSysType)
+        {
+            return Query<int>("SELECT [Id] FROM [MetaDataDrillThruSet] WHERE [HLSysType] = @hlSysType",
+                new Dictionary<string, object> { { "hlSysType", hlSysType } }).FirstOrDefault();
+        }
+
+        public static int check_maxId_DrillThruSet()
+        {
+            return Query<int>("SELECT ISNULL(MAX([Id]), 0) FROM [MetaDataDrillThruSet]").Single();
+        }
+
+        /// <summary>
+        /// Creates, where they don't exist, the metadata tables and views that the metadata and report SQL reads.
+        /// </summary>
+        public static void Initialize_MetaDataAndSupportingTablesSchema()
+        {
+            SchemaInitHelper.check_create_table("MetaDataTable", @"CREATE TABLE [MetaDataTable] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [TableName] NVARCHAR(128) NOT NULL,
+                [PrimaryKeyName] NVARCHAR(128) NULL,
+                [AliasName] NVARCHAR(128) NULL,
+                [TableType] NVARCHAR(64) NULL,
+                [fk_FactGroup] INT NULL DEFAULT (-1))");
+
+            SchemaInitHelper.check_create_table("MetaDataTableRelation", @"CREATE TABLE [MetaDataTableRelation] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [TableName] NVARCHAR(128) NULL,
+                [RelatedTableName] NVARCHAR(128) NULL,
+                [FK_Name] NVARCHAR(128) NULL,
+                [fk_TableName] INT NULL DEFAULT (-1),
+                [fk_RelatedTableName] INT NULL DEFAULT (-1))");
+
+            SchemaInitHelper.check_create_table("MetaDataField", @"CREATE TABLE [MetaDataField] (
+                [_idkey] INT IDENTITY(1,1) PRIMARY KEY,
+                [FieldKey] INT NOT NULL,
+                [ColumnName] NVARCHAR(128) NULL,
+                [TableName] NVARCHAR(128) NULL,
+                [AliasName] NVARCHAR(128) NULL,
+                [SqlFilter] NVARCHAR(MAX) NULL,
+                [SqlFieldName] NVARCHAR(256) NULL,
+                [FactTableName] NVARCHAR(128) NULL,
+                [FactTableJoinKey] NVARCHAR(128) NULL,
+                [FactGroupName] NVARCHAR(128) NULL,
+                [DrillThruDefault] CHAR(1) NULL,
+                [DrillThruType] NVARCHAR(128) NULL,
+                [DimensionTableJoinKey] NVARCHAR(128) NULL,
+                [SortColumnName] NVARCHAR(128) NULL,
+                [Get_filterfromFact] BIT NULL,
+                [Fact_Filter] NVARCHAR(MAX) NULL,
+                [fk_DrillThruTypeId] INT NULL,
+                [fk_FactGroupId] INT NULL,
+                [fk_FactTable] INT NULL DEFAULT (-1),
+                [fk_TableName] INT NULL DEFAULT (-1),
+                [IsFactColNonNullable] BIT NOT NULL DEFAULT (0),
+                [DeletedOn] DATETIME NULL)");
+
+            SchemaInitHelper.check_create_table("MetaDataPaletteConfiguration", @"CREATE TABLE [MetaDataPaletteConfiguration] (
+                [_internalkey] INT IDENTITY(1,1) PRIMARY KEY,
+                [FieldKey] INT NOT NULL,
+                [CategoryName] NVARCHAR(128) NULL,
+                [FieldName] NVARCHAR(256) NULL,
+                [FieldDesc] NVARCHAR(1024) NULL,
+                [DataType] NVARCHAR(64) NULL,
+                [DisplayInPalette] CHAR(1) NOT NULL DEFAULT ('N'),
+                [Available] BIT NOT NULL DEFAULT (1),
+                [Filterable] CHAR(1) NULL,
+                [Measurable] CHAR(1) NULL,
+                [FunctionName] NVARCHAR(MAX) NULL,
+                [FunctionNameText] NVARCHAR(MAX) NULL,
+                [CategoryDisplayOrder] INT NULL,
+                [FieldDisplayOrder] INT NULL,
+                [ShowInUserSettings] CHAR(1) NOT NULL DEFAULT ('N'),
+                [ShowUserSettingsFilter] CHAR(1) NOT NULL DEFAULT ('N'),
+                [ShowInManagerUserSettings] CHAR(1) NOT NULL DEFAULT ('N'),
+                [AddNewVUDefault] CHAR(1) NOT NULL DEFAULT ('N'),
+                [ScaleId] SMALLINT NULL,
+                [RankOrganizer] INT NULL,
+                [Cardinality] INT NOT NULL DEFAULT (-1),
+                [DisplayRows] INT NOT NULL DEFAULT (50),
+                [IsPii] BIT NOT NULL DEFAULT (0),
+                [isClosureSetParent] BIT NOT NULL DEFAULT (0),
+                [fk_CategoryId] INT NULL,
+                [DeletedOn] DATETIME NULL)");
+
+            SchemaInitHelper.check_create_table("MetaDataBin", @"CREATE TABLE [MetaDataBin] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [Name] NVARCHAR(128) NULL,
+                [Description] NVARCHAR(1024) NULL,
+                [DataType] NVARCHAR(64) NULL,
+                [SqlDataType] NVARCHAR(64) NULL,
+                [SqlColumn] NVARCHAR(MAX) NULL,
+                [SqlColumnText] NVARCHAR(MAX) NULL,
+                [SqlGroupNumber] NVARCHAR(MAX) NULL,
+                [DefaultBin] BIT NOT NULL DEFAULT (0),
+                [BinType] NVARCHAR(64) NULL,
+                [SortOrder] NVARCHAR(64) NULL,
+                [CanDrillThru] CHAR(1) NULL)");
+
+            SchemaInitHelper.check_create_table("MetaDataBinMap", @"CREATE TABLE [MetaDataBinMap] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [MetaDataId] INT NOT NULL,
+                [MetaDataBinId] INT NOT NULL)");
+
+            SchemaInitHelper.check_create_table("MetaDataBinDetail", @"CREATE TABLE [MetaDataBinDetail] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [MetaDataBinId] INT NOT NULL,
+                [GroupNumber] INT NOT NULL,
+                [DisplayText] NVARCHAR(256) NULL,
+                [SqlFilter] NVARCHAR(MAX) NULL,
+                [CanDrillThru] CHAR(1) NULL)");
+
+            SchemaInitHelper.check_create_table("MetaDataDrillThruSet", @"CREATE TABLE [MetaDataDrillThruSet] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [Name] NVARCHAR(256) NULL,
+                [HLSysType] NVARCHAR(128) NULL,
+                [FactGroupName] NVARCHAR(128) NULL,
+                [DrillThruType] NVARCHAR(128) NULL,
+                [FromTableQuery] NVARCHAR(MAX) NULL,
+                [isDefault] TINYINT NULL,
+                [RenderMode] TINYINT NULL,
+                [AdditionalButtons] NVARCHAR(1024) NULL,
+                [IsSearchAllowed] BIT NULL,
+                [IsColumnSearchAllowed] BIT NOT NULL DEFAULT (1),
+                [Visible] BIT NOT NULL DEFAULT (1),
+                [fk_FactTable] INT NULL DEFAULT (-1),
+                [fk_DrillThruType] INT NULL,
+                [CreatedOn] DATETIME NULL,
+                [LastUpdatedOn] DATETIME NULL,
+                [DeletedOn] DATETIME NULL)");
+
+            SchemaInitHelper.check_create_table("MetaDataDrillThruSetColumn", @"CREATE TABLE [MetaDataDrillThruSetColumn] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [MetaDataDrillThruSetId] INT NOT NULL,
+                [MetaDataId] INT NULL,
+                [FieldName] NVARCHAR(256) NULL,
+                [ColumnName] NVARCHAR(128) NULL,
+                [TableName] NVARCHAR(128) NULL,
+                [fk_TableName] INT NULL DEFAULT (-1),
+                [DataType] NVARCHAR(64) NULL,
+                [DisplayOrder] INT NULL,
+                [hideInDrillThru] BIT NULL,
+                [EmptyColor] NVARCHAR(64) NULL,
+                [DisplayFormat] NVARCHAR(256) NULL,
+                [JavascriptTarget] NVARCHAR(128) NULL,
+                [JavascriptTargetParams] NVARCHAR(128) NULL,
+                [APIContext] NVARCHAR(128) NULL,
+                [AllowedPrivileges] NVARCHAR(1024) NULL,
+                [EncryptforMDSCId] INT NULL,
+                [DisplayTruncateColumn] BIT NOT NULL DEFAULT (1),
+                [IsSortable] BIT NOT NULL DEFAULT (0),
+                [fk_ocvid] INT NOT NULL DEFAULT (-1),
+                [CreatedOn] DATETIME NULL,
+                [LastUpdatedOn] DATETIME NULL,
+                [DeletedOn] DATETIME NULL)");
+
+            SchemaInitHelper.check_create_table("MetadataFilter", @"CREATE TABLE [MetadataFilter] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [DataType] NVARCHAR(64) NULL,
+                [FilterCondition] NVARCHAR(64) NULL,
+                [DisplayText] NVARCHAR(256) NULL,
+                [Available] BIT NOT NULL DEFAULT (1),
+                [KeyValue] NVARCHAR(128) NULL,
+                [DisplayOrder] INT NULL,
+                [SqlFilterCondition] NVARCHAR(MAX) NULL,
+                [HideInPalette] BIT NOT NULL DEFAULT (0))");
+            SchemaInitHelper.check_create_table("vwMetaDataFilter", @"CREATE VIEW [vwMetaDataFilter] AS
+                SELECT [Id], [DataType], [FilterCondition], [DisplayText], [Available], [KeyValue], [DisplayOrder], [SqlFilterCondition], [HideInPalette]
+                FROM [MetadataFilter]");
+
+            SchemaInitHelper.check_create_table("MetaDataAggregate", @"CREATE TABLE [MetaDataAggregate] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [DataType] NVARCHAR(64) NOT NULL,
+                [AggregateFunction] NVARCHAR(64) NOT NULL,
+                [SQLAggregateFunction] NVARCHAR(256) NULL,
+                [DefaultFunction] CHAR(1) NOT NULL DEFAULT ('N'),
+                [AggregationType] NVARCHAR(64) NULL)");
+            SchemaInitHelper.check_create_table("vwMetaDataAggregate", @"CREATE VIEW [vwMetaDataAggregate] AS
+                SELECT [Id], [DataType], [AggregateFunction], [SQLAggregateFunction], [DefaultFunction], [AggregationType]
+                FROM [MetaDataAggregate]");
+
+            SchemaInitHelper.check_create_table("MetaDataMeasureSet", @"CREATE TABLE [MetaDataMeasureSet] (
+                [MeasureSetKey] INT IDENTITY(1,1) PRIMARY KEY,
+                [Name] NVARCHAR(256) NOT NULL,
+                [Description] NVARCHAR(1024) NULL,
+                [Guid] UNIQUEIDENTIFIER NOT NULL DEFAULT (NEWID()),
+                [CreatedOn] DATETIME NOT NULL DEFAULT (GETDATE()),
+                [Available] BIT NOT NULL DEFAULT (1))");
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace ValtaTo.DataTransferObjects
+{
+    /// <summary>
+    /// A condition on a list: its type and the values it takes.
+    /// </summary>
+    public class Conditions
+    {
+        public string conditionType { get; set; }
+        public List<string> conditionData { get; set; }
+    }
+}
