@@ -12,20 +12,23 @@ namespace SqlServerStandIn
         public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData)
         {
             if (connection is SqliteConnection sqlite)
-            {
-                RegisterFunctions(sqlite);
-                using (SqliteCommand command = sqlite.CreateCommand())
-                {
-                    command.CommandText = "CREATE TABLE IF NOT EXISTS [" + StandIn.ProceduresTable + "] ([Name] TEXT PRIMARY KEY, [Definition] TEXT)";
-                    command.ExecuteNonQuery();
-                }
-            }
+                Prepare(sqlite);
         }
 
         public override System.Threading.Tasks.Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, System.Threading.CancellationToken cancellationToken = default)
         {
             ConnectionOpened(connection, eventData);
             return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        public static void Prepare(SqliteConnection connection)
+        {
+            RegisterFunctions(connection);
+            using (SqliteCommand command = connection.CreateCommand())
+            {
+                command.CommandText = "CREATE TABLE IF NOT EXISTS [" + StandIn.ProceduresTable + "] ([Name] TEXT PRIMARY KEY, [Definition] TEXT)";
+                command.ExecuteNonQuery();
+            }
         }
 
         private static void RegisterFunctions(SqliteConnection connection)

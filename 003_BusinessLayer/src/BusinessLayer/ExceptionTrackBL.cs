@@ -1,5 +1,5 @@
 using System;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.DataLayer;
 namespace ValtaTo.BusinessLayer;

@@ -6,6 +6,6 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_SendEmail
     {
-        public List<MessageResult> MessageResults { get; set; }
+        public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
     }
 }

@@ -1,5 +1,4 @@
 #pragma warning disable IDE1006 // Naming Styles
-using Foundations.CommonPlatform.BusinessLayer;
 using Foundations.CommonPlatform.DataLayer;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataLayer;
@@ -9,9 +8,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Web;
-using static ValtaTo.DataTransferObjects.DTO_Alert;
-using static ValtaTo.DataTransferObjects.DTO_Enums;
-using static ValtaTo.DataTransferObjects.DTO_FormsEngine;
 using DTO_provider = ValtaTo.DataTransferObjects.DTO_OpenIDProvider;
 
 namespace ValtaTo.BusinessLayer

@@ -6,7 +6,6 @@ using ValtaTo.DataLayer;
 using ValtaTo.DataTransferObjects;
 using static ValtaTo.Utilities.Helper;
 using Nest;
-using CoreQueryEngine;
 using Newtonsoft.Json;
 
 namespace ValtaTo.BusinessLayer

@@ -1,0 +1,6 @@
+namespace ValtaTo.DataTransferObjects
+{
+    public class Response_ChangeSettingsEmailNotifications : ServiceResponse
+    {
+    }
+}
