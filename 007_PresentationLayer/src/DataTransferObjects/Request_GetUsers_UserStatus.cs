@@ -1,0 +1,7 @@
+namespace ValtaTo.DataTransferObjects
+{
+    public class Request_GetUsers_UserStatus
+    {
+        public string UserStatus { get; set; }
+    }
+}
