@@ -23,6 +23,7 @@ namespace SqlServerStandIn
             (new Regex(@"\bSCOPE_IDENTITY\s*\(\s*\)", RegexOptions.IgnoreCase), "last_insert_rowid()"),
             (new Regex(@"\bWITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase), ""),
             (new Regex(@"\[?\bdbo\b\]?\.", RegexOptions.IgnoreCase), ""),
+            (new Regex(@"\bOFFSET\s+(@?\w+)\s+ROWS\s+FETCH\s+NEXT\s+(@?\w+)\s+ROWS\s+ONLY\b", RegexOptions.IgnoreCase), "LIMIT $2 OFFSET $1"),
             (new Regex(@"\bsys\.databases\b", RegexOptions.IgnoreCase), "pragma_database_list"),
             (new Regex(@"\bINFORMATION_SCHEMA\.ROUTINES\b", RegexOptions.IgnoreCase),
                 "(SELECT [Name] AS ROUTINE_NAME, 'PROCEDURE' AS ROUTINE_TYPE FROM [" + StandIn.ProceduresTable + "])"),

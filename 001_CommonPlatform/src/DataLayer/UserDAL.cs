@@ -89,6 +89,15 @@ namespace ValtaTo.DataLayer
             SchemaInitHelper.check_create_table("UserProxy", @"CREATE TABLE [UserProxy] (
                 [UserId] INT NOT NULL PRIMARY KEY,
                 [ProxyUserId] INT NOT NULL)");
+            SchemaInitHelper.check_create_table("dim_UserStatus", @"CREATE TABLE [dim_UserStatus] (
+                [_key] INT PRIMARY KEY,
+                [ETLMatchValue] NVARCHAR(64) NOT NULL)");
+            foreach (UserStatus status in Enum.GetValues(typeof(UserStatus)))
+            {
+                Execute(@"INSERT INTO [dim_UserStatus] ([_key], [ETLMatchValue])
+                          SELECT @key, @name WHERE NOT EXISTS (SELECT 1 FROM [dim_UserStatus] WHERE [_key] = @key)",
+                    new Dictionary<string, object> { { "key", (int)status }, { "name", status.ToString() } });
+            }
         }
 
         /// <summary>

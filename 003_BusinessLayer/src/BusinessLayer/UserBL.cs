@@ -60,6 +60,7 @@ namespace ValtaTo.BusinessLayer
             {
                 UserDAL.Initialize();
                 UserPreferencesDAL.Initialize();
+                InviteDAL.Initialize();
                 if (string.IsNullOrEmpty(AppSettingDAL.AppSettingValue("PrivateEncryptionKey", string.Empty)))
                 {
                     using (RSA rsa = RSA.Create(2048))
@@ -77,17 +78,12 @@ namespace ValtaTo.BusinessLayer
         }
 
         /// <summary>
-        /// The metadata field that lists user statuses, so that reports can filter users by status.
+        /// The metadata field of the users' status (dim_UserStatus, which UserDAL fills), so that reports can show and filter it.
         /// </summary>
         public static void SetupUserStatusMetaData()
         {
-            foreach (UserStatus status in Enum.GetValues<UserStatus>().Where(status => status != UserStatus.Active))
-            {
-                if (!SchemaInitDAL.check_row_combo_exist("MetadataFilter", "DataType", "HLUserStatus", "DisplayText", status.ToString()))
-                    BaseDALAccess.Execute(@"INSERT INTO [MetadataFilter] ([DataType], [FilterCondition], [DisplayText], [Available], [KeyValue], [DisplayOrder], [SqlFilterCondition])
-                                            VALUES ('HLUserStatus', 'INCLUDE', @status, 1, @key, @key, @condition)",
-                        new Dictionary<string, object> { { "status", status.ToString() }, { "key", (int)status }, { "condition", "UserStatusId = " + (int)status } });
-            }
+            MetaDataBL.InsertMetadata("System", "User Status", HLDataType.Text, false, true,
+                "ETLMatchValue", "dim_UserStatus", null, false, "UserStatusId", "Users", "Users");
         }
 
         #region Users
@@ -116,15 +112,10 @@ namespace ValtaTo.BusinessLayer
             return user == null ? null : GetUserById(user.Id, masterMode);
         }
 
-        public List<DTO_User> GetUsers_AndRole(int roleId)
-        {
-            return GetUsers_AndRoleFor(roleId);
-        }
-
         /// <summary>
         /// The users that have the role as an additional role (the role attribute), beside their own role.
         /// </summary>
-        public static List<DTO_User> GetUsers_AndRoleFor(int roleId)
+        public static List<DTO_User> GetUsers_AndRole(int roleId)
         {
             int roleMetaData = ConvertToInt32(AppSettingDAL.AppSettingValue("RoleMetaData", ((int)MetaData.Role).ToString()));
             return UserDAL.GetUserFromAttributes(new Dictionary<string, object> { { "metadataId", roleMetaData }, { "userId", roleId } })
@@ -145,7 +136,7 @@ namespace ValtaTo.BusinessLayer
             List<int> roleIds = RoleDAL.getRoleIDsByPrivilege(operation);
             IEnumerable<DTO_User> users = roleIds.SelectMany(roleId => new UserDAL().GetUsers_Role(roleId));
             if (includeAdditionalRoles)
-                users = users.Concat(roleIds.SelectMany(GetUsers_AndRoleFor));
+                users = users.Concat(roleIds.SelectMany(GetUsers_AndRole));
             return users.Where(user => !activeOnly || user.UserStatusId == wanted)
                 .GroupBy(user => user.Id).Select(group => GetUserById(group.Key)).Where(user => user != null).ToList();
         }
@@ -272,7 +263,7 @@ namespace ValtaTo.BusinessLayer
                 return response;
             }
             response.UserStatus = user.UserStatusId.ToString();
-            string link = GetNodeConfigurationAppSetting(AppSetting.ApplicationFullURL.ToString()) + "/ux/index.html#confirmregistration?id="
+            string link = GetNodeConfigurationAppSetting("ApplicationFullURL") + "/ux/index.html#confirmregistration?id="
                 + Encode(user.EmailGuid, EncodeType.Url) + "&timeid=" + DateTime.Now.Ticks;
             response.Status.OperationStatus = SendUserEmail(user, "Foundations - Please confirm your e-mail address",
                 "<p>Dear " + Encode(user.FullName) + ",</p><p>Please <a href=\"" + link + "\">confirm your e-mail address</a>.</p>")
@@ -368,7 +359,7 @@ namespace ValtaTo.BusinessLayer
                 return null;
             int proxyUserId = UserDAL.GetProxy(userId);
             if (proxyUserId > 0 && !user.IsProxyMode())
-                user.SetProxyUser(GetUserShallowById(proxyUserId) is DTO_User shallow ? GetUserById(shallow.Id) : null);
+                user.SetProxyUser(GetUserById(proxyUserId));
             return user;
         }
 
@@ -488,7 +479,7 @@ namespace ValtaTo.BusinessLayer
                 ExpiresOn = DateTime.Now.AddHours(ConvertToInt32(AppSettingDAL.AppSettingValue("ResetPasswordLinkHours", "24")))
             };
             UserDAL.AddUserPassDetails(details);
-            string link = GetNodeConfigurationAppSetting(AppSetting.ApplicationFullURL.ToString()) + "/ux/index.html#resetpassword?id=" + user.Id
+            string link = GetNodeConfigurationAppSetting("ApplicationFullURL") + "/ux/index.html#resetpassword?id=" + user.Id
                 + "&timeid=" + details.TimeId + "&linkguid=" + details.AppGUID;
             response.Status.OperationStatus = SendUserEmail(user, "Foundations - Reset your password",
                 "<p>Dear " + Encode(user.FullName) + ",</p><p>Please <a href=\"" + link + "\">set a new password</a>.</p>")

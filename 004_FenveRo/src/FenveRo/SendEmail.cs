@@ -14,6 +14,8 @@ namespace ValtaTo.Utilities
         public MailAddress ToEmailAddress { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
+        public MailAddressCollection BccEmailAddresses { get; set; }
+        public Attachment Attachment { get; set; }
 
         public void Send()
         {
@@ -22,10 +24,33 @@ namespace ValtaTo.Utilities
                 message.Subject = Subject;
                 message.Body = Body;
                 message.IsBodyHtml = true;
+                foreach (MailAddress bcc in BccEmailAddresses ?? new MailAddressCollection())
+                    message.Bcc.Add(bcc);
+                if (Attachment != null)
+                    message.Attachments.Add(Attachment);
                 AppSmtpClient.Host = SmtpServerName;
                 AppSmtpClient.Port = SmtpServerPort;
                 AppSmtpClient.Send(message);
+                message.Attachments.Clear();
             }
+        }
+
+        /// <summary>
+        /// Sends the e-mail on a worker thread; a failure is logged, not thrown.
+        /// </summary>
+        public void AsyncSend(SendEmail email)
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                try
+                {
+                    email.Send();
+                }
+                catch (Exception ex)
+                {
+                    TracerHelper.Error("Sending e-mail failed: " + ex);
+                }
+            });
         }
     }
 }

@@ -12,6 +12,11 @@ namespace ValtaTo.DataTransferObjects
         public string Description { get; set; }
         public string TableName { get; set; }
         public string FilterSQL { get; set; }
+        public string SortBySQL { get; set; }
+        public bool Available { get; set; }
+        public int AccessType { get; set; }
+        public int DisplayRows { get; set; }
+        public List<DTO_AppDimensionField> AppDimensionFields { get; set; }
         public DateTime LastUpdatedOn { get; set; }
     }
 }

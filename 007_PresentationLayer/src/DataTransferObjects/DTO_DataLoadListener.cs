@@ -11,7 +11,7 @@ namespace ValtaTo.DataTransferObjects
         public string Guid { get; set; }
         public string Available { get; set; }
         public string Type { get; set; }
-        public List<DTO_DataLoadListenerProgram> ListenerProgramList { get; set; }
+        public List<DTO_DataLoadListenerProgram> ListenerProgramList { get; set; } = new List<DTO_DataLoadListenerProgram>();
         public DTO_DataLoadProcess LastDataLoadProcess { get; set; }
     }
 }

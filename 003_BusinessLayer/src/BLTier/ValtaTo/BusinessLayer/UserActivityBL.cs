@@ -41,6 +41,7 @@ namespace ValtaTo.BusinessLayer
                         BrowserDetailsList.Add(user);
                     }
                     UserActivityDAL.CreateBrowserDetails(BrowserDetailsList);
+                    BrowserDetailsList.Clear();
                 }
                 catch (Exception exc)
                 {
