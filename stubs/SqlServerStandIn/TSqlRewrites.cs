@@ -24,6 +24,15 @@ namespace SqlServerStandIn
             (new Regex(@"\bWITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase), ""),
             (new Regex(@"\[?\bdbo\b\]?\.", RegexOptions.IgnoreCase), ""),
             (new Regex(@"\bOFFSET\s+(@?\w+)\s+ROWS\s+FETCH\s+NEXT\s+(@?\w+)\s+ROWS\s+ONLY\b", RegexOptions.IgnoreCase), "LIMIT $2 OFFSET $1"),
+            // a column's default stands for its default constraint, named as SQL Server names one it makes
+            (new Regex(@"\bsys\.default_constraints\b", RegexOptions.IgnoreCase),
+                "(SELECT 'DF_' || m.name || '_' || p.name AS name, m.name AS parent_object_id, p.cid + 1 AS parent_column_id "
+                + "FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table' AND p.dflt_value IS NOT NULL)"),
+            (new Regex(@"\bsys\.columns\b", RegexOptions.IgnoreCase),
+                "(SELECT m.name AS object_id, p.cid + 1 AS column_id, p.name AS name FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table')"),
+            // an object's id is its name here
+            (new Regex(@"\bOBJECT_ID\s*\(\s*([^(),]+?)\s*(,\s*'\w+'\s*)?\)", RegexOptions.IgnoreCase),
+                "(SELECT name FROM sqlite_master WHERE name = replace(replace(replace($1, '[', ''), ']', ''), 'dbo.', ''))"),
             (new Regex(@"\bsys\.databases\b", RegexOptions.IgnoreCase), "pragma_database_list"),
             (new Regex(@"\bINFORMATION_SCHEMA\.ROUTINES\b", RegexOptions.IgnoreCase),
                 "(SELECT [Name] AS ROUTINE_NAME, 'PROCEDURE' AS ROUTINE_TYPE FROM [" + StandIn.ProceduresTable + "])"),

@@ -85,11 +85,7 @@ namespace ValtaTo.Utilities
         {
             return Query<string>(@"SELECT dc.name FROM sys.default_constraints dc
                                    INNER JOIN sys.columns c ON c.object_id = dc.parent_object_id AND c.column_id = dc.parent_column_id
-                                   WHERE dc.parent_object_id = OBJECT_ID(@tableName) AND c.name = @columnName
-                                   UNION
-                                   SELECT cc.name FROM sys.check_constraints cc
-                                   INNER JOIN sys.columns c ON c.object_id = cc.parent_object_id AND c.column_id = cc.parent_column_id
-                                   WHERE cc.parent_object_id = OBJECT_ID(@tableName) AND c.name = @columnName",
+                                   WHERE dc.parent_object_id = OBJECT_ID(@tableName) AND c.name = @columnName",
                 new Dictionary<string, object> { { "tableName", tableName }, { "columnName", columnName } });
         }
 

@@ -1,7 +1,7 @@
 namespace ValtaTo.BusinessLayer.Utils.FoundationsResponse
 {
     using ValtaTo.DataTransferObjects;
-    using ValtaTo.Utilities.Helper;
+    using static ValtaTo.Utilities.Helper;
     using System.Collections.Generic;
     using ValtaTo.EngineStub;
     using static ValtaTo.BusinessLayer.Utils.FoundationsRequest;

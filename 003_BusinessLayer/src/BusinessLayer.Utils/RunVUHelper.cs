@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.DataTransferObjects;
 using System.Globalization;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;

@@ -1,7 +1,7 @@
 using ValtaTo.BusinessLayer.VUProcessors.HandlerMeta;
 using ValtaTo.BusinessLayer.VUProcessors.HandlerRLS;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using DbSetup = ValtaTo.BusinessLayer.VUProcessors.Helper.DBSetup;
 using Helper = ValtaTo.BusinessLayer.VUProcessors.Helper;

@@ -4,7 +4,7 @@ using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using ValtaTo.DataLayer;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Newtonsoft.Json;
 using ReverseMarkdown;
 using System;

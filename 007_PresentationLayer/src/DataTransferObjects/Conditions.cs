@@ -9,5 +9,6 @@ namespace ValtaTo.DataTransferObjects
     {
         public string conditionType { get; set; }
         public List<string> conditionData { get; set; }
+        public string conditionTypeEnum { get; set; }
     }
 }

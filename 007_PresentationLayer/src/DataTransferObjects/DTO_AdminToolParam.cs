@@ -1,6 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
 namespace ValtaTo.DataTransferObjects
 {
     public class DTO_AdminToolParam
     {
+        public string DataType { get; set; }
+        public bool IsNull { get; set; }
+        public string Name { get; set; }
+        public DateTime Position { get; set; }
+        public string Value { get; set; }
     }
 }

@@ -16,5 +16,6 @@ namespace ValtaTo.DataTransferObjects
         public string LoadLogFileSourcePath { get; set; }
         public string LoadFileDownloadPath { get; set; }
         public string LoadFileBasePath { get; set; }
+        public string LoadProgramPath { get; set; }
     }
 }

@@ -19,5 +19,8 @@ namespace ValtaTo.DataTransferObjects
         public string FieldAuditsTable { get; set; }
         public string SQLHelper { get; set; }
         public List<string> AdditionalJsFiles { get; set; }
+        public bool EnableNavigationPopup { get; set; }
+        public bool IsGlobal { get; set; }
+        public bool IsSingleton { get; set; }
     }
 }

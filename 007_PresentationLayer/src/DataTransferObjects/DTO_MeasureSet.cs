@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+using System;
 
 namespace ValtaTo.DataTransferObjects
 {
@@ -21,5 +26,6 @@ namespace ValtaTo.DataTransferObjects
         {
             Id = id;
         }
+        public IEnumerable<DDTO_VisualUnitDetail> MeasureList { get; set; }
     }
 }

@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+using System;
 
 namespace ValtaTo.DataTransferObjects
 {
@@ -41,5 +46,6 @@ namespace ValtaTo.DataTransferObjects
         public string SqlFactTableName { get; set; }
         public string SqlFactTableAliasName { get; set; }
         public string SqlFactTableJoinKey { get; set; }
+        public bool IsNavigationAllowed { get; set; }
     }
 }

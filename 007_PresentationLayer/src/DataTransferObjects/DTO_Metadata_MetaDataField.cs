@@ -59,5 +59,7 @@ namespace ValtaTo.DataTransferObjects
         public string ShowUserSettingsFilterString { set => ShowUserSettingsFilter = value == null ? null : ConvertToBool(value); }
         public string AddNewVUDefaultString { set => AddNewVUDefault = value == null ? null : ConvertToBool(value); }
         public short? ScaleIdSmallInt { set => ScaleId = value; }
+        public bool CreatePaletteConfiguration { get; set; }
+        public bool IsFactColNonNullable { get; set; }
     }
 }

@@ -2,5 +2,6 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_RoleAttributes
     {
+        public string AttrDetails { get; set; }
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.Utilities.MetaData;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.DataLayer;

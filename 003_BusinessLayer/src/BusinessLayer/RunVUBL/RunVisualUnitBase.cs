@@ -6,7 +6,7 @@ using ValtaTo.DataTransferObjects;
 using System.Dynamic;
 using ValtaTo.Data;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using static ValtaTo.DataTransferObjects.Request_RunVU;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using Newtonsoft.Json;

@@ -13,8 +13,6 @@ using ValtaTo.DataLayer;
 using ValtaTo.BusinessLayer.Utils;
 using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using ValtaTo.Utilities;
-using CoreQueryEngine;
-using CoreQueryEngine.Engine;
 
 namespace ValtaTo.BusinessLayer.RunVUBL
 {

@@ -5,7 +5,7 @@ using ValtaTo.BusinessLayer;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using System.Security.Cryptography;
 using static ValtaTo.BusinessLayer.AppSettingBL;
 using Microsoft.AspNetCore.Mvc;

@@ -4,7 +4,7 @@ using ValtaTo.DataTransferObjects;
 using ValtaTo.DataTransferObjects.APIDTOs;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Mvc;
 
 namespace ValtaTo.PresentationLayer.Controllers.API_V3;

@@ -3,7 +3,7 @@ using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Mvc;
 using System.Net;
 

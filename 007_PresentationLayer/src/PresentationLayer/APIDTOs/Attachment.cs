@@ -2,7 +2,7 @@ using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using System.Net.Http;
 
 namespace PresentationLayer.APIDTOs

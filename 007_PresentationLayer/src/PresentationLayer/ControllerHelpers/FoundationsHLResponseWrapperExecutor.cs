@@ -2,7 +2,7 @@ using System.Collections;
 using System.Net;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;

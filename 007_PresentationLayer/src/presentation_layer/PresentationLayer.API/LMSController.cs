@@ -8,7 +8,7 @@ using ValtaTo.DataLayer;
 using ValtaTo.DataLayer.Interface;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Mvc;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.BusinessLayer.Utils;
 using NPOI.POIFS.Properties;

@@ -1,4 +1,3 @@
-using CoreQueryEngine;
 using ValtaTo.BusinessLayer;
 using ValtaTo.BusinessLayer.RunVUBL;
 using ValtaTo.BusinessLayer.Utils;

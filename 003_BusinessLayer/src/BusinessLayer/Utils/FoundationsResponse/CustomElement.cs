@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.DataTransferObjects;
 
 namespace ValtaTo.BusinessLayer.Utils.FoundationsResponse

@@ -2,7 +2,7 @@ using ValtaTo.BusinessLayer;
 using System;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using ValtaTo.Utilities;

@@ -2,7 +2,7 @@ using System;
 using Microsoft.AspNetCore.Mvc;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.BusinessLayer;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.Utilities;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 

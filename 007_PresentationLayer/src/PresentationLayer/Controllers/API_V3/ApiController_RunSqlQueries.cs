@@ -3,7 +3,7 @@ using ValtaTo.DataTransferObjects;
 using System.Collections.Generic;
 using System.Linq;
 using ValtaTo.PresentationLayer.ControllerHelpers;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Mvc;
 using PresentationLayer.APIDTOs;
 using System;

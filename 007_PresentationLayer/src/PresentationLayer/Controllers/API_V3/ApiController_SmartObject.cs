@@ -5,7 +5,7 @@ using ValtaTo.BusinessLayer;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using Microsoft.AspNetCore.Mvc;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.Extensions.FileProviders;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;

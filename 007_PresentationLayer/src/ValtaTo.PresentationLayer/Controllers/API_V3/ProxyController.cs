@@ -3,7 +3,7 @@ using ValtaTo.BusinessLayer;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using Microsoft.AspNetCore.Mvc;
 using PresentationLayer.APIDTOs;

@@ -2,7 +2,7 @@ using ValtaTo.BusinessLayer;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Mvc;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Mvc;
 using PresentationLayer.APIDTOs;
 using System.Text;

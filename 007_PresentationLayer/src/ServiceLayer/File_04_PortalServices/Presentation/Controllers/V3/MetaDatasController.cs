@@ -4,7 +4,7 @@ using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Concurrent;

@@ -1,0 +1,8 @@
+using Foundations.CommonPlatform.DataLayer;
+
+namespace ValtaTo.DataLayer
+{
+    public class OCVSettingsDAL : BaseDAL
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace ValtaTo.DataTransferObjects
+{
+    /// <summary>
+    /// A column of an Elasticsearch SQL answer.
+    /// </summary>
+    public class Column
+    {
+        public string Name { get; set; }
+    }
+}

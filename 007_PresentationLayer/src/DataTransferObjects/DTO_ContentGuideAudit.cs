@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_ContentGuideAudit
+    {
+        public DateTime AuditedOn { get; set; }
+        public string AuditMessage { get; set; }
+        public string AuditType { get; set; }
+        public string SessionId { get; set; }
+        public string Source { get; set; }
+        public string UserId { get; set; }
+    }
+}

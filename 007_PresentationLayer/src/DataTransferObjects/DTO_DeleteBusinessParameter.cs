@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_DeleteBusinessParameter
+    {
+        public bool deleted { get; set; }
+        public bool referenced { get; set; }
+    }
+}

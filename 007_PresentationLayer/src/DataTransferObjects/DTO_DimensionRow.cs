@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_DimensionRow
+    {
+        public DTO_AppDimension AppDimension { get; set; }
+        public List<DTO_AppDimensionField> AppDimensionFields { get; set; } = new List<DTO_AppDimensionField>();
+        public DataSet AppDimensionRow { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_FoundationsGuideEAVData
+    {
+        public int EAVId { get; set; }
+        public int EntityId { get; set; }
+        public int Id { get; set; }
+        public int Translation_key { get; set; }
+        public string Value { get; set; }
+    }
+}

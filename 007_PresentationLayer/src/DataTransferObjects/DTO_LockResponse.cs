@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_LockResponse
+    {
+        public string Message { get; set; }
+        public bool Success { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_SetDrillThruSetDefaultForMeasure
+    {
+    }
+}

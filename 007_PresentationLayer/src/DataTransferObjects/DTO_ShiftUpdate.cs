@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_ShiftUpdate
+    {
+        public string endDateTime { get; set; }
+        public int lmsaction { get; set; }
+        public int requesterId { get; set; }
+        public string startDateTime { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DTO_Target
+    {
+        public int Id { get; set; }
+        public string TargetInputType { get; set; }
+        public TargetType TargetType { get; set; }
+        public int TargetValue { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class Request_GetSingleHelpRequest
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class Response_AddNewHelpRequestNote : ServiceResponse
+    {
+        public int HelpCommentId { get; set; }
+        public string NoteGuid { get; set; }
+    }
+}

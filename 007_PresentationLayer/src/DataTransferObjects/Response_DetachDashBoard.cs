@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class Response_DetachDashBoard : ServiceResponse
+    {
+        public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class Response_GetMetaDataFilterableList : ServiceResponse
+    {
+        public List<DTO_MetaData> MetaDataList { get; set; } = new List<DTO_MetaData>();
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class Response_GetSnapshotCount : ServiceResponse
+    {
+        public ServiceResponse ServiceResponse { get; set; } = new ServiceResponse();
+        public int SnapshotCount { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using static ValtaTo.Utilities.Helper;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class Response_SaveAsNewVisualUnit : ServiceResponse
+    {
+        public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
+        public int NewVisualUnitId { get; set; }
+        public VisualUnitViewerType ViewerType { get; set; }
+    }
+}
