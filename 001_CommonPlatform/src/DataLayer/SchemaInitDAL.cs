@@ -148,8 +148,9 @@ namespace ValtaTo.DataLayer
                 [SqlFilter] NVARCHAR(MAX) NULL,
                 [CanDrillThru] CHAR(1) NULL)");
 
+            // a set's id is given by its maker (the next after the highest), not by the database
             SchemaInitHelper.check_create_table("MetaDataDrillThruSet", @"CREATE TABLE [MetaDataDrillThruSet] (
-                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [Id] INT NOT NULL PRIMARY KEY,
                 [Name] NVARCHAR(256) NULL,
                 [HLSysType] NVARCHAR(128) NULL,
                 [FactGroupName] NVARCHAR(128) NULL,
@@ -225,5 +226,66 @@ namespace ValtaTo.DataLayer
                 [CreatedOn] DATETIME NOT NULL DEFAULT (GETDATE()),
                 [Available] BIT NOT NULL DEFAULT (1))");
         }
-    }
+    
+        /// <summary>
+        /// Adds to the reference lists (fact groups, drill-through types, categories) the names that metadata uses
+        /// but the lists lack, as the lists' tables do when they are created.
+        /// </summary>
+        public static void migrate_data()
+        {
+            Execute(@"INSERT INTO [MetaDataFactGroup] ([FactGroupName])
+                      SELECT DISTINCT [FactGroupName] FROM [MetaDataField] WHERE [FactGroupName] IS NOT NULL AND [FactGroupName] NOT IN (SELECT [FactGroupName] FROM [MetaDataFactGroup])");
+            Execute(@"INSERT INTO [MetaDataDrillThruType] ([DrillThruType])
+                      SELECT DISTINCT [DrillThruType] FROM [MetaDataDrillThruSet] WHERE [DrillThruType] IS NOT NULL AND [DrillThruType] NOT IN (SELECT [DrillThruType] FROM [MetaDataDrillThruType])");
+            Execute(@"INSERT INTO [MetaDataCategory] ([Category])
+                      SELECT DISTINCT [CategoryName] FROM [MetaDataPaletteConfiguration] WHERE [CategoryName] IS NOT NULL AND [CategoryName] NOT IN (SELECT [Category] FROM [MetaDataCategory])");
+        }
+
+        /// <summary>
+        /// Records the platform's own tables that its metadata reads (the users and their statuses) as metadata tables.
+        /// </summary>
+        public static void InitPlatformMetadata()
+        {
+            var platformTables = new[] { ("Users", "Id", "usr", "Dimension"), ("dim_UserStatus", "_key", "dus", "Dimension") };
+            foreach (var (table, primaryKey, alias, type) in platformTables)
+            {
+                if (!check_row_exist("MetaDataTable", "TableName", table))
+                    Execute("INSERT INTO [MetaDataTable] ([TableName], [PrimaryKeyName], [AliasName], [TableType]) VALUES (@table, @primaryKey, @alias, @type)",
+                        new Dictionary<string, object> { { "table", table }, { "primaryKey", primaryKey }, { "alias", alias }, { "type", type } });
+            }
+        }
+
+        /// <summary>
+        /// Makes, in one transaction, the lowest set of each drill-through type the default where the type has none.
+        /// </summary>
+        public static void initialize_metadatadrillthruMetaData(System.Transactions.TransactionOptions transactionOptions)
+        {
+            using (var scope = new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Required, transactionOptions))
+            {
+                Execute(@"UPDATE [MetaDataDrillThruSet] SET [isDefault] = 1
+                          WHERE [DeletedOn] IS NULL AND [Id] IN (SELECT MIN(s.[Id]) FROM [MetaDataDrillThruSet] s WHERE s.[DeletedOn] IS NULL GROUP BY s.[DrillThruType]
+                                                                 HAVING MAX(ISNULL(s.[isDefault], 0)) = 0)");
+                scope.Complete();
+            }
+        }
+
+        /// <summary>
+        /// Points the metadata rows' fk_ columns at the rows that their names name (-1 where there is none).
+        /// </summary>
+        public static void UpdateMetaDataFKs()
+        {
+            Execute(@"UPDATE [MetaDataField] SET
+                        [fk_TableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataField].[TableName]), -1),
+                        [fk_FactTable] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataField].[FactTableName]), -1),
+                        [fk_FactGroupId] = ISNULL((SELECT MIN(g.[_key]) FROM [MetaDataFactGroup] g WHERE g.[FactGroupName] = [MetaDataField].[FactGroupName]), -1),
+                        [fk_DrillThruTypeId] = ISNULL((SELECT MIN(d.[_key]) FROM [MetaDataDrillThruType] d WHERE d.[DrillThruType] = [MetaDataField].[DrillThruType]), -1)");
+            Execute(@"UPDATE [MetaDataTableRelation] SET
+                        [fk_TableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataTableRelation].[TableName]), -1),
+                        [fk_RelatedTableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataTableRelation].[RelatedTableName]), -1)");
+            Execute(@"UPDATE [MetaDataDrillThruSet] SET
+                        [fk_DrillThruType] = ISNULL((SELECT MIN(d.[_key]) FROM [MetaDataDrillThruType] d WHERE d.[DrillThruType] = [MetaDataDrillThruSet].[DrillThruType]), -1)");
+            Execute(@"UPDATE [MetaDataDrillThruSetColumn] SET
+                        [fk_TableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataDrillThruSetColumn].[TableName]), -1)");
+        }
+}
 }

@@ -1,4 +1,3 @@
-using ValtaTo.CommonPlatform.Utilities;
 
 using global::ValtaTo.CommonPlatform;
 using global::ValtaTo.DataLayer;
@@ -821,6 +820,12 @@ namespace ValtaTo.BusinessLayer
             List<DTO_MetaData> valuelist = MetaDataDAL.GetMetaDataByCategoryName(CategoryName, skipAvailable);
 
             return valuelist;
+        }
+
+        // a computed measure's function is "Computed": it is aggregated in its own SQL, not by an aggregate function
+        private static bool IsMeasureComputed(string functionNameText)
+        {
+            return !string.IsNullOrEmpty(functionNameText) && functionNameText.Trim().Equals("Computed");
         }
 
         public static List<DTO_MetaDataAggregate> GetAggregateList(HLDataType DataType, int MetadataId, string CategoryName)

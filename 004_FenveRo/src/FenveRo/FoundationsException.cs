@@ -21,12 +21,21 @@ namespace ValtaTo.Utilities
             SetData(statusCode, hints, suppressEmail);
         }
 
+        /// <summary>
+        /// An error with a hint for each fault (the messages of a failed validation, say).
+        /// </summary>
+        public FoundationsException(HttpStatusCode statusCode, string message, System.Collections.Generic.List<string> hints, bool suppressEmail = false)
+            : base(message)
+        {
+            SetData(statusCode, hints, suppressEmail);
+        }
+
         public FoundationsException(string message, string hints, bool suppressEmail = false)
             : this(HttpStatusCode.InternalServerError, message, hints, suppressEmail)
         {
         }
 
-        private void SetData(HttpStatusCode statusCode, string hints, bool suppressEmail)
+        private void SetData(HttpStatusCode statusCode, object hints, bool suppressEmail)
         {
             Data["HttpStatusCode"] = statusCode;
             Data["hints"] = hints;

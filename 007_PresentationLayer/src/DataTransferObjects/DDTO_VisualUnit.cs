@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DDTO_VisualUnit
     {
-        public List<object> __ANDORFilterableList { get; set; } = new List<object>();
+        public List<DDTO_VisualUnitDetail> __ANDORFilterableList { get; set; } = new List<DDTO_VisualUnitDetail>();
         public bool BuildQuery { get; set; }
         public string CustomDTSQL { get; set; }
         public string CustomSQL { get; set; }

@@ -16,7 +16,7 @@ namespace ValtaTo.DataTransferObjects
         public DTO_MeasureSet MeasureSet { get; set; }
         public DTO_MetaData MetaData { get; set; }
         public DTO_MetaDataAggregate MetaDataAggregate { get; set; }
-        public object MetaDataBin { get; set; }
+        public DTO_MetaDataBin MetaDataBin { get; set; }
         public int MetaDataId { get; set; }
         public List<DTO_MetaDataUserAttribute> MetaDataUserAttribute { get; set; } = new List<DTO_MetaDataUserAttribute>();
         public DTO_MetaDataValue MetaDataValue { get; set; }

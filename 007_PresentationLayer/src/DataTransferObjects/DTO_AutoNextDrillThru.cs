@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_AutoNextDrillThru
     {
-        public string DrillThruData { get; set; }
+        public DataSet DrillThruData { get; set; }
         public string SortColumnStr { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_DataMetadataDrillThruColumn
     {
-        public bool AllowedPrivileges { get; set; }
+        public string AllowedPrivileges { get; set; }
         public int fk_ocvid { get; set; }
         public int Id { get; set; }
         public string storedProcedureToFetchTargetObject { get; set; }

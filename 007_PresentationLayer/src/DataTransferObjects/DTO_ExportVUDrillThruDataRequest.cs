@@ -10,10 +10,10 @@ namespace ValtaTo.DataTransferObjects
         public string cellId { get; set; }
         public string cellValue { get; set; }
         public int dashBoardId { get; set; }
-        public object drillThruDP { get; set; }
+        public DrillThruDP drillThruDP { get; set; } = new DrillThruDP();
         public string drillThruSearchString { get; set; }
         public int drillThruSetId { get; set; }
-        public List<object> InputSearchList { get; set; } = new List<object>();
+        public List<SearchColumnValues> InputSearchList { get; set; } = new List<SearchColumnValues>();
         public int pageNumber { get; set; }
         public int pageSize { get; set; }
         public int vuId { get; set; }

@@ -16,7 +16,7 @@ namespace ValtaTo.DataTransferObjects
         public string Name { get; set; }
         public string Pattern { get; set; }
         public string StoredProcedure { get; set; }
-        public object StoredProcParams { get; set; }
+        public string StoredProcParams { get; set; }
         public string ValidationMessage { get; set; }
     }
 }

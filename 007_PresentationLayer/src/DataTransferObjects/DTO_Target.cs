@@ -8,7 +8,7 @@ namespace ValtaTo.DataTransferObjects
     public class DTO_Target
     {
         public int Id { get; set; }
-        public string TargetInputType { get; set; }
+        public int TargetInputType { get; set; }
         public TargetType TargetType { get; set; }
         public int TargetValue { get; set; }
     }

@@ -7,6 +7,6 @@ namespace ValtaTo.DataTransferObjects
 {
     public class Response_AddVisualUnitToDashBoard : ServiceResponse
     {
-        public List<object> MessageResults { get; set; } = new List<object>();
+        public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
     }
 }

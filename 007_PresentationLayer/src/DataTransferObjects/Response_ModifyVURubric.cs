@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class Response_ModifyVURubric : ServiceResponse
     {
-        public List<object> MessageResults { get; set; } = new List<object>();
+        public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
         public int userRubricId { get; set; }
     }
 }

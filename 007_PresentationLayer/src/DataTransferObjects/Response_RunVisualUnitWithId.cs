@@ -8,7 +8,7 @@ namespace ValtaTo.DataTransferObjects
     public class Response_RunVisualUnitWithId
     {
         public long DbTimeInMillisecs { get; set; }
-        public object drilldownDP { get; set; }
+        public DrillThruDP drilldownDP { get; set; }
         public bool IsEditAllowed { get; set; }
         public string pastDrillThruVUD { get; set; }
         public ServiceResponse ServiceResponse { get; set; } = new ServiceResponse();

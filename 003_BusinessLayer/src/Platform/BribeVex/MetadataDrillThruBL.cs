@@ -1,4 +1,4 @@
-using ValtaTo.BusinessLayer.Helpers;
+using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using ValtaTo.BusinessLayer;
 using ValtaTo.BusinessLayer.Utils;
 using ValtaTo.DataLayer;

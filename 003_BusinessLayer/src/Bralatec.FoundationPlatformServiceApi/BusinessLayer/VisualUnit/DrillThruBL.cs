@@ -625,7 +625,7 @@ namespace ValtaTo.BusinessLayer {
 
 
                     //Obtain the Sortable Columns
-                    var metadataDrillThruSet = MetadataDrillThruBL.GetMetadataDrillThruSet(clientDtoRequest.drillThruSetId, addColumns: true);
+                    var metadataDrillThruSet = MetadataDrillThruBL.GetMetadataDrillThruSet(clientDtoRequest.drillThruSetId);
                     drillThruVisualUnitWithId.SortableColumns = metadataDrillThruSet.drillThruSetColumns.Where(x => x.IsSortable).ToList();
 
                     //Transform the sortcolumns to DTO
@@ -647,7 +647,7 @@ namespace ValtaTo.BusinessLayer {
                             foreach (var match in matches)
                             {
                                 var columnName = match.ToString().Replace("[", "").Replace("]", "");
-                                var columnDefinition = MetaDataBL.GetMetadataDetails(clientDtoRequest.drillThruSetId, columnName: columnName, sqlAliasName1: sqlAlias);
+                                var columnDefinition = MetaDataBL.GetMetadataDetails(clientDtoRequest.drillThruSetId, columnName: columnName, aliasname: sqlAlias);
                                 if (columnDefinition != null)
                                 {
                                     DTO_MetadataDrillThruColumn sortColumn = new DTO_MetadataDrillThruColumn();
@@ -865,7 +865,7 @@ namespace ValtaTo.BusinessLayer {
                 }
 
                 var mdsHrefsData = MetaDataBL.getMDSColumnsRenderMetadataJSON(clientDtoRequest.drillThruSetId, clientDtoRequest.drillThruDP.meId);
-                var dtResult = VisualUnitBL.DrillThruVisualUnitWithId(drillThruVisualUnitWithIdRequest, userContext, lazyLoadingForDuration: true);
+                var dtResult = VisualUnitBL.DrillThruVisualUnitWithId(drillThruVisualUnitWithIdRequest, userContext, skipFetchRowCount: true);
                 DataSet drillThruData = dtResult.DrillThruData;
 
                 var recordTotalRows = ValtaTo.Utilities.Helper.GetDataSetRowCount(drillThruData);

@@ -163,6 +163,10 @@ namespace ValtaTo.BusinessLayer.Utils.FoundationsRequest
         public bool ishelprequest { get; set; }
         public ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP drilldownDP { get;  set; }
 
+        // the current row's values by column, that "get next" continues from, and the target parameters of the form it opens
+        public Dictionary<string, object> columnsData { get; set; }
+        public string JavascriptTargetParams { get; set; }
+
         public DrillThruVisualUnitWithId()
         {
             vuId = -1;
