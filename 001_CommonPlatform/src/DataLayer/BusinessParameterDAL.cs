@@ -16,7 +16,8 @@ namespace Foundations.CommonPlatform.DataLayer
     {
         private const string ParameterColumns = @"bp.[Id], bp.[Guid], bp.[Name], bp.[Description], bp.[DataType], bp.[BPValue], bp.[Scope], bp.[Scope] AS _Scope, bp.[SourceId],
                                                   bp.[ForDepartmentId], bp.[ForUserId], bp.[ValidUntil], bp.[IsSecured], bp.[CreatedOn], bp.[LastUpdatedOn], u.[FirstName], u.[LastName],
-                                                  CASE bp.[Scope] WHEN 2 THEN su.[DisplayName] ELSE bp.[SourceName] END AS SourceName,
+                                                  CASE bp.[Scope] WHEN 2 THEN su.[DisplayName] ELSE bp.[SourceName] END AS SourceName, bp.[DataType] AS _DataType,
+                                                  su.[DisplayName] AS UserFullName, bp.[SourceName] AS DepartmentName,
                                                   CASE bp.[Scope] WHEN 1 THEN 'Department' WHEN 2 THEN 'User' ELSE 'Unknown' END AS ScopeName";
 
         public static void Initialize()
@@ -44,6 +45,11 @@ namespace Foundations.CommonPlatform.DataLayer
         public List<DTO_BusinessParameter> GetBusinessParameterById(int id)
         {
             return Select("bp.[Id] = @id", new Dictionary<string, object> { { "id", id } });
+        }
+
+        public List<DTO_BusinessParameter> GetAllBusinessParameters()
+        {
+            return Select("1 = 1", new Dictionary<string, object>());
         }
 
         public static List<DTO_BusinessParameter> GetBusinessParameterByGuid(string guid)

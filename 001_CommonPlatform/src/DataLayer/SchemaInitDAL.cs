@@ -283,9 +283,32 @@ namespace ValtaTo.DataLayer
                         [fk_TableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataTableRelation].[TableName]), -1),
                         [fk_RelatedTableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataTableRelation].[RelatedTableName]), -1)");
             Execute(@"UPDATE [MetaDataDrillThruSet] SET
-                        [fk_DrillThruType] = ISNULL((SELECT MIN(d.[_key]) FROM [MetaDataDrillThruType] d WHERE d.[DrillThruType] = [MetaDataDrillThruSet].[DrillThruType]), -1)");
+                        [fk_DrillThruType] = ISNULL((SELECT MIN(d.[_key]) FROM [MetaDataDrillThruType] d WHERE d.[DrillThruType] = [MetaDataDrillThruSet].[DrillThruType]), -1),
+                        [fk_FactTable] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataDrillThruSet].[FromTableQuery]), -1)");
             Execute(@"UPDATE [MetaDataDrillThruSetColumn] SET
                         [fk_TableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataDrillThruSetColumn].[TableName]), -1)");
+        }
+
+        /// <summary>
+        /// The targets that measures of visual units are held to (Target), and which target a user set for a measure (UserVisualUnitTarget).
+        /// </summary>
+        public static void Initialize_TargetsSchema()
+        {
+            SchemaInitHelper.check_create_table("Target", @"CREATE TABLE [Target] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [TargetInputType] INT NOT NULL DEFAULT (0),
+                [TargetType] INT NOT NULL DEFAULT (0),
+                [TargetValue] INT NOT NULL DEFAULT (0),
+                [CreatedOn] DATETIME NOT NULL,
+                [LastUpdatedOn] DATETIME NOT NULL)");
+            SchemaInitHelper.check_create_table("UserVisualUnitTarget", @"CREATE TABLE [UserVisualUnitTarget] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [UserId] INT NOT NULL,
+                [VisualUnitId] INT NOT NULL,
+                [MetaDataId] INT NOT NULL,
+                [AggregateFunction] NVARCHAR(64) NULL,
+                [SubVisualUnitId] INT NOT NULL DEFAULT (-1),
+                [TargetId] INT NOT NULL)");
         }
 }
 }

@@ -2,11 +2,8 @@ using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using ValtaTo.DataLayer;
 
-using Foundations.ReportResultSets;
 using Foundations.CommonPlatform;
-using Foundations.CommonPlatform.Entities.Query;
 
-using ValtaTo.Utilities.Constants;
 using System.Collections.Generic;
 
 namespace ValtaTo.BusinessLayer

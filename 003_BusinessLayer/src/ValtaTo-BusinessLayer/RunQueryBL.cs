@@ -7,8 +7,6 @@ using ValtaTo.DataLayer;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using ValtaTo.CommonPlatform;
-using Foundations.CommonPlatform.BusinessLayer;
-using Foundations.CommonPlatform.Extentions;
 
 namespace ValtaTo.BusinessLayer
 {

@@ -7,10 +7,10 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_AdminToolParam
     {
-        public string DataType { get; set; }
+        public DbType DataType { get; set; }
         public bool IsNull { get; set; }
         public string Name { get; set; }
-        public DateTime Position { get; set; }
+        public int Position { get; set; }
         public string Value { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace ValtaTo.DataTransferObjects
         public int _Scope { get; set; }
         public string BPValue { get; set; }
         public string CreatedBy { get; set; }
-        public DateTime CreatedOn { get; set; }
+        public string CreatedOn { get; set; }
         public HLDataType DataType { get; set; }
         public string DepartmentName { get; set; }
         public string Description { get; set; }
@@ -22,7 +22,7 @@ namespace ValtaTo.DataTransferObjects
         public int Id { get; set; }
         public bool IsSecured { get; set; }
         public string LastName { get; set; }
-        public DateTime LastUpdatedOn { get; set; }
+        public string LastUpdatedOn { get; set; }
         public string Name { get; set; }
         public BusinessParameterScope Scope { get; set; }
         public string ScopeName { get; set; }

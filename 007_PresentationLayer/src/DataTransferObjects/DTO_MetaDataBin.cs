@@ -26,6 +26,9 @@ namespace ValtaTo.DataTransferObjects
         public List<DTO_MetaDataBinDetail> BinDetail { get; set; }
 
         public bool DefaultBin { get => Default; set => Default = value; }
+        public string BinColumnName => SqlColumnName;
+        public string BinCaseFilter => SqlGroupNumber;
+        public string BinFieldName => FieldNameSuffix;
         public string BinTypetoEnum { set => BinType = EnumParse<BinType>(value); }
         public string DataTypetoEnum { set => DataType = EnumParse<HLDataType>(value); }
         public string SqlDataTypetoEnum { set => SqlDataType = EnumParse<SqlDataType>(value); }

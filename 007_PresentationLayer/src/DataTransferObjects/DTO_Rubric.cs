@@ -17,5 +17,6 @@ namespace ValtaTo.DataTransferObjects
         public int MetaDataId { get; set; }
         public int TargetId { get; set; }
         public int UserId { get; set; }
+        public DTO_Target TargetInfo { get; set; }
     }
 }

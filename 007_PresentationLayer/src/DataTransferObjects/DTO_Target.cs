@@ -11,5 +11,6 @@ namespace ValtaTo.DataTransferObjects
         public int TargetInputType { get; set; }
         public TargetType TargetType { get; set; }
         public int TargetValue { get; set; }
+        public string BPValue { get; set; }
     }
 }

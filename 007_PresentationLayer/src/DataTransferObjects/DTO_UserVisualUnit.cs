@@ -13,8 +13,12 @@ namespace ValtaTo.DataTransferObjects
         public DTO_ChartSwitch ChartSwitch { get; set; }
         public string IncludeInEmail { get; set; }
         public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
-        public Favourite MyFav { get; set; }
+        public int MyFav { get; set; }
         public DTO_TableSettings TableSettings { get; set; }
         public VisualUnitViewerType ViewerType { get; set; }
+
+        public string ChartSettingsJson { set => ChartSettings = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSettings>(value); }
+        public string ChartSwitchJson { set => ChartSwitch = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSwitch>(value); }
+        public string TableSettingsJson { set => TableSettings = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_TableSettings>(value); }
     }
 }

@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_UserVisualUnitTarget
     {
-        public DateTime AggregateFunction { get; set; }
+        public string AggregateFunction { get; set; }
         public int MetaDataId { get; set; }
         public int SubVisualUnitId { get; set; }
         public int TargetId { get; set; }

@@ -59,6 +59,10 @@ namespace ValtaTo.DataTransferObjects
         public int SortOrder { get; set; }
         public string callerType { get; set; }
 
+        public string ChartSettingsJson { set => ChartSettings = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSettings>(value); }
+        public string ChartSwitchJson { set => ChartSwitch = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSwitch>(value); }
+        public string TableSettingsJson { set => TableSettings = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_TableSettings>(value); }
+
         /// <summary>
         /// A copy whose lists of details are copies too, so that the copy's details can be changed alone.
         /// </summary>

@@ -8,7 +8,7 @@ namespace ValtaTo.DataTransferObjects
     /// </summary>
     public class DTO_VisualUnitDetail : ICloneable
     {
-        public DTO_MetaData MetaData { get; set; }
+        public DTO_MetaData MetaData { get; set; } = new DTO_MetaData();
         public int _internal_types_filterlookup { get; set; }
         public int DetailId { get; set; }
         public int VisualUnitId { get; set; }
@@ -19,7 +19,7 @@ namespace ValtaTo.DataTransferObjects
         public HLAggregateFunction AggregateFunction { get; set; }
         public string AggregateFunctionName { get; set; }
         public DTO_MetaDataAggregate MetaDataAggregate { get; set; }
-        public DTO_MetaDataBin MetaDataBin { get; set; }
+        public DTO_MetaDataBin MetaDataBin { get; set; } = new DTO_MetaDataBin();
         public string FilterValue { get; set; }
         public string FilterDisplayText { get; set; }
         public int InputFilterType { get; set; }
@@ -39,6 +39,9 @@ namespace ValtaTo.DataTransferObjects
         public DTO_Target UserTarget { get; set; }
         public int UserRubricId { get; set; }
         public DTO_Rubric UserRubric { get; set; }
+
+        public int MetaDataBinId { set => MetaDataBin = new DTO_MetaDataBin { Id = value }; }
+        public int MeasureSetId { set => MeasureSet = value > 0 ? new DTO_MeasureSet { Id = value } : null; }
 
         public object Clone()
         {

@@ -9,7 +9,7 @@ namespace ValtaTo.DataTransferObjects
     {
         public DTO_ChartSettings ChartSettings { get; set; }
         public DTO_ChartSwitch ChartSwitch { get; set; }
-        public bool IncludeInEmail { get; set; }
+        public string IncludeInEmail { get; set; }
         public DTO_TableSettings TableSettings { get; set; }
         public VisualUnitViewerType UpdateViewerType { get; set; }
         public int VisualUnitId { get; set; }

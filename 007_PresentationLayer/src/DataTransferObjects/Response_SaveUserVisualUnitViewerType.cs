@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class Response_SaveUserVisualUnitViewerType : ServiceResponse
     {
-        public string UpdatedViewerType { get; set; }
+        public VisualUnitViewerType UpdatedViewerType { get; set; }
         public int VisualUnitId { get; set; }
     }
 }

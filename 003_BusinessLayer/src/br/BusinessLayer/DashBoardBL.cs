@@ -498,7 +498,7 @@ namespace ValtaTo.BusinessLayer {
                             if(userVu != null) {
                                 innerVU.ViewerType = userVu.ViewerType;
                                 innerVU.IncludeInEmail = userVu.IncludeInEmail;
-                                innerVU.AddedToFavourite = !(userVu.MyFav == Helper.Favourite.Unconfigured) && (userVu.MyFav == Helper.Favourite.Added);
+                                innerVU.AddedToFavourite = !(userVu.MyFav == (int)Helper.Favourite.Unconfigured) && (userVu.MyFav == (int)Helper.Favourite.Added);
                                 innerVU.CreatedByFullName = VisualUnitBL.GetVUUserByFullName(userContext, innerVU.UserId);
                                 innerVU.UpdatedByFullName = VisualUnitBL.GetVUUserByFullName(userContext, innerVU.UpdatedByUserId);
                                 innerVU.LastUpdatedOnString = Helper.GetDateTimeFormattedActual(innerVU.LastUpdatedOn);

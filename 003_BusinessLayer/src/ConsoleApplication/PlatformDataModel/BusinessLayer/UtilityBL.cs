@@ -47,7 +47,7 @@ namespace ValtaTo.BusinessLayer
         public static List<DTO_UtilityDatabase> GetAllDatabases()
         {
             List<DTO_UtilityDatabase> databaseList = new List<DTO_UtilityDatabase>();
-            List<ConnectionStringSettings> connStrings = ConfigurationManager.ConnectionStrings.Cast<ConnectionStringSettings>().ToList();
+            List<ConnectionStringSettings> connStrings = System.Configuration.ConfigurationManager.ConnectionStrings.Cast<ConnectionStringSettings>().ToList();
 
             foreach (ConnectionStringSettings cString in connStrings)
             {
