@@ -12,13 +12,13 @@ using ValtaTo.Utilities;
 using static ValtaTo.Utilities.Helper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ReverseMarkdown.Converters;
 using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using Table = System.Data.DataTable;
 using System.Collections.Immutable;
 using System.Runtime.CompilerServices;
 using ValtaTo.BusinessLayer.Utils;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace  ValtaTo.BusinessLayer.RunVUBL
 {

@@ -298,7 +298,7 @@ namespace ValtaTo.DataLayer
                 [Id] INT IDENTITY(1,1) PRIMARY KEY,
                 [TargetInputType] INT NOT NULL DEFAULT (0),
                 [TargetType] INT NOT NULL DEFAULT (0),
-                [TargetValue] INT NOT NULL DEFAULT (0),
+                [TargetValue] FLOAT NOT NULL DEFAULT (0),
                 [CreatedOn] DATETIME NOT NULL,
                 [LastUpdatedOn] DATETIME NOT NULL)");
             SchemaInitHelper.check_create_table("UserVisualUnitTarget", @"CREATE TABLE [UserVisualUnitTarget] (

@@ -164,6 +164,27 @@ namespace ValtaTo.DataLayer
                 new Dictionary<string, object> { { "visualUnitId", request.VisualUnitId }, { "metaDataId", request.MetaDataId }, { "userId", userId } });
         }
 
+        public int InsertUserVisualUnitDetail(DTO_UserVisualUnitDetail detail)
+        {
+            return Execute(@"INSERT INTO [UserVisualUnitDetail] ([UserId], [VisualUnitId], [MetaDataId], [AxisType], [AggregateFunction], [RubricId])
+                             VALUES (@userId, @visualUnitId, @metaDataId, @axisType, @aggregate, @rubricId)",
+                new Dictionary<string, object>
+                {
+                    { "userId", detail.UserId }, { "visualUnitId", detail.VisualUnitId }, { "metaDataId", detail.MetaDataId }, { "axisType", detail.AxisType },
+                    { "aggregate", detail.AggregateFunction }, { "rubricId", detail.RubricId }
+                });
+        }
+
+        /// <summary>
+        /// Points the user's measure of a visual unit at a rubric.
+        /// </summary>
+        public int UpdateUserVisualUnitDetail(int userId, int visualUnitId, int metaDataId, int rubricId, string aggregateFunction)
+        {
+            return Execute(@"UPDATE [UserVisualUnitDetail] SET [RubricId] = @rubricId, [AggregateFunction] = @aggregate
+                             WHERE [UserId] = @userId AND [VisualUnitId] = @visualUnitId AND [MetaDataId] = @metaDataId",
+                new Dictionary<string, object> { { "userId", userId }, { "visualUnitId", visualUnitId }, { "metaDataId", metaDataId }, { "rubricId", rubricId }, { "aggregate", aggregateFunction } });
+        }
+
         private static int SetFavourite(int userId, int visualUnitId, Favourite favourite)
         {
             return Execute("UPDATE [UserVisualUnit] SET [MyFav] = @myFav, [LastUpdatedOn] = @now WHERE [UserId] = @userId AND [VisualUnitId] = @visualUnitId",

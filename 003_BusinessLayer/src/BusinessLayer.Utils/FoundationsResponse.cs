@@ -3,9 +3,6 @@ namespace ValtaTo.BusinessLayer.Utils.FoundationsResponse
     using ValtaTo.DataTransferObjects;
     using static ValtaTo.Utilities.Helper;
     using System.Collections.Generic;
-    using ValtaTo.EngineStub;
-    using static ValtaTo.BusinessLayer.Utils.FoundationsRequest;
-    using static ValtaTo.DataTransferObjects.Request_RunVU;
 
     #region "DTO Client Response"
 

@@ -7,6 +7,7 @@ using System.Globalization;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using Newtonsoft.Json;
 using HtmlAgilityPack;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace ValtaTo.BusinessLayer.Utils
 {

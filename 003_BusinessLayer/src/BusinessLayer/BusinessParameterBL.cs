@@ -54,9 +54,9 @@ namespace ValtaTo.BusinessLayer
             return BusinessParameterDAL.GetBusinessParameterByGuid(guid);
         }
 
-        public static DTO_BusinessParameter GetBusinessParameterById(int id)
+        public static DTO_BusinessParameter GetBusinessParameterById(float id)
         {
-            return new BusinessParameterDAL().GetBusinessParameterById(id).FirstOrDefault();
+            return new BusinessParameterDAL().GetBusinessParameterById((int)id).FirstOrDefault();
         }
 
         public static string ConvertBPValue(DTO_BusinessParameter parameter)

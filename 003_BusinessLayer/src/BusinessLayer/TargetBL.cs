@@ -104,7 +104,7 @@ namespace ValtaTo.BusinessLayer
                             if (defaultTargetId > 0)
                             {
                                 DTO_Target oldTarget = new DTO_Target();
-                                ValtaTo.DataTransferObjects.Target_DTO target = new ValtaTo.DataTransferObjects.Target_DTO();
+                                DTO_Target target = new DTO_Target();
                                 target = targetDAL.GetTargetInfo(defaultTargetId);
                                 oldTarget.TargetInputType = target.TargetInputType;
 
@@ -118,7 +118,7 @@ namespace ValtaTo.BusinessLayer
                                 targetDAL.UpdateTarget(DTOTarget);
                                 response.targetId = defaultTargetId;
 
-                                var newTarget = new DataTransferObjects.Target_DTO();
+                                var newTarget = new DTO_Target();
                                 newTarget = targetDAL.GetTargetInfo(defaultTargetId);
                                 inputValue = NotificationBL_New.GetInputValue(DTOTarget);
                                 string newTargetValue = Helper.getDisplayRubricValue(dataType, inputValue);
@@ -148,7 +148,7 @@ namespace ValtaTo.BusinessLayer
                             else
                             {
                                 defaultTargetId = targetDAL.InsertTarget(DTOTarget);
-                                targetDAL.UpdateVisualUnitTarget(request.VisualUnitId, request.MetaDataId, request.AggregateFunction, defaultTargetId,request.SubVisualUnitId);
+                                TargetDAL.UpdateVisualUnitTarget(request.VisualUnitId, request.MetaDataId, request.AggregateFunction, defaultTargetId,request.SubVisualUnitId);
                                 response.targetId = defaultTargetId;
                                 auditMessage = String.Format("Preset global measure target is set successfully for the report {0} by the user {1}", VisualUnitBL.GetVisualUnit(request.VisualUnitId).Name, UserBL.GetUserById(userId).FullName);
                                 toastMessage = String.Format("Preset global measure target is set successfully for the report '{0}' by the user '{1}'", VisualUnitBL.GetVisualUnit(request.VisualUnitId).Name, UserBL.GetUserById(userId).FullName);
@@ -161,16 +161,16 @@ namespace ValtaTo.BusinessLayer
                                 if ((userTargetId > 0) || request.usePreset)
                                 {
 
-                                    Target_DTO target = new Target_DTO();
+                                    DTO_Target target = new DTO_Target();
                                     target = targetDAL.GetTargetInfo(userTargetId);
-                                    targetDAL.DeleteTarget(userTargetId);
+                                    TargetDAL.DeleteTarget(userTargetId);
                                 }
 
                                 Int32 userTargetIntoTable = defaultTargetId;
                                 if (!(request.usePreset)) userTargetIntoTable = targetDAL.InsertTarget(DTOTarget);
 
                                 if ((userTargetId > 0) || request.usePreset)
-                                    targetDAL.DeleteUserVisualUnitTarget(request.VisualUnitId, userId, request.MetaDataId, request.AggregateFunction, request.SubVisualUnitId);
+                                    TargetDAL.DeleteUserVisualUnitTarget(request.VisualUnitId, userId, request.MetaDataId, request.AggregateFunction, request.SubVisualUnitId);
 
                                 response.targetId = userTargetIntoTable;
 

@@ -5,8 +5,6 @@ using System.Linq;
 
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
-using Foundations.CommonPlatform.BusinessLayer;
-using Foundations.CommonPlatform.Utilities;
 using ValtaTo.BusinessLayer.Utils;
 using System.Transactions;
 

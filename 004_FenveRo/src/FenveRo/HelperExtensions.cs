@@ -10,5 +10,7 @@ namespace ValtaTo.Utilities
         public static string ConvertToString(this object value) => Helper.ConvertToString(value);
 
         public static int ConvertToInt32(this object value) => Helper.ConvertToInt32(value);
+
+        public static double ConvertToDouble(this object value) => Helper.ConvertToDouble(value);
     }
 }

@@ -17,5 +17,11 @@ namespace ValtaTo.DataTransferObjects
         public static explicit operator bool(DTO_AppSetting setting) => Helper.ConvertToBool(setting?.Value);
 
         public static explicit operator int(DTO_AppSetting setting) => Helper.ConvertToInt32(setting?.Value);
+
+        // a setting compares with a flag as its value reads (Yes/No, true/false, 1/0)
+        public static bool operator ==(DTO_AppSetting setting, bool flag) => (bool)setting == flag;
+        public static bool operator !=(DTO_AppSetting setting, bool flag) => (bool)setting != flag;
+        public override bool Equals(object obj) => ReferenceEquals(this, obj);
+        public override int GetHashCode() => Value?.GetHashCode() ?? 0;
     }
 }

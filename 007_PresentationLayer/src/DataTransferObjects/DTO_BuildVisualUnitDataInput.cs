@@ -11,7 +11,7 @@ namespace ValtaTo.DataTransferObjects
         public int PageSize { get; set; }
         public VisualUnitViewerType ViewerType { get; set; }
         public DTO_VisualUnit VisualUnit { get; set; }
-        public string VisualUnitData { get; set; }
+        public DataSet VisualUnitData { get; set; }
         public int VisualUnitId { get; set; }
     }
 }

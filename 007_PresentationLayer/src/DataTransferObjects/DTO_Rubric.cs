@@ -12,7 +12,7 @@ namespace ValtaTo.DataTransferObjects
         public DateTime CreatedOn { get; set; }
         public bool emailnotify { get; set; }
         public int Id { get; set; }
-        public DateTime LastNotifiedOn { get; set; }
+        public DateTime? LastNotifiedOn { get; set; }
         public DateTime LastUpdatedOn { get; set; }
         public int MetaDataId { get; set; }
         public int TargetId { get; set; }

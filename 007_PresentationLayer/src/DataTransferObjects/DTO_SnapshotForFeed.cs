@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_SnapshotForFeed
     {
-        public int Guid { get; set; }
+        public string Guid { get; set; }
         public DTO_VisualUnit VisualUnit { get; set; }
         public int VisualUnitId { get; set; }
     }

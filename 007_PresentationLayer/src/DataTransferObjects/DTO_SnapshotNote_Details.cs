@@ -7,9 +7,9 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_SnapshotNote_Details
     {
-        public DateTime actualCreatedOn { get; set; }
+        public string actualCreatedOn { get; set; }
         public DateTime CreatedOn { get; set; }
-        public DateTime displayCreatedOn { get; set; }
+        public string displayCreatedOn { get; set; }
         public string FirstName { get; set; }
         public int Id { get; set; }
         public string LastName { get; set; }

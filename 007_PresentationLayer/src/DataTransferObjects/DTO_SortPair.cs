@@ -7,7 +7,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_SortPair
     {
-        public int index { get; set; }
+        public long? index { get; set; }
         public string value { get; set; }
     }
 }

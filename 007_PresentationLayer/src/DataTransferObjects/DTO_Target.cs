@@ -10,7 +10,7 @@ namespace ValtaTo.DataTransferObjects
         public int Id { get; set; }
         public int TargetInputType { get; set; }
         public TargetType TargetType { get; set; }
-        public int TargetValue { get; set; }
+        public float TargetValue { get; set; }
         public string BPValue { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace ValtaTo.DataTransferObjects
         public int SubVisualUnitId { get; set; }
         public int TargetInputType { get; set; }
         public int TargetType { get; set; }
-        public float TargetValue { get; set; }
+        public float? TargetValue { get; set; }
         public bool usePreset { get; set; }
         public int UserTargetId { get; set; }
         public int VisualUnitId { get; set; }

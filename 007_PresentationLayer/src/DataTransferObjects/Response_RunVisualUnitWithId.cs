@@ -10,7 +10,7 @@ namespace ValtaTo.DataTransferObjects
         public long DbTimeInMillisecs { get; set; }
         public DrillThruDP drilldownDP { get; set; }
         public bool IsEditAllowed { get; set; }
-        public string pastDrillThruVUD { get; set; }
+        public List<DTO_VisualUnitDetail> pastDrillThruVUD { get; set; }
         public ServiceResponse ServiceResponse { get; set; } = new ServiceResponse();
         public MessageStatus Status { get; set; }
         public DateTime ts_whenrun { get; set; }

@@ -5,7 +5,6 @@ using System.Web;
 
 using ValtaTo.Utilities;
 using static ValtaTo.Utilities.Helper;
-using ValtaTo.Utilities.MetaData;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.DataLayer;
 using System.Data.Common;
@@ -105,7 +104,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                     lstVisualUnitViewerType.Add(VisualUnitViewerType.Kpi);
                 }
 
-                chartVariationType = ValtaTo.Utilities.Helper.TypeConverter.EnumParse<ChartVariationType>(variationType, false); 
+                chartVariationType = ValtaTo.Utilities.Helper.EnumParse<ChartVariationType>(variationType, false); 
             }
 
             return lstVisualUnitViewerType;

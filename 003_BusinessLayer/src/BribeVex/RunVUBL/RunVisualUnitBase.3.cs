@@ -9,11 +9,10 @@ using ValtaTo.BusinessLayer.Utils;
 using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using ValtaTo.DataLayer;
-using ValtaTo.DataLayer.Utils;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.ActionResponse;
 using static ValtaTo.Utilities.Helper;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace ValtaTo.BusinessLayer.RunVUBL
 {

@@ -10,6 +10,8 @@ using ValtaTo.DataTransferObjects;
 
 using utils = ValtaTo.Utilities;
 using hlhelper = ValtaTo.Utilities.Helper;
+using FoundationsResponse = ValtaTo.BusinessLayer.Utils.FoundationsResponse;
+using FoundationsRequest = ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 
 namespace ValtaTo.BusinessLayer.RunVUBL
 {

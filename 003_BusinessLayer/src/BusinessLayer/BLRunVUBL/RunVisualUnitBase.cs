@@ -8,9 +8,10 @@ using System.Net;
 using System.Transactions;
 using ValtaTo.BusinessLayer.Utils;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
-using ValtaTo.DataLayer.Utils;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
+using FoundationsResponse = ValtaTo.BusinessLayer.Utils.FoundationsResponse;
+using FoundationsRequest = ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 
 namespace ValtaTo.BusinessLayer.RunVUBL
 {
@@ -90,7 +91,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                     {
                         userViewerTypeReq.IncludeInEmail = userVisualUnit.IncludeInEmail;
                     }
-                    UserVisualUnitBL.UpdateUserVisualUnitViewertype(userViewerTypeReq, userDB, saveTempVisualUnit: false);
+                    UserVisualUnitBL.UpdateUserVisualUnitViewertype(userViewerTypeReq, userDB, updateAllUsers: false);
                     serverDtoResponse.ViewerType = viewerType;
                 }
                 if (serverDtoResponse.Status.OperationStatus == MessageStatus.StatusType.Success)

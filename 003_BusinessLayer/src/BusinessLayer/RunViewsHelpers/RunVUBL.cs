@@ -31,7 +31,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
         protected static string GetParamsActionsDisplaySection(bool isError, DTO_VisualUnit dtoVisualUnit,
             int visualUnitId, int tempVisualUnitId, DTO_User userContext, Helper.VisualUnitViewerType viewerType,
             List<Helper.VisualUnitViewerType> availableChartTypes, int totalRows,
-            DTO_ChartSwitch chartSwitch, DTO_ChartSettings chartSettings, DTO_TableSettings tableSettings)
+            DTO_ChartSwitch chartSwitch, DTO_ChartSettings chartSettings, DTO_TableSettings tableSettings = null)
         {
             StringBuilder dirtyDataBuilder = new StringBuilder();
             StringBuilder viewMenuBuilder = new StringBuilder();

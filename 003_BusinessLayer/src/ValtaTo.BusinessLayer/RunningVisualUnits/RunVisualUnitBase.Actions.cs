@@ -40,7 +40,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
 
                 if (dashboard.PrivacyLock == PrivacyLock.None)
                 {
-                    if ((isPalette == true && userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_ViewDashboard)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
+                    if ((isPalette == true && userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_ViewDashboard)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
                     {
                         popupSection.AppendFormat("<li title=\"Edit {1} parameters.\" class='dashboard-vu-action-item'><a id='edit_link_{0}'href='javascript:void(0);' class='large-screen-link medium popup-menu-link-vu-actions link_edit_vu'>Edit</a></li>", visualUnitId, "report");
                     }
@@ -64,7 +64,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                 {
                     if (dashboard.PrivacyLock == PrivacyLock.None && dtoVisualUnit.PrivacyLock == PrivacyLock.None)
                     {
-                        if (userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_DeleteUnit))
+                        if (userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_DeleteUnit))
                         {
                             if (VisualUnitBL.IsVUExistAsSingleValueReport(visualUnitId))
                             {
@@ -93,7 +93,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                 {
                     if (dashboard.PrivacyLock != PrivacyLock.Create && dashboard.PrivacyLock != PrivacyLock.Modify && dtoVisualUnit.PrivacyLock == PrivacyLock.None)
                     {
-                        if ((isPalette == true && userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
+                        if ((isPalette == true && userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
                         {
                             popupSection.AppendFormat("<li class='dashboard-vu-action-item link_copy_vu'><a id='copy_link_{0}'href='javascript:void(0);' class='large-screen-link medium popup-menu-link-vu-actions'>Copy</a></li>", visualUnitId);
                         }
@@ -113,7 +113,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
 
                     if (dashboard.PrivacyLock == PrivacyLock.None && dtoVisualUnit.PrivacyLock == PrivacyLock.None)
                     {
-                        if ((isPalette == true && userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
+                        if ((isPalette == true && userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
                         {
                             popupSection.AppendFormat("<li class='dashboard-vu-action-item link_copy_vu' ><a id='copy_link_{0}'href='javascript:void(0);' class='large-screen-link medium popup-menu-link-vu-actions'>Copy</a></li>", visualUnitId);
                         }
@@ -143,7 +143,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                     }
                     else if ((int)dashboard.PrivacyLock < (int)PrivacyLock.Modify)
                     {
-                        if (userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_LinkDelinkUnitFromWorkspace) && (int)dashboard.PrivacyLock < (int)PrivacyLock.Modify)
+                        if (userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_LinkDelinkUnitFromWorkspace) && (int)dashboard.PrivacyLock < (int)PrivacyLock.Modify)
                         {
                             popupSection.AppendFormat("<li class='dashboard-vu-action-item link_detatch_vu '><a id='detach_link_{0}'href='javascript:void(0);' class='large-screen-link medium popup-menu-link-vu-actions'>Detach</a></li>", visualUnitId);
                         }
@@ -169,7 +169,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             if (!isSummaryGrid)
             {
                 // View Snapshots
-                if (HelperBL.IsSnapshotEnabled() && userContext.IsFeatureAllowed(HelperBL.HLOperation.Reportcreation_ViewSnapshot))
+                if (HelperBL.IsSnapshotEnabled() && userContext.IsFeatureAllowed(Helper.HLOperation.Reportcreation_ViewSnapshot))
                 {
                     popupSection.Append("<li class='dashboard-vu-action-item'>");
                     popupSection.AppendFormat("<a id='link_snapshots_{0}' href=\"javascript:void(0);\" class='popup-menu-link-vu-actions' onclick=\"javascript:valtaToWorkspaceVU.showVisualUnitSnapshots({1}); return false;\" title='View Snapshots'><span class='name medium'>{2} {3}</span></a>", visualUnitId, visualUnitId, snapshotCount, snapshotCount <= 1 ? "Snapshot" : "Snapshots");
@@ -216,7 +216,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                 var BidDrillDistinctList = mmList.Select(x => x.Id).Distinct().Count();
                 var DrillDistinct = BidDrillDistinctList == 1;
 
-                if (((bool)AppSettingBL.GetAppSettingValue("SupportWorkListForSVU", "false", true) && userContext.IsFeatureAllowed(HelperBL.HLOperation.Stewardship_WorklistReports) && ConvertToBool(dtoVisualUnit.AllowDrillThru)) && DrillDistinct)
+                if (((bool)AppSettingBL.GetAppSettingValue("SupportWorkListForSVU", "false", true) && userContext.IsFeatureAllowed(Helper.HLOperation.Stewardship_WorklistReports) && ConvertToBool(dtoVisualUnit.AllowDrillThru)) && DrillDistinct)
                 {
                     StringBuilder cascadeData = new StringBuilder();
 
@@ -237,7 +237,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             var defaultSelectPalette = (string)AppSettingBL.GetAppSettingValue("DefaultSelectPalette", "wide", false);
             sb.AppendFormat("<li id=\"vu_action_menu_item_refresh_{0}\" class=\"small-screen-link link_refresh_vu_new\" onclick=\"javascript:valtaToWorkspaceVU.refreshVisualUnitWithId({0},'newengine'); return false;\">Refresh {1}</li>", visualUnitId, "report");
 
-            sb.AppendFormat(userContext.IsFeatureAllowed(HelperBL.HLOperation.Foundations_AskForHelp) ? "<li onclick=\"javascript:foundationsAskForHelp.launchAFHDrillThru(); return false;\">Ask for Help</li>" : "<span title=\"Security privilege is not assigned for this action.\" style='cursor:not-allowed'> <li  id=\"vu_action_menu_item_afh_{0}\" class='divider small-screen-link ui-state-disabled'>Ask for Help</li></span>", visualUnitId);
+            sb.AppendFormat(userContext.IsFeatureAllowed(Helper.HLOperation.Foundations_AskForHelp) ? "<li onclick=\"javascript:foundationsAskForHelp.launchAFHDrillThru(); return false;\">Ask for Help</li>" : "<span title=\"Security privilege is not assigned for this action.\" style='cursor:not-allowed'> <li  id=\"vu_action_menu_item_afh_{0}\" class='divider small-screen-link ui-state-disabled'>Ask for Help</li></span>", visualUnitId);
             var emailNotificationMenuItem = new StringBuilder();
             emailNotificationMenuItem.Append("<div class='email-report-wrapper'>");
             emailNotificationMenuItem.AppendFormat("<span class='email-report-item item-never {0}' onclick=\"javascript:valtaToWorkspaceVU.toggleVUInEmailNotifications({1}, 'N'); return false;\">no</span>", (includeInEmail == "N" || includeInEmail == "" ? "selected" : ""), visualUnitId);
@@ -251,7 +251,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             if (dashboard.PrivacyLock == PrivacyLock.None)
             {
 
-                if ((isPalette == true && userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_ViewDashboard)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
+                if ((isPalette == true && userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_ViewDashboard)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
                 {
                     sb.AppendFormat("<li onclick=\"javascript:valtaToWorkspaceVU.showVisualUnitParams({0}, -1, 'summaryList'); return false;\" title=\"Edit {1} parameters.\" class=\"small-screen-link link_edit_vu\">Edit {1}</li>", visualUnitId, "report");
                 }
@@ -275,7 +275,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             {
                 if (dashboard.PrivacyLock == PrivacyLock.None && dtoVisualUnit.PrivacyLock == PrivacyLock.None)
                 {
-                    if (userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_DeleteUnit))
+                    if (userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_DeleteUnit))
                     {
                         if (VisualUnitBL.IsVUExistAsSingleValueReport(visualUnitId))
                         {
@@ -303,7 +303,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             {
                 if (dashboard.PrivacyLock != PrivacyLock.Create && dashboard.PrivacyLock != PrivacyLock.Modify && dtoVisualUnit.PrivacyLock == PrivacyLock.None)
                 {
-                    if ((isPalette == true && userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
+                    if ((isPalette == true && userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
                     {
                         sb.AppendFormat("<li class=\"small-screen-link link_copy_vu\" onclick=\"javascript:valtaToWorkspace.createNewVisualUnit({0},'copy',true); return false;\">Copy {1}</li>", visualUnitId, "report");
                     }
@@ -321,7 +321,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             {
                 if (dashboard.PrivacyLock == PrivacyLock.None && dtoVisualUnit.PrivacyLock == PrivacyLock.None)
                 {
-                    if ((isPalette == true && userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
+                    if ((isPalette == true && userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_PerformAction)) || userContext.UserTypeNum.Equals(UserType.SuperAdministrator))
                     {
                         sb.AppendFormat("<li class=\"small-screen-link link_copy_vu\" onclick=\"javascript:valtaToWorkspace.createNewVisualUnit({0},'copy',true); return false;\">Copy {1}</li>", visualUnitId, "report");
                     }
@@ -338,7 +338,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
 
             if (!isError)
             {
-                sb.AppendFormat(userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_ViewDashboard) ? "<li onclick=\"javascript:valtaToWorkspaceVU.setDefaultVisualUnitProps({0}); return false;\">Assign view as default</li>" : "<span title=\"Security privilege is not assigned for this action.\" style='cursor:not-allowed'> <li id=\"vu_action_menu_item_export_{0}\" class='ui-state-disabled'>Assign view as default</li></span>", visualUnitId);
+                sb.AppendFormat(userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_ViewDashboard) ? "<li onclick=\"javascript:valtaToWorkspaceVU.setDefaultVisualUnitProps({0}); return false;\">Assign view as default</li>" : "<span title=\"Security privilege is not assigned for this action.\" style='cursor:not-allowed'> <li id=\"vu_action_menu_item_export_{0}\" class='ui-state-disabled'>Assign view as default</li></span>", visualUnitId);
             }
             if ((int)dashboard.PrivacyLock < (int)PrivacyLock.Modify)
             {
@@ -352,7 +352,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                 }
                 else if ((int)dashboard.PrivacyLock < (int)PrivacyLock.Modify)
                 {
-                    if (userContext.IsFeatureAllowed(HelperBL.HLOperation.ReportCreation_LinkDelinkUnitFromWorkspace) && (int)dashboard.PrivacyLock < (int)PrivacyLock.Modify)
+                    if (userContext.IsFeatureAllowed(Helper.HLOperation.ReportCreation_LinkDelinkUnitFromWorkspace) && (int)dashboard.PrivacyLock < (int)PrivacyLock.Modify)
                     {
                         sb.AppendFormat("<li class='divider small-screen-link link_detatch_vu ' id=\"button_vu_params_detatch_{0}\" onclick=\"javascript:valtaToWorkspace.showRemoveVisualUnitFromDashBoardDialog({0}); return false;\">Detach {1} from workspace</li>", visualUnitId, "report");
                     }

@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 
 using System.Data;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 
 namespace ValtaTo.BusinessLayer.RunVUBL

@@ -8,6 +8,7 @@ using System.Web;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace ValtaTo.BusinessLayer.RunVUBL
 {
