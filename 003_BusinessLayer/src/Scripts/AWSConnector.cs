@@ -134,7 +134,7 @@ namespace ValtaTo.BusinessLayer
                 s3Config.Timeout = new TimeSpan(TimeSpan.TicksPerHour);
 
                 PutObjectRequest putObjRequest = new PutObjectRequest();
-                putObjRequest.BucketName = authBucketName;
+                putObjRequest.BucketName = bucket;
                 putObjRequest.ServerSideEncryptionMethod = ServerSideEncryptionMethod.None;
                 putObjRequest.StorageClass = S3StorageClass.Standard; //The default is STANDARD
 

@@ -6,7 +6,6 @@ using System.Transactions;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using ValtaTo.CommonPlatform;
-using Foundations.CommonPlatform.BusinessLayer;
 using ValtaTo.BusinessLayer.Utils;
 using System.Data;
 

@@ -35,7 +35,7 @@ namespace ValtaTo.Utilities
             return true;
         }
 
-        public static void AppHandleError(Exception exp, string username, string errorType = "", string proxyMasterUserName = "")
+        public static void AppHandleError(Exception exp, string username = "", string errorType = "", string proxyMasterUserName = "")
         {
             if (!string.IsNullOrEmpty(proxyMasterUserName))
             {

@@ -30,7 +30,7 @@ namespace ValtaTo.Utilities
             SetData(statusCode, hints, suppressEmail);
         }
 
-        public FoundationsException(string message, string hints, bool suppressEmail = false)
+        public FoundationsException(string message, string hints = null, bool suppressEmail = false)
             : this(HttpStatusCode.InternalServerError, message, hints, suppressEmail)
         {
         }

@@ -1,14 +1,12 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using static ValtaTo.Utilities.Helper;
-
 namespace ValtaTo.DataTransferObjects
 {
+    /// <summary>
+    /// A stat case of the active panel's worklist: its accession number, its state and who claimed it.
+    /// </summary>
     public class DTO_AP_StatCase
     {
-        public int accessionnumber { get; set; }
+        public string accessionnumber { get; set; }
         public int claimedbyuserid { get; set; }
-        public string state { get; set; }
+        public int state { get; set; }
     }
 }

@@ -25,5 +25,13 @@ namespace ValtaTo.DataTransferObjects
         public int SharedRolesCount { get; set; }
         public int SharedUsersCount { get; set; }
         public DashBoardShareType ShareType { get; set; }
+
+        /// <summary>
+        /// The users the workspace is given to in the way given (shared with them, by default).
+        /// </summary>
+        public List<DTO_ShareUserInfo> GetUserShare_List(DashBoardShareType shareType = DashBoardShareType.SHARE)
+        {
+            return ValtaTo.DataLayer.UserDashBoardDAL.GetUsers_Share(DashBoardId, shareType);
+        }
     }
 }

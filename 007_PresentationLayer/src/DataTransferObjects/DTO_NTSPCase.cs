@@ -11,6 +11,6 @@ namespace ValtaTo.DataTransferObjects
         public int fk_ConsultService { get; set; }
         public int fk_FollowUp { get; set; }
         public string ParentCaseId { get; set; }
-        public List<object> ProviderCaseNotes { get; set; } = new List<object>();
+        public List<DTO_NTSPCaseNote> ProviderCaseNotes { get; set; } = new List<DTO_NTSPCaseNote>();
     }
 }

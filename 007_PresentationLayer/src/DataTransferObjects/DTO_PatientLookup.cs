@@ -7,9 +7,9 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_PatientLookup
     {
-        public List<object> allowedfttypes { get; set; } = new List<object>();
-        public string ft { get; set; }
+        public List<string> allowedfttypes { get; set; } = new List<string>();
+        public List<DTO_FinancialTransaction> ft { get; set; } = new List<DTO_FinancialTransaction>();
         public DataSet PatientData { get; set; }
-        public string ptnotes { get; set; }
+        public List<DTO_CaseNote> ptnotes { get; set; } = new List<DTO_CaseNote>();
     }
 }

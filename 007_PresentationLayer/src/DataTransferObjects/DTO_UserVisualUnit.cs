@@ -7,6 +7,17 @@ namespace ValtaTo.DataTransferObjects
 {
     public class DTO_UserVisualUnit
     {
+        public DTO_UserVisualUnit()
+        {
+        }
+
+        public DTO_UserVisualUnit(DTO_VisualUnit visualUnit)
+        {
+            basevu = visualUnit;
+            _internal_vuid = visualUnit.VisualUnitId;
+            ViewerType = visualUnit.ViewerType;
+        }
+
         public int _internal_vuid { get; set; }
         public DTO_VisualUnit basevu { get; set; }
         public DTO_ChartSettings ChartSettings { get; set; }

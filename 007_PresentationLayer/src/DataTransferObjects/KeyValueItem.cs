@@ -2,5 +2,7 @@ namespace ValtaTo.DataTransferObjects
 {
     public class KeyValueItem
     {
+        public string key { get; set; }
+        public object Value { get; set; }
     }
 }

@@ -532,7 +532,7 @@ namespace ValtaTo.BusinessLayer
                         }
                         else
                         {
-                            result.status = Helper.ConvertToString(Nest.Status.Failed);
+                            result.status = Helper.ConvertToString(Helper.Status.Failed);
                             result.MessageResults.Add(new MessageResult(Helper.MessageResultFieldTypes.FilterAppDimension.ToString(), "Failed to update AppDimension ", Helper.Status.Failed, string.Empty));
                         }
 
@@ -555,7 +555,7 @@ namespace ValtaTo.BusinessLayer
             catch (Exception ex)
             {
                 ErrorHandler.AppHandleError(ex, userContext.FirstName + " " + userContext.LastName, "", userContext.proxyMasterUserName != null ? userContext.proxyMasterUserName : "");
-                result.status = Helper.ConvertToString(Nest.Status.Failed);
+                result.status = Helper.ConvertToString(Helper.Status.Failed);
                 result.MessageResults.Add(new MessageResult(Helper.MessageResultFieldTypes.FilterAppDimension.ToString(), ex.Message, Helper.Status.Failed, ex.StackTrace));
             }
             return result;

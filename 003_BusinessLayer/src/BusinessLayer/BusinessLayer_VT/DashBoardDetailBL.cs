@@ -121,7 +121,7 @@ namespace ValtaTo.BusinessLayer
                 DTO_DashBoard dashboard = DashBoardBL.GetDashBoard(DashBoardId);
                 if (dashboard != null)
                 {
-                    if (dashboard.PrivacyLock != Helper.WorkspaceLock.None)
+                    if (dashboard.PrivacyLock != Helper.PrivacyLock.NotLocked)
                     {
                         response.MessageResults.Add(new MessageResult(Helper.MessageResultFieldTypes.Audit.ToString(), "REMOVE FROM FAVOURITE NOT ALLOWED", ValtaTo.Utilities.Helper.Status.Warning, "Cannot Delete Visual Unit"));
                         return response;
