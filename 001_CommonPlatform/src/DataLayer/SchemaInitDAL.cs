@@ -290,6 +290,20 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
+        /// Records in Help_Server_Configuration (one row) whether this server runs Ask For Help, for the shared help schema to read.
+        /// </summary>
+        public static void UpdateAFHConfiguration(bool afhEnabled)
+        {
+            SchemaInitHelper.check_create_table("Help_Server_Configuration", @"CREATE TABLE [Help_Server_Configuration] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [AFHEnabled] BIT NOT NULL,
+                [LastUpdatedOn] DATETIME NOT NULL)");
+            var parameters = new Dictionary<string, object> { { "enabled", afhEnabled }, { "now", DateTime.Now } };
+            if (Execute("UPDATE [Help_Server_Configuration] SET [AFHEnabled] = @enabled, [LastUpdatedOn] = @now", parameters) == 0)
+                Execute("INSERT INTO [Help_Server_Configuration] ([AFHEnabled], [LastUpdatedOn]) VALUES (@enabled, @now)", parameters);
+        }
+
+        /// <summary>
         /// The targets that measures of visual units are held to (Target), and which target a user set for a measure (UserVisualUnitTarget).
         /// </summary>
         public static void Initialize_TargetsSchema()

@@ -6,12 +6,8 @@ using ValtaTo.DataTransferObjects;
 using System.Transactions;
 using ValtaTo.Utilities;
 using System.Data.Common;
-using ValtaTo.DataTransferObjects.QuerySpecification;
 using Nest;
 using ValtaTo.BusinessLayer;
-using ValtaTo.DataLayer.ETLClass;
-using Foundations.CommonPlatform.BusinessLayer;
-using Foundations.CommonPlatform.DataTransferObjects;
 
 namespace ValtaTo.BusinessLayer
 {

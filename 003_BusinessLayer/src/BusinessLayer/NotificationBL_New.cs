@@ -30,6 +30,16 @@ namespace ValtaTo.BusinessLayer
             return float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float number) ? number : -1;
         }
 
+        /// <summary>
+        /// E-mails the user the texts given, under the subject.
+        /// </summary>
+        public static void sendEmailNotification(int userId, List<string> emailBodies, string emailSubject)
+        {
+            DTO_User user = UserBL.GetUserById(userId);
+            if (user != null)
+                EmailNotificationBL.SendNotifications(emailSubject, "<title>" + emailSubject + "</title>", new System.Text.StringBuilder(string.Join("<br>", emailBodies)), user.EmailAddress, user.FullName);
+        }
+
         public int CreateNotification(DTO_NewNotification notification)
         {
             return new NotificationDAL_New().CreateNewNotification(notification);

@@ -9,7 +9,7 @@ namespace ValtaTo.DataTransferObjects
     {
         public DateTime AuditedOn { get; set; }
         public string AuditMessage { get; set; }
-        public string AuditType { get; set; }
+        public ContentGuideAuditType AuditType { get; set; }
         public string SessionId { get; set; }
         public string Source { get; set; }
         public string UserId { get; set; }

@@ -16,7 +16,8 @@ namespace ValtaTo.DataTransferObjects
         public string LastName { get; set; }
         public DateTime LastUpdatedOn { get; set; }
         public string Note { get; set; }
-        public object noteData { get; set; }
+        public DTO_HelpComment noteData { get; set; }
+        public string NoteGuid { get; set; }
         public NoteType noteType { get; set; }
         public int UserId { get; set; }
     }

@@ -8,7 +8,7 @@ namespace ValtaTo.DataTransferObjects
     public class DTO_HelpRequest
     {
         public int? actual_hours { get; set; }
-        public DateTime actualCompletionDate { get; set; }
+        public DateTime? actualCompletionDate { get; set; }
         public int assignedTo { get; set; }
         public string[] attachmentGuids { get; set; }
         public string[] attachmentNotes { get; set; }
@@ -16,7 +16,7 @@ namespace ValtaTo.DataTransferObjects
         public int CreatorId { get; set; }
         public DateTime CurrTime { get; set; }
         public string Description { get; set; }
-        public DateTime estimatedCompletion { get; set; }
+        public DateTime? estimatedCompletion { get; set; }
         public int? estimatedHours { get; set; }
         public string FirstName { get; set; }
         public int functionalArea { get; set; }

@@ -8,7 +8,7 @@ namespace ValtaTo.DataTransferObjects
     public class DTO_keyValues
     {
         public string action { get; set; }
-        public DTO_FormsEnginePostFormObject data { get; set; }
+        public object data { get; set; }
         public bool isDataMapper { get; set; }
         public int key { get; set; }
         public int userId { get; set; }

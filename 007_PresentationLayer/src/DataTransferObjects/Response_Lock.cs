@@ -12,6 +12,6 @@ namespace ValtaTo.DataTransferObjects
         public DateTime LockedAt { get; set; }
         public int LockedById { get; set; }
         public string LockGuid { get; set; }
-        public int RowId { get; set; }
+        public string RowId { get; set; }
     }
 }

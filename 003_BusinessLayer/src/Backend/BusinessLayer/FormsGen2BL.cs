@@ -1,5 +1,4 @@
 #pragma warning disable IDE1006 // Naming Styles
-using Foundations.CommonPlatform.BusinessLayer;
 using Foundations.CommonPlatform.DataLayer;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataLayer;
@@ -20,11 +19,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using static ValtaTo.DataTransferObjects.DTO_Alert;
-using static ValtaTo.DataTransferObjects.DTO_Enums;
-using static ValtaTo.DataTransferObjects.DTO_FormsEngine;
 using static ValtaTo.Utilities.Helper;
-using DTO_FileType = ValtaTo.DataTransferObjects.DTO_CareModel.DTO_FileType;
 
 namespace ValtaTo.BusinessLayer
 {

@@ -9,7 +9,6 @@ using System.ServiceProcess;
 using System.Linq;
 using System.Threading;
 using ValtaTo.DataLayer;
-using ValtaTo.DataTransferObjects.AppConstants;
 
 namespace ValtaTo.BusinessLayer
 {
