@@ -4,6 +4,7 @@ using System.Linq;
 using Foundations.CommonPlatform.DataLayer;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
+using static ValtaTo.Utilities.Helper;
 
 namespace ValtaTo.DataLayer
 {
@@ -44,6 +45,17 @@ namespace ValtaTo.DataLayer
                     { "recipientType", (int)notification.RecipientType }, { "includeInEmail", notification.IncludeInEmail }, { "createdOn", notification.CreatedOn },
                     { "updatedOn", notification.UpdatedOn }, { "expiredBy", notification.ExpiredBy }
                 });
+        }
+    
+        /// <summary>
+        /// The notifications, not expired, addressed to the user or to the user's role, newest first.
+        /// </summary>
+        public static List<DTO_DataNotification> GetNotifications(int userId)
+        {
+            return Query<DTO_DataNotification>(@"SELECT n.[Id], @userId AS UserId, n.[Message] AS TargetText, n.[CreatedOn], 1 AS DeliveredToUser, 0 AS ReadByUser FROM [Notification] n
+                                                 WHERE n.[ExpiredBy] > @now AND ((n.[RecipientType] = @user AND n.[RecipientId] = @userId)
+                                                    OR (n.[RecipientType] = @role AND n.[RecipientId] = (SELECT [RoleId] FROM [Users] WHERE [Id] = @userId))) ORDER BY n.[CreatedOn] DESC, n.[Id] DESC",
+                new Dictionary<string, object> { { "userId", userId }, { "now", DateTime.Now }, { "user", (int)NotificationRecipientType.User }, { "role", (int)NotificationRecipientType.Role } });
         }
     }
 }

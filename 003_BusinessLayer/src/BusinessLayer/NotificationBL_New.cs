@@ -40,6 +40,14 @@ namespace ValtaTo.BusinessLayer
                 EmailNotificationBL.SendNotifications(emailSubject, "<title>" + emailSubject + "</title>", new System.Text.StringBuilder(string.Join("<br>", emailBodies)), user.EmailAddress, user.FullName);
         }
 
+        /// <summary>
+        /// The user's notifications, delivered now.
+        /// </summary>
+        public static List<DTO_DataNotification> GetNotificationsEf6(int userId)
+        {
+            return NotificationDAL_New.GetNotifications(userId);
+        }
+
         public int CreateNotification(DTO_NewNotification notification)
         {
             return new NotificationDAL_New().CreateNewNotification(notification);

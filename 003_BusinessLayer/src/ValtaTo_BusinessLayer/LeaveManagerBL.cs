@@ -8,9 +8,7 @@ using ValtaTo.DataLayer;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Foundations.CommonPlatform.BusinessLayer;
 using Foundations.CommonPlatform.DataLayer;
-using Foundations.CommonPlatform.DataTransferObjects;
 
 namespace ValtaTo.BusinessLayer
 {

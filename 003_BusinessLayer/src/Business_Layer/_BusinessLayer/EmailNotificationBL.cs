@@ -266,7 +266,7 @@ namespace ValtaTo.BusinessLayer
                             DTO_VisualUnit tmpvu = VisualUnitBL.GetVisualUnit(vuId, userObject, "runtime");
                             if (vu != null)
                             {
-                                if (tmpvu.ViewerType == (Helper.ViewerType)999)
+                                if (tmpvu.ViewerType == (Helper.VisualUnitViewerType)999)
                                     continue;
                                 DataSet dsVisualUnitData = null;
 
@@ -275,7 +275,7 @@ namespace ValtaTo.BusinessLayer
                                 try
                                 {
                                     var transactionOption = Utils.CustomTransactionOptions.CreateReadUncommittedTransactionOptions();
-                                    var visualUnitResult = VisualUnitBL.RunVisualUnit(userObject, tmpvu, userId, useCache: false, 0, 0, 0, 0, transactionOption: transactionOption);
+                                    var visualUnitResult = VisualUnitBL.RunVisualUnit(userObject, tmpvu, userId, isDrillThru: false, 0, 0, 0, 0, transactionOption: transactionOption);
 
                                     dsVisualUnitData = visualUnitResult?.VisualUnitData;
 
