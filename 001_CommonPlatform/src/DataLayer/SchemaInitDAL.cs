@@ -290,6 +290,55 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
+        /// The tables that the maintenance clean-up keeps short (HLTableCleanup: a table, its date column, and how many days of rows
+        /// to keep), with the activity log in it.
+        /// </summary>
+        public static void CreateHLTableCleanup()
+        {
+            SchemaInitHelper.check_create_table("HLTableCleanup", @"CREATE TABLE [HLTableCleanup] (
+                [Id] INT IDENTITY(1,1) PRIMARY KEY,
+                [TableName] NVARCHAR(256) NOT NULL,
+                [DateColumnName] NVARCHAR(256) NOT NULL,
+                [RetentionDays] INT NOT NULL,
+                [Available] BIT NOT NULL DEFAULT (1))");
+            Execute(@"INSERT INTO [HLTableCleanup] ([TableName], [DateColumnName], [RetentionDays])
+                      SELECT 'Activity', 'AuditedOn', 180 WHERE NOT EXISTS (SELECT 1 FROM [HLTableCleanup] WHERE [TableName] = 'Activity')");
+        }
+
+        /// <summary>
+        /// Deletes, from each table of HLTableCleanup that exists, the rows older than its days to keep; the rows deleted.
+        /// </summary>
+        public static int ExecuteAllTableCleanup()
+        {
+            int deleted = 0;
+            foreach (System.Data.DataRow row in Query("SELECT [TableName], [DateColumnName], [RetentionDays] FROM [HLTableCleanup] WHERE [Available] = 1").Tables[0].Rows)
+            {
+                string table = (string)row["TableName"];
+                if (SchemaInitHelper.check_table_exist(table))
+                    deleted += Execute("DELETE FROM [" + table + "] WHERE [" + (string)row["DateColumnName"] + "] < @cutoff",
+                        new Dictionary<string, object> { { "cutoff", DateTime.Now.AddDays(-Convert.ToInt32(row["RetentionDays"])) } }, 3600);
+            }
+            return deleted;
+        }
+
+        /// <summary>
+        /// The database's tables (names in lower case), for the sanity check to compare the metadata with.
+        /// </summary>
+        public static List<ValtaTo.DataTransferObjects.DTO_DatabaseTable> SanityCheck()
+        {
+            return Query<ValtaTo.DataTransferObjects.DTO_DatabaseTable>("SELECT LOWER(TABLE_NAME) AS TableName, '' AS DatabaseName FROM INFORMATION_SCHEMA.TABLES");
+        }
+
+        /// <summary>
+        /// Joins the auto-test measure on the runs' report mappings to its runs (RunDetail by fk_runId).
+        /// </summary>
+        public static int Update_AutoTestRunSchema(int fieldKey)
+        {
+            return Execute("UPDATE [MetaDataField] SET [FactTableName] = 'RunDetail', [FactTableJoinKey] = 'fk_runId' WHERE [FieldKey] = @fieldKey",
+                new Dictionary<string, object> { { "fieldKey", fieldKey } });
+        }
+
+        /// <summary>
         /// Records in Help_Server_Configuration (one row) whether this server runs Ask For Help, for the shared help schema to read.
         /// </summary>
         public static void UpdateAFHConfiguration(bool afhEnabled)

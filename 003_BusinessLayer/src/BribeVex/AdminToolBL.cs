@@ -9,7 +9,6 @@ using ValtaTo.Utilities;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.DataLayer;
-using ValtaTo.BusinessLayer.MarketSegment;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using static ValtaTo.Utilities.Helper;

@@ -12,7 +12,7 @@ namespace ValtaTo.DataTransferObjects
         public string Value { get; set; }
         public string Description { get; set; }
 
-        public static explicit operator string(DTO_AppSetting setting) => setting?.Value;
+        public static implicit operator string(DTO_AppSetting setting) => setting?.Value;
 
         public static explicit operator bool(DTO_AppSetting setting) => Helper.ConvertToBool(setting?.Value);
 

@@ -8,6 +8,6 @@ namespace ValtaTo.DataTransferObjects
     public class DTO_PipelineProcedures
     {
         public string ProcedureName { get; set; }
-        public string ThreadDelay { get; set; }
+        public int ThreadDelay { get; set; }
     }
 }

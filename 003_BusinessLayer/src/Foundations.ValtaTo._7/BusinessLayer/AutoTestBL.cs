@@ -231,7 +231,7 @@ namespace ValtaTo.BusinessLayer
                             request.VisualUnit.XAxisList = xAxisList;
                             #endregion
 
-                            Response_EditSaveVisualUnit response = VisualUnitBL.EditSaveVisualUnit(request, bootStrapUser, masterMode: false);
+                            Response_EditSaveVisualUnit response = VisualUnitBL.EditSaveVisualUnit(request, bootStrapUser, skipGuidCheck: false);
                             DashBoardDAL.AddVisualUnitToDashBoard(systemDashBoard.DashBoardId, SelectedViewDetail.VisualUnitId, 5);
                         }
                         #endregion
@@ -512,12 +512,12 @@ namespace ValtaTo.BusinessLayer
                                                     string visualUnitItemCoordinates = string.Empty;
                                                     if (requestRun.IsRunDrillThru)
                                                     {
-                                                        var drillthruDPs = new Helper.RunVisualUnitWithId_Response();
+                                                        var drillthruDPs = new Utils.FoundationsResponse.RunVisualUnitWithId();
                                                         foreach (DTO_VisualUnitDetail measureList in vuData.MeasureList)
                                                         {
                                                             visualUnitItemCoordinates = $"{vuId}_{visualUnitItemNumber}_{row}";
 
-                                                            var dp = new Helper.DrillThruDP();
+                                                            var dp = new Utils.FoundationsResponse.DrillThruDP();
                                                             dp.meId = measureList.MetaDataId;
                                                             dp.cellId = visualUnitItemCoordinates;
                                                             dp.vuDeId = measureList.DetailId;
@@ -527,7 +527,7 @@ namespace ValtaTo.BusinessLayer
                                                             row++;
                                                         }
 
-                                                        IEnumerable<Helper.DrillThruDP> drillThruRows = drillthruDPs.drillThruDPList.Where(dp => dp.cellId.StartsWith(vuId + "_0_"));
+                                                        IEnumerable<Utils.FoundationsResponse.DrillThruDP> drillThruRows = drillthruDPs.drillThruDPList.Where(dp => dp.cellId.StartsWith(vuId + "_0_"));
                                                         foreach (var drillThruDP in drillThruRows)
                                                         {
                                                             DTO_RunReportMapping drillThruRunReportMapping = new DTO_RunReportMapping();
@@ -543,7 +543,7 @@ namespace ValtaTo.BusinessLayer
                                                                 drillRequest.IsForceLogging = requestRun.IsForceLogging;
                                                                 drillRequest.runId = runId;
 
-                                                                foreach (Helper.DrillThruDimDP eachDimDP in drillThruDP.dimDPs)
+                                                                foreach (Utils.FoundationsResponse.DrillThruDimDP eachDimDP in drillThruDP.dimDPs)
                                                                 {
                                                                     DTO_VisualUnitDrillThruValue eachParam = new DTO_VisualUnitDrillThruValue();
                                                                     eachParam.MetaDataId = eachDimDP.mdId;

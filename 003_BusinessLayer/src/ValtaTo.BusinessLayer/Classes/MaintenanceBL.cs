@@ -15,6 +15,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using static ValtaTo.Utilities.Helper;
+using HLAPIResponse = ValtaTo.PresentationLayer.ControllerHelpers.HLResponse;
 
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
