@@ -11,12 +11,12 @@ namespace SmtpReceiver
     public static class SmtpServer
     {
         /// <summary>
-        /// Starts a receiver on a free port of this machine that keeps messages in the folder; its port.
+        /// Starts a receiver on the port given (a free one when 0) of this machine that keeps messages in the folder; its port.
         /// </summary>
-        public static int Start(string folder)
+        public static int Start(string folder, int port = 0)
         {
             Directory.CreateDirectory(folder);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Task.Run(async () =>
             {

@@ -15,6 +15,10 @@ namespace Foundations.Tests
         public TestDatabase()
         {
             BaseDAL.BaseDALInitialize(ConnectionString);
+            // the data layer caches what it read from the database before; a fresh database starts with no users cached
+            BaseDAL.Caches.Clear();
+            for (int userId = 1; userId <= 100; userId++)
+                ValtaTo.DataLayer.UserDAL.ForgetCachedUser(userId);
         }
 
         public string ConnectionString => "Data Source=" + FileName;

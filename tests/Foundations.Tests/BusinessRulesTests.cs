@@ -1,0 +1,141 @@
+using Foundations.CommonPlatform.DataLayer;
+using Newtonsoft.Json.Linq;
+using ValtaTo.BusinessLayer;
+using ValtaTo.DataLayer;
+using ValtaTo.DataTransferObjects;
+using Xunit;
+using static ValtaTo.Utilities.Helper;
+
+namespace Foundations.Tests
+{
+    /// <summary>
+    /// The business layer's rules for signing in, passwords and privileges, and its mail and cloud storage through their
+    /// stand-ins, on a fresh stand-in database.
+    /// </summary>
+    public class BusinessRulesTests : IDisposable
+    {
+        private readonly TestDatabase database = new TestDatabase();
+
+        public BusinessRulesTests()
+        {
+            SchemaInitDAL.Initialize_MetaDataAndSupportingTablesSchema();
+            AppSettingDAL.Initialize();
+            FeatureSecurityDAL.Initialize("test");
+            RoleDAL.Initialize("test");
+            UserDAL.Initialize();
+            UserPreferencesDAL.Initialize();
+            AuditDAL.Initialize();
+        }
+
+        public void Dispose() => database.Dispose();
+
+        private static int RegisterActiveUser(string email, string password)
+        {
+            Response_UserRegister registered = new UserBL().Register(new Request_UserRegister
+            {
+                FirstName = "Ada", LastName = "Lovelace", EmailAddress = email, Password = password, ReenterPassword = password, AgreeTOS = true
+            });
+            UserDAL.UpdateUser(registered.UserId, new Dictionary<string, object> { { "UserStatusId", (int)UserStatus.ACTIVE } });
+            return registered.UserId;
+        }
+
+        private static string SignIn(string email, string password) =>
+            UserBL.SignIn(new Request_UserSignIn { EmailAddress = email, Password = password }, "session").MessageResults.Select(m => m.Message).FirstOrDefault();
+
+        [Fact]
+        public void SignIn_NeedsTheRightPasswordAndAnActiveAccount_LocksAfterFailedTries_AndATokenEndsWithSignOut()
+        {
+            Response_UserRegister waiting = new UserBL().Register(new Request_UserRegister { FirstName = "Bo", LastName = "B", EmailAddress = "bo@example.org", Password = "longenough1", ReenterPassword = "longenough1", AgreeTOS = true });
+            Assert.Equal(UserBL.ERR_ACCOUNT_NOT_ACTIVE, SignIn("bo@example.org", "longenough1"));
+            Assert.Equal(MessageStatus.StatusType.Failure, new UserBL().Register(new Request_UserRegister { FirstName = "Bo", LastName = "B", EmailAddress = "bo@example.org", Password = "longenough1", ReenterPassword = "longenough1", AgreeTOS = true }).OperationStatus);
+
+            int userId = RegisterActiveUser("ada@example.org", "correct-horse");
+            var signedIn = UserBL.SignIn(new Request_UserSignIn { EmailAddress = "ada@example.org", Password = "correct-horse" }, "s1");
+            Assert.Equal((MessageStatus.StatusType.Success, userId), (signedIn.Status.OperationStatus, signedIn.Userid));
+            Assert.Equal(UserBL.ERR_SIGNIN_FAILED, SignIn("ada@example.org", "wrong"));
+            Assert.Equal(UserBL.ERR_SIGNIN_FAILED, SignIn("nobody@example.org", "correct-horse"));
+
+            for (int i = 0; i < 4; i++)
+                SignIn("ada@example.org", "wrong");
+            Assert.Equal(UserBL.ERR_ACCOUNT_LOCKED, SignIn("ada@example.org", "correct-horse"));
+
+            string token = UserBL.generateAuthToken(userId, "browser");
+            Assert.Equal(userId, UserBL.GetUserByAuthToken(token).Id);
+            UserBL.SignOut(token, UserBL.GetUserById(userId));
+            Assert.Null(UserBL.GetUserByAuthToken(token));
+        }
+
+        [Fact]
+        public void APasswordChange_NeedsTheCurrentPasswordAndAMatchingLongEnoughNewOne()
+        {
+            int userId = RegisterActiveUser("ada@example.org", "correct-horse");
+            DTO_User user = UserBL.GetUserById(userId);
+
+            DTO_GeneralPassoword wrongOld = UserBL.UpdateUserPassword(new DTO_GeneralPassoword { oldPassword = "guess", newPassword = "battery-staple", ReenterPassword = "battery-staple" }, user);
+            Assert.Contains(wrongOld.MessageResults, m => m.Message == UserBL.ERR_OLD_PASSWORD_WRONG);
+            DTO_GeneralPassoword tooShort = UserBL.UpdateUserPassword(new DTO_GeneralPassoword { oldPassword = "correct-horse", newPassword = "short", ReenterPassword = "short" }, user);
+            Assert.Contains(tooShort.MessageResults, m => m.Message == UserBL.ERR_PASSWORD_TOO_SHORT);
+            Assert.Equal(UserBL.ERR_SIGNIN_FAILED, SignIn("ada@example.org", "battery-staple"));
+
+            UserBL.UpdateUserPassword(new DTO_GeneralPassoword { oldPassword = "correct-horse", newPassword = "battery-staple", ReenterPassword = "battery-staple" }, user);
+            Assert.Equal(MessageStatus.StatusType.Success, UserBL.SignIn(new Request_UserSignIn { EmailAddress = "ada@example.org", Password = "battery-staple" }, "s").Status.OperationStatus);
+            Assert.Equal(MessageStatus.StatusType.Failure, UserBL.VerifyResetPassword(userId.ToString(), "1", Guid.NewGuid().ToString()).Status.OperationStatus);
+        }
+
+        [Fact]
+        public void ARolesPrivileges_DecideWhatItsUsersMayDo_AndARestrictedOneCannotBeGiven()
+        {
+            int userId = RegisterActiveUser("ada@example.org", "correct-horse");
+            int role = UserBL.GetUserById(userId).RoleId;
+            DTO_User admin = new DTO_User { Id = 99, FirstName = "Admin" };
+            Assert.False(UserBL.GetUserById(userId).IsFeatureAllowed(HLOperation.SHARE_DASHBOARD));
+
+            Assert.True(RoleBL.UpdateRolePrivileges(new List<int> { (int)HLOperation.SHARE_DASHBOARD }, role, admin));
+            Assert.True(UserBL.GetUserById(userId, false, false).IsFeatureAllowed(HLOperation.SHARE_DASHBOARD));
+
+            RoleBL.DeleteRolePrivilege(role, (int)HLOperation.SHARE_DASHBOARD, admin);
+            Assert.False(UserBL.GetUserById(userId, false, false).IsFeatureAllowed(HLOperation.SHARE_DASHBOARD));
+
+            DTO_FeatureSecurity restricted = FeatureSecurityDAL.RuntimeSecurityList.Values.FirstOrDefault(f => f.Restricted);
+            if (restricted != null)
+                Assert.Throws<ValtaTo.Utilities.FoundationsException>(() => RoleBL.UpdateRolePrivileges(new List<int> { (int)restricted.SecEnum }, role, admin));
+        }
+
+        [Fact]
+        public void AnEmailSentThroughEmailNotificationBL_ArrivesAtTheSmtpReceiver()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "smtp-" + Guid.NewGuid().ToString("N"));
+            SmtpReceiver.SmtpServer.Start(folder, ConvertToInt32(GetNodeConfigurationAppSetting(AppSetting.SMTPServerPort)));
+            EmailNotificationBL.SendNotifications("Your Foundations Notifications", "Notifications", new System.Text.StringBuilder("<p>Three reports changed.</p>"), "ada@example.org", "Ada Lovelace");
+
+            string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(folder)));
+            Assert.Contains("Subject: Your Foundations Notifications", mail);
+            Assert.Contains("X-Envelope-To: <ada@example.org>", mail);
+            Assert.Contains("Three reports changed.", mail);
+        }
+
+        [Fact]
+        public async Task AnObjectWrittenThroughAWSConnector_IsReadBackFromTheS3StandIn()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "s3-" + Guid.NewGuid().ToString("N"));
+            string url = S3StandIn.S3Server.Start(folder);
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", url);
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_STS", url);
+            TokenVendorDAL.Initialize();
+            BaseDAL.Execute("INSERT INTO [Customers] ([CustomerGuid], [Name], [BucketName], [Crypto]) VALUES ('Self-Updater', 'Updater', 'foundations-objects', '')");
+            BaseDAL.Execute("INSERT INTO [DataLoadListeners] ([Guid], [Name], [CustomerId]) VALUES ('Self-Updater', 'Updater', 1)");
+
+            CloudConnector connector = CloudConnectorFactoryBL.getCloudConnector(new JObject { ["region"] = "us-east-1" });
+            connector.obtainSessionCredentials("selfupdater");
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "monthly report");
+            connector.uploadFile(file, "PDF/report.pdf");
+            string stored = Path.Combine(folder, "foundations-objects", "PDF", "report.pdf");
+            for (int i = 0; i < 100 && !File.Exists(stored); i++)
+                await Task.Delay(100);
+
+            string downloaded = await connector.downloadFile("PDF/report.pdf", Path.Combine(folder, "download") + Path.DirectorySeparatorChar);
+            Assert.Equal("monthly report", File.ReadAllText(downloaded));
+        }
+    }
+}
