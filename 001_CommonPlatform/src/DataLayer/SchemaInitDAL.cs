@@ -203,6 +203,7 @@ namespace ValtaTo.DataLayer
                 [DisplayOrder] INT NULL,
                 [SqlFilterCondition] NVARCHAR(MAX) NULL,
                 [HideInPalette] BIT NOT NULL DEFAULT (0))");
+            SchemaInitHelper.check_create_table("Metadata", "CREATE VIEW [Metadata] AS SELECT [FieldKey], [CategoryName], [FieldName] FROM [MetaDataPaletteConfiguration]");
             SchemaInitHelper.check_create_table("vwMetaDataFilter", @"CREATE VIEW [vwMetaDataFilter] AS
                 SELECT [Id], [DataType], [FilterCondition], [DisplayText], [Available], [KeyValue], [DisplayOrder], [SqlFilterCondition], [HideInPalette]
                 FROM [MetadataFilter]");

@@ -750,8 +750,8 @@ namespace ValtaTo.BusinessLayer
 
             DTO_User oldhelpreqCreator = UserBL.GetUserById(oldhelpreq.CreatorId);
             DTO_User oldhelpReqAssignee = UserBL.GetUserById(oldhelpreq.assignedTo);
-            oldhelpreq.FirstName = oldhelpReqAssignee.FirstName;
-            oldhelpreq.LastName = oldhelpReqAssignee.LastName;
+            oldhelpreq.FirstName = oldhelpReqAssignee?.FirstName;
+            oldhelpreq.LastName = oldhelpReqAssignee?.LastName;
 
             var emailSubject = " ";
 
