@@ -48,12 +48,25 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// The record of an object that is not deleted; null when there is none.
+        /// The record of an object that is not deleted (its guid and functional module read from its file name and folder); null when there is none.
         /// </summary>
         public static DTO_ObjectStorageAbstraction ReadALObjectFromDBUsingFileName(string fileName)
         {
-            return Query<DTO_ObjectStorageAbstraction>(@"SELECT [Id], [FileName], [Encrypted] AS encrypt, [FromFile], [OriginalFileSize] FROM [ObjectStorageAbstraction]
-                                                         WHERE [FileName] = @fileName AND [Deleted] = 'N'", new Dictionary<string, object> { { "fileName", fileName } }).FirstOrDefault();
+            return Read("[FileName] = @value", fileName);
+        }
+
+        public static DTO_ObjectStorageAbstraction ReadALObjectFromDBUsingId(int id)
+        {
+            return Read("[Id] = @value", id);
+        }
+
+        private static DTO_ObjectStorageAbstraction Read(string condition, object value)
+        {
+            DTO_ObjectStorageAbstraction stored = Query<DTO_ObjectStorageAbstraction>(@"SELECT [Id], [FileName], [Encrypted] AS encrypt, [FromFile], [OriginalFileSize], [Region] AS functionalmodule
+                                                         FROM [ObjectStorageAbstraction] WHERE " + condition + " AND [Deleted] = 'N'", new Dictionary<string, object> { { "value", value } }).FirstOrDefault();
+            if (stored != null && Guid.TryParse(stored.filename.Split('.')[0], out Guid guid))
+                stored.guid = guid;
+            return stored;
         }
 
         public static int DeleteObject(string fileName)

@@ -50,7 +50,7 @@ namespace Foundations.CommonPlatform.DataLayer
         /// <summary>
         /// A setting's value; the default when it has none, which force also writes as the setting's value.
         /// </summary>
-        public static string AppSettingValue(string name, string defaultValue, bool force = false)
+        public static string AppSettingValue(string name, string defaultValue = "", bool force = false)
         {
             DTO_AppSetting setting = FindSetting(name);
             if (setting != null)

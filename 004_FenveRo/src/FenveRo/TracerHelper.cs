@@ -47,10 +47,10 @@ namespace ValtaTo.Utilities
             DeleteOldLogs(configuration);
         }
 
-        public static void Info(string message, string area = "", string method = "")
+        public static void Info(string message, string moduleName = "", string path = "")
         {
             if (!skipLogging)
-                log.Info(Format(message, area, method));
+                log.Info(Format(message, moduleName, path));
         }
 
         public static void Error(string message, string area = "", string method = "")

@@ -8,7 +8,15 @@ namespace ValtaTo.DataTransferObjects
     public class Conditions
     {
         public string conditionType { get; set; }
-        public List<string> conditionData { get; set; }
-        public string conditionTypeEnum { get; set; }
+        public List<string> conditionData { get; set; } = new List<string>();
+        public APIConditionType conditionTypeEnum { get; set; }
+    }
+
+    /// <summary>
+    /// The kinds of conditions the users' list takes: by status.
+    /// </summary>
+    public enum APIConditionType
+    {
+        kStatus
     }
 }

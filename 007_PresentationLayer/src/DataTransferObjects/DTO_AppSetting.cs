@@ -21,6 +21,7 @@ namespace ValtaTo.DataTransferObjects
         // a setting compares with a flag as its value reads (Yes/No, true/false, 1/0)
         public static bool operator ==(DTO_AppSetting setting, bool flag) => (bool)setting == flag;
         public static bool operator !=(DTO_AppSetting setting, bool flag) => (bool)setting != flag;
+        public override string ToString() => Value;
         public override bool Equals(object obj) => ReferenceEquals(this, obj);
         public override int GetHashCode() => Value?.GetHashCode() ?? 0;
     }

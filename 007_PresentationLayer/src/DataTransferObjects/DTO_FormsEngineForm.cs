@@ -4,8 +4,10 @@ using static ValtaTo.Utilities.Helper;
 
 namespace ValtaTo.DataTransferObjects
 {
-    public class DTO_FormsEngineForm
+    public class DTO_FormsEngineForm : ICloneable
     {
+        public object Clone() => MemberwiseClone();
+
         public int FormConfigId { get; set; }
         public string Template { get; set; }
         public string TitleBgColor { get; set; }

@@ -11,7 +11,7 @@ namespace ValtaTo.DataTransferObjects
         public string commentHighlight { get; set; }
         public string dataObjectId { get; set; }
         public string formComment { get; set; }
-        public string formFields { get; set; }
+        public List<DTO_FormField> formFields { get; set; }
         public string formLockGuid { get; set; }
         public DTO_FormsEngineForm formMetadata { get; set; }
         public string formName { get; set; }

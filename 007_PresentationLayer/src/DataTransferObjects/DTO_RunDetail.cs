@@ -13,7 +13,7 @@ namespace ValtaTo.DataTransferObjects
         public int fk_userId { get; set; }
         public string Guid { get; set; }
         public string RunName { get; set; }
-        public DateTime ts_end { get; set; }
+        public DateTime? ts_end { get; set; }
         public DateTime ts_start { get; set; }
     }
 }

@@ -16,7 +16,7 @@ namespace ValtaTo.DataTransferObjects
         {
         }
 
-        public MessageResult(string fieldType, string message, Status helpMessage, string details)
+        public MessageResult(string fieldType, string message, Status helpMessage = Status.Informational, string details = "")
         {
             FieldType = fieldType;
             Message = message;

@@ -8,6 +8,9 @@ namespace ValtaTo.DataTransferObjects
         SUCCESS,
         Failed,
         Failure,
-        FAILURE
+        FAILURE,
+        NotSet,
+        RecordNotFound,
+        LMS_InvalidOrMissingToken
     }
 }

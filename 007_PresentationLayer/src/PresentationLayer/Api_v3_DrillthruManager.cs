@@ -7,7 +7,7 @@ using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static ValtaTo.BusinessLayer.Utils.FoundationsResponse;
+using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 
 namespace ValtaTo.PresentationLayer;
 

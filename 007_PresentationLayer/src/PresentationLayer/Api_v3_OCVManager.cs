@@ -6,7 +6,7 @@ using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
-using static ValtaTo.BusinessLayer.Utils.FoundationsRequest;
+using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using BL = ValtaTo.BusinessLayer;
 
 namespace ValtaTo.PresentationLayer;

@@ -2,7 +2,7 @@ using ValtaTo.BusinessLayer.Utils;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using Microsoft.AspNetCore.Mvc;
-using static ValtaTo.BusinessLayer.Utils.FoundationsResponse;
+using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 using BL = ValtaTo.BusinessLayer;
 
 namespace ValtaTo.PresentationLayer;

@@ -7,6 +7,9 @@ using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
+using FoundationsRequest = ValtaTo.BusinessLayer.Utils.FoundationsRequest;
+using FoundationsResponse = ValtaTo.BusinessLayer.Utils.FoundationsResponse;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace ValtaTo.PresentationLayer;
 

@@ -4,7 +4,7 @@ using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Mvc;
-using static ValtaTo.BusinessLayer.Utils.FoundationsRequest;
+using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 
 namespace ValtaTo.PresentationLayer;
 

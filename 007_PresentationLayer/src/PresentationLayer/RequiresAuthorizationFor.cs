@@ -20,6 +20,8 @@ namespace  ValtaTo.PresentationLayer.ControllerHelpers
 		List<Helper.HLOperation> privilegeLists { get; set; }
 		bool allowPassThruForCustomerAdmin { get; set; }
 
+		public RequiresAuthorizationFor(Helper.HLOperation privilege, bool allowPassThruForCustomerAdmin = false) : this(new[] { privilege }, allowPassThruForCustomerAdmin) { }
+
 		public RequiresAuthorizationFor(Helper.HLOperation[] param_privilegeLists, bool allowPassThruForCustomerAdmin = false)
 		{
 			privilegeLists = param_privilegeLists.ToList();

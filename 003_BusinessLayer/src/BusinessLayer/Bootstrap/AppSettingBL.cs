@@ -284,7 +284,7 @@ namespace ValtaTo.BusinessLayer
             return AppSettingDAL.CheckAndUpdateAppSetting(appsettingname, settingvalue);
         }
 
-        public static string GetAppSetting(string name, string defaultvalue, bool force = false)
+        public static string GetAppSetting(string name, string defaultvalue = "", bool force = false)
         {
             string resultValue= AppSettingDAL.AppSettingValue(name, defaultvalue, force);
             
@@ -366,7 +366,7 @@ namespace ValtaTo.BusinessLayer
             // Add more settings here as needed
         }
 
-        public static DTO_AppSetting GetAppSettingValue(string name, string defaultvalue, bool force = false)
+        public static DTO_AppSetting GetAppSettingValue(string name, string defaultvalue = "", bool force = false)
         {
             DTO_AppSetting dtoappsetting = new DTO_AppSetting();
 

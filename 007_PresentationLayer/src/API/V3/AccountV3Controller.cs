@@ -24,7 +24,6 @@ using ValtaTo.PresentationLayer;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Cors;
-using ValtaTo.PresentationLayer.Contracts;
 
 namespace ValtaTo.API.V3
 {
@@ -247,7 +246,7 @@ namespace ValtaTo.API.V3
             userBrowser.OSVersion = details.osVersion;
             userBrowser.CreatedOn = DateTime.Now;
 
-            bool userDetailsAlreadyExists = UserActivityBL.CheckUserDetailsExistsInUserBrowserDetails(userId: details.userId, fingerPrintId: details.fingerprint);
+            bool userDetailsAlreadyExists = UserActivityBL.CheckUserDetailsExistsInUserBrowserDetails(userId: details.userId, fingerPrint: details.fingerprint);
 
 
             if (userDetailsAlreadyExists == false)

@@ -1,9 +1,7 @@
 using ValtaTo.BusinessLayer;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.DataTransferObjects.SerializedDTO;
 using ValtaTo.PresentationLayer;
 using ValtaTo.PresentationLayer.ControllerHelpers;
-using ValtaTo.PresentationLayer.Exceptions.V3;
 using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
@@ -169,7 +167,7 @@ namespace ValtaTo.API.V3
         [AuditThisAPICall]
         public MetaDataApiDTO_MetaDataPaletteConfiguration CreateMetaData(MetaDataApiDTO_MetaDataPaletteConfiguration metaDataAPIDTO, string connectionString = "")
         {
-            DTO_User loggedInUser = GetLoggedInUser(Request);
+            DTO_User loggedInUser = ControllerHelper.GetLoggedInUser(Request);
 
             if (System.Web.HttpContext.Current.Request.HttpMethod == HttpMethod.Post.Method)
             {

@@ -47,10 +47,10 @@ namespace ValtaTo.PresentationLayer.Controllers.API_V3
                 string dirname = Path.GetDirectoryName(filePath)!;
                 string fullDirPath = Path.GetFullPath(dirname);
                 string tempFile = fullDirPath + "\\tempFile.log";
-                File.Copy(filePath, tempFile);
-                if (File.Exists(tempFile))
+                System.IO.File.Copy(filePath, tempFile);
+                if (System.IO.File.Exists(tempFile))
                 {
-                    string[] lines = File.ReadAllLines(tempFile);
+                    string[] lines = System.IO.File.ReadAllLines(tempFile);
                     if (lines.Length > 0)
                     {
                         foreach (var line in lines)
@@ -62,7 +62,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API_V3
                     else
                         response.data = "No data to display.";
                     //Delete temp log file
-                    File.Delete(tempFile);
+                    System.IO.File.Delete(tempFile);
                 }
                 else
                     response.data = "Log File not found.";

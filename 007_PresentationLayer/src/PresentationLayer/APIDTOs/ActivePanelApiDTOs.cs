@@ -5,6 +5,7 @@ using ValtaTo.Utilities;
 using static ValtaTo.Utilities.Helper;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace PresentationLayer.APIDTOs
 {

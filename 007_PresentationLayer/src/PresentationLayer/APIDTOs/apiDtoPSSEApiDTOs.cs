@@ -4,6 +4,7 @@ using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using static ValtaTo.Utilities.Helper;
 using System.Collections.Generic;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace PresentationLayer.APIDTOs
 {

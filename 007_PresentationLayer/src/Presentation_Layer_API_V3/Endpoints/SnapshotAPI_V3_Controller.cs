@@ -160,7 +160,7 @@ public class SnapshotController : ControllerBase
             {
                 string returnContent = string.Empty;
 
-                if (BusinessLayer.AppSettingBL.GetAppSettingValue("VUSnapshots", "yes", false) &&
+                if ((bool)BusinessLayer.AppSettingBL.GetAppSettingValue("VUSnapshots", "yes", false) &&
                 loggedInUser.IsFeatureAllowed(HLOperation.RetrieveSnapshotImage))
                 {
                     DTO_ObjectStorageAbstraction requestImageObject = new DTO_ObjectStorageAbstraction();

@@ -164,7 +164,7 @@ namespace ValtaTo.API.V3
             string formFields = string.Empty;
             string lockGuid = string.Empty;
 
-            DTO_User user = GetLoggedInUser(Request);
+            DTO_User user = ControllerHelper.GetLoggedInUser(Request);
             DTO_FormsEngineFormStatus formData = new DTO_FormsEngineFormStatus();
             DTO_FormsEngineForm formObject = new DTO_FormsEngineForm();
             FormsEngineApiDTO_FormStatus responseObj = new FormsEngineApiDTO_FormStatus();
@@ -227,7 +227,7 @@ namespace ValtaTo.API.V3
             string dataObjectId = string.Empty;
             bool formLocked = true;
             DTO_FormsEngineFormStatus formData = new DTO_FormsEngineFormStatus();
-            DTO_User user = GetLoggedInUser(Request);
+            DTO_User user = ControllerHelper.GetLoggedInUser(Request);
             FormsEngineApiDTO_LockedForm response = new FormsEngineApiDTO_LockedForm();
 
 
@@ -299,7 +299,7 @@ namespace ValtaTo.API.V3
 
 
             HttpContext currHTTPContext = Request.HttpContext;
-            DTO_User user = GetLoggedInUser(Request);
+            DTO_User user = ControllerHelper.GetLoggedInUser(Request);
 
             if (currHTTPContext != null)
             {
@@ -385,7 +385,7 @@ namespace ValtaTo.API.V3
             try
             {
                 TracerHelper.Info("Attempting to access API : FormsGen2Controller.cs/GetFormOCV", "Platform", "GetReadOnlySections");
-                DTO_User user = GetLoggedInUser(Request);
+                DTO_User user = ControllerHelper.GetLoggedInUser(Request);
                 JObject json = new JObject();
                 json.Add("key", int.Parse(request.key.Trim()));
                 json.Add("formName", string.Format(request.formName));
@@ -412,7 +412,7 @@ namespace ValtaTo.API.V3
             string flag = request.flag;
             string errorMessage = string.Empty;
             string filter = request.filter;            
-            DTO_User loggedInUser = GetLoggedInUser(Request);
+            DTO_User loggedInUser = ControllerHelper.GetLoggedInUser(Request);
             if (flag != null)
             {
                 TracerHelper.Info("Getting dimension List. Table : " + FormsGen2BL.MultiselectTableList[flag], "Platform", "GetList");
@@ -449,7 +449,7 @@ namespace ValtaTo.API.V3
             string formName = string.Empty;
             HttpContext httpContext = Request.HttpContext;
             DTO_FormsEngineFormStatus formData = new DTO_FormsEngineFormStatus();
-            DTO_User user = GetLoggedInUser(Request);
+            DTO_User user = ControllerHelper.GetLoggedInUser(Request);
             FormsEngineApiDTO_LockedForm response = new FormsEngineApiDTO_LockedForm();
 
 
@@ -633,7 +633,7 @@ namespace ValtaTo.API.V3
                      }
                 }
 
-                DTO_User user = GetLoggedInUser(Request);
+                DTO_User user = ControllerHelper.GetLoggedInUser(Request);
                 postObj.user = user;
 
                 DTO_FormsEnginePostFormObject postFormObj = new DTO_FormsEnginePostFormObject();
@@ -713,7 +713,7 @@ namespace ValtaTo.API.V3
         public List<Tuple<int, string, string>> UploadAttachment(List<IFormFile> files)
         {
             var uploadStatus = new List<Tuple<int, string, string>>();
-            var loggedInUser = GetLoggedInUser(Request);
+            var loggedInUser = ControllerHelper.GetLoggedInUser(Request);
             try
             {
                 if (Request.GetMultipartBoundary() == null)

@@ -130,6 +130,7 @@ namespace ValtaTo.BusinessLayer.Utils.FoundationsRequest
 
     public class DrillThruVisualUnitWithId : ClientDtoRequest
     {
+        public bool EnableNavigationPopup { get; set; }
         public int vuId { get; set; }
         public int vuTempId { get; set; }
         public string cellId { get; set; }

@@ -29,12 +29,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API_V3
                 response.statusCode = HttpStatusCode.BadRequest;
                 return response;
             }
-            if (Request.HttpContext.Items.ContainsKey(RemoteEndpointMessageProperty.Name))
-            {
-                RemoteEndpointMessageProperty endpoint = Request.HttpContext.Items[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
-                if (endpoint != null) nodeIP = endpoint.Address;
-
-            }
+            nodeIP = Request.HttpContext.Connection.RemoteIpAddress?.ToString() ?? "";
 
             response.data = _nodeMonitorBL.DiscoverNode(NodeDetails.NodeGUID, nodeIP);
         

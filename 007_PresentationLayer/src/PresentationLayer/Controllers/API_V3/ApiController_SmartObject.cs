@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using ValtaTo.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ValtaTo.Utilities.Logging;
 
 namespace ValtaTo.PresentationLayer.Controllers.API_V3
 {

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using ValtaTo.BusinessLayer;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.DataTransferObjects.Application;
 using ValtaTo.Utilities;
 using Newtonsoft.Json.Linq;
 using CommonPlatform = ValtaTo.CommonPlatform;

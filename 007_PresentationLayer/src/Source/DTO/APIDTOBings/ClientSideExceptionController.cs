@@ -3,7 +3,6 @@ using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer;
 using ValtaTo.PresentationLayer.ControllerHelpers;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Annotations;
 using ValtaTo.BusinessLayer;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;

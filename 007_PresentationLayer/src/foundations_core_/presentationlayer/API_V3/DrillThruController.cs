@@ -16,6 +16,7 @@ using System.IO;
 using ValtaTo.DataLayer;
 using IdentityModel;
 using Responses = ValtaTo.BusinessLayer.Utils.FoundationsResponse;
+using RunVUBL = ValtaTo.BusinessLayer.RunVUBL;
 
 namespace PresentationLayer.Controllers.API_V3;
 
@@ -34,7 +35,7 @@ public class DrillThruController : ControllerBase
     [Route("{drillThruSetId:int}/{visualunitId:int}")]
     [RequiresAuthentication]
     [AuditThisAPICall]
-    public DrillThruAutoNext_Drillthru DrillThruVisualUnitWithId([FromBody] ValtaTo.DataTransferObjects.DrillThruVisualUnitWithId reqDrillThruData)
+    public DrillThruAutoNext_Drillthru DrillThruVisualUnitWithId([FromBody] ValtaTo.BusinessLayer.Utils.FoundationsRequest.DrillThruVisualUnitWithId reqDrillThruData)
     {
         DrillThruAutoNext_Drillthru response = new DrillThruAutoNext_Drillthru();
         DataSet dtDrilldown = new DataSet();
@@ -77,7 +78,7 @@ public class DrillThruController : ControllerBase
 
         do
         {
-            dtDrilldown = MetadataDrillThruBL.GetNextRow(reqDrillThruData, visualUnit, user, false);
+            dtDrilldown = MetadataDrillThruBL.GetNextRow(reqDrillThruData, visualUnit, user, false)?.DrillThruData;
 
             if (dtDrilldown != null)
             {
@@ -136,7 +137,7 @@ public class DrillThruController : ControllerBase
             {
                 //find left over next to be worked out rows
 
-                dtDrilldown = MetadataDrillThruBL.GetNextRow(reqDrillThruData, visualUnit, user, true);
+                dtDrilldown = MetadataDrillThruBL.GetNextRow(reqDrillThruData, visualUnit, user, true)?.DrillThruData;
                 if (dtDrilldown != null)
                 {
                     drilldownDT = VisualUnitDrillThruBL.GetDrillThruRows(dtDrilldown, index, reqDrillThruData.drillThruSetId, 1, reqDrillThruData.vuId);

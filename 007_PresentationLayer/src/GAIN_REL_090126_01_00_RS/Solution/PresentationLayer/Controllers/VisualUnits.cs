@@ -15,7 +15,6 @@ using ValtaTo.BusinessLayer;
 using ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using Microsoft.Net.Http.Headers;
 using ValtaTo.BusinessLayer.Utils.FoundationsResponse;
-using ValtaTo.DataTransferObjects.Workbench;
 using Microsoft.AspNetCore.Identity;
 using ValtaTo.BusinessLayer.Utils;
 using ValtaTo.DataLayer;
@@ -26,6 +25,8 @@ using System.Security.Cryptography;
 using Microsoft.Extensions.Logging;
 using FoundationsRequest = ValtaTo.BusinessLayer.Utils.FoundationsRequest;
 using FoundationsResponse = ValtaTo.BusinessLayer.Utils.FoundationsResponse;
+using RunVUBL = ValtaTo.BusinessLayer.RunVUBL;
+using DrillThruDP = ValtaTo.BusinessLayer.Utils.FoundationsResponse.DrillThruDP;
 
 namespace ValtaTo.API.V3
 {
@@ -710,7 +711,7 @@ namespace ValtaTo.API.V3
         [HttpPost]
         public List<VisualUnitApiDTO_minimalVisualUnit> GetAllVisualUnits([FromForm] ApiDTO_Search search)
         {
-            GetAllVisualUnits request = new GetAllVisualUnits();
+            FoundationsRequest.GetAllVisualUnits request = new FoundationsRequest.GetAllVisualUnits();
             if (search.searchCriteria == "searchString")
             {
                 request.searchstring = search.searchValue == null? "" : search.searchValue;

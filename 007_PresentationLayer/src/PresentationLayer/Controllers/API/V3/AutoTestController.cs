@@ -2,7 +2,6 @@ using ValtaTo.BusinessLayer;
 using ValtaTo.CommonPlatform;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.PresentationLayer.ControllerHelpers;
-using ValtaTo.PresentationLayer.DataTransferObjects;
 using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Mvc;
 using System;
@@ -113,7 +112,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API.V3
                 task.Start();
             }
 
-            AutoTestApiDTO_AutoTest responseDto = MapDTOAutoTesttoAPIDTO(AutoTestBL.GetRunDetailsWithId(runId, logging: true));
+            AutoTestApiDTO_AutoTest responseDto = MapDTOAutoTesttoAPIDTO(AutoTestBL.GetRunDetailsWithId(runId, isRunDetails: true));
             return responseDto;
 
 
@@ -283,7 +282,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API.V3
 
             List<AutoTestApiDTO_AutoTest> result = new List<AutoTestApiDTO_AutoTest>();
             List<DTO_AutoTest> dtoList = new List<DTO_AutoTest>();
-            var runCount = (int)AppSettingBL.GetAppSettingValue("RunCount", "10", logging: false);
+            var runCount = (int)AppSettingBL.GetAppSettingValue("RunCount", "10", false);
             dtoList = AutoTestBL.GetAllRunDetails(runCount);
             result = dtoList.Select(r => MapDTOAutoTesttoAPIDTO(r)).ToList();
             return result;
@@ -298,7 +297,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API.V3
             {
                 throw new FoundationsException("Invalid RunId", "Please try again after sometime");
             }
-            AutoTestApiDTO_AutoTest dto = MapDTOAutoTesttoAPIDTO(AutoTestBL.GetRunDetailsWithId(runId, logging :true));
+            AutoTestApiDTO_AutoTest dto = MapDTOAutoTesttoAPIDTO(AutoTestBL.GetRunDetailsWithId(runId, isRunDetails: true));
 
             return dto;
         }

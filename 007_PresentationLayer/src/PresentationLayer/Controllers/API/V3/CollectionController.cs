@@ -1,5 +1,4 @@
 using ValtaTo.PresentationLayer.ControllerHelpers;
-using ValtaTo.PresentationLayer.DataTransferObjects;
 using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;

@@ -10,25 +10,9 @@ using System.Net;
 using Newtonsoft.Json;
 using System.Text.Json;
 using ValtaTo.BusinessLayer;
-using ValtaTo.BusinessLayer.Classes;
-using ValtaTo.BusinessLayer.Extensions;
-using ValtaTo.BusinessLayer.Metadata;
-using ValtaTo.BusinessLayer.Notification;
-using ValtaTo.BusinessLayer.SSO;
-using ValtaTo.BusinessLayer.StatCases;
 using ValtaTo.BusinessLayer.Utils;
-using ValtaTo.BusinessLayer.Utils.ExcelAddIn;
-using ValtaTo.BusinessLayer.Utils.LicensingRequests;
-using ValtaTo.BusinessLayer.Utils.LicensingResponses;
-using ValtaTo.Common.MDM;
 using ValtaTo.DataLayer;
-using ValtaTo.DataLayer.GeneratedModels;
-using ValtaTo.DataLayer.Logger;
-using ValtaTo.DataLayer.Utilities;
-using ValtaTo.DataTransferObjects.StatCases;
-using ValtaTo.PresentationLayer.Services.Serialization;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Exceptions;
 using Microsoft.Extensions.Logging;
 using System.Net.Http;
 using System.Collections.Generic;
@@ -37,7 +21,8 @@ using System.Linq;
 using IdentityModel.Client;
 using System.Net.Http.Headers;
 using System.Text;
-using PresentationLayer.Services.Serialization;
+using FoundationsRequest = ValtaTo.BusinessLayer.Utils.FoundationsRequest;
+using FoundationsResponse = ValtaTo.BusinessLayer.Utils.FoundationsResponse;
 namespace ValtaTo.API.V3
 {
     [ApiController]

@@ -13,6 +13,7 @@ using ValtaTo.PresentationLayer.ControllerHelpers;
 using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Http;
 using static ValtaTo.Utilities.Helper;
+using RunVUBL = ValtaTo.BusinessLayer.RunVUBL;
 
 
 namespace ValtaTo.API.V3
@@ -554,7 +555,7 @@ namespace ValtaTo.API.V3
             DTO_User userContext = ControllerHelper.GetLoggedInUser(Request);
             WorkspaceApiDTO_Detach response = new WorkspaceApiDTO_Detach();
 
-            var responseDto = UserDashBoardBL.DetachUserDashBoard(request.dashBoardId, userContext, activityLogOnly: true);
+            var responseDto = UserDashBoardBL.DetachUserDashBoard(request.dashBoardId, userContext, v3Mode: true);
             response.MessageResults = responseDto.MessageResults;
             if (responseDto.Status.OperationStatus == MessageStatus.StatusType.Success)
             {

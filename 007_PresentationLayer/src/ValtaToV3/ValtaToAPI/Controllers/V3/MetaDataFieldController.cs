@@ -9,6 +9,7 @@ using ValtaTo.Utilities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using static ValtaTo.Utilities.Helper;
+using ControllerHelpers = ValtaTo.PresentationLayer.ControllerHelpers;
 
 namespace ValtaTo.API.V3
 {
