@@ -57,6 +57,8 @@ namespace ValtaTo.ServiceLayer
             switch (authtype)
             {
                 case Helper.AuthType.AuthToken:
+                case Helper.AuthType.ByUserToken:
+                case Helper.AuthType.AuthTokenHTTPHeader:
                     try
                     {
                         userObject = UserBL.GetUserByAuthToken(authinfo);

@@ -7,21 +7,22 @@ namespace ValtaTo.DataTransferObjects
     /// </summary>
     public class MessageStatus
     {
+        // The callers write one outcome in several spellings (set as Success, read as SUCCESS or VALID): each spelling is the same value.
         public enum StatusType
         {
             None,
-            OK,
             Success,
-            success,
-            SUCCESS,
-            Successful,
-            VALID,
+            OK = Success,
+            success = Success,
+            SUCCESS = Success,
+            Successful = Success,
+            VALID = Success,
             info,
             Error,
-            ERROR,
+            ERROR = Error,
             Fail,
-            Failed,
-            Failure,
+            Failed = Fail,
+            Failure = Fail,
             Forbidden,
             AccessDeniedFailure
         }
