@@ -68,7 +68,8 @@ namespace EntityFrameworkCore.RawSQLExtensions.Extensions
         private RelationalDataReader Execute()
         {
             IRawSqlCommandBuilder builder = database.GetService<IRawSqlCommandBuilder>();
-            RawSqlCommand command = builder.Build(sql, parameters.Cast<object>().ToArray());
+            // the parameters go by their @names: the text is not a format string, so its braces stay as they are
+            RawSqlCommand command = builder.Build(sql.Replace("{", "{{").Replace("}", "}}"), parameters.Cast<object>().ToArray());
             return command.RelationalCommand.ExecuteReader(new RelationalCommandParameterObject(
                 database.GetService<IRelationalConnection>(),
                 command.ParameterValues,

@@ -56,16 +56,16 @@ namespace SqlServerStandIn
         private static readonly Regex TablePrimaryKey = new Regex(
             @",?\s*CONSTRAINT\s+\[?\w+\]?\s+PRIMARY\s+KEY\s*\(([^)]*)\)", RegexOptions.IgnoreCase);
 
-        // CREATE [OR ALTER] PROCEDURE is recorded (so the catalog finds it), not run: procedures don't run here
+        // CREATE [OR ALTER] PROCEDURE or FUNCTION is recorded (so the catalog finds it), not run: procedures don't run here
         private static readonly Regex CreateProcedure = new Regex(
-            @"^\s*CREATE\s+(OR\s+ALTER\s+)?PROC(EDURE)?\s+(\[?dbo\]?\.)?\[?(\w+)\]?", RegexOptions.IgnoreCase);
+            @"^\s*CREATE\s+(OR\s+ALTER\s+)?(PROC(EDURE)?|FUNCTION)\s+(\[?dbo\]?\.)?\[?(\w+)\]?", RegexOptions.IgnoreCase);
 
         public static string Apply(string sql)
         {
             Match procedure = CreateProcedure.Match(sql);
             if (procedure.Success)
                 return "INSERT OR REPLACE INTO [" + StandIn.ProceduresTable + "] ([Name], [Definition]) VALUES ('"
-                    + procedure.Groups[4].Value + "', '" + sql.Replace("'", "''") + "')";
+                    + procedure.Groups[5].Value + "', '" + sql.Replace("'", "''") + "')";
             Match update = UpdateFromAlias.Match(sql);
             if (update.Success)
             {

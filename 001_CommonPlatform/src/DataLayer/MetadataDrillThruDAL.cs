@@ -23,10 +23,7 @@ namespace ValtaTo.DataLayer
 
         public static void Initialize()
         {
-            SchemaInitHelper.check_add_column("MetaDataDrillThruSet", "SortColumns", "ALTER TABLE [MetaDataDrillThruSet] ADD [SortColumns] NVARCHAR(1024) NULL");
-            SchemaInitHelper.check_add_column("MetaDataDrillThruSet", "DefaultAliasName", "ALTER TABLE [MetaDataDrillThruSet] ADD [DefaultAliasName] NVARCHAR(128) NULL");
-            SchemaInitHelper.check_add_column("MetaDataDrillThruSetColumn", "storedProcedureToFetchTargetObject",
-                "ALTER TABLE [MetaDataDrillThruSetColumn] ADD [storedProcedureToFetchTargetObject] NVARCHAR(128) NULL");
+            // SchemaInitDAL makes both tables, before anything writes to them
         }
 
         /// <summary>

@@ -164,6 +164,8 @@ namespace ValtaTo.DataLayer
                 [Visible] BIT NOT NULL DEFAULT (1),
                 [fk_FactTable] INT NULL DEFAULT (-1),
                 [fk_DrillThruType] INT NULL,
+                [SortColumns] NVARCHAR(1024) NULL,
+                [DefaultAliasName] NVARCHAR(128) NULL,
                 [CreatedOn] DATETIME NULL,
                 [LastUpdatedOn] DATETIME NULL,
                 [DeletedOn] DATETIME NULL)");
@@ -189,6 +191,7 @@ namespace ValtaTo.DataLayer
                 [DisplayTruncateColumn] BIT NOT NULL DEFAULT (1),
                 [IsSortable] BIT NOT NULL DEFAULT (0),
                 [fk_ocvid] INT NOT NULL DEFAULT (-1),
+                [storedProcedureToFetchTargetObject] NVARCHAR(128) NULL,
                 [CreatedOn] DATETIME NULL,
                 [LastUpdatedOn] DATETIME NULL,
                 [DeletedOn] DATETIME NULL)");

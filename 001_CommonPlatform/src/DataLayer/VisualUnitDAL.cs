@@ -25,7 +25,7 @@ namespace ValtaTo.DataLayer
         {
             SchemaInitHelper.check_create_table("VisualUnit", @"CREATE TABLE [VisualUnit] (
                 [Id] INT IDENTITY(1,1) PRIMARY KEY,
-                [Name] NVARCHAR(256) NOT NULL,
+                [Name] NVARCHAR(256) NULL,
                 [Description] NVARCHAR(1024) NULL,
                 [AppGUID] NVARCHAR(128) NULL,
                 [App] NVARCHAR(128) NULL,

@@ -34,6 +34,7 @@ namespace ValtaTo.BusinessLayer
         public const string ERR_TERMS_NOT_AGREED = "Please agree to the terms of service.";
         public const string ERR_LINK_INVALID = "The link is not valid or has expired.";
         public const string ERR_USER_NOT_FOUND = "User not found.";
+        public const string BootstrapUserEmail = "hlsysadmin@valtato.com";
 
         private static readonly Dictionary<string, UserStatus> StatusNames = new Dictionary<string, UserStatus>(StringComparer.OrdinalIgnoreCase)
         {
@@ -69,12 +70,32 @@ namespace ValtaTo.BusinessLayer
                         AppSettingDAL.CheckAndUpdateAppSetting("PublicEncryptionKey", rsa.ExportSubjectPublicKeyInfoPem());
                     }
                 }
+                CreateBootstrapUser();
             }
             catch (Exception ex)
             {
                 ErrorHandler.AppHandleError(ex, "exception in UserBL Initialize: ", "", "");
                 throw;
             }
+        }
+
+        /// <summary>
+        /// The bootstrap user that the platform's own workspaces and reports belong to (AutoTestBL, HelpRequestBL): a system
+        /// administrator in the CustomerAdmin role (RoleBL gives that role its privileges). Its first password is the node setting
+        /// BootstrapUserPassword (without it, the user can't sign in until a password is set through a reset).
+        /// </summary>
+        private static void CreateBootstrapUser()
+        {
+            if (UserDAL.GetUserInfo_Email(BootstrapUserEmail, true) != null)
+                return;
+            int userId = UserDAL.CreateUser(new DTO_User
+            {
+                FirstName = "Foundations", LastName = "Administrator", EmailAddress = BootstrapUserEmail, RoleId = RoleDAL.GetRoleInfo("CustomerAdmin"),
+                UserStatusId = UserStatus.ACTIVE, UserTypeNum = UserType.SYSADMIN
+            }, null, null);
+            string password = GetNodeConfigurationAppSetting("BootstrapUserPassword");
+            if (!string.IsNullOrEmpty(password))
+                SetPassword(userId, password, true);
         }
 
         /// <summary>

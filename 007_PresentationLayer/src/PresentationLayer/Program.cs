@@ -6,6 +6,7 @@ using ValtaTo.PresentationLayer.Services;
 using Microsoft.AspNetCore.Authentication.Certificate;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.AspNetCore.Rewrite;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Configuration;
@@ -185,7 +186,7 @@ public class Program
                 string csp = $"default-src 'self'; script-src 'self' 'nonce-{nonce}'; style-src 'self' 'unsafe-inline';img-src 'self' blob: data: {externalImgDomains}; object-src 'none'; base-uri 'self';";
                 context.Response.Headers["Content-Security-Policy"] = csp;
                 // Read the Angular index.html
-                string indexPath = Path.Combine(app.Environment.ContentRootPath, "ux\\index.html");
+                string indexPath = Path.Combine(app.Environment.ContentRootPath, "ux", "index.html");
                 string html = await File.ReadAllTextAsync(indexPath);
 
                 // Replace placeholder with actual nonce

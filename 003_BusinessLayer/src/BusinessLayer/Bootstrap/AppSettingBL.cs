@@ -357,7 +357,7 @@ namespace ValtaTo.BusinessLayer
                                                     .Select(x => new DTO_Location() { id=x.KeyValue, location=x.DisplayText }).ToList<DTO_Location>();
                                                    
             cachedSettings["afhVU"] = HelpRequestBL.getHelpRequestVUDetail();
-            StreamReader r = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "\\scripts\\buildV.js");
+            StreamReader r = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scripts", "buildV.js"));
             string line = r.ReadToEnd();
             r.Close();
             cachedSettings["buildVersion"] = line.Split('=')[1].Trim().Replace("\"", "").Replace(";", "");

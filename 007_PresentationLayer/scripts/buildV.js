@@ -1,0 +1,1 @@
+var buildVersion = "1.0.0";

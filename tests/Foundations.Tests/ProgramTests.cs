@@ -1,0 +1,108 @@
+using System.Globalization;
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Newtonsoft.Json.Linq;
+using ValtaTo.BusinessLayer;
+using Xunit;
+
+namespace Foundations.Tests
+{
+    /// <summary>
+    /// The program as it starts (Program.Main, its settings and the bootstrap), on a fresh stand-in database, answering over HTTP.
+    /// </summary>
+    public sealed class Site : WebApplicationFactory<Program>
+    {
+        private readonly TestDatabase database = new TestDatabase();
+        private readonly CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+
+        public Site()
+        {
+            // the program takes its culture from the machine: a machine without a locale (LANG=C) has none with a region
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            // the host that appsettings.json names, which the sign-in cookie is set for
+            ClientOptions.BaseAddress = new Uri("http://127.0.0.1");
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseSetting("ConnectionStrings:Foundations", database.ConnectionString);
+        }
+
+        public async Task<JObject> Call(HttpMethod method, string path, object body = null, string token = null)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(method, path);
+            if (body != null)
+                request.Content = JsonContent.Create(body);
+            if (token != null)
+                request.Headers.Add("hl-user-token", token);
+            HttpResponseMessage response = await CreateClient().SendAsync(request);
+            string text = await response.Content.ReadAsStringAsync();
+            JObject answer = text.StartsWith("{") ? JObject.Parse(text) : new JObject { ["text"] = text };
+            answer["httpStatus"] = (int)response.StatusCode;
+            return answer;
+        }
+
+        /// <summary>
+        /// The password as the front end sends it: encrypted with the public key of the public settings.
+        /// </summary>
+        public async Task<string> Encrypt(string password)
+        {
+            JObject settings = await Call(HttpMethod.Get, "/API/v3/App/Settings/Public");
+            using RSA rsa = RSA.Create();
+            rsa.ImportFromPem((string)settings["data"]["PublicEncryptionKey"]);
+            return Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(password), RSAEncryptionPadding.Pkcs1));
+        }
+
+        public async Task<JObject> SignIn(string email, string password) =>
+            await Call(HttpMethod.Post, "/API/v3/Account/SignIn", new { EmailAddress = email, Password = await Encrypt(password) });
+
+        /// <summary>
+        /// A sign-in token of the bootstrap user, with the password that appsettings.json gives it.
+        /// </summary>
+        public async Task<string> AdminToken() => (string)(await SignIn(UserBL.BootstrapUserEmail, "change-me-first"))["data"]["data"];
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+            database.Dispose();
+        }
+    }
+
+    public class ProgramTests : IClassFixture<Site>
+    {
+        private readonly Site site;
+
+        public ProgramTests(Site site) => this.site = site;
+
+        [Fact]
+        public async Task TheProgramStarts_AndAnswersAPing()
+        {
+            JObject ping = await site.Call(HttpMethod.Get, "/API/v3/Utility/ping");
+            Assert.Equal((200, "alive"), ((int)ping["httpStatus"], (string)ping["statusMessage"]));
+        }
+
+        [Fact]
+        public async Task TheBootstrapUser_SignsInWithItsPassword_NotWithAWrongOne_AndItsTokenReadsItsAccount()
+        {
+            JObject wrong = await site.SignIn(UserBL.BootstrapUserEmail, "wrong-password");
+            Assert.Equal(((int)HttpStatusCode.BadRequest, false, UserBL.ERR_SIGNIN_FAILED), ((int)wrong["statusCode"], (bool)wrong["data"]["Status"], (string)wrong["data"]["MessageResults"][0]["Message"]));
+
+            JObject signedIn = await site.SignIn(UserBL.BootstrapUserEmail, "change-me-first");
+            Assert.Equal(((int)HttpStatusCode.Created, true), ((int)signedIn["statusCode"], (bool)signedIn["data"]["Status"]));
+            JObject me = await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: (string)signedIn["data"]["data"]);
+            Assert.Equal((200, UserBL.BootstrapUserEmail), ((int)me["httpStatus"], (string)me["data"]["AccountInfo"]["email"]));
+        }
+
+        [Fact]
+        public async Task ACallWithoutAToken_IsRefused()
+        {
+            JObject me = await site.Call(HttpMethod.Get, "/API/v3/Account/me");
+            Assert.Equal((401, "Invalid Token"), ((int)me["httpStatus"], (string)me["statusMessage"]));
+        }
+    }
+}
