@@ -1,4 +1,5 @@
 using FoundationsNativeMessagingApp;
+using PacsViewers = FoundationsNativeMessagingApp.PacsViewers;
 using ValtaTo.CommonPlatform;
 using ValtaTo.PresentationLayer;
 using NativeMessaging;

@@ -9,18 +9,22 @@ using Newtonsoft.Json.Linq;
 using ValtaTo.BusinessLayer;
 using Xunit;
 
-namespace Foundations.Tests
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The program as it starts (Program.Main, its settings and the bootstrap), on a fresh stand-in database, answering over HTTP.
+    /// The program as it starts (Program.Main, its settings and the bootstrap), on a fresh stand-in database, answering
+    /// over HTTP; one for the whole run, shared by the test classes of the collection "Site".
     /// </summary>
     public sealed class Site : WebApplicationFactory<Program>
     {
-        private readonly TestDatabase database = new TestDatabase();
-        private readonly CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+        private readonly string databaseFile = Path.Combine(Path.GetTempPath(), "foundations-site-" + Guid.NewGuid().ToString("N") + ".db");
 
         public Site()
         {
+            // the bootstrap's threads go on using the database until the run ends
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(databaseFile);
             // the program takes its culture from the machine: a machine without a locale (LANG=C) has none with a region
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
             // the host that appsettings.json names, which the sign-in cookie is set for
@@ -29,7 +33,7 @@ namespace Foundations.Tests
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
-            builder.UseSetting("ConnectionStrings:Foundations", database.ConnectionString);
+            builder.UseSetting("ConnectionStrings:Foundations", "Data Source=" + databaseFile);
         }
 
         public async Task<JObject> Call(HttpMethod method, string path, object body = null, string token = null)
@@ -64,16 +68,15 @@ namespace Foundations.Tests
         /// A sign-in token of the bootstrap user, with the password that appsettings.json gives it.
         /// </summary>
         public async Task<string> AdminToken() => (string)(await SignIn(UserBL.BootstrapUserEmail, "change-me-first"))["data"]["data"];
-
-        protected override void Dispose(bool disposing)
-        {
-            base.Dispose(disposing);
-            CultureInfo.DefaultThreadCurrentCulture = culture;
-            database.Dispose();
-        }
     }
 
-    public class ProgramTests : IClassFixture<Site>
+    [CollectionDefinition("Site")]
+    public class SiteCollection : ICollectionFixture<Site>
+    {
+    }
+
+    [Collection("Site")]
+    public class ProgramTests
     {
         private readonly Site site;
 
