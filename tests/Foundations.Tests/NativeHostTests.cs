@@ -12,13 +12,7 @@ namespace Foundations.Tests
     /// </summary>
     public class NativeHostTests : IDisposable
     {
-        private static readonly string HostFolder = Path.Combine(RepositoryRoot(), "005_FoundationsNativeMessaging", "bin",
-#if DEBUG
-            "Debug",
-#else
-            "Release",
-#endif
-            "net48");
+        private static readonly string HostFolder = BuiltPrograms.OutputFolder("005_FoundationsNativeMessaging", "net48");
         private readonly string workFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativehost-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly HttpListener server = new HttpListener();
         private readonly List<(string Path, JObject Body)> posts = new List<(string, JObject)>();
@@ -47,14 +41,6 @@ namespace Foundations.Tests
         {
             server.Close();
             Directory.Delete(workFolder, true);
-        }
-
-        private static string RepositoryRoot()
-        {
-            string folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Foundations.sln")))
-                folder = Path.GetDirectoryName(folder);
-            return folder;
         }
 
         private static int FreePort()

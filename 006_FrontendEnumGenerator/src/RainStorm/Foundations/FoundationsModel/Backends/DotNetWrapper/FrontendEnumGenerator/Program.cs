@@ -60,9 +60,9 @@ namespace FrontendEnumGenerator
                 {
                     foreach (var a in assemblies)
                     {
-                        if (a.GetType("ValtaTo.DataTransferObjects.ApiDTO") != null)
+                        if (a.GetType("ValtaTo.CommonPlatform.ApiDTO") != null)
                         {
-                            Type apiDTOBase = a.GetType("ValtaTo.DataTransferObjects.ApiDTO");
+                            Type apiDTOBase = a.GetType("ValtaTo.CommonPlatform.ApiDTO");
                             var dtoNamespaces = new List<string> { "ValtaTo.DataTransferObjects" ,"ValtaTo.DataTransferObjects.APIDTOs"};
                             var types = a.GetTypes()
                                     .Where(t => dtoNamespaces.Contains(t.Namespace) && t.IsClass && t.IsSubclassOf(apiDTOBase));
