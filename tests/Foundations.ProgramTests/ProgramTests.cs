@@ -5,8 +5,10 @@ using System.Security.Cryptography;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json.Linq;
 using ValtaTo.BusinessLayer;
+using ValtaTo.DataTransferObjects;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,10 +23,20 @@ namespace Foundations.ProgramTests
     {
         private readonly string databaseFile = Path.Combine(Path.GetTempPath(), "foundations-site-" + Guid.NewGuid().ToString("N") + ".db");
 
+        /// <summary>
+        /// Where the SMTP receiver keeps the mail that the program sends (to SMTPServerName:SMTPServerPort of appsettings.json).
+        /// </summary>
+        public string MailFolder { get; } = Path.Combine(Path.GetTempPath(), "foundations-mail-" + Guid.NewGuid().ToString("N"));
+
         public Site()
         {
             // the bootstrap's threads go on using the database until the run ends
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(databaseFile);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                File.Delete(databaseFile);
+                Directory.Delete(MailFolder, true);
+            };
+            SmtpReceiver.SmtpServer.Start(MailFolder, ValtaTo.Utilities.Helper.ConvertToInt32(ValtaTo.Utilities.Helper.GetNodeConfigurationAppSetting(ValtaTo.Utilities.Helper.AppSetting.SMTPServerPort)));
             // the program takes its culture from the machine: a machine without a locale (LANG=C) has none with a region
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
             // the host that appsettings.json names, which the sign-in cookie is set for
@@ -33,13 +45,17 @@ namespace Foundations.ProgramTests
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
-            builder.UseSetting("ConnectionStrings:Foundations", "Data Source=" + databaseFile);
+            // after the program's own settings files, so that it wins over connectionstring.json
+            builder.ConfigureAppConfiguration((context, configuration) =>
+                configuration.AddInMemoryCollection(new Dictionary<string, string> { { "ConnectionStrings:Foundations", "Data Source=" + databaseFile } }));
         }
 
         public async Task<JObject> Call(HttpMethod method, string path, object body = null, string token = null)
         {
             HttpRequestMessage request = new HttpRequestMessage(method, path);
-            if (body != null)
+            if (body is HttpContent content)
+                request.Content = content;
+            else if (body != null)
                 request.Content = JsonContent.Create(body);
             if (token != null)
                 request.Headers.Add("hl-user-token", token);
@@ -63,6 +79,44 @@ namespace Foundations.ProgramTests
 
         public async Task<JObject> SignIn(string email, string password) =>
             await Call(HttpMethod.Post, "/API/v3/Account/SignIn", new { EmailAddress = email, Password = await Encrypt(password) });
+
+        /// <summary>
+        /// The last mail to the address (its quoted-printable text decoded), waiting a while for it to arrive.
+        /// </summary>
+        public string MailTo(string address)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                string mail = Directory.GetFiles(MailFolder).OrderBy(File.GetLastWriteTimeUtc).Select(File.ReadAllText)
+                    .LastOrDefault(text => text.Contains("X-Envelope-To: <" + address + ">"));
+                if (mail != null)
+                    return mail.Replace("=\r\n", "").Replace("=3D", "=");
+                Thread.Sleep(100);
+            }
+            throw new Xunit.Sdk.XunitException("No mail to " + address);
+        }
+
+        /// <summary>
+        /// A form post's content, for the actions that take [FromForm].
+        /// </summary>
+        public static FormUrlEncodedContent Form(params (string Name, string Value)[] fields) =>
+            new FormUrlEncodedContent(fields.Select(field => new KeyValuePair<string, string>(field.Name, field.Value)));
+
+        /// <summary>
+        /// An active user of the role (the User role by default) with the password, made through the business layer; its id.
+        /// </summary>
+        public int NewUser(string email, string password, string role = "User")
+        {
+            _ = Server;
+            Response_UserRegister registered = new UserBL().Register(new Request_UserRegister
+            {
+                FirstName = "Test", LastName = email.Split('@')[0], EmailAddress = email, Password = password, ReenterPassword = password, AgreeTOS = true,
+                RoleId = ValtaTo.DataLayer.RoleDAL.GetRoleInfo(role)
+            });
+            ValtaTo.DataLayer.UserDAL.UpdateUser(registered.UserId, new Dictionary<string, object> { { "UserStatusId", (int)ValtaTo.Utilities.Helper.UserStatus.ACTIVE } });
+            ValtaTo.DataLayer.UserDAL.ForgetCachedUser(registered.UserId);
+            return registered.UserId;
+        }
 
         /// <summary>
         /// A sign-in token of the bootstrap user, with the password that appsettings.json gives it.

@@ -9,8 +9,8 @@ using static ValtaTo.Utilities.Helper;
 namespace Foundations.Tests
 {
     /// <summary>
-    /// The business layer's rules for signing in, passwords and privileges, and its mail and cloud storage through their
-    /// stand-ins, on a fresh stand-in database.
+    /// The business layer's rules for signing in, passwords and privileges, and its cloud storage through its stand-in,
+    /// on a fresh stand-in database (mail: the program tests, which hold the SMTP port).
     /// </summary>
     public class BusinessRulesTests : IDisposable
     {
@@ -99,19 +99,6 @@ namespace Foundations.Tests
             DTO_FeatureSecurity restricted = FeatureSecurityDAL.RuntimeSecurityList.Values.FirstOrDefault(f => f.Restricted);
             if (restricted != null)
                 Assert.Throws<ValtaTo.Utilities.FoundationsException>(() => RoleBL.UpdateRolePrivileges(new List<int> { (int)restricted.SecEnum }, role, admin));
-        }
-
-        [Fact]
-        public void AnEmailSentThroughEmailNotificationBL_ArrivesAtTheSmtpReceiver()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "smtp-" + Guid.NewGuid().ToString("N"));
-            SmtpReceiver.SmtpServer.Start(folder, ConvertToInt32(GetNodeConfigurationAppSetting(AppSetting.SMTPServerPort)));
-            EmailNotificationBL.SendNotifications("Your Foundations Notifications", "Notifications", new System.Text.StringBuilder("<p>Three reports changed.</p>"), "ada@example.org", "Ada Lovelace");
-
-            string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(folder)));
-            Assert.Contains("Subject: Your Foundations Notifications", mail);
-            Assert.Contains("X-Envelope-To: <ada@example.org>", mail);
-            Assert.Contains("Three reports changed.", mail);
         }
 
         [Fact]

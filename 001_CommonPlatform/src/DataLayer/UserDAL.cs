@@ -245,7 +245,9 @@ namespace ValtaTo.DataLayer
         {
             var parameters = new Dictionary<string, object>(columns) { { "userId", userId } };
             string assignments = string.Join(", ", columns.Keys.Select(column => "[" + column + "] = @" + column));
-            int rows = Execute("UPDATE [Users] SET " + assignments + ", [DisplayName] = LTRIM(RTRIM(CONCAT([FirstName], ' ', [LastName]))), [LastUpdatedOn] = GETDATE() WHERE [Id] = @userId", parameters);
+            int rows = Execute("UPDATE [Users] SET " + assignments + ", [LastUpdatedOn] = GETDATE() WHERE [Id] = @userId", parameters);
+            // the display name from the names just written (a SET reads the row as it was before the update)
+            Execute("UPDATE [Users] SET [DisplayName] = LTRIM(RTRIM(CONCAT([FirstName], ' ', [LastName]))) WHERE [Id] = @userId", new Dictionary<string, object> { { "userId", userId } });
             ForgetCachedUser(userId);
             return rows;
         }
