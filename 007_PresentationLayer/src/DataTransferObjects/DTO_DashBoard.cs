@@ -13,7 +13,7 @@ namespace ValtaTo.DataTransferObjects
         public DateTime CreatedOn { get; set; }
         public string DashBoardGuid { get; set; }
         public int DashBoardId { get; set; }
-        public string dashboardType { get; set; }
+        public DashboardType dashboardType { get; set; }
         public string Description { get; set; }
         public int LastUpdatedByUserId { get; set; }
         public DateTime LastUpdatedOn { get; set; }

@@ -9,7 +9,8 @@ namespace ValtaTo.DataTransferObjects
     public class DTO_EditUser
     {
         public int UserId_ToEdit { get; set; }
-        public UserStatus UserNewStatus { get; set; }
+        // an edit approves the user unless it deletes it
+        public UserStatus UserNewStatus { get; set; } = UserStatus.ACTIVE;
         public int RoleId { get; set; }
         public int GroupId { get; set; }
         public int ProviderId { get; set; }

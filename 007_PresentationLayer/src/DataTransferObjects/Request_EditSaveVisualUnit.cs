@@ -13,7 +13,7 @@ namespace ValtaTo.DataTransferObjects
         public DTO_ChartSettings updateChartSettings { get; set; }
         public DTO_ChartSwitch updateChartSwitch { get; set; }
         public DTO_TableSettings updateTableSettings { get; set; }
-        public DTO_VisualUnit VisualUnit { get; set; }
+        public DTO_VisualUnit VisualUnit { get; set; } = new DTO_VisualUnit();
         public int VisualUnitId { get; set; }
     }
 }

@@ -1,0 +1,88 @@
+using Newtonsoft.Json.Linq;
+using ValtaTo.BusinessLayer;
+using Xunit;
+
+namespace Foundations.ProgramTests
+{
+    /// <summary>
+    /// The administrator's jobs over users, over HTTP (jobs.md J07–J11): approving, inviting, acting as another user,
+    /// workspaces and sharing them.
+    /// </summary>
+    [Collection("Site")]
+    public class UserAdminJobTests
+    {
+        private readonly Site site;
+
+        public UserAdminJobTests(Site site) => this.site = site;
+
+        [Fact]
+        public async Task J07_ARegisteredUser_IsListedAsWaiting_AndSignsInOnceTheAdministratorApprovesIt()
+        {
+            string admin = await site.AdminToken();
+            await site.Call(HttpMethod.Post, "/API/v3/Account", new
+            {
+                firstName = "Pat", lastName = "Pending", emailAddress = "pat@example.org", password = await site.Encrypt("first-password"),
+                ReenterPassword = await site.Encrypt("first-password"), AgreeTOS = true
+            });
+            JObject waiting = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/UsersbyStatus", new { userStatus = "FULLY_REGISTERED" }, admin);
+            int patId = (int)waiting["data"]["usersData"].Single(user => (string)user["EmailAddress"] == "pat@example.org")["Id"];
+            Assert.Equal(UserBL.ERR_ACCOUNT_NOT_ACTIVE, (string)(await site.SignIn("pat@example.org", "first-password"))["data"]["MessageResults"][0]["Message"]);
+
+            await site.Call(HttpMethod.Put, "/API/v3/ManageUsers", Site.Form(("userId", patId.ToString())), admin);
+            Assert.True((bool)(await site.SignIn("pat@example.org", "first-password"))["data"]["Status"]);
+            JObject active = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/UsersbyStatus", new { userStatus = "Active" }, admin);
+            Assert.Contains(active["data"]["usersData"], user => (string)user["EmailAddress"] == "pat@example.org");
+        }
+
+        [Fact]
+        public async Task J08_AnInvitation_IsMailedToTheInvitee_AndListedAsInvited()
+        {
+            string admin = await site.AdminToken();
+            await site.Call(HttpMethod.Post, "/API/v3/Invite/SendInvite", new { invitees = new[] { new { FirstName = "Ivy", LastName = "Invitee", EmailAddress = "ivy@example.org" } }, message = "Join our reports" }, admin);
+            Assert.Contains("Join our reports", site.MailTo("ivy@example.org"));
+            JObject invitees = await site.Call(HttpMethod.Get, "/API/v3/Invite", token: admin);
+            Assert.Equal("Invited", (string)invitees["data"].Single(invitee => (string)invitee["EmailAddress"] == "ivy@example.org")["Status"]);
+        }
+
+        [Fact]
+        public async Task J09_TheAdministrator_ActsAsAnotherUser_AndComesBack()
+        {
+            site.NewUser("dan@example.org", "first-password");
+            string admin = await site.AdminToken();
+            JObject found = await site.Call(HttpMethod.Post, "/API/v3/Proxy/FilteredUsers_Proxy", new { searchstring = "dan" }, admin);
+            int danId = (int)found["data"]["proxyUserList"].Single()["id"];
+
+            Assert.True((bool)(await site.Call(HttpMethod.Post, "/API/v3/Proxy/SwitchToProxyUser", new { userId = danId }, admin))["data"]["SwitchToProxy"]);
+            Assert.Equal("dan@example.org", (string)(await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: admin))["data"]["AccountInfo"]["email"]);
+            await site.Call(HttpMethod.Post, "/API/v3/Proxy/ExitProxyUser", token: admin);
+            Assert.Equal(UserBL.BootstrapUserEmail, (string)(await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: admin))["data"]["AccountInfo"]["email"]);
+        }
+
+        [Fact]
+        public async Task J10_AWorkspace_IsCreated_ListedAsMine_Opened_AndDeleted()
+        {
+            string admin = await site.AdminToken();
+            JObject created = await site.Call(HttpMethod.Post, "/API/v3/Workspace", Site.Form(("Name", "Quality"), ("Description", "Quality reports"), ("PrivacyLock", "3")), admin);
+            (string wsid, int id) = ((string)created["data"]["Guid"], (int)created["data"]["dashBoardId"]);
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Workspace/My", token: admin))["data"], workspace => (string)workspace["wsid"] == wsid);
+            Assert.Equal("Quality", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: admin))["data"]["Name"]);
+
+            Assert.True((bool)(await site.Call(HttpMethod.Delete, "/API/v3/Workspace/DeleteWorkspace", Site.Form(("dashBoardId", id.ToString())), admin))["data"]["Value"]);
+            Assert.DoesNotContain((await site.Call(HttpMethod.Get, "/API/v3/Workspace/My", token: admin))["data"], workspace => (string)workspace["wsid"] == wsid);
+        }
+
+        [Fact]
+        public async Task J11_AWorkspaceSharedWithAUser_IsOpenToThatUser_AndNotBefore()
+        {
+            int eveId = site.NewUser("eve@example.org", "first-password");
+            string admin = await site.AdminToken(), eve = (string)(await site.SignIn("eve@example.org", "first-password"))["data"]["data"];
+            JObject created = await site.Call(HttpMethod.Post, "/API/v3/Workspace", Site.Form(("Name", "Shared"), ("Description", "For Eve"), ("PrivacyLock", "3")), admin);
+            (string wsid, int id) = ((string)created["data"]["Guid"], (int)created["data"]["dashBoardId"]);
+            Assert.Equal("UNAUTHORISED ACCESS", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: eve))["statusMessage"]);
+
+            await site.Call(HttpMethod.Put, "/API/v3/Account/ShareDashBoard_Users", Site.Form(("dashBoardId", id.ToString()), ("userId", eveId.ToString())), admin);
+            Assert.Equal("SHARE", (string)(await site.Call(HttpMethod.Post, "/API/v3/Account/SharedUsers_Dashboard", Site.Form(("dashBoardId", id.ToString())), admin))["data"].Single()["ShareType"]);
+            Assert.Equal("Shared", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: eve))["data"]["Name"]);
+        }
+    }
+}
