@@ -221,6 +221,19 @@ namespace ValtaTo.DataLayer
             SchemaInitHelper.check_create_table("vwMetaDataAggregate", @"CREATE VIEW [vwMetaDataAggregate] AS
                 SELECT [Id], [DataType], [AggregateFunction], [SQLAggregateFunction], [DefaultFunction], [AggregationType]
                 FROM [MetaDataAggregate]");
+            // the aggregates a measure of each data type offers, as SQL over its column; the first of each type is its default
+            if (Query<int>("SELECT COUNT(*) FROM [MetaDataAggregate]").Single() == 0)
+            {
+                string[] numbers = { "Number", "Numeric", "Integer", "IntegerNumber", "Decimal", "DecimalNumber", "Double", "Currency", "Percentage" };
+                string[] others = { "String", "Text", "VarChar", "Char", "BigText", "Date", "DateTime", "DateOnly", "Boolean" };
+                var aggregates = numbers.SelectMany(type => new[] { (type, "Sum", "SUM"), (type, "Count", "COUNT"), (type, "Max", "MAX"), (type, "Min", "MIN") })
+                    .Concat(others.Select(type => (type, "Count", "COUNT")));
+                foreach ((string type, string function, string sql) in aggregates)
+                    Execute(@"INSERT INTO [MetaDataAggregate] ([DataType], [AggregateFunction], [SQLAggregateFunction], [DefaultFunction], [AggregationType])
+                              VALUES (@type, @function, @sql, @isDefault, 'Simple')",
+                        new Dictionary<string, object> { { "type", type }, { "function", function }, { "sql", sql + "([AliasName1].[ColumnName1])" },
+                            { "isDefault", function == "Sum" || !numbers.Contains(type) ? "Y" : "N" } });
+            }
 
             SchemaInitHelper.check_create_table("MetaDataMeasureSet", @"CREATE TABLE [MetaDataMeasureSet] (
                 [MeasureSetKey] INT IDENTITY(1,1) PRIMARY KEY,

@@ -225,7 +225,8 @@ namespace ValtaTo.DataLayer
                 case AxisSubType.SingleValue:
                     return (measure.SVUName?.Name ?? measure.MetaData.FieldName) + "_" + measure.SingleValueReportId;
                 default:
-                    string aggregate = measure.AggregateFunction.ToString();
+                    // the aggregate the run takes: the metadata's, which the business layer looked up for the detail's function
+                    string aggregate = string.IsNullOrEmpty(measure.MetaDataAggregate?.AggregateFunction) ? measure.AggregateFunction.ToString() : measure.MetaDataAggregate.AggregateFunction;
                     return (aggregate.Equals("None", StringComparison.OrdinalIgnoreCase) ? "" : aggregate + " ") + measure.MetaData.FieldName;
             }
         }

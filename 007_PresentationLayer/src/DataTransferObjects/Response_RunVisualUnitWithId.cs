@@ -12,7 +12,7 @@ namespace ValtaTo.DataTransferObjects
         public bool IsEditAllowed { get; set; }
         public List<DTO_VisualUnitDetail> pastDrillThruVUD { get; set; }
         public ServiceResponse ServiceResponse { get; set; } = new ServiceResponse();
-        public MessageStatus Status { get; set; }
+        public MessageStatus Status { get; set; } = new MessageStatus();
         public DateTime ts_whenrun { get; set; }
         public VisualUnitViewerType ViewerType { get; set; }
         public DTO_VisualUnit VisualUnit { get; set; }
