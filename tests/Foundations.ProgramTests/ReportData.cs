@@ -33,6 +33,7 @@ namespace Foundations.ProgramTests
                 BaseDAL.Execute(@"INSERT INTO [MetaDataField] ([FieldKey], [ColumnName], [TableName], [FactTableName], [FactTableJoinKey], [FactGroupName])
                                   VALUES (700, 'Minutes', 'fact_Visit', 'fact_Visit', 'VisitId', 'Visits'), (701, 'Name', 'dim_Site', 'fact_Visit', 'SiteId', 'Visits')");
                 BaseDAL.Execute("INSERT INTO [MetaDataPaletteConfiguration] ([FieldKey], [CategoryName], [FieldName], [DataType]) VALUES (700, 'Visits', 'Minutes', 'Number'), (701, 'Visits', 'Site', 'String')");
+                BaseDAL.Execute("UPDATE [MetaDataPaletteConfiguration] SET [AddNewVUDefault] = 'Y', [Measurable] = 'Y' WHERE [FieldKey] = 700");
                 SchemaInitDAL.UpdateMetaDataFKs();
                 BaseDAL.Caches.Clear();
 

@@ -47,13 +47,13 @@ namespace Foundations.Tests
         }
 
         [Fact]
-        public void ADeletedVisualUnit_IsListedAsDeleted_AndNotFound()
+        public void ADeletedVisualUnit_IsListedAsDeleted_ReadAsDeletedById_AndNotFoundByName()
         {
             int id = Create("Old report", PrivacyLock.Open, 1);
             VisualUnitDAL.GetVisualUnit(id);
 
             Assert.Equal(1, new VisualUnitDAL().DeleteVisualUnit(id));
-            Assert.Null(VisualUnitDAL.GetVisualUnit(id));
+            Assert.Equal("Y", VisualUnitDAL.GetVisualUnit(id).Deleted);
             Assert.Null(VisualUnitDAL.GetVisualUnitByName("Old report"));
             Assert.Equal(new[] { id }, VisualUnitDAL.GetDeletedReports());
         }

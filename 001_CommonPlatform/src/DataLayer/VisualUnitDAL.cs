@@ -99,14 +99,16 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// A visual unit that is not deleted; null when there is none. Read units are cached until changed, unless the cache is to be ignored.
+        /// A visual unit, deleted ones too (Deleted = 'Y': a deletion's audit names it); null when there is none. Read units
+        /// are cached until changed, unless the cache is to be ignored.
         /// </summary>
         public static DTO_VisualUnit GetVisualUnit(int visualUnitId, bool ignoreCache = false)
         {
             string key = "VisualUnit_" + visualUnitId;
             if (!ignoreCache && Caches.TryGetValue(key, out object cached))
                 return (DTO_VisualUnit)((DTO_VisualUnit)cached).Clone();
-            DTO_VisualUnit visualUnit = Select("[Id] = @id", new Dictionary<string, object> { { "id", visualUnitId } }).FirstOrDefault();
+            DTO_VisualUnit visualUnit = Query<DTO_VisualUnit>("SELECT " + VisualUnitColumns + " FROM [VisualUnit] WHERE [Id] = @id",
+                new Dictionary<string, object> { { "id", visualUnitId } }).FirstOrDefault();
             if (visualUnit != null)
                 Caches[key] = visualUnit.Clone();
             return visualUnit;
@@ -164,7 +166,7 @@ namespace ValtaTo.DataLayer
             var parameters = new Dictionary<string, object>
             {
                 { "all", privacy == PrivacyLock.Invalid }, { "private", (int)PrivacyLock.Private }, { "userId", userContext.Id },
-                { "viewerType", (int)viewerType }, { "anyViewer", viewerType == VisualUnitViewerType.UNKNOWN }, { "search", "%" + (search ?? string.Empty) + "%" }
+                { "viewerType", (int)viewerType }, { "anyViewer", viewerType == VisualUnitViewerType.UNKNOWN || viewerType == VisualUnitViewerType.All }, { "search", "%" + (search ?? string.Empty) + "%" }
             };
             return Query<DTO_BriefVisualUnitInfo>(@"SELECT v.[Id] AS id, v.[Name] AS name, v.[Description] AS description, v.[UserId] AS userId, v.[UpdatedByUserId] AS updatedByUserId,
                                                         v.[PrivacyLock] AS privacyLock, v.[ViewerType] AS viewerType, v.[CreatedOn] AS createdOn, v.[LastUpdatedOn] AS lastUpdatedOn,
