@@ -42,5 +42,40 @@ namespace Foundations.ProgramTests
             Assert.True((bool)(await site.Call(HttpMethod.Delete, "/API/v3/visualunit/DeleteVisualUnit", Site.Form(("VisualUnitId", newId.ToString()), ("DashBoardId", workspaceId.ToString())), admin))["data"]["Value"]);
             Assert.DoesNotContain((await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + workspaceGuid, token: admin))["data"]["VisualUnits"], unit => (int)unit["VisualUnitId"] == newId);
         }
+    
+        [Fact]
+        public async Task J15_AUsersTargetOnAMeasure_IsSavedOnlyOfAnInputType_ReadWithTheReport_AndDeleted()
+        {
+            (int visualUnitId, int workspaceId, string workspaceGuid) = await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            (string, string)[] target(int type) => new[] { ("visualUnitId", visualUnitId.ToString()), ("dashBoardId", workspaceId.ToString()), ("metaDataId", "700"),
+                ("aggregateFunction", "Sum"), ("targetType", type.ToString()), ("targetValue", "25"), ("DataType", ((int)ValtaTo.Utilities.Helper.HLDataType.Number).ToString()) };
+            JObject refused = await site.Call(HttpMethod.Post, "/API/v3/visualunit/Target", Site.Form(target((int)ValtaTo.Utilities.Helper.TargetType.Above)), admin);
+            Assert.Contains(refused["data"]["MessageResults"], result => (string)result["Message"] == "Target type is incorrect.");
+
+            await site.Call(HttpMethod.Post, "/API/v3/visualunit/Target", Site.Form(target((int)ValtaTo.Utilities.Helper.TargetType.Input)), admin);
+            JToken measure() => site.Call(HttpMethod.Get, "/API/v3/visualunit/" + workspaceGuid + "/" + visualUnitId, token: admin).Result["data"]["MeasureList"][0];
+            Assert.Equal(25, (double)measure()["UserTarget"]["TargetValue"]);
+            await site.Call(HttpMethod.Delete, "/API/v3/visualunit/" + visualUnitId + "/DeleteTarget",
+                Site.Form(("visualUnitId", visualUnitId.ToString()), ("dashBoardId", workspaceId.ToString()), ("metaDataId", "700"), ("userTargetId", (string)measure()["UserTargetId"])), admin);
+            Assert.Equal(0, (int)measure()["UserTarget"]["Id"]);
+        }
+
+        [Fact]
+        public async Task J16_ASnapshotOfAChart_IsFoundInTheFeedByItsNote_AndItsImageIsServed()
+        {
+            (int visualUnitId, _, _) = await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            string chart = "<svg xmlns='http://www.w3.org/2000/svg' width='20' height='10'><rect width='20' height='10' fill='#1F75CC'/></svg>";
+            JObject taken = await site.Call(HttpMethod.Post, "/API/v3/Snapshot/TakeSnapshot", new { visualUnitId, note = "Monday's minutes", chartSvg = chart, chartType = "image/png" }, admin);
+            string guid = (string)taken["data"]["snapshotGuid"];
+            JObject feed = await site.Call(HttpMethod.Post, "/API/v3/Snapshot/SearchSnapshotsFeed", Site.Form(("searchText", "Monday")), admin);
+            Assert.Contains(feed["data"]["snapshotsForFeed"], snapshot => (string)snapshot["Guid"] == guid);
+
+            HttpRequestMessage image = new HttpRequestMessage(HttpMethod.Get, "/API/v3/Snapshot/GetSnapshotImage?visualUnitId=" + visualUnitId + "&snapshotGuid=" + guid + "&userId=1");
+            image.Headers.Add("hl-user-token", admin);
+            byte[] png = await (await site.CreateClient().SendAsync(image)).Content.ReadAsByteArrayAsync();
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
+        }
     }
 }

@@ -14,7 +14,8 @@ namespace ValtaTo.DataTransferObjects
         public string filename { get; set; }
         public string fromFile { get; set; }
         public FileStream fs { get; set; }
-        public FunctionalModule functionalmodule { get; set; }
+        // a visual unit's images (snapshots) are stored and read back under VisualUnit without naming it
+        public FunctionalModule functionalmodule { get; set; } = FunctionalModule.VisualUnit;
         public Guid guid { get; set; }
         public int Id { get; set; }
         public MemoryStream ms { get; set; }
