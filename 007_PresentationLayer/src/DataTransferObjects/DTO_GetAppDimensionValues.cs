@@ -9,7 +9,8 @@ namespace ValtaTo.DataTransferObjects
     {
         public DTO_AppDimension AppDimension { get; set; }
         public List<DTO_AppDimensionField> AppDimensionFields { get; set; } = new List<DTO_AppDimensionField>();
-        public DTO_AppDimension AppDimensionResponse { get; set; }
+        // the dimension under the name the controller reads it by
+        public DTO_AppDimension AppDimensionResponse => AppDimension;
         public int AppDimensionRowCount { get; set; }
         public DataSet AppDimensionRows { get; set; }
     }

@@ -1,0 +1,92 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Foundations.ProgramTests
+{
+    /// <summary>
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J24, J32, J36, J38, J48, J50).
+    /// </summary>
+    [Collection("Site")]
+    public class OperationsJobTests
+    {
+        private readonly Site site;
+
+        public OperationsJobTests(Site site) => this.site = site;
+
+        [Fact]
+        public async Task J20_TheDrillThroughSets_AreListed_AndFoundByName()
+        {
+            string admin = await site.AdminToken();
+            JObject sets = await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThru", token: admin);
+            Assert.Contains(sets["data"], set => (string)set["Name"] == "BrowserDetails" && (string)set["FromTableQuery"] == "UserBrowserDetails");
+            JObject found = await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThru/Search?searchString=Browser", token: admin);
+            Assert.Equal("BrowserDetails", (string)found["data"]["mdsTable"].Single()["Name"]);
+        }
+
+        [Fact]
+        public async Task J21_AMetadataTable_IsListed_AndReadByName()
+        {
+            await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable", token: admin))["data"], table => (string)table["TableName"] == "fact_Visit");
+            JObject visits = await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable/fact_Visit", token: admin);
+            Assert.Equal(("VisitId", "fv", "Fact"), ((string)visits["data"]["PrimaryKeyName"], (string)visits["data"]["AliasName"], (string)visits["data"]["TableType"]));
+        }
+
+        [Fact]
+        public async Task J22_AMetadataField_IsListed_AndItsPaletteConfigurationRead()
+        {
+            await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            JObject fields = await site.Call(HttpMethod.Post, "/API/v3/MetaDataField/all", new { }, admin);
+            int fieldId = (int)fields["data"].Single(field => (int)field["FieldKey"] == 700)["FieldId"];
+            Assert.Equal("Minutes", (string)(await site.Call(HttpMethod.Get, "/API/v3/MetaDataField/" + fieldId, token: admin))["data"]["ColumnName"]);
+            JObject palette = await site.Call(HttpMethod.Get, "/API/v3/MetaDataPaletteConfiguration/700", token: admin);
+            Assert.Equal(("Visits", "Minutes"), ((string)palette["data"]["CategoryName"], (string)palette["data"]["FieldName"]));
+        }
+
+        [Fact]
+        public async Task J23_AMetadataCategory_IsAdded_AndListed()
+        {
+            string admin = await site.AdminToken();
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataCategory", new { Category = "Staffing", Available = true }, admin);
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataCategory", token: admin))["data"], category => (string)category["Category"] == "Staffing");
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataFactGroup", token: admin))["data"], group => (string)group["FactGroupName"] == "Activity");
+        }
+
+        [Fact]
+        public async Task J24_TheAppDimensions_ListTheRolesDimension_WithItsRows()
+        {
+            string admin = await site.AdminToken();
+            JObject dimensions = await site.Call(HttpMethod.Post, "/API/v3/AppDimension/GetAppDimensions", new { }, admin);
+            JToken roles = dimensions["data"].Single(dimension => (string)dimension["Name"] == "Roles");
+            JObject values = await site.Call(HttpMethod.Post, "/API/v3/AppDimension/GetAppDimensionValues", Site.Form(("Guid", (string)roles["Guid"]), ("PageNumber", "1"), ("PageSize", "50")), admin);
+            Assert.Contains("CustomerAdmin", values["data"].ToString());
+        }
+
+        [Fact]
+        public async Task J36_J48_AnAuditAndEachAuditedCall_AreInTheAuditTrail()
+        {
+            string admin = await site.AdminToken();
+            await site.Call(HttpMethod.Post, "/API/v3/Audit", Site.Form(("AuditType", ((int)ValtaTo.CommonPlatform.AuditType.Audit).ToString()), ("AuditMessage", "Quarterly review")), admin);
+            JObject trail = await site.Call(HttpMethod.Post, "/API/v3/Audit/GetAuditData", new { auditMessage = "Quarterly" }, admin);
+            Assert.Equal("Quarterly review", (string)trail["data"]["AuditData"].Single()["AuditMessage"]);
+        }
+
+        [Fact]
+        public async Task J38_TheLogConfiguration_IsRead()
+        {
+            JObject configuration = await site.Call(HttpMethod.Get, "/API/v3/Log4net", token: await site.AdminToken());
+            Assert.Equal("logs/FoundationsTrace.log", (string)configuration["data"]["TracerLog"]);
+        }
+
+        [Fact]
+        public async Task J50_TheIndexPage_CarriesTheNonceOfItsContentSecurityPolicy_AndTheSecurityHeaders()
+        {
+            HttpResponseMessage page = await site.CreateClient().GetAsync("/ux/index.html");
+            string nonce = System.Text.RegularExpressions.Regex.Match(await page.Content.ReadAsStringAsync(), "nonce=\"([^\"]+)\"").Groups[1].Value;
+            Assert.Contains("'nonce-" + nonce + "'", page.Headers.GetValues("Content-Security-Policy").Single());
+            Assert.Equal("nosniff", page.Headers.GetValues("X-Content-Type-Options").Single());
+        }
+    }
+}
