@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J24, J32, J36, J38, J48, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J36–J39, J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -65,7 +65,7 @@ namespace Foundations.ProgramTests
         }
 
         [Fact]
-        public async Task J36_J48_AnAuditAndEachAuditedCall_AreInTheAuditTrail()
+        public async Task J36_AnAudit_IsFoundInTheAuditTrailByItsMessage()
         {
             string admin = await site.AdminToken();
             await site.Call(HttpMethod.Post, "/API/v3/Audit", Site.Form(("AuditType", ((int)ValtaTo.CommonPlatform.AuditType.Audit).ToString()), ("AuditMessage", "Quarterly review")), admin);
@@ -87,6 +87,39 @@ namespace Foundations.ProgramTests
             string nonce = System.Text.RegularExpressions.Regex.Match(await page.Content.ReadAsStringAsync(), "nonce=\"([^\"]+)\"").Groups[1].Value;
             Assert.Contains("'nonce-" + nonce + "'", page.Headers.GetValues("Content-Security-Policy").Single());
             Assert.Equal("nosniff", page.Headers.GetValues("X-Content-Type-Options").Single());
+        }
+    
+        [Fact]
+        public async Task J25_ABusinessParameter_IsAdded_AndListedWithItsValue()
+        {
+            string admin = await site.AdminToken();
+            JObject added = await site.Call(HttpMethod.Post, "/API/v3/BusinessParameters", Site.Form(("Name", "Threshold"), ("Description", "Minutes threshold"), ("_DataType", "Number"), ("BPValue", "25")), admin);
+            JToken parameter = (await site.Call(HttpMethod.Get, "/API/v3/BusinessParameters", token: admin))["data"]["BusinessParametersList"].Single(p => (string)p["Guid"] == (string)added["data"]["Value"]);
+            Assert.Equal(("Threshold", "25"), ((string)parameter["Name"], (string)parameter["BPValue"]));
+            Assert.Equal(400, (int)(await site.Call(HttpMethod.Post, "/API/v3/BusinessParameters", Site.Form(("Name", "Broken"), ("_DataType", "Number"), ("BPValue", "many")), admin))["statusCode"]);
+        }
+
+        [Fact]
+        public async Task J37_AnAdministratorsQuery_IsRunAgainstTheDatabase()
+        {
+            JObject run = await site.Call(HttpMethod.Post, "/api/v3/RunSqlQueries/run", new { SqlRequest = new[] { "SELECT [EmailAddress] FROM [Users] WHERE [Id] = 1" } }, await site.AdminToken());
+            Assert.Equal(ValtaTo.BusinessLayer.UserBL.BootstrapUserEmail, (string)run["data"]["QueryResult"]["0"][0]["EmailAddress"]);
+        }
+
+        [Fact]
+        public async Task J39_ANodeThatIsNotTheMaster_RefusesToDiscoverNodes()
+        {
+            JObject discovery = await site.Call(HttpMethod.Post, "/API/v3/NodeMonitor/Discovery", new { }, await site.AdminToken());
+            Assert.Equal("Node is not configured as Master foundations Node", (string)discovery["data"]["statusMessage"]);
+        }
+
+        [Fact]
+        public async Task J42_APacsViewersAudit_IsRecordedInTheAuditTrail()
+        {
+            string admin = await site.AdminToken();
+            await site.Call(HttpMethod.Post, "/API/v3/Audit/PACS", new { AuditType = (int)ValtaTo.CommonPlatform.AuditType.PACS_order_launch, AuditMessage = "Opened ACC-42" }, admin);
+            JObject trail = await site.Call(HttpMethod.Post, "/API/v3/Audit/GetAuditData", new { auditMessage = "ACC-42" }, admin);
+            Assert.Equal("PACS_order_launch", (string)trail["data"]["AuditData"].Single()["AuditType"]);
         }
     }
 }
