@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J36–J39, J42, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J36–J39, J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -120,6 +120,16 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Post, "/API/v3/Audit/PACS", new { AuditType = (int)ValtaTo.CommonPlatform.AuditType.PACS_order_launch, AuditMessage = "Opened ACC-42" }, admin);
             JObject trail = await site.Call(HttpMethod.Post, "/API/v3/Audit/GetAuditData", new { auditMessage = "ACC-42" }, admin);
             Assert.Equal("PACS_order_launch", (string)trail["data"]["AuditData"].Single()["AuditType"]);
+        }
+    
+        [Fact]
+        public async Task J32_TheObjectViewers_AreListed_AndASmartObjectsParametersAreEncryptedForIt()
+        {
+            string admin = await site.AdminToken();
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Object/Searchables", token: admin))["data"], viewer => (string)viewer["Name"] == "Report");
+            JObject cipher = await site.Call(HttpMethod.Get, "/API/v3/App/EncryptString/" + Uri.EscapeDataString("{\"Key\":\"Patient\"}"), token: admin);
+            string salt = (string)ValtaTo.BusinessLayer.AppSettingBL.GetAppSettingValue("EncryptionSalt", "TempSalt", true);
+            Assert.Equal("{\"Key\":\"Patient\"}", ValtaTo.Utilities.Helper.GetDecryptedstring((string)cipher["data"]["Value"], salt));
         }
     }
 }
