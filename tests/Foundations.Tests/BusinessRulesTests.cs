@@ -18,26 +18,12 @@ namespace Foundations.Tests
 
         public BusinessRulesTests()
         {
-            SchemaInitDAL.Initialize_MetaDataAndSupportingTablesSchema();
-            AppSettingDAL.Initialize();
-            FeatureSecurityDAL.Initialize("test");
-            RoleDAL.Initialize("test");
-            UserDAL.Initialize();
-            UserPreferencesDAL.Initialize();
-            AuditDAL.Initialize();
+            database.InitializeUsers();
         }
 
         public void Dispose() => database.Dispose();
 
-        private static int RegisterActiveUser(string email, string password)
-        {
-            Response_UserRegister registered = new UserBL().Register(new Request_UserRegister
-            {
-                FirstName = "Ada", LastName = "Lovelace", EmailAddress = email, Password = password, ReenterPassword = password, AgreeTOS = true
-            });
-            UserDAL.UpdateUser(registered.UserId, new Dictionary<string, object> { { "UserStatusId", (int)UserStatus.ACTIVE } });
-            return registered.UserId;
-        }
+        private static int RegisterActiveUser(string email, string password) => TestDatabase.RegisterActiveUser(email, password);
 
         private static string SignIn(string email, string password) =>
             UserBL.SignIn(new Request_UserSignIn { EmailAddress = email, Password = password }, "session").MessageResults.Select(m => m.Message).FirstOrDefault();

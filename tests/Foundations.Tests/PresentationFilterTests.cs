@@ -31,13 +31,7 @@ namespace Foundations.Tests
 
         public PresentationFilterTests()
         {
-            SchemaInitDAL.Initialize_MetaDataAndSupportingTablesSchema();
-            AppSettingDAL.Initialize();
-            FeatureSecurityDAL.Initialize("test");
-            RoleDAL.Initialize("test");
-            UserDAL.Initialize();
-            UserPreferencesDAL.Initialize();
-            AuditDAL.Initialize();
+            database.InitializeUsers();
         }
 
         public void Dispose() => database.Dispose();
@@ -57,15 +51,7 @@ namespace Foundations.Tests
         private static ActionExecutingContext Executing(ActionContext context) =>
             new ActionExecutingContext(context, new List<IFilterMetadata>(), new Dictionary<string, object>(), null);
 
-        private static int RegisterActiveUser()
-        {
-            Response_UserRegister registered = new UserBL().Register(new Request_UserRegister
-            {
-                FirstName = "Ada", LastName = "Lovelace", EmailAddress = "ada@example.org", Password = "correct-horse", ReenterPassword = "correct-horse", AgreeTOS = true
-            });
-            UserDAL.UpdateUser(registered.UserId, new Dictionary<string, object> { { "UserStatusId", (int)UserStatus.ACTIVE } });
-            return registered.UserId;
-        }
+        private static int RegisterActiveUser() => TestDatabase.RegisterActiveUser("ada@example.org", "correct-horse");
 
         [Fact]
         public void SignInGate_RefusesNoOrABadToken_AndPutsTheTokensUserInTheContext()

@@ -1,5 +1,6 @@
 using Foundations.CommonPlatform.DataLayer;
 using Microsoft.Data.Sqlite;
+using ValtaTo.DataLayer;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -22,6 +23,33 @@ namespace Foundations.Tests
         }
 
         public string ConnectionString => "Data Source=" + FileName;
+
+        /// <summary>
+        /// The tables of users, roles, privileges, settings and audit.
+        /// </summary>
+        public void InitializeUsers()
+        {
+            SchemaInitDAL.Initialize_MetaDataAndSupportingTablesSchema();
+            AppSettingDAL.Initialize();
+            FeatureSecurityDAL.Initialize("test");
+            RoleDAL.Initialize("test");
+            ValtaTo.DataLayer.UserDAL.Initialize();
+            UserPreferencesDAL.Initialize();
+            AuditDAL.Initialize();
+        }
+
+        /// <summary>
+        /// An active user registered with the password; its id.
+        /// </summary>
+        public static int RegisterActiveUser(string email, string password)
+        {
+            var registered = new ValtaTo.BusinessLayer.UserBL().Register(new ValtaTo.DataTransferObjects.Request_UserRegister
+            {
+                FirstName = "Ada", LastName = "Lovelace", EmailAddress = email, Password = password, ReenterPassword = password, AgreeTOS = true
+            });
+            ValtaTo.DataLayer.UserDAL.UpdateUser(registered.UserId, new Dictionary<string, object> { { "UserStatusId", (int)ValtaTo.Utilities.Helper.UserStatus.ACTIVE } });
+            return registered.UserId;
+        }
 
         public void Dispose()
         {
