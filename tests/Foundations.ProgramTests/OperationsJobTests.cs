@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J36–J39, J42, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J36–J40, J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -130,6 +130,20 @@ namespace Foundations.ProgramTests
             JObject cipher = await site.Call(HttpMethod.Get, "/API/v3/App/EncryptString/" + Uri.EscapeDataString("{\"Key\":\"Patient\"}"), token: admin);
             string salt = (string)ValtaTo.BusinessLayer.AppSettingBL.GetAppSettingValue("EncryptionSalt", "TempSalt", true);
             Assert.Equal("{\"Key\":\"Patient\"}", ValtaTo.Utilities.Helper.GetDecryptedstring((string)cipher["data"]["Value"], salt));
+        }
+    
+        [Fact]
+        public async Task J40_AnAutoTestRun_OfARolesUsers_IsRecordedAndListed_AndItsNameTakenOnce()
+        {
+            string admin = await site.AdminToken();
+            object run = new { RunName = "Nightly", ScopeId = (int)ValtaTo.Utilities.Helper.ScopeType.ROLE, SelectedUsers = new int[0], RoleIds = new[] { 1 } };
+            JObject started = await site.Call(HttpMethod.Post, "/API/v3/AutoTest", run, admin);
+            Assert.Equal("Nightly", (string)started["data"]["RunDetail"]["RunName"]);
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/AutoTest/Runs", token: admin))["data"], listed => (string)listed["RunDetail"]["RunName"] == "Nightly");
+            // the run goes on in the background (one at a time); it ends when its ts_end is set
+            for (int i = 0; i < 50 && (await site.Call(HttpMethod.Get, "/API/v3/AutoTest/Runs", token: admin))["data"].Any(listed => listed["RunDetail"]["ts_end"].Type == JTokenType.Null); i++)
+                await Task.Delay(100);
+            Assert.Equal("Run name already exists.", (string)(await site.Call(HttpMethod.Post, "/API/v3/AutoTest", run, admin))["statusMessage"]);
         }
     }
 }
