@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J36–J40, J42, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J34, J36–J40, J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -144,6 +144,20 @@ namespace Foundations.ProgramTests
             for (int i = 0; i < 50 && (await site.Call(HttpMethod.Get, "/API/v3/AutoTest/Runs", token: admin))["data"].Any(listed => listed["RunDetail"]["ts_end"].Type == JTokenType.Null); i++)
                 await Task.Delay(100);
             Assert.Equal("Run name already exists.", (string)(await site.Call(HttpMethod.Post, "/API/v3/AutoTest", run, admin))["statusMessage"]);
+        }
+    
+        [Fact]
+        public async Task J34_AStoredAttachment_IsServedDecryptedByItsFileName()
+        {
+            var stored = ValtaTo.BusinessLayer.AbstractionBL.CreateObject(new ValtaTo.DataTransferObjects.DTO_ObjectStorageAbstraction
+            {
+                functionalmodule = ValtaTo.Utilities.Helper.FunctionalModule.FormsEngine, ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes("site,minutes\nNorth,30\n")),
+                fromFile = "minutes.csv", consumingtype = "csv", encrypt = true
+            });
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/ALObject/attachment?fileName=" + stored.guid + ".csv");
+            request.Headers.Add("hl-user-token", await site.AdminToken());
+            HttpResponseMessage attachment = await site.CreateClient().SendAsync(request);
+            Assert.Equal(("text/csv", "site,minutes\nNorth,30\n"), (attachment.Content.Headers.ContentType.MediaType, await attachment.Content.ReadAsStringAsync()));
         }
     }
 }
