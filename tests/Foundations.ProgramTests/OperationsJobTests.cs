@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J34, J36–J40, J42, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J34, J36–J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -158,6 +158,23 @@ namespace Foundations.ProgramTests
             request.Headers.Add("hl-user-token", await site.AdminToken());
             HttpResponseMessage attachment = await site.CreateClient().SendAsync(request);
             Assert.Equal(("text/csv", "site,minutes\nNorth,30\n"), (attachment.Content.Headers.ContentType.MediaType, await attachment.Content.ReadAsStringAsync()));
+        }
+    
+        [Fact]
+        public async Task J41_TheGuide_ListsItsSections_AndASectionItsChapters()
+        {
+            int guide = ValtaTo.DataLayer.FoundationsGuideDAL.InsertContentGuide("Guide", DateTime.Now, DateTime.Now,
+                ValtaTo.DataLayer.FoundationsGuideDAL.InsertTranslation(new ValtaTo.DataTransferObjects.DTO_Localized { language = "en", translation = "User guide" }));
+            int section = ValtaTo.DataLayer.FoundationsGuideDAL.InsertContentGuideSection("Reports", guide, DateTime.Now, DateTime.Now,
+                ValtaTo.DataLayer.FoundationsGuideDAL.InsertTranslation(new ValtaTo.DataTransferObjects.DTO_Localized { language = "en", translation = "Reports" }), "", "", default, 1);
+            int chapter = ValtaTo.DataLayer.FoundationsGuideDAL.InsertContentGuideChapter("Drilldown", -1, DateTime.Now, DateTime.Now);
+            ValtaTo.DataLayer.FoundationsGuideDAL.InsertSectionChapterLookup(section, chapter);
+            string admin = await site.AdminToken();
+
+            JObject contents = await site.Call(HttpMethod.Get, "/API/v3/FoundationsGuide/" + guide, token: admin);
+            Assert.Equal(section, (int)contents["data"]["Sections"].Single(s => (string)s["Name"] == "Reports")["Id"]);
+            JObject chapters = await site.Call(HttpMethod.Get, "/API/v3/FoundationsGuide/sections/" + section, token: admin);
+            Assert.Equal(chapter, (int)chapters["data"]["Chapters"].Single()["Id"]);
         }
     }
 }
