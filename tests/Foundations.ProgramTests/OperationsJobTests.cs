@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32, J34, J36–J42, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32–J34, J36–J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -175,6 +175,23 @@ namespace Foundations.ProgramTests
             Assert.Equal(section, (int)contents["data"]["Sections"].Single(s => (string)s["Name"] == "Reports")["Id"]);
             JObject chapters = await site.Call(HttpMethod.Get, "/API/v3/FoundationsGuide/sections/" + section, token: admin);
             Assert.Equal(chapter, (int)chapters["data"]["Chapters"].Single()["Id"]);
+        }
+    
+        [Fact]
+        public async Task J33_AnIndexedDocument_IsReadByItsKey_AndFoundByAPhrase()
+        {
+            string url = ElasticsearchStandIn.ElasticServer.Start(Path.Combine(Path.GetTempPath(), "es-" + Guid.NewGuid().ToString("N")));
+            Foundations.CommonPlatform.DataLayer.AppSettingDAL.CheckAndUpdateAppSetting("elasticConfig",
+                "{\"url\": \"" + url + "\", \"username\": \"elastic\", \"password\": \"x\", \"enabled\": \"true\", \"keepAliveConfig\":[{\"key\":\"\", \"index\":\"\"}]}");
+            ValtaTo.BusinessLayer.ElasticSearchBL.Initialize();
+            await Foundations.CoreQuery.ElasticSearchDAL.CreateElasticIndexIfNotExistsAsync("guide_1");
+            await Foundations.CoreQuery.ElasticSearchDAL.BulkIndexDocumentsAsync("guide_1",
+                new List<Dictionary<string, string>> { new Dictionary<string, string> { { "en", "Drilldown in Reports" }, { "Id", "7" } } }, document => document["Id"]);
+            string admin = await site.AdminToken();
+
+            Assert.Equal("Drilldown in Reports", (string)(await site.Call(HttpMethod.Get, "/API/v3/ElasticSearch/guide_1/7", token: admin))["data"]["Value"]["en"]);
+            JObject found = await site.Call(HttpMethod.Get, "/API/v3/ElasticSearch/search/guide_1/match_phrase/en/drilldown/en", token: admin);
+            Assert.Equal("Drilldown in Reports", (string)found["data"]["Value"].Single()["en"]);
         }
     }
 }
