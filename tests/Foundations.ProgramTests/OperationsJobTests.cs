@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32–J34, J36–J42, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32–J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -192,6 +192,27 @@ namespace Foundations.ProgramTests
             Assert.Equal("Drilldown in Reports", (string)(await site.Call(HttpMethod.Get, "/API/v3/ElasticSearch/guide_1/7", token: admin))["data"]["Value"]["en"]);
             JObject found = await site.Call(HttpMethod.Get, "/API/v3/ElasticSearch/search/guide_1/match_phrase/en/drilldown/en", token: admin);
             Assert.Equal("Drilldown in Reports", (string)found["data"]["Value"].Single()["en"]);
+        }
+    
+        [Fact]
+        public async Task J35_AFileUploadedToADataSource_IsHandedToItsLoadFolder_AndListedAsItsUpload()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "listener-" + Guid.NewGuid().ToString("N"))).FullName;
+            Directory.CreateDirectory(Path.Combine(folder, "load", "Unprocessed"));
+            Foundations.CommonPlatform.DataLayer.AppSettingDAL.CheckAndUpdateAppSetting("TempFolder", Path.Combine(folder, "temp"));
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("INSERT INTO [Customers] ([CustomerGuid], [Name]) VALUES ('clinic', 'Clinic')");
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("INSERT INTO [DataLoadListeners] ([Guid], [Name], [CustomerId], [Type], [Node]) VALUES ('visits', 'Visits upload', 1, 'Data_Upload', 'local')");
+            int listener = Foundations.CommonPlatform.DataLayer.BaseDAL.Query<int>("SELECT MAX([Id]) FROM [DataLoadListeners]").Single();
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("INSERT INTO [DataLoadListenerPrograms] ([ListenerId], [IsDefault], [LoadProgramPath], [LoadFileProcessPath]) VALUES (@listener, 1, @program, @load)",
+                new Dictionary<string, object> { { "listener", listener }, { "program", folder }, { "load", Path.Combine(folder, "load") } });
+            string admin = await site.AdminToken();
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/DataListners", token: admin))["data"], source => (string)source["Name"] == "Visits upload");
+
+            var upload = new MultipartFormDataContent { { new StringContent(listener.ToString()), "hidden_listener_id" }, { new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("site,minutes\nNorth,30\n")), "file", "visits.csv" } };
+            await site.Call(HttpMethod.Post, "/API/v3/UploadFile", upload, admin);
+            JToken uploaded = (await site.Call(HttpMethod.Get, "/API/v3/DataListners/ViewUploads/" + listener, token: admin))["data"]["FileDetails"].Single();
+            Assert.Equal("visits.csv", (string)uploaded["OriginalFileName"]);
+            Assert.Equal("site,minutes\nNorth,30\n", File.ReadAllText(Path.Combine(folder, "load", "Unprocessed", (string)uploaded["LoadFileName"])));
         }
     }
 }

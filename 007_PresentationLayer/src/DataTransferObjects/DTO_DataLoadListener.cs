@@ -12,6 +12,6 @@ namespace ValtaTo.DataTransferObjects
         public string Available { get; set; }
         public string Type { get; set; }
         public List<DTO_DataLoadListenerProgram> ListenerProgramList { get; set; } = new List<DTO_DataLoadListenerProgram>();
-        public DTO_DataLoadProcess LastDataLoadProcess { get; set; }
+        public DTO_DataLoadProcess LastDataLoadProcess { get; set; } = new DTO_DataLoadProcess();
     }
 }

@@ -7,6 +7,6 @@ namespace ValtaTo.DataTransferObjects
     public class DTO_ViewUploadedFiles
     {
         public int fileCount { get; set; }
-        public List<DTO_UploadedFileDetails> FileDetails { get; set; }
+        public List<DTO_UploadedFileDetails> FileDetails { get; set; } = new List<DTO_UploadedFileDetails>();
     }
 }
