@@ -14,6 +14,22 @@ namespace Foundations.ProgramTests
         public ReportJobTests(Site site) => this.site = site;
 
         [Fact]
+        public async Task J12_AReportTheUserMarksForMail_IsSentInTheirSummaryMail()
+        {
+            (int visualUnitId, _, _) = await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            Foundations.CommonPlatform.DataLayer.AppSettingDAL.CheckAndUpdateAppSetting("SendNonSummaryEmailNotification", "No");
+            await site.Call(HttpMethod.Put, "/API/v3/Account/me/notifications", new { emailSummaryReport = true }, admin);
+            await site.Call(HttpMethod.Put, "/API/v3/visualunit/ToggleEmail", Site.Form(("VisualUnitId", visualUnitId.ToString()), ("Toggle", "D")), admin);
+            foreach (string earlier in Directory.GetFiles(site.MailFolder))
+                File.Delete(earlier);
+            await site.Call(HttpMethod.Post, "/API/v3/Workspace/SendReport", token: admin);
+            string mail = site.MailTo(ValtaTo.BusinessLayer.UserBL.BootstrapUserEmail);
+            Assert.Contains("Minutes by site", mail);
+            Assert.Contains("Sum Minutes", mail);
+        }
+
+        [Fact]
         public async Task J13_RunningAReport_GivesItsTableOfTheSumPerSite()
         {
             (int visualUnitId, int workspaceId, _) = await ReportData.Make(site);

@@ -103,12 +103,14 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// The user's settings for the visual units of a workspace that the user has settings for.
+        /// The user's settings for the visual units of a workspace that the user has settings for; of the pseudo-workspaces
+        /// -4, the reports mailed to the user (KMIs), and -2, the user's favourites.
         /// </summary>
         public static List<DTO_UserVisualUnit> GetUserVisualUnitsInfo(int userId, int dashBoardId)
         {
-            return Query<DTO_UserVisualUnit>("SELECT " + UserVisualUnitColumns + @" FROM [UserVisualUnit]
-                                                WHERE [UserId] = @userId AND [VisualUnitId] IN (SELECT dv.[VisualUnitId] FROM [DashBoardVisualUnits] dv WHERE dv.[DashBoardId] = @dashBoardId)",
+            string which = dashBoardId == -4 ? "[IncludeInEmail] <> 'N'" : dashBoardId == -2 ? "[MyFav] = " + (int)Favourite.Added
+                : "[VisualUnitId] IN (SELECT dv.[VisualUnitId] FROM [DashBoardVisualUnits] dv WHERE dv.[DashBoardId] = @dashBoardId)";
+            return Query<DTO_UserVisualUnit>("SELECT " + UserVisualUnitColumns + " FROM [UserVisualUnit] WHERE [UserId] = @userId AND " + which,
                 new Dictionary<string, object> { { "userId", userId }, { "dashBoardId", dashBoardId } });
         }
 
@@ -131,13 +133,13 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// Sends the visual unit in the user's e-mailed reports ("Y") or not.
+        /// Sends the visual unit in the user's e-mailed reports at a frequency (D, W, M) or not (N).
         /// </summary>
         public static int ToggleIncludeInEmail(int userId, int visualUnitId, string toggle)
         {
             CheckAndInsertDefaultRow(userId, visualUnitId);
             return Execute("UPDATE [UserVisualUnit] SET [IncludeInEmail] = @toggle, [LastUpdatedOn] = @now WHERE [UserId] = @userId AND [VisualUnitId] = @visualUnitId",
-                new Dictionary<string, object> { { "userId", userId }, { "visualUnitId", visualUnitId }, { "toggle", ConvertToBool(toggle) ? "Y" : "N" }, { "now", DateTime.Now } });
+                new Dictionary<string, object> { { "userId", userId }, { "visualUnitId", visualUnitId }, { "toggle", string.IsNullOrEmpty(toggle) ? "N" : toggle.Substring(0, 1).ToUpperInvariant() }, { "now", DateTime.Now } });
         }
 
         public static List<int> GetAllUsersUsingVU(int visualUnitId)
