@@ -1,11 +1,12 @@
 // Stand-in for Elasticsearch, which can't be had here: a small HTTP server on this machine that keeps each index's
 // documents as JSON files in a folder and answers the calls the program makes through NEST: the cluster's info, index
 // exists and create, bulk index and delete, get a document, and search (match_phrase, query_string, match_all, with
-// from, size and source includes) over the documents it holds. Elasticsearch SQL (_sql) is not rebuilt: it answers
-// 400. The elasticConfig setting's url points NEST at it (see the README).
+// from, size and source includes) over the documents it holds, and Elasticsearch SQL (_sql), which it hands to SQLite
+// over a table per index. The elasticConfig setting's url points NEST at it (see the README).
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -14,16 +15,21 @@ namespace ElasticsearchStandIn
     public static class ElasticServer
     {
         /// <summary>
-        /// Starts a server on a free port of this machine that keeps the indexes under the folder; its address.
+        /// Starts a server on the port given (a free one when 0) of this machine that keeps the indexes under the folder; its address.
         /// </summary>
-        public static string Start(string folder)
+        public static string Start(string folder, int port = 0)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            // the address by name, as the elasticConfig setting's default gives it (http://localhost:9200)
+            listener.Prefixes.Add("http://localhost:" + port + "/");
             listener.Start();
             Task.Run(async () =>
             {
@@ -52,8 +58,15 @@ namespace ElasticsearchStandIn
                     answer = JObject.FromObject(new { name = "standin", cluster_name = "standin", version = new { number = "7.17.0", build_flavor = "default" }, tagline = "You Know, for Search" });
                 else if (path[^1] == "_sql")
                 {
-                    status = 400;
-                    answer = Error("Elasticsearch SQL is not supported by the stand-in");
+                    try
+                    {
+                        answer = Sql(folder, (string)JObject.Parse(body)["query"]);
+                    }
+                    catch (SqliteException e)
+                    {
+                        status = 400;
+                        answer = Error(e.Message);
+                    }
                 }
                 else if (path[^1] == "_bulk")
                     answer = Bulk(folder, path.Length > 1 ? path[0] : null, body);
@@ -69,6 +82,8 @@ namespace ElasticsearchStandIn
                 {
                     bool exists = Directory.Exists(IndexFolder(folder, path[0]));
                     Directory.CreateDirectory(IndexFolder(folder, path[0]));
+                    if (!exists && !string.IsNullOrWhiteSpace(body))
+                        File.WriteAllText(Path.Combine(IndexFolder(folder, path[0]), MappingFile), body);
                     status = exists ? 400 : 200;
                     answer = exists ? Error("resource_already_exists_exception") : new JObject { ["acknowledged"] = true, ["shards_acknowledged"] = true, ["index"] = path[0] };
                 }
@@ -90,6 +105,66 @@ namespace ElasticsearchStandIn
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
+        }
+
+        /// <summary>
+        /// Where an index keeps the mappings that it was created with (not a document: no .json).
+        /// </summary>
+        private const string MappingFile = "_mappings";
+
+        /// <summary>
+        /// Elasticsearch SQL, run by SQLite over a table per index: a column per field, typed as the index's mappings (or its
+        /// documents' values) give it, and a row per document; answered as Elasticsearch does: {columns: [{name, type}], rows}.
+        /// </summary>
+        private static JObject Sql(string folder, string query)
+        {
+            using var connection = new SqliteConnection("Data Source=:memory:");
+            connection.Open();
+            var types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string indexFolder in Directory.Exists(folder) ? Directory.GetDirectories(folder) : Array.Empty<string>())
+            {
+                string mappings = Path.Combine(indexFolder, MappingFile);
+                var properties = (JObject)(File.Exists(mappings) ? JObject.Parse(File.ReadAllText(mappings)) : new JObject())["mappings"]?["properties"] ?? new JObject();
+                List<JObject> documents = Directory.GetFiles(indexFolder, "*.json").Select(f => JObject.Parse(File.ReadAllText(f))).ToList();
+                foreach (JProperty field in properties.Properties())
+                    types[field.Name] = (string)field.Value["type"];
+                foreach (JProperty field in documents.SelectMany(d => d.Properties()).Where(p => !types.ContainsKey(p.Name)))
+                    types[field.Name] = field.Value.Type == JTokenType.Integer ? "long" : field.Value.Type == JTokenType.Float ? "float" : "text";
+                List<string> columns = properties.Properties().Select(p => p.Name).Union(documents.SelectMany(d => d.Properties()).Select(p => p.Name)).ToList();
+                if (columns.Count == 0)
+                    continue;
+                Run(connection, "CREATE TABLE " + Quote(Path.GetFileName(indexFolder)) + " (" + string.Join(", ", columns.Select(c => Quote(c) + " " + SqliteType(types[c]))) + ")");
+                foreach (JObject document in documents)
+                    Run(connection, "INSERT INTO " + Quote(Path.GetFileName(indexFolder)) + " (" + string.Join(", ", columns.Select(Quote)) + ") VALUES ("
+                        + string.Join(", ", columns.Select((c, i) => "$" + i)) + ")", columns.Select(c => ((JValue)document[c])?.Value).ToArray());
+            }
+            using SqliteCommand command = connection.CreateCommand();
+            command.CommandText = query;
+            using SqliteDataReader reader = command.ExecuteReader();
+            var rows = new List<object[]>();
+            while (reader.Read())
+                rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
+            string typeOf(int i) => types.TryGetValue(reader.GetName(i), out string type) ? type
+                : rows.Select(row => row[i]).FirstOrDefault(value => value != null) switch { long => "long", double => "double", _ => "keyword" };
+            return new JObject
+            {
+                ["columns"] = new JArray(Enumerable.Range(0, reader.FieldCount).Select(i => new JObject { ["name"] = reader.GetName(i), ["type"] = typeOf(i) })),
+                ["rows"] = new JArray(rows.Select(row => new JArray(row)))
+            };
+        }
+
+        private static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
+
+        private static string SqliteType(string type) =>
+            type is "long" or "integer" or "short" or "byte" ? "INTEGER" : type is "float" or "double" or "half_float" or "scaled_float" ? "REAL" : "TEXT";
+
+        private static void Run(SqliteConnection connection, string sql, params object[] values)
+        {
+            using SqliteCommand command = connection.CreateCommand();
+            command.CommandText = sql;
+            for (int i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("$" + i, values[i] ?? DBNull.Value);
+            command.ExecuteNonQuery();
         }
 
         private static JObject Error(string reason) => new JObject { ["error"] = new JObject { ["type"] = "illegal_argument_exception", ["reason"] = reason }, ["status"] = 400 };

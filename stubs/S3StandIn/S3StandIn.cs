@@ -1,6 +1,6 @@
 // Stand-in for Amazon S3 and its token service (STS), which can't be had here: a small HTTP server on this
 // machine that keeps each bucket's objects as files under a folder. It answers only what AWSConnector and
-// TokenVendorBL call: put, get and delete an object, list a bucket's objects (path or virtual-host style),
+// TokenVendorBL call: put, get and delete an object, list a bucket's objects (path style: the SDK uses it for an address by IP),
 // and GetFederationToken, which issues new temporary credentials. It does not check signatures.
 // The AWS SDK reaches it through AWS_ENDPOINT_URL_S3 and AWS_ENDPOINT_URL_STS (see the README).
 using System.Net;
@@ -14,16 +14,19 @@ namespace S3StandIn
     public static class S3Server
     {
         /// <summary>
-        /// Starts a server on a free port of this machine that keeps objects under the folder; its address.
+        /// Starts a server on the port given (a free one when 0) of this machine that keeps objects under the folder; its address.
         /// </summary>
-        public static string Start(string folder)
+        public static string Start(string folder, int port = 0)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             var listener = new HttpListener();
-            listener.Prefixes.Add("http://*:" + port + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             Task.Run(async () =>
             {
@@ -49,20 +52,10 @@ namespace S3StandIn
                     Write(response, 200, "text/xml", FederationToken(form));
                     return;
                 }
-                string host = request.UserHostName.Split(':')[0];
                 string path = Uri.UnescapeDataString(request.Url.AbsolutePath).TrimStart('/');
-                string bucket, key;
-                if (host.EndsWith(".localhost"))
-                {
-                    bucket = host.Substring(0, host.Length - ".localhost".Length);
-                    key = path;
-                }
-                else
-                {
-                    int slash = path.IndexOf('/');
-                    bucket = slash < 0 ? path : path.Substring(0, slash);
-                    key = slash < 0 ? string.Empty : path.Substring(slash + 1);
-                }
+                int slash = path.IndexOf('/');
+                string bucket = slash < 0 ? path : path.Substring(0, slash);
+                string key = slash < 0 ? string.Empty : path.Substring(slash + 1);
                 string bucketFolder = Path.Combine(folder, bucket);
                 string file = Path.Combine(bucketFolder, key.Replace('/', Path.DirectorySeparatorChar));
                 if (key.Length == 0 && request.HttpMethod == "GET")

@@ -17,6 +17,11 @@ namespace SqlServerStandIn
         /// </summary>
         public const string ProceduresTable = "StandInProcedures";
 
+        /// <summary>
+        /// The parameters of the recorded procedures and functions, as INFORMATION_SCHEMA.PARAMETERS gives them.
+        /// </summary>
+        public const string ParametersTable = "StandInParameters";
+
         private static readonly ConcurrentDictionary<string, SqliteConnection> AmbientConnections = new ConcurrentDictionary<string, SqliteConnection>();
 
         public static void Use(DbContextOptionsBuilder optionsBuilder, string connectionString)

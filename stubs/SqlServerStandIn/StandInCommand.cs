@@ -1,10 +1,13 @@
 // Stand-in for Microsoft SQL Server (see StandIn.cs): a SQLite command that copies each parameter's name and value
-// into a SQLite parameter and runs its text through the T-SQL rewrites.
+// into a SQLite parameter, matches the names to the text's without regard to case (as SQL Server does), runs the text
+// through the T-SQL rewrites, and reads a column declared BIT as a Boolean (as SqlClient gives it).
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -35,20 +38,93 @@ namespace SqlServerStandIn
 
         public override int ExecuteNonQuery()
         {
-            inner.CommandText = TSqlRewrites.Apply(CommandText);
+            PrepareText();
             return inner.ExecuteNonQuery();
         }
 
         public override object ExecuteScalar()
         {
-            inner.CommandText = TSqlRewrites.Apply(CommandText);
+            PrepareText();
             return inner.ExecuteScalar();
         }
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
+            PrepareText();
+            return new BitAsBooleanReader(inner.ExecuteReader(behavior));
+        }
+
+        private void PrepareText()
+        {
             inner.CommandText = TSqlRewrites.Apply(CommandText);
-            return inner.ExecuteReader(behavior);
+            Dictionary<string, string> named = Regex.Matches(inner.CommandText, @"@(\w+)").Select(m => m.Groups[1].Value)
+                .Distinct(StringComparer.OrdinalIgnoreCase).ToDictionary(name => name, StringComparer.OrdinalIgnoreCase);
+            foreach (SqliteParameter parameter in inner.Parameters)
+                if (named.TryGetValue(parameter.ParameterName.TrimStart('@', '$', ':'), out string spelled))
+                    parameter.ParameterName = "@" + spelled;
+        }
+
+        /// <summary>
+        /// The reader, with the values of the columns declared BIT as Booleans.
+        /// </summary>
+        private class BitAsBooleanReader : DbDataReader
+        {
+            private readonly SqliteDataReader inner;
+
+            public BitAsBooleanReader(SqliteDataReader inner)
+            {
+                this.inner = inner;
+            }
+
+            private bool IsBit(int ordinal) => string.Equals(inner.GetDataTypeName(ordinal), "BIT", StringComparison.OrdinalIgnoreCase);
+
+            public override object GetValue(int ordinal) => IsBit(ordinal) && !inner.IsDBNull(ordinal) ? inner.GetBoolean(ordinal) : inner.GetValue(ordinal);
+            public override int GetValues(object[] values)
+            {
+                int count = Math.Min(values.Length, FieldCount);
+                for (int i = 0; i < count; i++)
+                    values[i] = GetValue(i);
+                return count;
+            }
+            public override Type GetFieldType(int ordinal) => IsBit(ordinal) ? typeof(bool) : inner.GetFieldType(ordinal);
+            public override T GetFieldValue<T>(int ordinal) => inner.GetFieldValue<T>(ordinal);
+            public override object this[int ordinal] => GetValue(ordinal);
+            public override object this[string name] => GetValue(GetOrdinal(name));
+            public override int Depth => inner.Depth;
+            public override int FieldCount => inner.FieldCount;
+            public override bool HasRows => inner.HasRows;
+            public override bool IsClosed => inner.IsClosed;
+            public override int RecordsAffected => inner.RecordsAffected;
+            public override bool GetBoolean(int ordinal) => inner.GetBoolean(ordinal);
+            public override byte GetByte(int ordinal) => inner.GetByte(ordinal);
+            public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) => inner.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length);
+            public override char GetChar(int ordinal) => inner.GetChar(ordinal);
+            public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) => inner.GetChars(ordinal, dataOffset, buffer, bufferOffset, length);
+            public override string GetDataTypeName(int ordinal) => inner.GetDataTypeName(ordinal);
+            public override DateTime GetDateTime(int ordinal) => inner.GetDateTime(ordinal);
+            public override decimal GetDecimal(int ordinal) => inner.GetDecimal(ordinal);
+            public override double GetDouble(int ordinal) => inner.GetDouble(ordinal);
+            public override float GetFloat(int ordinal) => inner.GetFloat(ordinal);
+            public override Guid GetGuid(int ordinal) => inner.GetGuid(ordinal);
+            public override short GetInt16(int ordinal) => inner.GetInt16(ordinal);
+            public override int GetInt32(int ordinal) => inner.GetInt32(ordinal);
+            public override long GetInt64(int ordinal) => inner.GetInt64(ordinal);
+            public override string GetName(int ordinal) => inner.GetName(ordinal);
+            public override int GetOrdinal(string name) => inner.GetOrdinal(name);
+            public override string GetString(int ordinal) => inner.GetString(ordinal);
+            public override bool IsDBNull(int ordinal) => inner.IsDBNull(ordinal);
+            public override bool NextResult() => inner.NextResult();
+            public override bool Read() => inner.Read();
+            public override IEnumerator GetEnumerator() => ((IEnumerable)inner).GetEnumerator();
+            public override DataTable GetSchemaTable() => inner.GetSchemaTable();
+            public override void Close() => inner.Close();
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                    inner.Dispose();
+                base.Dispose(disposing);
+            }
         }
 
         protected override void Dispose(bool disposing)

@@ -26,7 +26,8 @@ namespace SqlServerStandIn
             RegisterFunctions(connection);
             using (SqliteCommand command = connection.CreateCommand())
             {
-                command.CommandText = "CREATE TABLE IF NOT EXISTS [" + StandIn.ProceduresTable + "] ([Name] TEXT PRIMARY KEY, [Definition] TEXT)";
+                command.CommandText = "CREATE TABLE IF NOT EXISTS [" + StandIn.ProceduresTable + "] ([Name] TEXT PRIMARY KEY, [Definition] TEXT); "
+                    + "CREATE TABLE IF NOT EXISTS [" + StandIn.ParametersTable + "] ([SPECIFIC_NAME] TEXT, [PARAMETER_NAME] TEXT, [DATA_TYPE] TEXT, [ORDINAL_POSITION] INT, [PARAMETER_MODE] TEXT)";
                 command.ExecuteNonQuery();
             }
         }
@@ -37,6 +38,12 @@ namespace SqlServerStandIn
             connection.CreateFunction("GETDATE", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF"));
             connection.CreateFunction("NEWID", () => Guid.NewGuid().ToString());
             connection.CreateFunction("LEN", (string text) => text?.TrimEnd().Length);
+            // PARSENAME('server.database.schema.object', n): the n-th part from the right
+            connection.CreateFunction("PARSENAME", (string name, int part) =>
+            {
+                string[] parts = name?.Split('.');
+                return parts == null || part < 1 || part > parts.Length ? null : parts[parts.Length - part].Trim('[', ']');
+            });
         }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for Microsoft SQL Server (see StandIn.cs): the T-SQL forms that SQLite lacks, rewritten one by one.
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
@@ -34,6 +35,23 @@ namespace SqlServerStandIn
             (new Regex(@"\bOBJECT_ID\s*\(\s*([^(),]+?)\s*(,\s*'\w+'\s*)?\)", RegexOptions.IgnoreCase),
                 "(SELECT name FROM sqlite_master WHERE name = replace(replace(replace($1, '[', ''), ']', ''), 'dbo.', ''))"),
             (new Regex(@"\bsys\.databases\b", RegexOptions.IgnoreCase), "pragma_database_list"),
+            // the database's own tables (SQLite's and the stand-in's aside)
+            (new Regex(@"\bsys\.tables\b", RegexOptions.IgnoreCase),
+                "(SELECT name, name AS object_id FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' AND name NOT LIKE 'StandIn%')"),
+            (new Regex(@"\bSysObjects\b", RegexOptions.IgnoreCase),
+                "(SELECT name, name AS id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite%' AND name NOT LIKE 'StandIn%')"),
+            // no synonyms here: every table is in this database
+            (new Regex(@"\bsys\.synonyms\b", RegexOptions.IgnoreCase), "(SELECT NULL AS name, NULL AS base_object_name WHERE 0)"),
+            // a name whose database part is empty (".INFORMATION_SCHEMA.COLUMNS") is in this database
+            (new Regex(@"(?<=\s)\.(?=INFORMATION_SCHEMA\.)", RegexOptions.IgnoreCase), ""),
+            // a table's primary key is its constraint PK_<table>
+            (new Regex(@"\bINFORMATION_SCHEMA\.TABLE_CONSTRAINTS\b", RegexOptions.IgnoreCase),
+                "(SELECT 'PK_' || m.name AS CONSTRAINT_NAME, m.name AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, 'PRIMARY KEY' AS CONSTRAINT_TYPE "
+                + "FROM sqlite_master m WHERE m.type = 'table' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name) p WHERE p.pk > 0))"),
+            (new Regex(@"\bINFORMATION_SCHEMA\.CONSTRAINT_COLUMN_USAGE\b", RegexOptions.IgnoreCase),
+                "(SELECT 'PK_' || m.name AS CONSTRAINT_NAME, m.name AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, p.name AS COLUMN_NAME "
+                + "FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table' AND p.pk > 0)"),
+            (new Regex(@"\bINFORMATION_SCHEMA\.PARAMETERS\b", RegexOptions.IgnoreCase), "[" + StandIn.ParametersTable + "]"),
             (new Regex(@"\bINFORMATION_SCHEMA\.ROUTINES\b", RegexOptions.IgnoreCase),
                 "(SELECT [Name] AS ROUTINE_NAME, 'PROCEDURE' AS ROUTINE_TYPE FROM [" + StandIn.ProceduresTable + "])"),
             (new Regex(@"\bINFORMATION_SCHEMA\.TABLES\b", RegexOptions.IgnoreCase),
@@ -56,16 +74,23 @@ namespace SqlServerStandIn
         private static readonly Regex TablePrimaryKey = new Regex(
             @",?\s*CONSTRAINT\s+\[?\w+\]?\s+PRIMARY\s+KEY\s*\(([^)]*)\)", RegexOptions.IgnoreCase);
 
-        // CREATE [OR ALTER] PROCEDURE or FUNCTION is recorded (so the catalog finds it), not run: procedures don't run here
+        // CREATE [OR ALTER] PROCEDURE or FUNCTION is recorded (so the catalog finds it), not run: procedures don't run here;
+        // its parameters (up to a function's RETURNS or the AS that begins the body) are recorded for INFORMATION_SCHEMA.PARAMETERS
         private static readonly Regex CreateProcedure = new Regex(
-            @"^\s*CREATE\s+(OR\s+ALTER\s+)?(PROC(EDURE)?|FUNCTION)\s+(\[?dbo\]?\.)?\[?(\w+)\]?", RegexOptions.IgnoreCase);
+            @"^\s*CREATE\s+(OR\s+ALTER\s+)?(PROC(EDURE)?|FUNCTION)\s+(\[?dbo\]?\.)?\[?(\w+)\]?(.*?)\b(RETURNS|AS)\b", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex Parameter = new Regex(@"(@\w+)\s+\[?(\w+)\]?[^,@]*?(\bOUT(PUT)?\b)?\s*(?=,|\)|$)", RegexOptions.IgnoreCase);
 
         public static string Apply(string sql)
         {
             Match procedure = CreateProcedure.Match(sql);
             if (procedure.Success)
-                return "INSERT OR REPLACE INTO [" + StandIn.ProceduresTable + "] ([Name], [Definition]) VALUES ('"
-                    + procedure.Groups[5].Value + "', '" + sql.Replace("'", "''") + "')";
+            {
+                string name = procedure.Groups[5].Value;
+                return "INSERT OR REPLACE INTO [" + StandIn.ProceduresTable + "] ([Name], [Definition]) VALUES ('" + name + "', '" + sql.Replace("'", "''") + "'); "
+                    + "DELETE FROM [" + StandIn.ParametersTable + "] WHERE [SPECIFIC_NAME] = '" + name + "'; "
+                    + string.Concat(Parameter.Matches(procedure.Groups[6].Value).Select((p, i) => "INSERT INTO [" + StandIn.ParametersTable + "] VALUES ('" + name + "', '"
+                        + p.Groups[1].Value + "', '" + p.Groups[2].Value.ToLowerInvariant() + "', " + (i + 1) + ", '" + (p.Groups[3].Success ? "INOUT" : "IN") + "'); "));
+            }
             Match update = UpdateFromAlias.Match(sql);
             if (update.Success)
             {

@@ -18,7 +18,7 @@ namespace Foundations.ProgramTests
         [Fact]
         public async Task J01_ASignedInUser_ReadsItsPrivileges_RefreshesItsToken_AndSignsOut()
         {
-            string token = await site.AdminToken();
+            string token = (string)(await site.SignIn(UserBL.BootstrapUserEmail, "change-me-first"))["data"]["data"];
             JObject acl = await site.Call(HttpMethod.Get, "/API/v3/Account/GetACL", token: token);
             Assert.Contains("MANAGE_PRIVILEGE", acl["data"].Values<string>());
 

@@ -27,7 +27,8 @@ namespace Foundations.ProgramTests
                 string admin = await site.AdminToken();
                 Foundations.Tests.VisitsData.Insert();
                 BaseDAL.Execute("UPDATE [MetaDataPaletteConfiguration] SET [AddNewVUDefault] = 'Y', [Measurable] = 'Y' WHERE [FieldKey] = 700");
-                BaseDAL.Caches.Clear();
+                lock (BaseDAL.Caches)
+                    BaseDAL.Caches.Clear();
 
                 DTO_User owner = UserBL.GetUserByEmail(UserBL.BootstrapUserEmail, false);
                 int visualUnitId = VisualUnitDAL.Create(new DTO_VisualUnit

@@ -62,7 +62,7 @@ namespace Foundations.ProgramTests
         public async Task J10_AWorkspace_IsCreated_ListedAsMine_Opened_AndDeleted()
         {
             string admin = await site.AdminToken();
-            JObject created = await site.Call(HttpMethod.Post, "/API/v3/Workspace", Site.Form(("Name", "Quality"), ("Description", "Quality reports"), ("PrivacyLock", "3")), admin);
+            JObject created = await site.Call(HttpMethod.Post, "/API/v3/Workspace", Site.Form(("Name", "Quality"), ("Description", "Quality reports"), ("PrivacyLock", ((int)ValtaTo.Utilities.Helper.PrivacyLock.NotLocked).ToString())), admin);
             (string wsid, int id) = ((string)created["data"]["Guid"], (int)created["data"]["dashBoardId"]);
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Workspace/My", token: admin))["data"], workspace => (string)workspace["wsid"] == wsid);
             Assert.Equal("Quality", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: admin))["data"]["Name"]);
@@ -76,7 +76,7 @@ namespace Foundations.ProgramTests
         {
             int eveId = site.NewUser("eve@example.org", "first-password");
             string admin = await site.AdminToken(), eve = (string)(await site.SignIn("eve@example.org", "first-password"))["data"]["data"];
-            JObject created = await site.Call(HttpMethod.Post, "/API/v3/Workspace", Site.Form(("Name", "Shared"), ("Description", "For Eve"), ("PrivacyLock", "3")), admin);
+            JObject created = await site.Call(HttpMethod.Post, "/API/v3/Workspace", Site.Form(("Name", "Shared"), ("Description", "For Eve"), ("PrivacyLock", ((int)ValtaTo.Utilities.Helper.PrivacyLock.NotLocked).ToString())), admin);
             (string wsid, int id) = ((string)created["data"]["Guid"], (int)created["data"]["dashBoardId"]);
             Assert.Equal("UNAUTHORISED ACCESS", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: eve))["statusMessage"]);
 

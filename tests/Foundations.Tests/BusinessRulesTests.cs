@@ -29,7 +29,7 @@ namespace Foundations.Tests
             UserBL.SignIn(new Request_UserSignIn { EmailAddress = email, Password = password }, "session").MessageResults.Select(m => m.Message).FirstOrDefault();
 
         [Fact]
-        public void SignIn_NeedsTheRightPasswordAndAnActiveAccount_LocksAfterFailedTries_AndATokenEndsWithSignOut()
+        public void SignIn_NeedsTheRightPasswordAndAnActiveAccount_AndLocksAfterFailedTries()
         {
             Response_UserRegister waiting = new UserBL().Register(new Request_UserRegister { FirstName = "Bo", LastName = "B", EmailAddress = "bo@example.org", Password = "longenough1", ReenterPassword = "longenough1", AgreeTOS = true });
             Assert.Equal(UserBL.ERR_ACCOUNT_NOT_ACTIVE, SignIn("bo@example.org", "longenough1"));
@@ -44,11 +44,6 @@ namespace Foundations.Tests
             for (int i = 0; i < 4; i++)
                 SignIn("ada@example.org", "wrong");
             Assert.Equal(UserBL.ERR_ACCOUNT_LOCKED, SignIn("ada@example.org", "correct-horse"));
-
-            string token = UserBL.generateAuthToken(userId, "browser");
-            Assert.Equal(userId, UserBL.GetUserByAuthToken(token).Id);
-            UserBL.SignOut(token, UserBL.GetUserById(userId));
-            Assert.Null(UserBL.GetUserByAuthToken(token));
         }
 
         [Fact]

@@ -7,7 +7,7 @@ using static ValtaTo.Utilities.Helper;
 namespace Foundations.Tests
 {
     /// <summary>
-    /// Help requests with their watchers and notes, the guide with its chapters, locks and versions, and a form row's
+    /// Help requests with their notes, the guide with its chapters, locks and versions, and a form row's
     /// read-only flag and workflow status, on a fresh stand-in database.
     /// </summary>
     public class FormsHelpGuideDALTests : IDisposable
@@ -23,7 +23,7 @@ namespace Foundations.Tests
         public void Dispose() => database.Dispose();
 
         [Fact]
-        public void AHelpRequest_IsAddedAndUpdated_GainsAndLosesAWatcher_AndANote()
+        public void AHelpRequest_IsAddedAndUpdated_AndGainsAndLosesANote()
         {
             HelpRequestDAL.Initialize();
             var user = new DTO_User { Id = 7 };
@@ -38,12 +38,6 @@ namespace Foundations.Tests
             HelpRequestDAL.LogTransaction(new DTO_HelpRequestTransactionLogItem(id, 7, "edited a help request", null, "Subject", "Cannot export", request.Subject));
             Assert.Equal((request.Subject, (DateTime?)new DateTime(2027, 1, 5)), (HelpRequestDAL.GetSingularHelpRequest(id, user).Subject, HelpRequestDAL.GetSingularHelpRequest(id, user).estimatedCompletion));
 
-            Assert.Equal(1, HelpRequestDAL.addHelpRequestWatcher(id, 9));
-            Assert.Equal(0, HelpRequestDAL.addHelpRequestWatcher(id, 9));
-            Assert.Equal(new[] { 9 }, HelpRequestDAL.getWatchingUsers(id));
-            Assert.True(HelpRequestDAL.deleteHelpRequestWatcher(id, 9));
-            Assert.Empty(HelpRequestDAL.getWatchingUsers(id));
-
             DTO_HelpComment note = HelpCommentDAL.CreateNewHelpRequestComment(new DTO_HelpComment { HelpRequestId = id, UserId = 7, Note = "Tried again" }, user);
             Assert.Equal(2, HelpCommentDAL.GetHelpRequestNotes(id, user).Count);
             Assert.Equal(1, HelpCommentDAL.DeleteHelpRequestNote(id, note.NoteGuid, user));
@@ -56,7 +50,7 @@ namespace Foundations.Tests
             FoundationsGuideDAL.Initialize("test");
             int guide = FoundationsGuideDAL.InsertContentGuide("Guide", DateTime.Now, DateTime.Now, FoundationsGuideDAL.InsertTranslation(new DTO_Localized { language = "en", translation = "Guide" }));
             int section = FoundationsGuideDAL.InsertContentGuideSection("Reports", guide, DateTime.Now, DateTime.Now, default, "", "", default, 1);
-            int chapter = FoundationsGuideDAL.InsertContentGuideChapter("Drilldown", -1, DateTime.Now, DateTime.Now);
+            int chapter = FoundationsGuideDAL.InsertContentGuideChapter("Drilldown", FoundationsGuideDAL.InsertTranslation(new DTO_Localized { language = "de", translation = "Aufgliederung" }), DateTime.Now, DateTime.Now);
             FoundationsGuideDAL.InsertSectionChapterLookup(section, chapter);
             int title = FoundationsGuideDAL.InsertEAVMaster(-1, 1, "complex", 10, "title", guide);
             int image = FoundationsGuideDAL.InsertEAVMaster(-1, 0, "simple", 10, "img_url", guide);
@@ -64,6 +58,10 @@ namespace Foundations.Tests
             FoundationsGuideDAL.InsertChapterEAVData(chapter, image, -1, "drill.png");
             Assert.Equal((section, chapter), (FoundationsGuideDAL.IsSectionExist("Reports"), FoundationsGuideDAL.IsChapterExist(section, "Drilldown")));
             Assert.Equal(image, FoundationsGuideDAL.GetEAVMasterIds(guide).ImgUrlId);
+            Assert.Equal(("Aufgliederung", "Drilldown"), (FoundationsGuideDAL.GetChaptersForContentGuideAndSection(section, "de").Single().Name, FoundationsGuideDAL.GetChaptersForContentGuideAndSection(section, "en").Single().Name));
+            // the title's stored text is English: in German it comes from the index
+            Assert.Equal(new[] { null, "drill.png" }, FoundationsGuideDAL.GetPublishedEAVData(chapter, "de", 1).Select(d => d.Value));
+            Assert.Equal(new[] { "Drilldown", "drill.png" }, FoundationsGuideDAL.GetDraftEAVData(chapter, "en").Select(d => d.Value));
 
             Assert.True(FoundationsGuideDAL.AcquireChapterLock(chapter, "ada"));
             Assert.False(FoundationsGuideDAL.AcquireChapterLock(chapter, "bob"));

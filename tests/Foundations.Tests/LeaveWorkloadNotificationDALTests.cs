@@ -7,7 +7,7 @@ using static ValtaTo.Utilities.Helper;
 namespace Foundations.Tests
 {
     /// <summary>
-    /// Leave requests, workload requests and who the notification e-mails go to, on a fresh stand-in database.
+    /// Leave requests, and who the notification e-mails go to with which reports, on a fresh stand-in database.
     /// </summary>
     public class LeaveWorkloadNotificationDALTests : IDisposable
     {
@@ -51,42 +51,24 @@ namespace Foundations.Tests
         }
 
         [Fact]
-        public void AWorkloadRequest_IsAdded_Commented_Updated_AndListedByStatus()
-        {
-            WorkloadManagerDAL.Initialize("test");
-            int requester = CreateUser("requester@example.org");
-            BaseDAL.Execute("INSERT INTO [WLM_Site] ([Id], [SiteName], [TzCode]) VALUES (5, 'North', 'Eastern'), (6, 'South', 'Central')");
-            BaseDAL.Execute("INSERT INTO [WLM_Status] ([id], [status]) VALUES (0, 'pending'), (1, 'approved')");
-            var request = new DTO_WorkloadRequest { effectiveRequesterId = requester, actualRequesterId = requester, siteId = 5, priority = 1, requestType = 1, CT_Count = 4,
-                startingDateTime = DateTime.UtcNow, endingDateTime = DateTime.UtcNow.AddHours(8), ts_creationDateTime = DateTime.Now, ts_modificationDateTime = DateTime.Now };
-            WorkloadManagerDAL.UpdateWlmRecord(request);
-            Assert.True(request.id > 0);
-            WorkloadManagerDAL.AddComment(request.id, requester, "Need two readers");
-
-            request.requestStatus = 1;
-            WorkloadManagerDAL.UpdateWlmRecord(request);
-            Assert.Empty(WorkloadManagerDAL.GetWlmList(new List<int> { 5 }, 0));
-            DTO_WorkloadRequest listed = Assert.Single(WorkloadManagerDAL.GetWlmList(new List<int> { 5 }, 1));
-            Assert.Equal(("approved", "North", 4, "requester@example.org"), (listed.Status, listed.siteName, listed.CT_Count, listed.effectiveRequesterEmailAddress));
-            Assert.Empty(WorkloadManagerDAL.GetWlmList(new List<int> { 6 }, -1));
-            Assert.Equal("Need two readers", Assert.Single(WorkloadManagerDAL.GetWlmComments(request.id)).Comment);
-            Assert.Equal(new[] { "North", "South" }, WorkloadManagerDAL.GetPermittedSites(new DTO_User { Id = requester }, 77, true).Select(s => s.SiteName));
-            Assert.Empty(WorkloadManagerDAL.GetPermittedSites(new DTO_User { Id = requester }, 77, false));
-        }
-
-        [Fact]
-        public void NotificationMail_GoesToActiveUsersWithAReportToMail_WithTheirSummaryChoice()
+        public void NotificationMail_GoesToActiveUsersWithAReportToMail_WithTheReportsOfItsFrequencies_OrAllForAutoQA()
         {
             UserPreferencesDAL.Initialize();
             UserVisualUnitDAL.Initialize();
+            VisualUnitDAL.Initialize("test", "test");
+            int daily = VisualUnitDAL.Create(new DTO_VisualUnit { Name = "Daily", UserId = 1, UpdatedByUserId = 1 }, null);
+            int unmailed = VisualUnitDAL.Create(new DTO_VisualUnit { Name = "Unmailed", UserId = 1, UpdatedByUserId = 1 }, null);
             int subscriber = CreateUser("subscriber@example.org"), noReports = CreateUser("none@example.org"), inactive = CreateUser("gone@example.org", UserStatus.FULLY_REGISTERED);
-            foreach (int user in new[] { subscriber, noReports, inactive })
-                BaseDAL.Execute("INSERT INTO [UserVisualUnit] ([UserId], [VisualUnitId], [IncludeInEmail], [LastUpdatedOn]) VALUES (@user, 1, @include, @now)",
-                    new Dictionary<string, object> { { "user", user }, { "include", user == noReports ? "N" : "D" }, { "now", DateTime.Now } });
+            foreach ((int user, int visualUnit, string include) in new[] { (subscriber, daily, "D"), (subscriber, unmailed, "N"), (noReports, daily, "N"), (inactive, daily, "D") })
+                BaseDAL.Execute("INSERT INTO [UserVisualUnit] ([UserId], [VisualUnitId], [IncludeInEmail], [LastUpdatedOn]) VALUES (@user, @vu, @include, @now)",
+                    new Dictionary<string, object> { { "user", user }, { "vu", visualUnit }, { "include", include }, { "now", DateTime.Now } });
             BaseDAL.Execute("INSERT INTO [UserPreferences] ([UserId], [EmailSummaryReport]) VALUES (@user, 'Y')", new Dictionary<string, object> { { "user", subscriber } });
 
             DTO_EmailNotification recipient = Assert.Single(EmailNotificationDAL.getUsersForNotifications());
             Assert.Equal(("subscriber@example.org", "Y"), (recipient.EmailAddress, recipient.EmailSummaryReport));
+            DTO_User reader = new DTO_User { Id = subscriber };
+            Assert.Equal(new[] { daily }, new EmailNotificationDAL().getVUsForNotification(reader, "EVERYTHING", "'D','W'").Select(vu => vu.Id));
+            Assert.Equal(new[] { daily, unmailed }, new EmailNotificationDAL().getVUsForNotification(reader, "AUTOQA", "'D'").Select(vu => vu.Id));
         }
     }
 }

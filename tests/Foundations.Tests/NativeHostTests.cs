@@ -149,10 +149,14 @@ namespace Foundations.Tests
         [Fact]
         public void DetectEnv_PrintsTheVersionThatTheInstalledViewerReports()
         {
-            using Process host = StartHost("--detectEnv", "isite", "10.0.0.5", "isite", "reader", "secret");
-            string printed = host.StandardOutput.ReadToEnd();
-            host.WaitForExit();
-            Assert.Contains("PACSViewer installation for isite detected with version: iSite stand-in 1.0", printed);
+            string ReadAll(Process process)
+            {
+                using (process)
+                    return process.StandardOutput.ReadToEnd();
+            }
+            ProcessStartInfo viewer = new ProcessStartInfo("mono", Path.Combine(HostFolder, "FoundationsISRViewer.exe") + " --detectEnv") { RedirectStandardOutput = true };
+            string reported = (string)JObject.Parse(ReadAll(Process.Start(viewer)))["versionInfo"];
+            Assert.Contains("PACSViewer installation for isite detected with version: " + reported, ReadAll(StartHost("--detectEnv", "isite", "10.0.0.5", "isite", "reader", "secret")));
         }
     }
 }

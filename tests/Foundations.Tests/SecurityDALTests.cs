@@ -54,6 +54,15 @@ namespace Foundations.Tests
         }
 
         [Fact]
+        public void TheUsersToActFor_AreTheOthers_NotOfAHigherUserType()
+        {
+            int user = CreateUser("ada@example.org"), other = CreateUser("bob@example.org");
+            int admin = UserDAL.CreateUser(new DTO_User { FirstName = "Sys", LastName = "Admin", EmailAddress = "sys@example.org", UserTypeNum = UserType.SYSADMIN, UserStatusId = UserStatus.ACTIVE }, "h", "s");
+            Assert.Equal(new[] { other }, UserDashBoardDAL.GetFilteredUsers_Proxy("", (int)UserType.User, user).Select(u => u.id));
+            Assert.Equal(new[] { user, other }, UserDashBoardDAL.GetFilteredUsers_Proxy("", (int)UserType.SYSADMIN, admin).Select(u => u.id).OrderBy(id => id));
+        }
+
+        [Fact]
         public void ARolesPrivilegesAndAttributes_AreAddedReadAndDeleted()
         {
             BaseDAL.Execute(@"CREATE TABLE [MetaDataSSOMap] ([_internalkey] INT IDENTITY(1,1) NOT NULL, [Role] VARCHAR(48) NOT NULL, [MetadataId] INT NOT NULL,

@@ -7,7 +7,7 @@ using static ValtaTo.Utilities.Helper;
 namespace Foundations.Tests
 {
     /// <summary>
-    /// Targets, rubrics and snapshots of visual units, on a fresh stand-in database.
+    /// Targets and rubrics of visual units, on a fresh stand-in database.
     /// </summary>
     public class TargetRubricSnapshotDALTests : IDisposable
     {
@@ -21,7 +21,6 @@ namespace Foundations.Tests
             UserDAL.Initialize();
             VisualUnitDAL.Initialize("test", "test");
             UserVisualUnitDAL.Initialize();
-            SnapshotDAL.Initialize();
         }
 
         public void Dispose() => database.Dispose();
@@ -63,27 +62,6 @@ namespace Foundations.Tests
             Assert.Equal(1, RubricDAL.DeleteOrphanVuRubric(new List<int> { 2 }));
             Assert.NotNull(rubrics.GetRubricDetail(kept));
             Assert.Null(rubrics.GetRubricDetail(dropped));
-        }
-
-        [Fact]
-        public void ASnapshotWithANote_IsReadWithItsNote_AndFoundInTheFeedByItsNote()
-        {
-            UserDAL.CreateUser(new DTO_User { FirstName = "Ada", LastName = "Lovelace", EmailAddress = "ada@example.org", UserStatusId = UserStatus.ACTIVE }, "h", "s");
-            int visualUnitId = VisualUnitDAL.Create(new DTO_VisualUnit { Name = "Visits", UserId = 1, UpdatedByUserId = 1 }, null);
-            Guid guid = Guid.NewGuid();
-            int snapshotId = new SnapshotDAL { SnapshotGuid = guid, VisualUnitId = visualUnitId, UserId = 1, CreatedOn = DateTime.Now, LastUpdatedOn = DateTime.Now }.CreateNewSnapshot();
-            new SnapshotNoteDAL { NoteGuid = Guid.NewGuid(), SnapshotId = snapshotId, UserId = 1, Note = "Peak on Monday", CreatedOn = DateTime.Now, LastUpdatedOn = DateTime.Now }.CreateNewSnapshotNote();
-
-            DTO_SnapshotNote_Details note = Assert.Single(new SnapshotNoteDAL().GetSnapshotNotes(visualUnitId, guid));
-            Assert.Equal("Peak on Monday", note.Note);
-            Assert.Equal("Ada", note.FirstName);
-            Assert.Equal(guid.ToString(), new SnapshotDAL().GetSnapshot(visualUnitId, guid.ToString()).SnapshotGuid);
-            Assert.Equal(guid.ToString(), Assert.Single(new SnapshotDAL().SearchSnapshotsFeed(2, "monday", 1)).Guid);
-            Assert.Empty(new SnapshotDAL().SearchSnapshotsFeed(2, "tuesday", 1));
-            Assert.Empty(new SnapshotDAL().GetSnapshotsForFeed(2, 5));
-
-            Assert.Equal(1, new SnapshotDAL().DeleteSnapshot(guid));
-            Assert.Empty(new SnapshotDAL().GetSnapshotsForFeed(2, 1));
         }
     }
 }

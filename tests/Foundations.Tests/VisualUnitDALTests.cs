@@ -65,7 +65,9 @@ namespace Foundations.Tests
 
             Assert.Equal(1, UserVisualUnitDAL.AddToFavVisualUnit(3, id));
             Assert.Equal((int)Favourite.Added, UserVisualUnitDAL.GetUserVisualUnit(3, id).MyFav);
-            Assert.Null(UserVisualUnitDAL.GetUserVisualUnit(4, id));
+            // a user without settings of its own has the visual unit's, with the visual unit itself
+            DTO_UserVisualUnit other = UserVisualUnitDAL.GetUserVisualUnit(4, id);
+            Assert.Equal((0, "Favourite report"), (other.MyFav, other.basevu.Name));
             Assert.Equal(1, UserVisualUnitDAL.RemoveMyFavVUFromDashBoard(3, id));
             Assert.Equal((int)Favourite.Unconfigured, UserVisualUnitDAL.GetUserVisualUnit(3, id).MyFav);
         }

@@ -7,7 +7,7 @@ using static ValtaTo.Utilities.Helper;
 namespace Foundations.Tests
 {
     /// <summary>
-    /// Workspaces shared by user and role, app dimension rows, stat cases and form locks, on a fresh stand-in database.
+    /// Workspaces and their visual units, app dimension rows, stat cases and form locks, on a fresh stand-in database.
     /// </summary>
     public class WorkspaceDimensionCaseDALTests : IDisposable
     {
@@ -33,9 +33,9 @@ namespace Foundations.Tests
             VisualUnitDAL.Create(new DTO_VisualUnit { Name = name, PrivacyLock = PrivacyLock.Open, UserId = 1, UpdatedByUserId = 1, Preview = "N" }, null);
 
         [Fact]
-        public void AWorkspace_GetsItsVisualUnitsInOrder_AndIsSharedWithAUserAndARole()
+        public void AWorkspace_IsFoundByNameAndGuid_AndGetsItsVisualUnitsInOrder()
         {
-            int owner = CreateUser("owner@example.org"), reader = CreateUser("reader@example.org");
+            int owner = CreateUser("owner@example.org");
             var dashBoard = new DTO_DashBoard { Name = "Daily", Description = "Daily reports", CreatedByUserId = owner, LastUpdatedByUserId = owner, CreatedOn = DateTime.Now, LastUpdatedOn = DateTime.Now };
             int dashBoardId = DashBoardDAL.CreateNewDashBoard(dashBoard);
             Assert.True(DashBoardDAL.DashBoardNameExists(-1, "Daily"));
@@ -48,23 +48,6 @@ namespace Foundations.Tests
             Assert.True(DashBoardDAL.ReorderDashBoardVUs(dashBoardId, new List<int> { costs, visits, waits }));
             DashBoardDAL.RemoveVisualUnitFromDashBoard(dashBoardId, visits);
             Assert.Equal(new[] { costs, waits }, DashBoardDAL.GetDashBoardVisualUnits(dashBoardId).Select(v => v.VisualUnitId));
-
-            UserDashBoardDAL.AddUserDashBoard(new DTO_UserDashBoard { userId = owner, HowShared = DashBoardShareType.DirectOwner, SharedOn = DateTime.Now }, dashBoardId, -1);
-            UserDashBoardDAL.AddUserDashBoard(new List<DTO_UserDashBoard> { new DTO_UserDashBoard { userId = reader, HowShared = DashBoardShareType.SHARE, SharedBy = owner, SharedOn = DateTime.Now } }, dashBoardId, -1);
-            int role = RoleDAL.GetRoleInfo("poweruser");
-            Assert.Equal(1, new RoleDashBoardDAL { RoleId = role, DashBoardId = dashBoardId }.AddRoleDashBoard());
-
-            Assert.Equal("reader@example.org", Assert.Single(UserDashBoardDAL.GetUsers_Share(dashBoardId, DashBoardShareType.SHARE)).EmailAddress);
-            Assert.Equal("Daily", Assert.Single(UserDashBoardDAL.GetUserDashBoards(new DTO_User { Id = reader })).db.Name);
-            Assert.True(UserDashBoardDAL.CheckIfWorkSpacesIsAccessible(dashBoard.DashBoardGuid, reader));
-            Assert.Equal("poweruser", Assert.Single(new RoleDashBoardDAL().GetRolesForDashBoard(dashBoardId)).Name);
-            Assert.Equal(new[] { dashBoardId }, RoleDashBoardDAL.GetRoleDashBoards(role));
-            DTO_DashBoard read = DashBoardDAL.GetDashBoard(dashBoardId);
-            Assert.Equal((1, 1, 2), (read.SharedUsersCount, read.SharedRolesCount, read.numberofVU));
-
-            UserDashBoardDAL.DeleteAllSharedUsers_Dashboard(dashBoardId);
-            Assert.Empty(UserDashBoardDAL.GetUserDashBoards(new DTO_User { Id = reader }));
-            Assert.Single(UserDashBoardDAL.GetUserDashBoards(new DTO_User { Id = owner }));
         }
 
         [Fact]

@@ -142,13 +142,13 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// The visual units that are someone's favourite.
+        /// The visual units that are the user's favourites.
         /// </summary>
-        public static List<DTO_VisualUnit> GetFavVisualUnits(int dashBoardId)
+        public static List<DTO_VisualUnit> GetFavVisualUnits(int dashBoardId, int userId)
         {
             return Query<DTO_VisualUnit>(@"SELECT DISTINCT v.[Id] AS VisualUnitId, v.[Name] FROM [VisualUnit] v INNER JOIN [UserVisualUnit] u ON u.[VisualUnitId] = v.[Id]
-                                           WHERE v.[Deleted] = 'N' AND u.[MyFav] = @added ORDER BY v.[Id]",
-                new Dictionary<string, object> { { "added", (int)Favourite.Added } });
+                                           WHERE v.[Deleted] = 'N' AND u.[MyFav] = @added AND u.[UserId] = @userId ORDER BY v.[Id]",
+                new Dictionary<string, object> { { "added", (int)Favourite.Added }, { "userId", userId } });
         }
 
         /// <summary>

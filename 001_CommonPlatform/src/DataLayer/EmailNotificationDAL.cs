@@ -23,13 +23,14 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// The user's reports, not deleted, to be e-mailed at the frequencies given (a quoted list such as 'D','W').
+        /// The user's reports, not deleted, to be e-mailed at the frequencies given (a quoted list such as 'D','W'); for the
+        /// AUTOQA notification type, which mails every user, all the user's reports.
         /// </summary>
         public List<DTO_VUNotification> getVUsForNotification(DTO_User user, string notificationType, string includeInEmailTypes)
         {
             return Query<DTO_VUNotification>(@"SELECT v.[Id] FROM [UserVisualUnit] uv INNER JOIN [VisualUnit] v ON v.[Id] = uv.[VisualUnitId]
-                                               WHERE uv.[UserId] = @userId AND v.[Deleted] = 'N' AND uv.[IncludeInEmail] IN (" + includeInEmailTypes + ") ORDER BY v.[Id]",
-                new Dictionary<string, object> { { "userId", user.Id } });
+                                               WHERE uv.[UserId] = @userId AND v.[Deleted] = 'N' AND (@type = 'AUTOQA' OR uv.[IncludeInEmail] IN (" + includeInEmailTypes + ")) ORDER BY v.[Id]",
+                new Dictionary<string, object> { { "userId", user.Id }, { "type", notificationType } });
         }
     }
 }

@@ -193,10 +193,15 @@ namespace ValtaTo.DataLayer
                                  WHERE l.[fk_section] = @sectionId AND c.[Name] = @name", Params("sectionId", sectionId, "name", name)).FirstOrDefault() ?? 0;
         }
 
+        /// <summary>
+        /// The section's chapters, each named by its label in the language where it has one.
+        /// </summary>
         public static List<DTO_FoundationsContentGuideChapter> GetChaptersForContentGuideAndSection(int sectionId, string language)
         {
-            return Query<DTO_FoundationsContentGuideChapter>(@"SELECT c.[Id], c.[Name] FROM [ContentGuideChapter] c INNER JOIN [ContentGuideSectionChapterLookup] l ON l.[fk_chapter] = c.[Id]
-                                                              WHERE l.[fk_section] = @sectionId ORDER BY l.[Id]", Params("sectionId", sectionId));
+            return Query<DTO_FoundationsContentGuideChapter>(@"SELECT c.[Id], COALESCE(t.[translation], c.[Name]) AS Name FROM [ContentGuideChapter] c
+                                                              INNER JOIN [ContentGuideSectionChapterLookup] l ON l.[fk_chapter] = c.[Id]
+                                                              LEFT JOIN [Translations] t ON t.[Id] = c.[fk_label] AND t.[language] = @language
+                                                              WHERE l.[fk_section] = @sectionId ORDER BY l.[Id]", Params("sectionId", sectionId, "language", language));
         }
 
         public static List<DTO_FoundationsContentGuideChapter> GetChaptersforFoundationsGuide(int guideId)
@@ -235,19 +240,22 @@ namespace ValtaTo.DataLayer
         private const string EAVColumns = "d.[Id], d.[EntityId], d.[EAVId], d.[Translation_key], d.[Value], d.[Version]";
 
         /// <summary>
-        /// For each of the chapter's attributes (of the type, or all), its row of the highest version up to the one given.
+        /// For each of the chapter's attributes (of the type, or all), its row of the highest version up to the one given. The
+        /// value stored for a translatable attribute is its English text: in another language (given) it is left to the index,
+        /// where its Translation_key finds it.
         /// </summary>
-        private static List<DTO_FoundationsGuideEAVData> LatestEAVData(int chapterId, int upToVersion, string type = null)
+        private static List<DTO_FoundationsGuideEAVData> LatestEAVData(int chapterId, int upToVersion, string type = null, string language = "en")
         {
-            return Query<DTO_FoundationsGuideEAVData>("SELECT " + EAVColumns + @" FROM [EAVData] d INNER JOIN [EAVMaster] m ON m.[Id] = d.[EAVId]
+            return Query<DTO_FoundationsGuideEAVData>("SELECT " + EAVColumns.Replace("d.[Value]", "CASE WHEN m.[Translatable] = 1 AND @language <> 'en' THEN NULL ELSE d.[Value] END AS Value")
+                    + @" FROM [EAVData] d INNER JOIN [EAVMaster] m ON m.[Id] = d.[EAVId]
                     WHERE d.[EntityId] = @chapterId AND (@type IS NULL OR m.[Type] = @type) AND d.[Version] = (SELECT MAX(v.[Version]) FROM [EAVData] v
                           WHERE v.[EntityId] = d.[EntityId] AND v.[EAVId] = d.[EAVId] AND v.[Version] <= @version) ORDER BY m.[Id]",
-                Params("chapterId", chapterId, "type", type, "version", upToVersion));
+                Params("chapterId", chapterId, "type", type, "version", upToVersion, "language", language));
         }
 
         public static List<DTO_FoundationsGuideEAVData> GetPublishedEAVData(int chapterId, string language, int version)
         {
-            return LatestEAVData(chapterId, Math.Min(version, DraftVersion - 1));
+            return LatestEAVData(chapterId, Math.Min(version, DraftVersion - 1), language: language);
         }
 
         /// <summary>
@@ -255,7 +263,7 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static List<DTO_FoundationsGuideEAVData> GetDraftEAVData(int chapterId, string language)
         {
-            return LatestEAVData(chapterId, DraftVersion);
+            return LatestEAVData(chapterId, DraftVersion, language: language);
         }
 
         public static List<DTO_FoundationsGuideEAVData> GetSimpleEAVData(int chapterId)

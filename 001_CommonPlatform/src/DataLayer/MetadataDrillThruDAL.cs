@@ -247,12 +247,16 @@ namespace ValtaTo.DataLayer
             };
         }
 
+        /// <summary>
+        /// A column's values to write; the column, table and data type that are not given are left null, for the column's
+        /// field to give them (ISNULL(column, field) where the set's columns are read).
+        /// </summary>
         private static Dictionary<string, object> ColumnParameters(DTO_MetadataDrillThruColumn column)
         {
             return new Dictionary<string, object>
             {
                 { "id", column.Id }, { "setId", column.MetaDataDrillThruSetId }, { "metaDataId", column.MetaDataId }, { "fieldName", column.FieldName },
-                { "columnName", column.ColumnName }, { "tableName", column.TableName }, { "fkTableName", column.fk_TableName }, { "dataType", column.DataType },
+                { "columnName", NullIfEmpty(column.ColumnName) }, { "tableName", NullIfEmpty(column.TableName) }, { "fkTableName", column.fk_TableName }, { "dataType", NullIfEmpty(column.DataType) },
                 { "displayOrder", column.DisplayOrder }, { "hide", column.hideInDrillThru ?? false }, { "truncate", column.DisplayTruncateColumn ?? true },
                 { "sortable", column.IsSortable }, { "emptyColor", column.EmptyColor }, { "displayFormat", column.DisplayFormat }, { "javascriptTarget", column.JavascriptTarget },
                 { "javascriptTargetParams", column.javascriptTargetParams }, { "apiContext", column.APIContext }, { "allowedPrivileges", column.AllowedPrivileges },
@@ -260,5 +264,7 @@ namespace ValtaTo.DataLayer
                 { "now", DateTime.Now }
             };
         }
+
+        private static string NullIfEmpty(string text) => string.IsNullOrEmpty(text) ? null : text;
     }
 }

@@ -48,14 +48,20 @@ namespace ValtaTo.DataLayer
         }
     
         /// <summary>
-        /// The notifications, not expired, addressed to the user or to the user's role, newest first.
+        /// The notifications, not expired, addressed to the user or to the user's role, newest first; one on a workspace that
+        /// carries no message reads who did what to which workspace.
         /// </summary>
         public static List<DTO_DataNotification> GetNotifications(int userId)
         {
-            return Query<DTO_DataNotification>(@"SELECT n.[Id], @userId AS UserId, n.[Message] AS TargetText, n.[CreatedOn], 1 AS DeliveredToUser, 0 AS ReadByUser FROM [Notification] n
+            return Query<DTO_DataNotification>(@"SELECT n.[Id], @userId AS UserId, n.[CreatedOn], 1 AS DeliveredToUser, 0 AS ReadByUser,
+                                                        COALESCE(n.[Message], CASE WHEN d.[Id] IS NOT NULL THEN CONCAT(i.[DisplayName], ' ',
+                                                            CASE n.[Action] WHEN @share THEN 'shared' WHEN @new THEN 'created' ELSE 'updated' END, ' the workspace ', d.[Name]) END) AS TargetText
+                                                 FROM [Notification] n LEFT JOIN [Users] i ON i.[Id] = n.[IssuerId]
+                                                    LEFT JOIN [DashBoard] d ON n.[ObjectType] = @workspace AND d.[Id] = n.[ObjectId]
                                                  WHERE n.[ExpiredBy] > @now AND ((n.[RecipientType] = @user AND n.[RecipientId] = @userId)
                                                     OR (n.[RecipientType] = @role AND n.[RecipientId] = (SELECT [RoleId] FROM [Users] WHERE [Id] = @userId))) ORDER BY n.[CreatedOn] DESC, n.[Id] DESC",
-                new Dictionary<string, object> { { "userId", userId }, { "now", DateTime.Now }, { "user", (int)NotificationRecipientType.User }, { "role", (int)NotificationRecipientType.Role } });
+                new Dictionary<string, object> { { "userId", userId }, { "now", DateTime.Now }, { "user", (int)NotificationRecipientType.User }, { "role", (int)NotificationRecipientType.Role },
+                    { "workspace", (int)NotificationObjectType.Workspace }, { "share", (int)NotificationAction.Share }, { "new", (int)NotificationAction.New } });
         }
     }
 }

@@ -207,9 +207,12 @@ namespace ValtaTo.DataLayer
                 [SqlFilterCondition] NVARCHAR(MAX) NULL,
                 [HideInPalette] BIT NOT NULL DEFAULT (0))");
             SchemaInitHelper.check_create_table("Metadata", "CREATE VIEW [Metadata] AS SELECT [FieldKey], [CategoryName], [FieldName] FROM [MetaDataPaletteConfiguration]");
+            // the text filters are kept under FreeText, and a text field reads them under its type, Text
             SchemaInitHelper.check_create_table("vwMetaDataFilter", @"CREATE VIEW [vwMetaDataFilter] AS
                 SELECT [Id], [DataType], [FilterCondition], [DisplayText], [Available], [KeyValue], [DisplayOrder], [SqlFilterCondition], [HideInPalette]
-                FROM [MetadataFilter]");
+                FROM [MetadataFilter]
+                UNION ALL SELECT [Id], 'Text', [FilterCondition], [DisplayText], [Available], [KeyValue], [DisplayOrder], [SqlFilterCondition], [HideInPalette]
+                FROM [MetadataFilter] WHERE [DataType] = 'FreeText'");
 
             SchemaInitHelper.check_create_table("MetaDataAggregate", @"CREATE TABLE [MetaDataAggregate] (
                 [Id] INT IDENTITY(1,1) PRIMARY KEY,
@@ -304,6 +307,9 @@ namespace ValtaTo.DataLayer
                         [fk_FactTable] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataDrillThruSet].[FromTableQuery]), -1)");
             Execute(@"UPDATE [MetaDataDrillThruSetColumn] SET
                         [fk_TableName] = ISNULL((SELECT MIN(t.[Id]) FROM [MetaDataTable] t WHERE t.[TableName] = [MetaDataDrillThruSetColumn].[TableName]), -1)");
+            // a fact table's fact group is that of the fields it is the fact table of
+            Execute(@"UPDATE [MetaDataTable] SET
+                        [fk_FactGroup] = ISNULL((SELECT MIN(f.[fk_FactGroupId]) FROM [MetaDataField] f WHERE f.[fk_FactTable] = [MetaDataTable].[Id] AND f.[fk_FactGroupId] > 0), -1)");
         }
 
         /// <summary>

@@ -91,7 +91,8 @@ namespace ValtaTo.DataLayer
                 [ProxyUserId] INT NOT NULL)");
             SchemaInitHelper.check_create_table("dim_UserStatus", @"CREATE TABLE [dim_UserStatus] (
                 [_key] INT PRIMARY KEY,
-                [ETLMatchValue] NVARCHAR(64) NOT NULL)");
+                [ETLMatchValue] NVARCHAR(64) NOT NULL,
+                [Available] BIT NOT NULL DEFAULT (1))");
             foreach (UserStatus status in Enum.GetValues(typeof(UserStatus)))
             {
                 Execute(@"INSERT INTO [dim_UserStatus] ([_key], [ETLMatchValue])
@@ -322,6 +323,15 @@ namespace ValtaTo.DataLayer
         {
             return Query<DTO_UserPassDetails>("SELECT [AppGUID], [UserId], [TimeId], [ExpiresOn] FROM [UserPassDetails] WHERE [AppGUID] = @appGuid",
                 new Dictionary<string, object> { { "appGuid", appGuid ?? string.Empty } }).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Whether a reset link that has not expired was made for the user at the time id.
+        /// </summary>
+        public static bool HasLiveUserPassDetails(int userId, string timeId)
+        {
+            return Query<int>("SELECT COUNT(*) FROM [UserPassDetails] WHERE [UserId] = @userId AND [TimeId] = @timeId AND [ExpiresOn] > @now",
+                new Dictionary<string, object> { { "userId", userId }, { "timeId", timeId ?? string.Empty }, { "now", DateTime.Now } }).Single() > 0;
         }
 
         public static int DeleteUserPassDetails(string appGuid)

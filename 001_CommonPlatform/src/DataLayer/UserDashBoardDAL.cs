@@ -92,11 +92,11 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// Active users, other than the user, that the user may act for.
+        /// Active users, other than the user, that the user may act for: those of a user type not above the user's own.
         /// </summary>
         public static List<DTO_ProxyUser> GetFilteredUsers_Proxy(string searchString, int userType, int userId)
         {
-            return UserDAL.GetSimpleFilteredUserList(searchString).Where(user => user.Id != userId)
+            return UserDAL.GetSimpleFilteredUserList(searchString).Where(user => user.Id != userId && (int)user.UserTypeNum <= userType)
                 .Select(user => new DTO_ProxyUser { id = user.Id, name = user.FullName, email = user.EmailAddress }).ToList();
         }
 
@@ -143,14 +143,17 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// The users the workspace is given to in the way given.
+        /// The users the workspace is given to in the way given; RecentlyShared and ByUser ask for the users it is shared with
+        /// one by one (stored as SHARE), read as "Shared", the latest shared first.
         /// </summary>
         public static List<DTO_ShareUserInfo> GetUsers_Share(int dashBoardId, DashBoardShareType shareType)
         {
-            return Query<DTO_ShareUserInfo>(@"SELECT u.[Id] AS UserId, u.[FirstName], u.[LastName], u.[EmailAddress], ud.[HowShared] AS ShareType
+            bool byUser = shareType == DashBoardShareType.RecentlyShared || shareType == DashBoardShareType.ByUser;
+            return Query<DTO_ShareUserInfo>(@"SELECT u.[Id] AS UserId, u.[FirstName], u.[LastName], u.[EmailAddress], " + (byUser ? "'Shared'" : "ud.[HowShared]") + @" AS ShareType
                                               FROM [UserDashBoard] ud INNER JOIN [Users] u ON u.[Id] = ud.[UserId]
-                                              WHERE ud.[DashBoardId] = @dashBoardId AND ud.[HowShared] = @shareType AND u.[DeletedOn] IS NULL ORDER BY u.[FirstName], u.[LastName]",
-                new Dictionary<string, object> { { "dashBoardId", dashBoardId }, { "shareType", shareType.ToString() } });
+                                              WHERE ud.[DashBoardId] = @dashBoardId AND ud.[HowShared] = @shareType AND u.[DeletedOn] IS NULL
+                                              ORDER BY " + (byUser ? "ud.[SharedOn] DESC, " : "") + "u.[FirstName], u.[LastName]",
+                new Dictionary<string, object> { { "dashBoardId", dashBoardId }, { "shareType", (byUser ? DashBoardShareType.SHARE : shareType).ToString() } });
         }
 
         public static List<int> GetSharedUsersIds_Dashboard(int dashBoardId)

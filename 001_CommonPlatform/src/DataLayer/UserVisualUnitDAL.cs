@@ -86,21 +86,45 @@ namespace ValtaTo.DataLayer
                 new Dictionary<string, object> { { "userId", userId }, { "visualUnitId", visualUnitId }, { "now", DateTime.Now } });
         }
 
+        /// <summary>
+        /// The user's settings for the visual unit (the visual unit's own when the user has none), with the visual unit itself
+        /// (basevu) and its details on their axes; null when there is no such visual unit.
+        /// </summary>
         public static DTO_UserVisualUnit GetUserVisualUnit(int userId, int visualUnitId)
         {
-            return Query<DTO_UserVisualUnit>("SELECT " + UserVisualUnitColumns + " FROM [UserVisualUnit] WHERE [UserId] = @userId AND [VisualUnitId] = @visualUnitId",
-                new Dictionary<string, object> { { "userId", userId }, { "visualUnitId", visualUnitId } }).FirstOrDefault();
+            DTO_VisualUnit visualUnit = VisualUnitDAL.GetVisualUnit(visualUnitId);
+            if (visualUnit == null)
+                return null;
+            List<DTO_VisualUnitDetail> details = VisualUnitDetailDAL.GetVisualUnitDetail(visualUnitId);
+            visualUnit.MeasureList = details.Where(d => d.AxisType == "M").ToList();
+            visualUnit.XAxisList = details.Where(d => d.AxisType == "X" || d.AxisType == "D").ToList();
+            visualUnit.YAxisList = details.Where(d => d.AxisType == "Y").ToList();
+            visualUnit.FilterableList = details.Where(d => d.AxisType == "F").ToList();
+            DTO_UserVisualUnit userVisualUnit = Query<DTO_UserVisualUnit>("SELECT " + UserVisualUnitColumns + " FROM [UserVisualUnit] WHERE [UserId] = @userId AND [VisualUnitId] = @visualUnitId",
+                new Dictionary<string, object> { { "userId", userId }, { "visualUnitId", visualUnitId } }).FirstOrDefault() ?? new DTO_UserVisualUnit(visualUnit);
+            userVisualUnit.basevu = visualUnit;
+            return userVisualUnit;
         }
 
         /// <summary>
-        /// The visual units of a workspace, in their order on it.
+        /// The visual units of a workspace, in their order on it; of the pseudo-workspaces -4 and -2, the user's mailed reports
+        /// and favourites.
         /// </summary>
         public static List<int> GetBriefUVUIdList(int userId, int dashBoardId)
         {
+            if (dashBoardId == -4 || dashBoardId == -2)
+                return Query<int>(@"SELECT u.[VisualUnitId] FROM [UserVisualUnit] u INNER JOIN [VisualUnit] v ON v.[Id] = u.[VisualUnitId]
+                                    WHERE u.[UserId] = @userId AND v.[Deleted] = 'N' AND u." + PseudoWorkspace(dashBoardId) + " ORDER BY u.[VisualUnitId]",
+                    new Dictionary<string, object> { { "userId", userId } });
             return Query<int>(@"SELECT dv.[VisualUnitId] FROM [DashBoardVisualUnits] dv INNER JOIN [VisualUnit] v ON v.[Id] = dv.[VisualUnitId]
                                 WHERE dv.[DashBoardId] = @dashBoardId AND v.[Deleted] = 'N' ORDER BY dv.[DisplayOrder], dv.[VisualUnitId]",
                 new Dictionary<string, object> { { "dashBoardId", dashBoardId } });
         }
+
+        /// <summary>
+        /// Which of a user's settings rows belong to the pseudo-workspace: -4, the mailed reports; -2, the favourites.
+        /// </summary>
+        private static string PseudoWorkspace(int dashBoardId) => dashBoardId == -4 ? "[IncludeInEmail] <> 'N'" : "[MyFav] = " + (int)Favourite.Added;
 
         /// <summary>
         /// The user's settings for the visual units of a workspace that the user has settings for; of the pseudo-workspaces
@@ -108,7 +132,7 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static List<DTO_UserVisualUnit> GetUserVisualUnitsInfo(int userId, int dashBoardId)
         {
-            string which = dashBoardId == -4 ? "[IncludeInEmail] <> 'N'" : dashBoardId == -2 ? "[MyFav] = " + (int)Favourite.Added
+            string which = dashBoardId == -4 || dashBoardId == -2 ? PseudoWorkspace(dashBoardId)
                 : "[VisualUnitId] IN (SELECT dv.[VisualUnitId] FROM [DashBoardVisualUnits] dv WHERE dv.[DashBoardId] = @dashBoardId)";
             return Query<DTO_UserVisualUnit>("SELECT " + UserVisualUnitColumns + " FROM [UserVisualUnit] WHERE [UserId] = @userId AND " + which,
                 new Dictionary<string, object> { { "userId", userId }, { "dashBoardId", dashBoardId } });

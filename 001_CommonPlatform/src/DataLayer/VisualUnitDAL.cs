@@ -100,23 +100,27 @@ namespace ValtaTo.DataLayer
 
         /// <summary>
         /// A visual unit, deleted ones too (Deleted = 'Y': a deletion's audit names it); null when there is none. Read units
-        /// are cached until changed, unless the cache is to be ignored.
+        /// are cached until changed, unless the cache is to be ignored (the cache is shared by the requests and the
+        /// background threads: it is used under its lock).
         /// </summary>
         public static DTO_VisualUnit GetVisualUnit(int visualUnitId, bool ignoreCache = false)
         {
             string key = "VisualUnit_" + visualUnitId;
-            if (!ignoreCache && Caches.TryGetValue(key, out object cached))
-                return (DTO_VisualUnit)((DTO_VisualUnit)cached).Clone();
+            lock (Caches)
+                if (!ignoreCache && Caches.TryGetValue(key, out object cached))
+                    return (DTO_VisualUnit)((DTO_VisualUnit)cached).Clone();
             DTO_VisualUnit visualUnit = Query<DTO_VisualUnit>("SELECT " + VisualUnitColumns + " FROM [VisualUnit] WHERE [Id] = @id",
                 new Dictionary<string, object> { { "id", visualUnitId } }).FirstOrDefault();
             if (visualUnit != null)
-                Caches[key] = visualUnit.Clone();
+                lock (Caches)
+                    Caches[key] = visualUnit.Clone();
             return visualUnit;
         }
 
         public static void DeCacheVisualUnit(int visualUnitId)
         {
-            Caches.Remove("VisualUnit_" + visualUnitId);
+            lock (Caches)
+                Caches.Remove("VisualUnit_" + visualUnitId);
         }
 
         public static DTO_VisualUnit GetVisualUnitByName(string name)

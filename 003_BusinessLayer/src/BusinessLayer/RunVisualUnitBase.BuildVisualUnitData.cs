@@ -17,8 +17,8 @@ namespace ValtaTo.BusinessLayer.RunVUBL
     {
         /// <summary>
         /// A report's data as its table shows it: one page of rows (PageSize of them, all when none is given), one column
-        /// per dimension and per measure, each value formatted as its field reads; for a report of measures alone, also
-        /// its single values (ReportData, JSON).
+        /// per dimension and per measure, each value formatted as its field reads; and, for the export, ReportData (JSON):
+        /// the single values of a report of measures alone, else the table's Headers and all its rows (contentArray).
         /// </summary>
         public static DTO_BuildVisualUnitDataOutput BuildVisualUnitData(DTO_BuildVisualUnitDataInput input, FoundationsRequest.RunVisualUnitWithId request,
             FoundationsResponse.RunVisualUnitWithId response, DTO_User userContext)
@@ -28,9 +28,27 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             DataTable table = input.VisualUnitData != null && input.VisualUnitData.Tables.Count > 0 ? input.VisualUnitData.Tables[0] : new DataTable();
             List<DTO_VisualUnitDetail> dimensions = visualUnit.XAxisList.Concat(visualUnit.YAxisList).ToList();
 
+            string dimensionText(DTO_VisualUnitDetail dimension, DataRow row)
+            {
+                string column = GetBinnedFieldName(dimension);
+                return GetFormattedDimensionDataPoint(dimension, column, table.Columns.Contains(column) ? Helper.ConvertToString(row[column]) : string.Empty).value;
+            }
+            string measureText(DTO_VisualUnitDetail measure, DataRow row)
+            {
+                string column = GetRawAggregratedMeasureName(measure);
+                object value = table.Columns.Contains(column) ? row[column] : null;
+                return Helper.IsNullOrEmpty(value) ? "-" : GetFormattedMeasureDataPoint(measure, Helper.ConvertToDouble(value));
+            }
+
             output.IsSingleVU = dimensions.Count == 0 && visualUnit.MeasureList.Count > 0;
             if (output.IsSingleVU)
                 output.ReportData = JsonConvert.SerializeObject(BuildSVU(visualUnit, input.VisualUnitData));
+            else
+                output.ReportData = JsonConvert.SerializeObject(new
+                {
+                    Headers = dimensions.Select(GetBinnedFieldName).Concat(visualUnit.MeasureList.Select(RunVUHelper.GetFormattedMeasureName)),
+                    contentArray = table.Rows.Cast<DataRow>().Select(row => dimensions.Select(d => dimensionText(d, row)).Concat(visualUnit.MeasureList.Select(m => measureText(m, row))))
+                });
             output.ShowTablePercentages = response?.tableSettings?.ShowTablePercentages ?? false;
             output.TotalRows = table.Rows.Count;
             int pageSize = input.PageSize > 0 ? input.PageSize : Math.Max(table.Rows.Count, 1);
@@ -48,18 +66,9 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             {
                 html.Append("<tr>");
                 foreach (DTO_VisualUnitDetail dimension in dimensions)
-                {
-                    string column = GetBinnedFieldName(dimension);
-                    string value = table.Columns.Contains(column) ? Helper.ConvertToString(row[column]) : string.Empty;
-                    html.AppendFormat("<td>{0}</td>", WebUtility.HtmlEncode(GetFormattedDimensionDataPoint(dimension, column, value).value));
-                }
+                    html.AppendFormat("<td>{0}</td>", WebUtility.HtmlEncode(dimensionText(dimension, row)));
                 foreach (DTO_VisualUnitDetail measure in visualUnit.MeasureList)
-                {
-                    string column = GetRawAggregratedMeasureName(measure);
-                    object value = table.Columns.Contains(column) ? row[column] : null;
-                    html.AppendFormat("<td class='vu-measure'>{0}</td>", Helper.IsNullOrEmpty(value) ? "-"
-                        : WebUtility.HtmlEncode(GetFormattedMeasureDataPoint(measure, Helper.ConvertToDouble(value))));
-                }
+                    html.AppendFormat("<td class='vu-measure'>{0}</td>", WebUtility.HtmlEncode(measureText(measure, row)));
                 html.Append("</tr>");
             }
             html.Append("</tbody></table>");

@@ -103,7 +103,7 @@ namespace ValtaTo.BusinessLayer
         /// </summary>
         public static void SetupUserStatusMetaData()
         {
-            MetaDataBL.InsertMetadata("System", "User Status", HLDataType.Text, false, true,
+            MetaDataBL.InsertMetadata("System", "User Status", HLDataType.HLString, false, true,
                 "ETLMatchValue", "dim_UserStatus", null, false, "UserStatusId", "Users", "Users");
         }
 
@@ -265,6 +265,7 @@ namespace ValtaTo.BusinessLayer
             string salt = NewSalt();
             response.UserId = UserDAL.CreateUser(user, request.authSource == Authentication.None ? HashPassword(request.Password, salt) : null, salt);
             response.UserStatus = user.UserStatusId;
+            new InviteBL().UpdateInviteeStatus(user.EmailAddress, "Registered");
             response.OperationStatus = MessageStatus.StatusType.Success;
             response.MessageResults.Add(new MessageResult(MessageResultFieldTypes.AccountFields.ToString(), "Registration received.", Status.Success, string.Empty));
             return response;
@@ -378,8 +379,9 @@ namespace ValtaTo.BusinessLayer
             DTO_User user = GetUserById(userId);
             if (user == null || user.UserStatusId != UserStatus.ACTIVE)
                 return null;
+            // the proxied user as stored now, not as taken at the switch
             int proxyUserId = UserDAL.GetProxy(userId);
-            if (proxyUserId > 0 && !user.IsProxyMode())
+            if (proxyUserId > 0)
                 user.SetProxyUser(GetUserById(proxyUserId));
             return user;
         }
@@ -544,7 +546,8 @@ namespace ValtaTo.BusinessLayer
             Response_UserSetNewPassword response = new Response_UserSetNewPassword();
             ValidationResults results = new ValidationResults();
             ValidateNewPassword(request.Password, request.ReenterPassword, results);
-            DTO_User user = int.TryParse(request.Id, out int userId) ? UserDAL.GetUserInfo(userId) : null;
+            // the link's user: the one it was made for, by the link's user id and time id
+            DTO_User user = int.TryParse(request.Id, out int userId) && UserDAL.HasLiveUserPassDetails(userId, request.TimeId) ? UserDAL.GetUserInfo(userId) : null;
             if (user == null)
                 results.AddResult(new ValidationResult(ERR_LINK_INVALID, null, "Id", "Id", null));
             if (!results.IsValid)

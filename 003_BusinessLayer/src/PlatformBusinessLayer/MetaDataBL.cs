@@ -95,7 +95,19 @@ namespace ValtaTo.BusinessLayer
         public static DTO_MetaDataDrillThruType CreateMetadataDrillThruType(DTO_MetaDataDrillThruType drillthrutype)
         {
 
-            return MetaDataDAL.CreateMetadataDrillThruType(drillthrutype);
+            return WithMetaDataFKs(MetaDataDAL.CreateMetadataDrillThruType(drillthrutype));
+        }
+
+        /// <summary>
+        /// What was just added to the metadata, once the fields, tables, relations and drill-through sets that name it by name
+        /// have its id (their fk_ columns), which the reads join on; during the bootstrap, which makes the tables, it fills
+        /// them once at its end.
+        /// </summary>
+        private static T WithMetaDataFKs<T>(T added)
+        {
+            if (!AppSettingBL.IsBootstrapping)
+                SchemaInitDAL.UpdateMetaDataFKs();
+            return added;
         }
         private List<DTO_MetaDataTableRelation> GetMetaDataTableRelation(string tableName)
         {
@@ -103,7 +115,7 @@ namespace ValtaTo.BusinessLayer
         }
         public static DTO_MetaDataFactGroup CreateMetadataFactGroup(DTO_MetaDataFactGroup factgroup)
         {
-            return MetaDataDAL.CreateMetadataFactGroup(factgroup);
+            return WithMetaDataFKs(MetaDataDAL.CreateMetadataFactGroup(factgroup));
         }
 
 
@@ -432,7 +444,7 @@ namespace ValtaTo.BusinessLayer
 
                 }
             }
-            return metadatas;
+            return WithMetaDataFKs(metadatas);
         }
 
         private static DTO_MetaDataPaletteConfiguration MapMDMDFtoMDdto(DTO_Metadata_MetaDataField metaDataAPIDTO)
@@ -500,7 +512,7 @@ namespace ValtaTo.BusinessLayer
             if (metaDataTemp == null)
             {
                 // FOUNDATIONS: Tableentry not exist already
-                return MetaDataDAL.create_metadataTableEntry(table);
+                return WithMetaDataFKs(MetaDataDAL.create_metadataTableEntry(table));
             }
             else
             {
@@ -600,7 +612,7 @@ namespace ValtaTo.BusinessLayer
                 throw new FoundationsException(System.Net.HttpStatusCode.PreconditionFailed, "Meta data field input is not valid.", validationResults.Select(x => x.Item2).ToList());
             }
 
-            var response = MetaDataDAL.create_metadataField(metaDataAPIDTO);
+            var response = WithMetaDataFKs(MetaDataDAL.create_metadataField(metaDataAPIDTO));
 
             if (response != null)
             {
@@ -822,18 +834,12 @@ namespace ValtaTo.BusinessLayer
             return valuelist;
         }
 
-        // a computed measure's function is "Computed": it is aggregated in its own SQL, not by an aggregate function
-        private static bool IsMeasureComputed(string functionNameText)
-        {
-            return !string.IsNullOrEmpty(functionNameText) && functionNameText.Trim().Equals("Computed");
-        }
-
         public static List<DTO_MetaDataAggregate> GetAggregateList(HLDataType DataType, int MetadataId, string CategoryName)
         {
             List<DTO_MetaDataAggregate> aggregatelist = new List<DTO_MetaDataAggregate>();
 
             DTO_MetaData metadataObject = GetMetaData(MetadataId);
-            if (IsMeasureComputed(metadataObject.FunctionNameText))
+            if (Helper.IsComputed(metadataObject.FunctionNameText))
             {
                 DTO_MetaDataAggregate item = new DTO_MetaDataAggregate();
                 item.AggregateFunction = "None";
@@ -1980,7 +1986,7 @@ namespace ValtaTo.BusinessLayer
 
         public static DTO_MetaDataTableRelation CreateAPIMetaDataTableRelation(DTO_MetaDataTableRelation table)
         {
-            return MetaDataDAL.CreateAPIMetaDataTableRelation(table);
+            return WithMetaDataFKs(MetaDataDAL.CreateAPIMetaDataTableRelation(table));
         }
 
         public static DTO_MetaDataFilter GetMetaDataFilter(int filterId)

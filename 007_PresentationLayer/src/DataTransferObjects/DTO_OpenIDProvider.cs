@@ -8,6 +8,8 @@ namespace ValtaTo.DataTransferObjects
         public int Id { get; set; }
         public string OpenIdProvider { get; set; }
         public string OpenIdClientId { get; set; }
+        // read on the server only (the token exchange): not written out
+        [System.Text.Json.Serialization.JsonIgnore]
         public string OpenIdClientSecret { get; set; }
         public string OpenIDISS { get; set; }
         public string OpenIdTokenURL { get; set; }

@@ -20,16 +20,17 @@ namespace ValtaTo.DataTransferObjects
 
         public int _internal_vuid { get; set; }
         public DTO_VisualUnit basevu { get; set; }
-        public DTO_ChartSettings ChartSettings { get; set; }
-        public DTO_ChartSwitch ChartSwitch { get; set; }
+        public DTO_ChartSettings ChartSettings { get; set; } = new DTO_ChartSettings();
+        public DTO_ChartSwitch ChartSwitch { get; set; } = new DTO_ChartSwitch();
         public string IncludeInEmail { get; set; }
         public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
         public int MyFav { get; set; }
-        public DTO_TableSettings TableSettings { get; set; }
+        public DTO_TableSettings TableSettings { get; set; } = new DTO_TableSettings();
         public VisualUnitViewerType ViewerType { get; set; }
 
-        public string ChartSettingsJson { set => ChartSettings = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSettings>(value); }
-        public string ChartSwitchJson { set => ChartSwitch = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSwitch>(value); }
-        public string TableSettingsJson { set => TableSettings = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_TableSettings>(value); }
+        // settings not stored read as empty ones
+        public string ChartSettingsJson { set => ChartSettings = value == null ? new DTO_ChartSettings() : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSettings>(value); }
+        public string ChartSwitchJson { set => ChartSwitch = value == null ? new DTO_ChartSwitch() : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_ChartSwitch>(value); }
+        public string TableSettingsJson { set => TableSettings = value == null ? new DTO_TableSettings() : Newtonsoft.Json.JsonConvert.DeserializeObject<DTO_TableSettings>(value); }
     }
 }

@@ -38,7 +38,7 @@ namespace ValtaTo.DataTransferObjects
         public int UserTargetId { get; set; }
         public DTO_Target UserTarget { get; set; }
         public int UserRubricId { get; set; }
-        public DTO_Rubric UserRubric { get; set; }
+        public DTO_Rubric UserRubric { get; set; } = new DTO_Rubric();
 
         public int MetaDataBinId { set => MetaDataBin = new DTO_MetaDataBin { Id = value }; }
         public int MeasureSetId { set => MeasureSet = value > 0 ? new DTO_MeasureSet { Id = value } : null; }

@@ -8,7 +8,7 @@ namespace ValtaTo.DataTransferObjects
     public class Request_ExploreVisualUnit
     {
         public int exploreReuseId { get; set; }
-        public DTO_VisualUnit VisualUnit { get; set; }
+        public DTO_VisualUnit VisualUnit { get; set; } = new DTO_VisualUnit();
         public int VisualUnitId { get; set; }
     }
 }

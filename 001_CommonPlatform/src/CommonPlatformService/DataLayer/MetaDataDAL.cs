@@ -15,6 +15,7 @@ namespace Foundations.CommonPlatform.DataLayer
             CreateMetaDataDrillThruTypeTable();
             CreateMetaDataCategoryTable();
             Initialize_MetaDataSchema(); 
+            Initialize_DefaultFiltersSchema();
 
 
             try

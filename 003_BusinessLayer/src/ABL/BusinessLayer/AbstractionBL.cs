@@ -236,7 +236,7 @@ namespace ValtaTo.BusinessLayer{
 				{
 
 					WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden,
-					FileName = @"C:\Program Files\nodejs\node.exe",
+					FileName = OperatingSystem.IsWindows() ? @"C:\Program Files\nodejs\node.exe" : "node",
 					ArgumentList = { pdfApp, tempFileName },
 					RedirectStandardOutput = true,
 					RedirectStandardError = true,

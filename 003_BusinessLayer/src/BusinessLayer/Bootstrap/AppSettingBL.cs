@@ -216,6 +216,11 @@ namespace ValtaTo.BusinessLayer
 
         }
 
+        /// <summary>
+        /// Whether the bootstrap is still making the tables and their first rows.
+        /// </summary>
+        public static bool IsBootstrapping => waitforcriticalbootstrap;
+
         public static void WaitForCriticalBootStrap()
         {
             while (waitforcriticalbootstrap == true)

@@ -23,6 +23,31 @@ namespace ValtaTo.BusinessLayer
         public static void Initialize(string defaultDatabase)
         {
             MetadataDrillThruDAL.Initialize();
+            CreateDrillthruSetConfigurator();
+        }
+
+        /// <summary>
+        /// The report through which the drill-through sets are configured (DrillthruManager/VU): made once, the bootstrap
+        /// user's, in the System workspace, as the AutoTest and guide reports are made at start.
+        /// </summary>
+        private static void CreateDrillthruSetConfigurator()
+        {
+            try
+            {
+                if (VisualUnitBL.GetVisualUnit("Drill-Thru sets configurator") != null)
+                    return;
+                DTO_User bootstrapUser = UserBL.GetUserByEmail(UserBL.BootstrapUserEmail, masterMode: false);
+                DTO_DashBoard systemDashboard = DashBoardDAL.GetDashBoardByName("System")
+                    ?? DashBoardBL.GetDashBoard(DashBoardBL.AddNewDashBoard("System", "System", 1, bootstrapUser, "").DashBoardId, null);
+                DTO_VisualUnit configurator = VisualUnitBL.CreateEmptyShellVisualUnit(bootstrapUser, "");
+                // written as it stands: a configurator has no measure, which saving a report asks for
+                new VisualUnitDAL().Update(GetEditSaveVUForDrillthruSetConfigurator(configurator.VisualUnitId, bootstrapUser, systemDashboard).VisualUnit);
+                DashBoardDAL.AddVisualUnitToDashBoard(systemDashboard.DashBoardId, configurator.VisualUnitId, 5);
+            }
+            catch (Exception ex)
+            {
+                ErrorHandler.AppHandleError(ex, "Unable to create the Drill-Thru sets configurator");
+            }
         }
 
         public const string ERR_INVALID_MDS_NAME = "Metadatadrillthruset with same name already exists.";
@@ -138,6 +163,7 @@ namespace ValtaTo.BusinessLayer
                     }
                 }
 
+                SchemaInitDAL.UpdateMetaDataFKs();
                 transactionScope.Complete();
                 TracerHelper.Info("New Metadata drillthru set with name:" + metadataDrillThruSet.Name + " was created successfully", "Platform", "CreateMetadataDrillThruSet");
 
@@ -243,6 +269,7 @@ namespace ValtaTo.BusinessLayer
                     }
                 }
 
+                SchemaInitDAL.UpdateMetaDataFKs();
                 transactionScope.Complete();
                 TracerHelper.Info("New Metadata drillthru set with name:" + metadataDrillThruSet.Name + " was created successfully", "Platform", "newCreateMetadataDrillThruSet");
 

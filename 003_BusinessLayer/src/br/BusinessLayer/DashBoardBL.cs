@@ -467,7 +467,7 @@ namespace ValtaTo.BusinessLayer {
             try {
                 int userId = userContext.Id;
                 if (Helper.IsFav(dashboardId, null)) {
-                    listDashBoardVUs = DashBoardDAL.GetFavVisualUnits(dashboardId);
+                    listDashBoardVUs = DashBoardDAL.GetFavVisualUnits(dashboardId, userId);
                 }
 
                 else {

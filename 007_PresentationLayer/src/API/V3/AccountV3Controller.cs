@@ -238,7 +238,7 @@ namespace ValtaTo.API.V3
             userBrowser.IsMobile = details.isMobile;
             userBrowser.ScreenResolution = details.screenResolution;
             userBrowser.Fingerprint = details.fingerprint;
-            userBrowser.BrowserName = details.browserVersion;
+            userBrowser.BrowserName = details.browserName;
             userBrowser.Engine = details.engine;
             userBrowser.BrowserMajorVersion = details.browserMajorVersion;
             userBrowser.BrowserVersion = details.browserVersion;

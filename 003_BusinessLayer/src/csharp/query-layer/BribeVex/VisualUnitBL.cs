@@ -1808,7 +1808,7 @@ namespace ValtaTo.BusinessLayer
             }
         }
 
-        newFilterDTOVuDetail.FilterValue = filterValue;
+        newFilterDTOVuDetail.FilterValue = "[INCLUDE][ANY][" + filterValue + "]";
         newFilterDTOVuDetail.AxisType = "F";
         return newFilterDTOVuDetail;
     }

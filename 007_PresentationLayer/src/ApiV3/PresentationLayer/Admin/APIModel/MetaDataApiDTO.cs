@@ -404,6 +404,10 @@ namespace ValtaTo.PresentationLayer
             return properties;
         }
 
+        public MetaDataApiDTO_MetaDataField()
+        {
+        }
+
         public MetaDataApiDTO_MetaDataField(DTO_MetaDataField dtoMetaDataField)
         {
             this.AliasName = dtoMetaDataField.AliasName;
@@ -559,6 +563,10 @@ namespace ValtaTo.PresentationLayer
     #region MetaDataFactGroup
     public class MetaDataApiDTO_MetadataFactGroup : ApiDTO
     {
+        public MetaDataApiDTO_MetadataFactGroup()
+        {
+        }
+
         public MetaDataApiDTO_MetadataFactGroup(DTO_MetaDataFactGroup factgroup)
         {
             this.FactGroupName = factgroup.FactGroupName;
@@ -573,6 +581,10 @@ namespace ValtaTo.PresentationLayer
 
     public class MetaDataApiDTO_MetadataDrillThruType : ApiDTO
     {
+        public MetaDataApiDTO_MetadataDrillThruType()
+        {
+        }
+
         public MetaDataApiDTO_MetadataDrillThruType(DTO_MetaDataDrillThruType drillthrutype)
         {
             this.DrillThruType = drillthrutype.DrillThruType;

@@ -357,7 +357,7 @@ namespace ValtaTo.API.V3
                 {
                     dashBoardId = visualUnit.WorkspaceId,
                     visualUnitId = visualUnit.VisualUnitId,
-                    tempVisualUnitId = visualUnit.TempVisualUnitId,
+                    tempVisualUnitId = visualUnit.TempVisualUnitId <= 0 ? -1 : visualUnit.TempVisualUnitId,
                     pageSize = visualUnit.PageSize,
                     pageNumber = visualUnit.PageNumber,
                     sortColumn = visualUnit.SortColumn.ToString(),
@@ -375,7 +375,7 @@ namespace ValtaTo.API.V3
                 {
                     dashBoardId = visualUnit.WorkspaceId,
                     visualUnitId = visualUnit.VisualUnitId,
-                    tempVisualUnitId = visualUnit.TempVisualUnitId,
+                    tempVisualUnitId = visualUnit.TempVisualUnitId <= 0 ? -1 : visualUnit.TempVisualUnitId,
                     viewerTypeChanged = visualUnit.ViewerTypeChanged,
                     viewerType = (int)visualUnit.ViewerType,
                     chartFilter =  visualUnit.ChartFilter != null ? visualUnit.ChartFilter.Select(filter => new FoundationsRequest.ChartFilter { metaDataId = filter.MetaDataId, filterValue = filter.FilterValue }).ToList() : new List<FoundationsRequest.ChartFilter>(),
@@ -534,7 +534,7 @@ namespace ValtaTo.API.V3
                 targetRequest.changePreset = target.changePreset;
                 targetRequest.usePreset = target.usePreset;
                 targetRequest.defaultTargetId = target.defaultTargetId;
-                targetRequest.SubVisualUnitId = target.subvisualUnitId;
+                targetRequest.SubVisualUnitId = target.subvisualUnitId <= 0 ? -1 : target.subvisualUnitId;
                 Response_SaveVUTarget vuTargetResponse = TargetBL.DeleteVUTarget(targetRequest, loggedInUser);
                 if (vuTargetResponse.Status.OperationStatus == MessageStatus.StatusType.Success && (target.userRubricId > 0) && (targetRequest.defaultTargetId > 0 || targetRequest.userTargetId > 0))
                 {

@@ -41,7 +41,7 @@ namespace ValtaTo.API.V3
             {
                 DTO_User currentUser = ControllerHelper.GetLoggedInUser(Request);
                 PrivacyLock privacyLock;
-                clientDtoRespose.MessageResults = DashBoardBL.DeleteDashBoard(workspace.dashBoardId, DeleteMode.HardDelete_dash_only, out privacyLock, currentUser);
+                clientDtoRespose.MessageResults = DashBoardBL.DeleteDashBoard(workspace.dashBoardId, DeleteMode.CheckAndSuggest, out privacyLock, currentUser);
                 clientDtoRespose.allowDelete = (clientDtoRespose.MessageResults.Count == 0);
                 if (clientDtoRespose.allowDelete)
                 {
@@ -720,9 +720,9 @@ namespace ValtaTo.API.V3
         [Route("{wsid}/visualunits")]
         [HttpGet]
         [RequiresAuthentication]
-        public List<VisualUnitApiDTO_minimalVisualUnit> getDashboardVisualUnits(string dashBoardId)
+        public List<VisualUnitApiDTO_minimalVisualUnit> getDashboardVisualUnits(string wsid)
         {
-            DTO_DashBoard db = DashBoardBL.GetDashBoard(-1, dashBoardId);
+            DTO_DashBoard db = DashBoardBL.GetDashBoard(-1, wsid);
             int dbId = db.DashBoardId;
             var lst = UserDashBoardBL.GetDashBoardVisualUnits(dbId, ControllerHelper.GetLoggedInUser(Request)).Select(x => new VisualUnitApiDTO_minimalVisualUnit
             {

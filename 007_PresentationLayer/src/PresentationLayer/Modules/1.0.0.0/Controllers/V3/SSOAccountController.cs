@@ -153,7 +153,7 @@ namespace ValtaTo.API.V3
                     try
                     {
                         clientCert = new X509Certificate2(
-                            System.Text.Encoding.ASCII.GetBytes(certPem));
+                            Convert.FromBase64String(System.Text.RegularExpressions.Regex.Replace(certPem, @"-----[^-]+-----|\s", "")));
                     }
                     catch (Exception ex)
                     {
