@@ -39,9 +39,10 @@ namespace Foundations.Tests
             Assert.Equal((request.Subject, (DateTime?)new DateTime(2027, 1, 5)), (HelpRequestDAL.GetSingularHelpRequest(id, user).Subject, HelpRequestDAL.GetSingularHelpRequest(id, user).estimatedCompletion));
 
             DTO_HelpComment note = HelpCommentDAL.CreateNewHelpRequestComment(new DTO_HelpComment { HelpRequestId = id, UserId = 7, Note = "Tried again" }, user);
-            Assert.Equal(2, HelpCommentDAL.GetHelpRequestNotes(id, user).Count);
+            Assert.Equal(3, HelpCommentDAL.GetHelpRequestNotes(id, user).Count);
             Assert.Equal(1, HelpCommentDAL.DeleteHelpRequestNote(id, note.NoteGuid, user));
-            Assert.Equal("a1", Assert.Single(HelpCommentDAL.GetHelpRequestNotes(id, user)).NoteGuid);
+            // the description is the request's first note, its attachment the next
+            Assert.Equal(new[] { "The export fails", "screenshot" }, HelpCommentDAL.GetHelpRequestNotes(id, user).OrderBy(n => n.CreatedOn).Select(n => n.Note));
         }
 
         [Fact]

@@ -70,11 +70,11 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// A list's values (a column, and a second one as Value1), filtered and ordered as asked.
+        /// A list's values (its key, a column, and a second one as Value1), filtered and ordered as asked.
         /// </summary>
         public List<DTO_FormsEngineTable> GetList(string tableName, string selectColumn, string additionalSelColumn = "", string displayOrderColumn = "", string filter = "")
         {
-            return Query<DTO_FormsEngineTable>("SELECT [" + selectColumn + "] AS Value" + (string.IsNullOrEmpty(additionalSelColumn) ? "" : ", [" + additionalSelColumn + "] AS Value1")
+            return Query<DTO_FormsEngineTable>("SELECT [_key], [" + selectColumn + "] AS Value" + (string.IsNullOrEmpty(additionalSelColumn) ? "" : ", [" + additionalSelColumn + "] AS Value1")
                 + " FROM [" + tableName + "]" + (string.IsNullOrEmpty(filter) ? "" : " WHERE " + filter)
                 + (string.IsNullOrEmpty(displayOrderColumn) ? "" : " ORDER BY [" + displayOrderColumn + "]"));
         }

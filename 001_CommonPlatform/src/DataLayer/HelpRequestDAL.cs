@@ -53,19 +53,29 @@ namespace ValtaTo.DataLayer
                 [NewData] NVARCHAR(MAX) NULL,
                 [CreatedOn] DATETIME NOT NULL)");
             HelpCommentDAL.Initialize();
+            // the option menus of a request: functional areas and types of request (filled by the site), progress and priority
+            foreach (string table in new[] { "dim_functionalarea", "dim_progress", "dim_tor", "dim_requestpriority" })
+                SchemaInitHelper.check_create_table(table, "CREATE TABLE [" + table + "] ([_key] INT PRIMARY KEY, [FriendlyName] NVARCHAR(128) NOT NULL)");
+            foreach ((string table, Enum value) in Enum.GetValues<Helper.HelpRequestStatus>().Select(v => ("dim_progress", (Enum)v))
+                .Concat(Enum.GetValues<Helper.RequestPriority>().Where(v => v != Helper.RequestPriority.Undefined).Select(v => ("dim_requestpriority", (Enum)v))))
+                Execute("INSERT INTO [" + table + "] ([_key], [FriendlyName]) SELECT @key, @name WHERE NOT EXISTS (SELECT 1 FROM [" + table + "] WHERE [_key] = @key)",
+                    new Dictionary<string, object> { { "key", Convert.ToInt32(value) }, { "name", value.ToString() } });
         }
 
         /// <summary>
-        /// Writes a new help request, with its attachments as attachment notes; its id.
+        /// Writes a new help request, assigned to its creator until someone takes it, with its description as its first note
+        /// and its attachments as attachment notes; its id.
         /// </summary>
         public static int AddHelpRequest(DTO_HelpRequest request, DTO_User user)
         {
             int id = ExecuteAndReturnIdentity(@"INSERT INTO [HelpRequest] ([HelpRequestGuid], [Subject], [Description], [CreatorId], [Status], [Priority], [TypeOfRequest], [FunctionalArea],
-                                                    [CreatedOn], [LastUpdatedById], [LastUpdatedOn])
-                                                VALUES (@guid, @subject, @description, @creatorId, @status, @priority, @typeOfRequest, @functionalArea, @now, @userId, @now)",
+                                                    [AssignedTo], [CreatedOn], [LastUpdatedById], [LastUpdatedOn])
+                                                VALUES (@guid, @subject, @description, @creatorId, @status, @priority, @typeOfRequest, @functionalArea, @creatorId, @now, @userId, @now)",
                 new Dictionary<string, object> { { "guid", request.helpRequestGuid }, { "subject", request.Subject }, { "description", request.Description },
                     { "creatorId", request.CreatorId > 0 ? request.CreatorId : user.Id }, { "status", request.status }, { "priority", (int)request.priority },
                     { "typeOfRequest", request.typeOfRequest }, { "functionalArea", request.functionalArea }, { "now", request.CurrTime }, { "userId", user.Id } });
+            HelpCommentDAL.CreateNewHelpRequestComment(new DTO_HelpComment { HelpRequestId = id, UserId = user.Id, NoteGuid = Guid.NewGuid().ToString(), noteType = Helper.NoteType.text,
+                Note = request.Description, CreatedOn = request.CurrTime }, user);
             string[] guids = request.attachmentGuids ?? new string[0];
             for (int i = 0; i < guids.Length; i++)
                 HelpCommentDAL.CreateNewHelpRequestComment(new DTO_HelpComment { HelpRequestId = id, UserId = user.Id, NoteGuid = guids[i], noteType = Helper.NoteType.Attachment,

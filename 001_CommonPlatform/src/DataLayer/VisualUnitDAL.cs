@@ -78,7 +78,7 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public int Update(DTO_VisualUnit visualUnit)
         {
-            int rows = Execute(@"UPDATE [VisualUnit] SET [Name] = @name, [Description] = @description, [UpdatedByUserId] = @updatedByUserId, [ViewerType] = @viewerType,
+            int rows = Execute(@"UPDATE [VisualUnit] SET [Name] = @name, [Description] = @description, [AppGUID] = @appGuid, [UpdatedByUserId] = @updatedByUserId, [ViewerType] = @viewerType,
                                      [Preview] = @preview, [AllowDrillThru] = @allowDrillThru, [RefreshInterval] = @refreshInterval, [PrivacyLock] = @privacyLock,
                                      [CustomSQL] = @customSQL, [CustomDTSQL] = @customDTSQL, [IsEnabledAutoNavigation] = @autoNavigation, [DrillthruPageSize] = @drillthruPageSize,
                                      [ChartVariationType] = @chartVariationType, [ChartSettings] = @chartSettings, [ChartSwitch] = @chartSwitch, [TableSettings] = @tableSettings,

@@ -71,12 +71,14 @@ namespace ValtaTo.DataLayer
         public static List<DTO_WlmRequestType> GetRequestTypeList() => Query<DTO_WlmRequestType>("SELECT [id], [requestType] FROM [WLM_RequestType] ORDER BY [id]");
 
         /// <summary>
-        /// The requests of the sites that are not deleted, of the status (all statuses when it is negative), newest first.
+        /// The requests of the sites (of every site when none is given) that are not deleted, of the status (all statuses when
+        /// it is negative), newest first.
         /// </summary>
         public static List<DTO_WorkloadRequest> GetWlmList(List<int> siteIds, int statusCode)
         {
-            return Query<DTO_WorkloadRequest>("SELECT " + RequestColumns + " WHERE r.[isDeleted] = 0 AND r.[siteId] IN (" + string.Join(",", siteIds.Select(id => (int)id).DefaultIfEmpty(-1))
-                + ") AND (@status < 0 OR r.[requestStatus] = @status) ORDER BY r.[ts_creationDateTime] DESC", new Dictionary<string, object> { { "status", statusCode } });
+            return Query<DTO_WorkloadRequest>("SELECT " + RequestColumns + " WHERE r.[isDeleted] = 0"
+                + (siteIds.Count == 0 ? "" : " AND r.[siteId] IN (" + string.Join(",", siteIds.Select(id => (int)id)) + ")")
+                + " AND (@status < 0 OR r.[requestStatus] = @status) ORDER BY r.[ts_creationDateTime] DESC", new Dictionary<string, object> { { "status", statusCode } });
         }
 
         public static DTO_WorkloadRequest GetWlmRecord(int requestId)

@@ -580,6 +580,7 @@ namespace ValtaTo.BusinessLayer
             if (vr.IsValid)
             {
                 helpRequestId = HelpRequestDAL.AddHelpRequest(newRequest, user);
+                resp.HelpRequestId = helpRequestId;
                 HelpRequestDAL.addHelpRequestWatcher(helpRequestId, user.Id);
                 resp.Status.OperationStatus = MessageStatus.StatusType.Success;
             }

@@ -348,7 +348,7 @@ namespace ValtaTo.BusinessLayer
                     {
                         auditId = AuditDAL.AddAudit(dtoaudit);
                         var activity_code = MapAuditToActivity(auditType);
-                        LogActivityInternal(auditId, activity_code, dtoaudit.AuditMessage);
+                        LogActivityInternal(dtoaudit.UserId, activity_code, dtoaudit.AuditMessage);
                     }
                     else
                     {
@@ -420,7 +420,7 @@ namespace ValtaTo.BusinessLayer
         private static ActivityType MapAuditToActivity(AuditType auditType)
         {
             string activityName = auditType.ToString();
-            if (Enum.TryParse(typeof(ActivityType), activityName, out var parsed))
+            if (Enum.TryParse(typeof(ActivityType), activityName, true, out var parsed))
             {
                 return (ActivityType)parsed;
             }

@@ -336,7 +336,7 @@ namespace ValtaTo.BusinessLayer
 
                 // CREATE WORKSPACE AND REPORTS ----------------------------------
 
-                bootstrapuser = UserBL.GetUserByEmail("sysadmin@company.example", false);
+                bootstrapuser = UserBL.GetUserByEmail(UserBL.BootstrapUserEmail, false);
                 if (bootstrapuser == null)
                 {
                     Exception exp = new Exception("Bootstrap User Not Found, LMS init error");

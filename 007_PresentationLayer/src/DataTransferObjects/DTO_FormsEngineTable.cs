@@ -5,7 +5,7 @@ using static ValtaTo.Utilities.Helper;
 
 namespace ValtaTo.DataTransferObjects
 {
-    public class DTO_FormsEngineTable
+    public class DTO_FormsEngineTable : ValtaTo.CommonPlatform.ApiDTO
     {
         public int _key { get; set; }
         public string Value { get; set; }

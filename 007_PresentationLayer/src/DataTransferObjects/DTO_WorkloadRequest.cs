@@ -4,7 +4,7 @@ using static ValtaTo.Utilities.Helper;
 
 namespace ValtaTo.DataTransferObjects
 {
-    public class DTO_WorkloadRequest
+    public class DTO_WorkloadRequest : ValtaTo.CommonPlatform.ApiDTO
     {
         public int requestStatus { get; set; }
         public int effectiveRequesterId { get; set; }

@@ -8,5 +8,6 @@ namespace ValtaTo.DataTransferObjects
     public class Response_HelpRequest : ServiceResponse
     {
         public List<MessageResult> MessageResults { get; set; } = new List<MessageResult>();
+        public int HelpRequestId { get; set; }
     }
 }

@@ -160,7 +160,7 @@ namespace ValtaTo.BusinessLayer
                 }
                 else if ((location.ToLower() == "server"))
                 {
-                    Array.ForEach(System.IO.Directory.GetFiles(Helper.GetFullyQualifiedApplicationPath() + "\\FormsEngine\\FormSchemaFiles\\"), path => { html.AppendFormat(path + "<br>"); });
+                    Array.ForEach(System.IO.Directory.GetFiles(FormSchemaFolder()), path => { html.AppendFormat(path + "<br>"); });
                 }
             }
             catch (Exception ex)
@@ -173,6 +173,12 @@ namespace ValtaTo.BusinessLayer
             return html.ToString();
         }
 
+        /// <summary>
+        /// The folder of the form schema files, under the content root (made when missing).
+        /// </summary>
+        private static string FormSchemaFolder() =>
+            Directory.CreateDirectory(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "FormsEngine", "FormSchemaFiles")).FullName;
+
         public static string GenerateFormDefinitions()
         {
             StringBuilder processResult = new StringBuilder();
@@ -182,7 +188,7 @@ namespace ValtaTo.BusinessLayer
                 List<DTO_FormsEngineForm> Forms = tmp.GetForms();
 
                 // Delete the existing form files before regenerating them
-                Array.ForEach(System.IO.Directory.GetFiles(Helper.GetFullyQualifiedApplicationPath() + "\\FormsEngine\\FormSchemaFiles\\", "*.js"), path => { processResult.AppendFormat("Deleted " + path + "<br>"); File.Delete(path); });
+                Array.ForEach(System.IO.Directory.GetFiles(FormSchemaFolder(), "*.js"), path => { processResult.AppendFormat("Deleted " + path + "<br>"); File.Delete(path); });
 
                 TracerHelper.Info("FormsGen2 Trace: Total Forms to configure: " + (Forms.Count()).ToString(), TracerHelper.TracingArea.Platform, "GenerateFormDefinitions");
                 processResult.AppendFormat("<br>" + "--------------------------------------------" + "<br>");
@@ -249,7 +255,7 @@ namespace ValtaTo.BusinessLayer
                         formTypeGeneratorString += outputHtml;
 
                         // Save the file to the path
-                        string formFilePath = $@"{Helper.GetFullyQualifiedApplicationPath()}\FormsEngine\FormSchemaFiles\{form.FormName}.js";
+                        string formFilePath = Path.Combine(FormSchemaFolder(), form.FormName + ".js");
                         System.IO.File.WriteAllText(formFilePath, formTypeGeneratorString);
 
                         TracerHelper.Info("FormsGen2 Trace: File location: " + formFilePath, TracerHelper.TracingArea.Platform, "GenerateFormDefinitions");

@@ -365,6 +365,23 @@ namespace ValtaTo.BusinessLayer
             }
             #endregion
 
+            #region Run Name and Status, the run history report's rows
+            foreach ((string fieldName, string columnName, Helper.HLDataType dataType) in new[] { ("Run Name", "RunName", Helper.HLDataType.Text), ("Status", "fk_statusId", Helper.HLDataType.Number) })
+            {
+                queryParams.Clear();
+                queryParams.Add("FieldName", fieldName);
+                queryParams.Add("CategoryName", "AutoTest");
+                if (MetaDataDAL.GetAllMetaDataValues(queryParams).Count() == 0)
+                {
+                    mpc = new DTO_MetaDataPaletteConfiguration { CategoryName = "AutoTest", FieldName = fieldName, DataType = dataType, Available = true, Filterable = true,
+                        CategoryDisplayOrder = 999, FieldDisplayOrder = 1, FieldDesc = fieldName };
+                    mdf = new DTO_MetaDataField { ColumnName = columnName, TableName = "RunDetail", FactGroupName = "AutoTest", AliasName = "qar", DrillThruType = "AutoTest" };
+                    mdf.FieldKey = mBL.CreateMetadataPaletteConfiguration(mpc).FieldKey;
+                    mBL.CreateMetaDataField(mdf);
+                }
+            }
+            #endregion
+
             #region Failed Reports Measure
             queryParams.Clear();
             queryParams.Add("FieldName", "failed reports");

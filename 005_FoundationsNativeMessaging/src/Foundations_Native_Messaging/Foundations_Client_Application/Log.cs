@@ -47,7 +47,8 @@ namespace FoundationsNativeMessagingApp
         }
 
         /// <summary>
-        /// Writes the message to the log; with an audit or activity type, a server and a token, also posts it to the server.
+        /// Writes the message to the log; with an audit or activity type, a server and a token, also posts it to the server (an
+        /// activity under the user whose id begins the message: the host writes "userId|email|name: ...").
         /// </summary>
         public static void LogMessage(AuditType? auditType, ActivityType? activityType, string message, string hlToken = null, string serverUrl = null)
         {
@@ -55,7 +56,8 @@ namespace FoundationsNativeMessagingApp
             if (auditType != null)
                 Post(serverUrl, hlToken, "API/v3/Audit/PACS", new JObject { ["AuditType"] = (int)auditType, ["AuditMessage"] = message });
             if (activityType != null)
-                Post(serverUrl, hlToken, "API/V3/Activity/PostData", new JObject { ["ActivityType"] = (int)activityType, ["ActivityMessage"] = message });
+                Post(serverUrl, hlToken, "API/V3/Activity/PostData", new JObject { ["ActivityType"] = (int)activityType, ["ActivityMessage"] = message,
+                    ["UserId"] = int.TryParse(message.Split('|')[0], out int userId) ? userId : 0 });
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ namespace ValtaTo.CommonPlatform;
 [JsonConverter(typeof(ValtaTo.PresentationLayer.FoundationsStringJsonConverter))]
 public class ApiDTO_ExceptionTrack: ApiDTO{
     public int Id { get; set; }
+    [System.Text.Json.Serialization.JsonConverter(typeof(ClientSideExceptionJsonConverter))]
     public Exception? exception { get; set; }
     public DateTime ExceptionTime { get; set; }
     public string source { get; set; }

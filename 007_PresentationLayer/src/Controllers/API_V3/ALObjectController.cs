@@ -52,7 +52,7 @@ namespace PresentationLayer.Controllers.API_V3
         [Route("ALObjectByFileName")]
         [RequiresAuthentication]
         [AuditThisAPICall]
-        public HttpResponseMessage getALObjectByFileName(string filename)
+        public ActionResult getALObjectByFileName(string filename)
         {
             DTO_User oUser = ControllerHelper.GetLoggedInUser(Request);
             string sComments = string.Empty;
@@ -63,6 +63,7 @@ namespace PresentationLayer.Controllers.API_V3
 
             DTO_ObjectStorageAbstraction oRequest = new DTO_ObjectStorageAbstraction();
             oRequest = AbstractionDAL.ReadALObjectFromDBUsingFileName(filename);
+            oRequest.consumingtype = Path.GetExtension(filename).TrimStart('.');
             oRequest = AbstractionBL.ReadObject(oRequest);
 
             if (oRequest.objectfound)
@@ -76,7 +77,7 @@ namespace PresentationLayer.Controllers.API_V3
                     FileName = "\"" + oRequest.fromFile + "\"",
                 };
 
-                 return result;
+                 return File(m, Helper.GetMimeMapping(oRequest.fromFile), oRequest.fromFile);
             }
             else
             {

@@ -90,7 +90,7 @@ public class UploadFilesController : ControllerBase
 
     }
 
-    [RequiresAuthentication]
+    // the upload client holds a token that the token vendor gave it (getFoundationsToken): the external gate checks it
     [HttpPost("xferUtilityUpload")]
     [RequiresExternalSourceAuthentication]
     public ActionResult<ApiDTO_UploadFileDetails> UploadFile([FromBody] ApiDTO_UploadFileDetails filerequest)
@@ -148,7 +148,7 @@ public class UploadFilesController : ControllerBase
                 {
                     if (listener.ListenerProgramList.Count > 0)
                     {
-                        string listenerPath = Path.Combine(listener.ListenerProgramList[0].LoadFileDownloadPath, "downloader\\data");
+                        string listenerPath = Path.Combine(listener.ListenerProgramList[0].LoadFileDownloadPath, "downloader", "data");
                         using (MemoryStream ms = new MemoryStream(dTOUploadFileDetails.FileInBytes))
                         {
                             using (FileStream filenew = new FileStream(Path.Combine(listenerPath, dTOUploadFileDetails.FileName), FileMode.Create, System.IO.FileAccess.ReadWrite))

@@ -349,7 +349,7 @@ namespace ValtaTo.API.V3
         {
             string path = string.Empty;
             string fileContent = string.Empty;
-            path = string.Format(System.Web.HttpRuntime.AppDomainAppPath + @"\FormsEngine\FormSchemaFiles\{0}.js", formData.FormName);
+            path = System.IO.Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "FormsEngine", "FormSchemaFiles", formData.FormName + ".js");
 
 
             FormsEngineApiDTO_Form formEngineFormObj = new FormsEngineApiDTO_Form();

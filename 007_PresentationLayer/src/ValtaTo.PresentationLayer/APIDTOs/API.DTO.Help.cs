@@ -101,6 +101,7 @@ namespace PresentationLayer.APIDTOs
     public class HelpAPIDto_Addhelprequest : ApiDTO
     {
         public bool AddHelRequest { get; set; }
+        public int HelpRequestId { get; set; }
         public List<ValtaTo.DataTransferObjects.MessageResult> MessageResults { get; set; }
         public HelpAPIDto_Addhelprequest()
         {

@@ -47,14 +47,17 @@ namespace ValtaTo.BusinessLayer
         public static List<DTO_UtilityDatabase> GetAllDatabases()
         {
             List<DTO_UtilityDatabase> databaseList = new List<DTO_UtilityDatabase>();
-            List<ConnectionStringSettings> connStrings = System.Configuration.ConfigurationManager.ConnectionStrings.Cast<ConnectionStringSettings>().ToList();
+            // the program's connection string (connectionstring.json), which Initialize was given
+            List<string> connStrings = new List<string> { defaultDatabase };
 
-            foreach (ConnectionStringSettings cString in connStrings)
+            foreach (string cString in connStrings)
             {
                 DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
-                builder.ConnectionString = cString.ConnectionString;
+                builder.ConnectionString = cString;
                 if(builder.ConnectionString.ToLower().Contains("initial catalog"))
-                    databaseList.Add(new DTO_UtilityDatabase { Name = Helper.ConvertToString(builder["Initial Catalog"]), ConnectionString = cString.ConnectionString });
+                    databaseList.Add(new DTO_UtilityDatabase { Name = Helper.ConvertToString(builder["Initial Catalog"]), ConnectionString = cString });
+                else if (builder.ContainsKey("Data Source"))   // the stand-in's database file
+                    databaseList.Add(new DTO_UtilityDatabase { Name = Helper.ConvertToString(builder["Data Source"]), ConnectionString = cString });
             }
             return databaseList;
         }

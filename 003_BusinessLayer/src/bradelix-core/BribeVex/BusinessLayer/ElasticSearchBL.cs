@@ -156,7 +156,7 @@ namespace ValtaTo.BusinessLayer
                     s.From(from)
                     .Size(pageSize)
                     .Index(index)
-                    .Query(q => q.QueryString(qs => qs.AnalyzeWildcard(true).Query(query.ToLower()).Fields(fs => fs.Fields(f1 => f1.GetType().ToString() == field.Trim()))))
+                    .Query(q => q.QueryString(qs => qs.AnalyzeWildcard(true).Query(query.ToLower()).Fields(field.Trim())))
                     );
                 return searchRes.Hits.Select(x => x.Source);
             }

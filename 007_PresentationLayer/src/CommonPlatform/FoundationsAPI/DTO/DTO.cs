@@ -45,7 +45,7 @@ public class ActivityAPIDTO_ActivityDetails:ApiDTO
 }
 
 
-public class FormActivityAPIDTO_FormActivity
+public class FormActivityAPIDTO_FormActivity : ApiDTO
 {
    public int FormType { get; set; }
    public int dataObjectId { get; set; }

@@ -23,8 +23,9 @@ namespace ValtaTo.PresentationLayer.Controllers.API_V3
         [Microsoft.AspNetCore.Mvc.Route("")]
         [RequiresAuthentication]
         [AuditThisAPICall]
-        public SmartObjectApiDTO_SmartObject GetSmartObject(JObject requestDataJObject)
+        public SmartObjectApiDTO_SmartObject GetSmartObject(System.Text.Json.JsonElement requestData)
         {
+            JObject requestDataJObject = JObject.Parse(requestData.GetRawText());
             ApiDTO_SmartOCV req = requestDataJObject.ToObject<ApiDTO_SmartOCV>();
             if (req == null)
                 throw new FoundationsException("Object Context Viewer key not found.", GenericObjectViewerBL.Validation_err_message_hints["Object Context Viewer key not found."]);

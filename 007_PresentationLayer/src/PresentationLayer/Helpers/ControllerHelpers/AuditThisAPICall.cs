@@ -73,7 +73,8 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
 
             if(this.auditMessageString != null)
             {
-                auditMessageString = ReplacePlaceholders(auditMessageString, actionContext);
+                // this call's message: one attribute serves every call
+                actionContext.HttpContext.Items[this] = ReplacePlaceholders(auditMessageString, actionContext);
             }
         }
 
@@ -113,12 +114,13 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
                 ( userObject == null ? "" :  userObject.FullName )  + " called API: " + 
                 UriHelper.GetDisplayUrl(request.HttpContext.Request);
             TracerHelper.Info( "OnActionExecuting - " +  tempStr,"Platform","AddTraceHelperInfo");
-            if (string.IsNullOrEmpty(auditMessageString))
+            string callMessageString = request.HttpContext.Items[this] as string;
+            if (string.IsNullOrEmpty(callMessageString))
             {
                 TracerHelper.Info( $"{eventExecuted} - Inside empty auditmsg, filling it up:" + tempStr,"Platform", "AddTraceHelperInfo") ;
-                auditMessageString = tempStr;
+                callMessageString = tempStr;
             }
-            return auditMessageString;
+            return callMessageString;
         }
 
         public static string ReplacePlaceholders(string template, ActionExecutingContext context)

@@ -29,14 +29,14 @@ namespace ValtaTo.API.V3
         [HttpPost]
         [Route("")]
         [RequiresAuthentication()]
-        public string TrackClientSideExceptions(ApiDTO_ExceptionTrack expTracker)
+        public ApiDTO_String TrackClientSideExceptions(ApiDTO_ExceptionTrack expTracker)
         {
             DTO_User loggedinUser = ValtaTo.PresentationLayer.ControllerHelpers.ControllerHelper.GetLoggedInUser(Request);
 
             ErrorHandler.AppHandleError(expTracker.exception, $"From API- Source: {expTracker.source} for User {loggedinUser.FullName}", "", "");
 
             TracerHelper.Error(expTracker.exception.Message, "Platform");
-            return "Logged Exception";
+            return new ApiDTO_String { Value = "Logged Exception" };
         }
 
         [HttpPost]

@@ -15,7 +15,7 @@ namespace ValtaTo.API
     {
 
         [HttpGet("updates")]
-        public System.Net.Http.HttpResponseMessage getUpdatesXML()
+        public ActionResult getUpdatesXML()
         {
             var json = JObject.Parse(AppSettingBL.GetAppSettingValue("foundationsNativePluginConfigJSON",
                                                           "{\"crx\": \"http://plugin-host.example/EXTENSION_ID_PLACEHOLDER_main.crx\", \"version\": \"1.0.0\", \"serverIp\": \"127.0.0.1\"}"));
@@ -28,11 +28,11 @@ namespace ValtaTo.API
 </gupdate>";
             System.Net.Http.HttpResponseMessage response = new System.Net.Http.HttpResponseMessage(HttpStatusCode.OK);
 			response.Content = new System.Net.Http.StringContent(stringFileContents, Encoding.UTF8, "text/xml");
-			return response;
+			return Content(stringFileContents, "text/xml", Encoding.UTF8);
         }
 
         [HttpGet("regs")]
-        public System.Net.Http.HttpResponseMessage getRegs()
+        public ActionResult getRegs()
         {
             string file = $@"Windows Registry Editor Version 5.00
 
@@ -50,7 +50,7 @@ namespace ValtaTo.API
             result.Content.Headers.ContentLength = file.Length;
             result.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            return result;
+            return File(Encoding.UTF8.GetBytes(file), "application/json", "ValtaTo_Extension.reg");
         }
 
         // Get client installer

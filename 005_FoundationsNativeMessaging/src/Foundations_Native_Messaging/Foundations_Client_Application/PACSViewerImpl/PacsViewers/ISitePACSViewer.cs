@@ -34,7 +34,8 @@ namespace FoundationsNativeMessagingApp.PacsViewers
             JObject close = new JObject();
             close.Add("command", "close");
             sw.WriteLine(JsonConvert.SerializeObject(close));
-            pipeServer.WaitForPipeDrain();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)   // mono has no pipe drain on Linux
+                pipeServer.WaitForPipeDrain();
         }
 
         public override void closeAll()
@@ -100,13 +101,14 @@ namespace FoundationsNativeMessagingApp.PacsViewers
 
         public override void loadOrder(Dictionary<string, object> parameters)
         {
-            if(pipeServer.IsConnected == false || Process.GetProcessesByName("FoundationsISRViewer").Length == 0)
+            if(pipeServer.IsConnected == false || pipeClient.HasExited)   // the driver started (by name, mono runs it under another)
             {
                 launchViewer(serverIp, imageSuiteDSN, userName, passWord);
             }
             sw.AutoFlush = true;
             sw.WriteLine(JsonConvert.SerializeObject(parameters));
-            pipeServer.WaitForPipeDrain();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                pipeServer.WaitForPipeDrain();
         }
 
         public override void setPACSConfig(Dictionary<string, object> props)
@@ -117,7 +119,7 @@ namespace FoundationsNativeMessagingApp.PacsViewers
         }
         public override void shutdown()
         {
-            Process p = Process.GetProcessesByName(ISRVIEWERPROCESSNAME.Replace(".exe", "")).FirstOrDefault();
+            Process p = pipeClient != null && !pipeClient.HasExited ? pipeClient : Process.GetProcessesByName(ISRVIEWERPROCESSNAME.Replace(".exe", "")).FirstOrDefault();
             if (p != null)
             {
                 try

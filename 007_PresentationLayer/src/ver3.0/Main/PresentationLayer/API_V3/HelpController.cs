@@ -46,6 +46,8 @@ namespace PresentationLayer.Controllers.API_V3
             newAFHRequest.attachmentGuids = HelpRequest.attachmentGuids;
             newAFHRequest.attachmentNotes = HelpRequest.attachmentNotes;
             Response_HelpRequest newHelpRequest = HelpRequestBL.AddHelpRequest(newAFHRequest, signedInUser);
+            response.AddHelRequest = newHelpRequest.HelpRequestId > 0;
+            response.HelpRequestId = newHelpRequest.HelpRequestId;
             if (newHelpRequest.MessageResults != null)
             {
                 if (newHelpRequest.MessageResults.Count > 0)

@@ -172,9 +172,9 @@ namespace FrontendEnumGenerator
             foreach (var item in types)
             {
                 string t = "\texport enum " + item.Name + " {\r\n";
-                foreach (var value in item.GetEnumValues())
+                foreach (var name in item.GetEnumNames())   // each name, aliases too, with its value
                 {
-                    t = t + $"\t\t" + item.GetEnumName(value) + " = " + ((int)value) + ",\r\n";
+                    t = t + $"\t\t" + name + " = " + Convert.ToInt32(item.GetField(name).GetRawConstantValue()) + ",\r\n";
                 }
                 t = t + "\t}\r\n";
                 template = template + t;
@@ -198,9 +198,9 @@ namespace FrontendEnumGenerator
             foreach (var item in types)
             {
                 string t = "\t\"" + item.Name + "\" : {\r\n";
-                foreach (var value in item.GetEnumValues())
+                foreach (var name in item.GetEnumNames())
                 {
-                    t = t + $"\t\t\"" + item.GetEnumName(value) + "\" : " + ((int)value) + ",\r\n";
+                    t = t + $"\t\t\"" + name + "\" : " + Convert.ToInt32(item.GetField(name).GetRawConstantValue()) + ",\r\n";
                 }
                 t = t + "\t},\r\n";
                 template = template + t;
