@@ -14,6 +14,8 @@ namespace SqlServerStandIn
             (new Regex(@"\bWITH\s*\(\s*(PAD_INDEX|FILLFACTOR)[^)]*\)", RegexOptions.IgnoreCase), ""),
             (new Regex(@"\bON\s+\[PRIMARY\]", RegexOptions.IgnoreCase), ""),
             (new Regex(@"\b(NON)?CLUSTERED\b", RegexOptions.IgnoreCase), ""),
+            // CONVERT(varchar(n), value) is the value as text: ('' || value), the CONVERT's own parenthesis closing it
+            (new Regex(@"\bCONVERT\s*\(\s*N?VARCHAR\s*(\(\s*(MAX|\d+)\s*\))?\s*,", RegexOptions.IgnoreCase), "('' || "),
             (new Regex(@"\bN?VARCHAR\s*\(\s*MAX\s*\)", RegexOptions.IgnoreCase), "TEXT"),
             (new Regex(@"(?<![\w'])N'"), "'"),
             (new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\[\w])", RegexOptions.IgnoreCase), "INSERT INTO "),

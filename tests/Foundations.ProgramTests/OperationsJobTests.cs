@@ -19,7 +19,7 @@ namespace Foundations.ProgramTests
             string admin = await site.AdminToken();
             JObject sets = await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThru", token: admin);
             Assert.Contains(sets["data"], set => (string)set["Name"] == "BrowserDetails" && (string)set["FromTableQuery"] == "UserBrowserDetails");
-            JObject found = await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThru/Search?searchString=Browser", token: admin);
+            JObject found = await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThru/Search?MdsName=Browser", token: admin);
             Assert.Equal("BrowserDetails", (string)found["data"]["mdsTable"].Single()["Name"]);
         }
 
@@ -130,6 +130,7 @@ namespace Foundations.ProgramTests
             JObject cipher = await site.Call(HttpMethod.Get, "/API/v3/App/EncryptString/" + Uri.EscapeDataString("{\"Key\":\"Patient\"}"), token: admin);
             string salt = (string)ValtaTo.BusinessLayer.AppSettingBL.GetAppSettingValue("EncryptionSalt", "TempSalt", true);
             Assert.Equal("{\"Key\":\"Patient\"}", ValtaTo.Utilities.Helper.GetDecryptedstring((string)cipher["data"]["Value"], salt));
+            Assert.Equal("Object Context Viewer key not found.", (string)(await site.Call(HttpMethod.Post, "/API/v3/SmartObject", new { ciphertxt = "" }, admin))["statusMessage"]);
         }
     
         [Fact]

@@ -36,6 +36,15 @@ namespace Foundations.ProgramTests
                 File.Delete(databaseFile);
                 Directory.Delete(MailFolder, true);
             };
+            // the modules that a site switches on in its app settings before a start (README): forms, leave and workload requests
+            using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + databaseFile + ";Pooling=False"))
+            {
+                connection.Open();
+                using var command = connection.CreateCommand();
+                command.CommandText = @"CREATE TABLE [AppSettings] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Name] NVARCHAR(256) NOT NULL, [Value] TEXT NULL, [Description] NVARCHAR(1024) NULL);
+                    INSERT INTO [AppSettings] ([Name], [Value]) VALUES ('EnableFormsGen2', 'Yes'), ('EnableLeaveManager', 'Yes'), ('EnableLMSNotifications', 'Yes'), ('WorkloadRequestManager', 'Yes')";
+                command.ExecuteNonQuery();
+            }
             SmtpReceiver.SmtpServer.Start(MailFolder, ValtaTo.Utilities.Helper.ConvertToInt32(ValtaTo.Utilities.Helper.GetNodeConfigurationAppSetting(ValtaTo.Utilities.Helper.AppSetting.SMTPServerPort)));
             // the program takes its culture from the machine: a machine without a locale (LANG=C) has none with a region
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
@@ -81,7 +90,7 @@ namespace Foundations.ProgramTests
             await Call(HttpMethod.Post, "/API/v3/Account/SignIn", new { EmailAddress = email, Password = await Encrypt(password) });
 
         /// <summary>
-        /// The last mail to the address (its quoted-printable text decoded), waiting a while for it to arrive.
+        /// The last mail to the address (its quoted-printable or base64 text decoded), waiting a while for it to arrive.
         /// </summary>
         public string MailTo(string address)
         {
@@ -89,6 +98,10 @@ namespace Foundations.ProgramTests
             {
                 string mail = Directory.GetFiles(MailFolder).OrderBy(File.GetLastWriteTimeUtc).Select(File.ReadAllText)
                     .LastOrDefault(text => text.Contains("X-Envelope-To: <" + address + ">"));
+                // a text with other than ASCII in it comes base64-encoded
+                int body = mail?.IndexOf("\r\n\r\n") ?? -1;
+                if (mail != null && mail.Contains("Content-Transfer-Encoding: base64"))
+                    return mail.Substring(0, body) + Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(body).Trim()));
                 if (mail != null)
                     return mail.Replace("=\r\n", "").Replace("=3D", "=");
                 Thread.Sleep(100);

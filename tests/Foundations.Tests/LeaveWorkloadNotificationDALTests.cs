@@ -27,6 +27,9 @@ namespace Foundations.Tests
         [Fact]
         public void ALeaveRequest_IsCreated_FoundForItsDates_AndUpdatedWithANewStatusAndComment()
         {
+            AppSettingDAL.Initialize();
+            UserPreferencesDAL.Initialize();
+            MetaDataDAL.Initialize("test", "test");
             LeaveManagerDAL.InitializeLMSShiftsSchema();
             var request = new DTO_LeaveApplication { RequesterId = 12, UserId = 4, fk_VacationType = 1, fk_RequestStatus = 1, ModifiedByUserId = 12, ApproverUserId = -1,
                 ts_StartingDateTime = new DateTime(2027, 3, 1, 8, 0, 0), ts_EndingDateTime = new DateTime(2027, 3, 5, 17, 0, 0),

@@ -78,8 +78,9 @@ namespace Foundations.Tests
         [Fact]
         public void ALeaveRequest_ForTheSameDates_Exists_AndAnUpdateFromAStaleReadOrToAnUnknownStatus_IsRefused()
         {
+            MetaDataDAL.Initialize("test", "test");
             LeaveManagerDAL.InitializeLMSShiftsSchema();
-            var request = new DTO_LeaveApplication { RequesterId = 12, UserId = 4, fk_VacationType = 1, fk_RequestStatus = 1, ModifiedByUserId = 12, ApproverUserId = -1,
+            var request = new DTO_LeaveApplication { RequesterId = 12, UserId = 4, fk_VacationType = 1, fk_RequestStatus = (int)LMS_LeaveRequestStatus.PENDING, ModifiedByUserId = 12, ApproverUserId = -1,
                 ts_StartingDateTime = new DateTime(2027, 3, 1), ts_EndingDateTime = new DateTime(2027, 3, 5), ts_ModificationDateTime = new DateTime(2027, 1, 10) };
             LeaveManagerBL.CreateLeaveRequest(request);
             Assert.True(LeaveManagerBL.CheckifLeaveExists(new DTO_LeaveApplication { RequesterId = 12, ts_StartingDateTime = new DateTime(2027, 3, 1, 9, 0, 0), ts_EndingDateTime = new DateTime(2027, 3, 5, 9, 0, 0) }));
@@ -89,6 +90,13 @@ namespace Foundations.Tests
             Assert.Equal(LeaveManagerBL.ERR_LEAVE_MODIFIED_BY_ANOTHER_USER,
                 LeaveManagerBL.ValidateRequestBeforeUpdation(new DTO_LeaveApplication { lastReadByCurrentUser = new DateTime(2027, 1, 9), fk_RequestStatus = 1 }, stored).Message);
             Assert.StartsWith("Invalid Request Status", LeaveManagerBL.ValidateRequestBeforeUpdation(new DTO_LeaveApplication { lastReadByCurrentUser = new DateTime(2027, 1, 11), fk_RequestStatus = 9 }, stored).Message);
+            // a pending request is approved by another provider only, and an approved one is not approved again as a vacation
+            Func<LMS_LeaveRequestStatus, int, MessageResult> change = (status, approver) => LeaveManagerBL.ValidateRequestBeforeUpdation(
+                new DTO_LeaveApplication { lastReadByCurrentUser = new DateTime(2027, 1, 11), fk_RequestStatus = (int)status, RequesterId = 12, ApproverUserId = approver }, stored);
+            Assert.Equal(Status.SUCCESS, change(LMS_LeaveRequestStatus.APPROVED, 30).HelpMessage);
+            Assert.Equal("Insufficient Privileges", change(LMS_LeaveRequestStatus.APPROVED, 12).Message);
+            stored.fk_RequestStatus = (int)LMS_LeaveRequestStatus.APPROVED;
+            Assert.Equal("Invalid Operation.", change(LMS_LeaveRequestStatus.VACATION_APPROVED, 30).Message);
         }
 
         [Fact]

@@ -76,6 +76,15 @@ END" }
                 [Label] NVARCHAR(64) NULL,
                 [Showifinstate] NVARCHAR(256) NULL,
                 [ShowOnFormType] NVARCHAR(64) NULL)");
+            // the statuses are the program's own (Helper.LMS_LeaveRequestStatus): who sets each (requester or approver), from which states;
+            // the open requests' report lists RequestPending
+            foreach ((Helper.LMS_LeaveRequestStatus status, string name, string setBy, string fromStates) in new[] { (Helper.LMS_LeaveRequestStatus.APPROVED, "Approved", "approver", "4,2"),
+                (Helper.LMS_LeaveRequestStatus.UNAPPROVED, "Declined", "approver", "4,1"), (Helper.LMS_LeaveRequestStatus.PENDING, "RequestPending", "requester", "2"),
+                (Helper.LMS_LeaveRequestStatus.VACATION_APPROVED, "VacationApproved", "approver", "4"), (Helper.LMS_LeaveRequestStatus.CANCELLED, "Withdrawn", "requester", "4,1,5") })
+                Execute(@"INSERT INTO [LMS_dim_requeststatus] ([_key], [FriendlyName], [Label], [Showifinstate], [ShowOnFormType])
+                          SELECT @key, @name, @name, @states, @types WHERE NOT EXISTS (SELECT 1 FROM [LMS_dim_requeststatus] WHERE [_key] = @key)",
+                    new Dictionary<string, object> { { "key", (int)status }, { "name", name }, { "states", "{\"showIfInState\":[" + fromStates + "]}" },
+                        { "types", "{\"showOnFormType\":[\"" + setBy + "\"]}" } });
             SchemaInitHelper.check_create_table("LMS_dim_vacationtype", @"CREATE TABLE [LMS_dim_vacationtype] (
                 [_key] INT PRIMARY KEY,
                 [FriendlyName] NVARCHAR(64) NOT NULL)");
@@ -86,6 +95,13 @@ END" }
                 [ShiftStart] DATETIME NOT NULL,
                 [ShiftEnd] DATETIME NOT NULL,
                 [NeedsCover] BIT NOT NULL DEFAULT (0))");
+            // the leave manager's fields read its tables through the metadata: its requests are a fact table, their statuses and types dimensions
+            foreach ((string table, string primaryKey, string alias, string type) in new[] { ("LMS_Request", "Id", "lr", "Fact"), ("LMS_dim_requeststatus", "_key", "lrs", "Dimension"),
+                ("LMS_dim_vacationtype", "_key", "lvt", "Dimension") })
+                if (!SchemaInitDAL.check_row_exist("MetaDataTable", "TableName", table))
+                    Execute("INSERT INTO [MetaDataTable] ([TableName], [PrimaryKeyName], [AliasName], [TableType]) VALUES (@table, @primaryKey, @alias, @type)",
+                        new Dictionary<string, object> { { "table", table }, { "primaryKey", primaryKey }, { "alias", alias }, { "type", type } });
+            SchemaInitDAL.UpdateMetaDataFKs();
         }
 
         /// <summary>
@@ -194,17 +210,17 @@ END" }
         }
 
         /// <summary>
-        /// The provider of the key in the providers' table (its key column and FullName).
+        /// The provider of the key in the providers' table (its key column and DisplayName, as the leave manager's fields read it).
         /// </summary>
         public static DTO_ProviderDetails GetProviderDetails(string tableName, string keyColumn, int key)
         {
-            return Query<DTO_ProviderDetails>("SELECT [" + keyColumn + "] AS ProviderKey, [FullName] FROM [" + tableName + "] WHERE [" + keyColumn + "] = @key",
+            return Query<DTO_ProviderDetails>("SELECT [" + keyColumn + "] AS ProviderKey, [DisplayName] AS FullName FROM [" + tableName + "] WHERE [" + keyColumn + "] = @key",
                 new Dictionary<string, object> { { "key", key } }).FirstOrDefault();
         }
 
         public static List<DTO_ProviderDetails> GetAllProviders(DTO_MetaDataField providerMetadata)
         {
-            return Query<DTO_ProviderDetails>("SELECT [" + providerMetadata.DimensionTableJoinKey + "] AS ProviderKey, [FullName] FROM [" + providerMetadata.TableName + "] ORDER BY [FullName]");
+            return Query<DTO_ProviderDetails>("SELECT [" + providerMetadata.DimensionTableJoinKey + "] AS ProviderKey, [DisplayName] AS FullName FROM [" + providerMetadata.TableName + "] ORDER BY [DisplayName]");
         }
     }
 }

@@ -12,8 +12,12 @@ namespace ValtaTo.DataTransferObjects
         public Status HelpMessage { get; set; }
         public string Details { get; set; }
 
+        /// <summary>
+        /// A result that found nothing wrong (a validation's answer when it passes).
+        /// </summary>
         public MessageResult()
         {
+            HelpMessage = Status.SUCCESS;
         }
 
         public MessageResult(string fieldType, string message, Status helpMessage = Status.Informational, string details = "")
