@@ -71,13 +71,18 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Post, "/API/v3/Audit", Site.Form(("AuditType", ((int)ValtaTo.CommonPlatform.AuditType.Audit).ToString()), ("AuditMessage", "Quarterly review")), admin);
             JObject trail = await site.Call(HttpMethod.Post, "/API/v3/Audit/GetAuditData", new { auditMessage = "Quarterly" }, admin);
             Assert.Equal("Quarterly review", (string)trail["data"]["AuditData"].Single()["AuditMessage"]);
+            Assert.Equal(201, (int)(await site.Call(HttpMethod.Post, "/API/V3/Activity/Form/Audit", new { FormType = 1, dataObjectId = 5 }, admin))["statusCode"]);
         }
 
         [Fact]
-        public async Task J38_TheLogConfiguration_IsRead()
+        public async Task J38_TheLogConfiguration_IsRead_AndAClientSideExceptionIsLogged()
         {
             JObject configuration = await site.Call(HttpMethod.Get, "/API/v3/Log4net", token: await site.AdminToken());
             Assert.Equal("logs/FoundationsTrace.log", (string)configuration["data"]["TracerLog"]);
+            JObject logged = await site.Call(HttpMethod.Post, "/API/v3/ClientSideExceptions", new { exception = new { Message = "Chart failed to draw", StackTrace = "at drawChart (app.js:10)" }, source = "web" }, await site.AdminToken());
+            Assert.Equal(201, (int)logged["statusCode"]);
+            using var log = new StreamReader(new FileStream(Path.Combine(AppContext.BaseDirectory, "logs", "FoundationsTrace.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+            Assert.Contains("Chart failed to draw", log.ReadToEnd());
         }
 
         [Fact]
@@ -104,6 +109,7 @@ namespace Foundations.ProgramTests
         {
             JObject run = await site.Call(HttpMethod.Post, "/api/v3/RunSqlQueries/run", new { SqlRequest = new[] { "SELECT [EmailAddress] FROM [Users] WHERE [Id] = 1" } }, await site.AdminToken());
             Assert.Equal(ValtaTo.BusinessLayer.UserBL.BootstrapUserEmail, (string)run["data"]["QueryResult"]["0"][0]["EmailAddress"]);
+            Assert.StartsWith(Path.Combine(Path.GetTempPath(), "foundations-site-"), (string)(await site.Call(HttpMethod.Get, "/API/v3/Utility/databases", token: await site.AdminToken()))["data"].Single()["Name"]);
         }
 
         [Fact]
@@ -120,6 +126,9 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Post, "/API/v3/Audit/PACS", new { AuditType = (int)ValtaTo.CommonPlatform.AuditType.PACS_order_launch, AuditMessage = "Opened ACC-42" }, admin);
             JObject trail = await site.Call(HttpMethod.Post, "/API/v3/Audit/GetAuditData", new { auditMessage = "ACC-42" }, admin);
             Assert.Equal("PACS_order_launch", (string)trail["data"]["AuditData"].Single()["AuditType"]);
+            HttpResponseMessage updates = await site.CreateClient().GetAsync("/API/Plugin/updates"), regs = await site.CreateClient().GetAsync("/API/Plugin/regs");
+            Assert.Equal(("text/xml", "<?xml"), (updates.Content.Headers.ContentType.MediaType, (await updates.Content.ReadAsStringAsync())[..5]));
+            Assert.Equal(("ValtaTo_Extension.reg", "Windows Registry Editor"), (regs.Content.Headers.ContentDisposition.FileName, (await regs.Content.ReadAsStringAsync())[..23]));
         }
     
         [Fact]
@@ -145,6 +154,10 @@ namespace Foundations.ProgramTests
             for (int i = 0; i < 50 && (await site.Call(HttpMethod.Get, "/API/v3/AutoTest/Runs", token: admin))["data"].Any(listed => listed["RunDetail"]["ts_end"].Type == JTokenType.Null); i++)
                 await Task.Delay(100);
             Assert.Equal("Run name already exists.", (string)(await site.Call(HttpMethod.Post, "/API/v3/AutoTest", run, admin))["statusMessage"]);
+            JObject history = await site.Call(HttpMethod.Get, "/API/v3/AutoTest/AutoTestVu", token: admin);
+            JObject table = await site.Call(HttpMethod.Post, "/API/v3/visualunit/execute", Site.Form(("VisualUnitId", (string)history["data"]["vuId"]), ("WorkspaceId", (string)history["data"]["dashboardId"]),
+                ("ViewerType", ((int)ValtaTo.Utilities.Helper.VisualUnitViewerType.OnlyTable).ToString())), admin);
+            Assert.Contains("<th>Run Name</th>", (string)table["data"]["dataDisplayAsHtml"]);
         }
     
         [Fact]
@@ -159,6 +172,10 @@ namespace Foundations.ProgramTests
             request.Headers.Add("hl-user-token", await site.AdminToken());
             HttpResponseMessage attachment = await site.CreateClient().SendAsync(request);
             Assert.Equal(("text/csv", "site,minutes\nNorth,30\n"), (attachment.Content.Headers.ContentType.MediaType, await attachment.Content.ReadAsStringAsync()));
+            request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/ALObject/ALObjectByFileName?filename=" + stored.guid + ".csv");
+            request.Headers.Add("hl-user-token", await site.AdminToken());
+            HttpResponseMessage byName = await site.CreateClient().SendAsync(request);
+            Assert.Equal(("minutes.csv", "site,minutes\nNorth,30\n"), (byName.Content.Headers.ContentDisposition.FileName, await byName.Content.ReadAsStringAsync()));
         }
     
         [Fact]
@@ -193,6 +210,8 @@ namespace Foundations.ProgramTests
             Assert.Equal("Drilldown in Reports", (string)(await site.Call(HttpMethod.Get, "/API/v3/ElasticSearch/guide_1/7", token: admin))["data"]["Value"]["en"]);
             JObject found = await site.Call(HttpMethod.Get, "/API/v3/ElasticSearch/search/guide_1/match_phrase/en/drilldown/en", token: admin);
             Assert.Equal("Drilldown in Reports", (string)found["data"]["Value"].Single()["en"]);
+            JObject queried = await site.Call(HttpMethod.Get, "/API/v3/ElasticSearch/search/guide_1/query_string/en/reports/en", token: admin);
+            Assert.Equal("Drilldown in Reports", (string)queried["data"]["Value"].Single()["en"]);
         }
     
         [Fact]
@@ -214,6 +233,29 @@ namespace Foundations.ProgramTests
             JToken uploaded = (await site.Call(HttpMethod.Get, "/API/v3/DataListners/ViewUploads/" + listener, token: admin))["data"]["FileDetails"].Single();
             Assert.Equal("visits.csv", (string)uploaded["OriginalFileName"]);
             Assert.Equal("site,minutes\nNorth,30\n", File.ReadAllText(Path.Combine(folder, "load", "Unprocessed", (string)uploaded["LoadFileName"])));
+        }
+
+        [Fact]
+        public async Task J35_AnUploadClient_DeliversAFileToItsDataSourcesDownloadFolder_WithTheTokenTheVendorGaveIt()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "client-" + Guid.NewGuid().ToString("N"), "downloader", "data")).Parent.Parent.FullName;
+            _ = site.Server;
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("INSERT INTO [Customers] ([CustomerGuid], [Name], [SecretKey]) VALUES ('lab', 'Lab', 'lab-secret')");
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute(@"INSERT INTO [DataLoadListeners] ([Guid], [Name], [CustomerId], [Type], [Node])
+                SELECT 'results', 'Lab results', [Id], 'Data_Upload', 'local' FROM [Customers] WHERE [CustomerGuid] = 'lab'");
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute(@"INSERT INTO [DataLoadListenerPrograms] ([ListenerId], [IsDefault], [LoadProgramPath], [LoadFileDownloadPath])
+                SELECT [Id], 1, @folder, @folder FROM [DataLoadListeners] WHERE [Guid] = 'results'", new Dictionary<string, object> { { "folder", folder } });
+
+            JObject vended = await site.Call(HttpMethod.Post, "/API/v3/TokenVendor/getFoundationsToken", new { SecretKey = "lab-secret", CustomerGuid = "lab" });
+            HttpRequestMessage upload = new HttpRequestMessage(HttpMethod.Post, "/API/v3/UploadFile/xferUtilityUpload")
+            {
+                Content = System.Net.Http.Json.JsonContent.Create(new { CustomerGuid = "lab", ListenerGuid = "results", FileName = "results.csv", FileInBytes = System.Text.Encoding.UTF8.GetBytes("test,value\nHbA1c,6.1\n") })
+            };
+            upload.Headers.Add("hl-user-token", (string)vended["data"]["data"]["token"]);
+            upload.Headers.Add("hl-secret-key", "lab-secret");
+            upload.Headers.Add("hl-customer-guid", "lab");
+            await site.CreateClient().SendAsync(upload);
+            Assert.Equal("test,value\nHbA1c,6.1\n", File.ReadAllText(Path.Combine(folder, "downloader", "data", "results.csv")));
         }
     }
 }

@@ -3,9 +3,11 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ValtaTo.BusinessLayer;
 using ValtaTo.DataTransferObjects;
@@ -54,6 +56,8 @@ namespace Foundations.ProgramTests
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
+            // the test server's requests come from no address: from this machine, as a client on it would
+            builder.ConfigureServices(services => services.AddSingleton<IStartupFilter>(new CallerOnThisMachine()));
             // after the program's own settings files, so that it wins over connectionstring.json
             builder.ConfigureAppConfiguration((context, configuration) =>
                 configuration.AddInMemoryCollection(new Dictionary<string, string> { { "ConnectionStrings:Foundations", "Data Source=" + databaseFile } }));
@@ -140,6 +144,19 @@ namespace Foundations.ProgramTests
         public Task<string> AdminToken() => adminToken ??= SignInAdmin();
 
         private async Task<string> SignInAdmin() => (string)(await SignIn(UserBL.BootstrapUserEmail, "change-me-first"))["data"]["data"];
+    }
+
+    public class CallerOnThisMachine : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use((context, nextStep) =>
+            {
+                context.Connection.RemoteIpAddress ??= IPAddress.Loopback;
+                return nextStep(context);
+            });
+            next(app);
+        };
     }
 
     [CollectionDefinition("Site")]

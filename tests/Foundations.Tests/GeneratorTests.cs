@@ -35,6 +35,8 @@ namespace Foundations.Tests
             string ts = File.ReadAllText(Path.Combine(folder, "enums.ts")), js = File.ReadAllText(Path.Combine(folder, "enums.js"));
             Assert.Contains("export namespace FoundationsEnums {", ts);
             Assert.Contains("\texport enum HLDataType {\r\n" + string.Concat(Enum.GetValues<Helper.HLDataType>().Select(value => "\t\t" + value + " = " + (int)value + ",\r\n")) + "\t}", ts);
+            // an alias keeps its own name, with the value it shares
+            Assert.Contains("\texport enum OperationType {\r\n\t\tInsert = 0,\r\n\t\tINSERT = 0,\r\n\t\tUpdate = 1,\r\n\t}", ts);
             Assert.Contains("\t\"HLDataType\" : {\r\n" + string.Concat(Enum.GetValues<Helper.HLDataType>().Select(value => "\t\t\"" + value + "\" : " + (int)value + ",\r\n")) + "\t},", js);
 
             string model = File.ReadAllText(Path.Combine(folder, "apidto", "InviteApiDTO_Invitees.ts"));

@@ -101,7 +101,7 @@ namespace Foundations.Tests
             ["command"] = "GoTo", ["PACSType"] = pacsType, ["userName"] = "drsmith", ["baseURL"] = "https://pacs.example", ["sessionId"] = "s-1",
             ["serverURL"] = serverUrl, ["accessionNum"] = accession, ["mrn"] = "MRN-7",
             ["foundationsUser"] = new JObject { ["userId"] = "5", ["userEmail"] = "ada@example.org", ["hl-user-token"] = "token-5" },
-            ["PACSSpecificConfiguration"] = new JObject { ["serverIp"] = "10.0.0.5", ["imageSuiteDSN"] = "isite", ["userName"] = "reader", ["passWord"] = "secret" }
+            ["PACSSpecificConfiguration"] = new JObject { ["serverIp"] = "localhost", ["imageSuiteDSN"] = "isite", ["userName"] = "reader", ["passWord"] = "secret" }
         };
 
         private string[] ViewerLog(string file) => File.ReadAllLines(Path.Combine(workFolder, file));
@@ -135,6 +135,24 @@ namespace Foundations.Tests
         }
 
         [Fact]
+        public void TheISiteDriver_IsStartedOnce_GetsTheCloseAfterTheGoTo_AndIsStoppedByShutDown()
+        {
+            // the driver runs under mono: it is found by its command line and its folder
+            Func<bool> driverRuns = () => Directory.GetDirectories("/proc").Any(process =>
+            {
+                try { return File.ReadAllText(process + "/cmdline").Contains("FoundationsISRViewer.exe") && new DirectoryInfo(process + "/cwd").LinkTarget == workFolder; }
+                catch (IOException) { return false; }
+                catch (UnauthorizedAccessException) { return false; }
+            });
+            Exchange(GoTo("isite", "ACC-1"), new JObject { ["command"] = "Close", ["accessionNum"] = "ACC-1" }, new JObject { ["command"] = "ShutDown", ["foundationsUser"] = GoTo("isite", "ACC-1")["foundationsUser"] });
+            for (int i = 0; i < 50 && driverRuns(); i++)
+                Thread.Sleep(100);
+            Assert.False(driverRuns());
+            string[] log = ViewerLog("FoundationsISRViewer.log");
+            Assert.Equal(new[] { "start localhost isite reader", "{\"command\":\"close\"}" }, log.Where(line => line.StartsWith("start") || line.Contains("close")));
+        }
+
+        [Fact]
         public void AGoToWithoutAUserName_IsAnsweredAsSent_AndPostsTheErrorToTheServer()
         {
             JObject incomplete = GoTo("intelerad", "ACC-2");
@@ -156,7 +174,7 @@ namespace Foundations.Tests
             }
             ProcessStartInfo viewer = new ProcessStartInfo("mono", Path.Combine(HostFolder, "FoundationsISRViewer.exe") + " --detectEnv") { RedirectStandardOutput = true };
             string reported = (string)JObject.Parse(ReadAll(Process.Start(viewer)))["versionInfo"];
-            Assert.Contains("PACSViewer installation for isite detected with version: " + reported, ReadAll(StartHost("--detectEnv", "isite", "10.0.0.5", "isite", "reader", "secret")));
+            Assert.Contains("PACSViewer installation for isite detected with version: " + reported, ReadAll(StartHost("--detectEnv", "isite", "localhost", "isite", "reader", "secret")));
         }
     }
 }

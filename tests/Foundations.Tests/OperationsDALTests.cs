@@ -26,6 +26,8 @@ namespace Foundations.Tests
         [Fact]
         public void AnAutoTestRun_IsInsertedWithItsReportMappings_UpdatedAndReadByNameAndId()
         {
+            UserPreferencesDAL.Initialize();
+            MetaDataDAL.Initialize("test", "test");
             AutoTestDAL.Initialize();
             int runId = AutoTestDAL.InsertRun(new DTO_RunDetail { RunName = "Nightly", fk_userId = 1, fk_statusId = 1 });
             int mapping = AutoTestDAL.InsertRunReportMapping(new DTO_RunReportMapping { fk_runId = runId, fk_reportId = 40, fk_runtypeId = 1, fk_statusId = 1, fk_userId = 1 });

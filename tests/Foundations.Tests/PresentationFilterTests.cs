@@ -70,6 +70,26 @@ namespace Foundations.Tests
             Assert.Equal(userId, good.HttpContext.Request.GetLoggedInUser().Id);
         }
 
+        // the activities that wait for the activity logger's next write
+        private class ActivityQueue : AuditBL
+        {
+            public static DTO_ActivityAudit[] Waiting => Activity_queue.ToArray();
+        }
+
+        [Fact]
+        public void TheApiCallAudit_OfOneAttribute_RecordsEachCallerUnderTheirOwnName()
+        {
+            AuditThisAPICall audit = new AuditThisAPICall();
+            foreach ((int id, string name) in new[] { (1, "Ada Admin"), (2, "Bob Reader") })
+            {
+                ActionExecutingContext executing = Executing(Request("GET", "/API/v3/Account/me"));
+                executing.HttpContext.Items["HLUserContext"] = new DTO_User { Id = id, FullName = name };
+                audit.OnActionExecuting(executing);
+                audit.OnActionExecuted(new ActionExecutedContext(executing, new List<IFilterMetadata>(), null));
+            }
+            Assert.Contains(ActivityQueue.Waiting, activity => activity.UserId == 2 && activity.ActivityType == ValtaTo.CommonPlatform.ActivityType.AUDIT_TRAIL && activity.ActivityMessage.Contains("Bob Reader called API"));
+        }
+
         [Fact]
         public void PrivilegeGate_AnswersForbiddenWithoutThePrivilegeOrAToken_AndLetsTheCallThroughWithIt()
         {

@@ -36,6 +36,8 @@ namespace ValtaTo.DataLayer
                 [fk_userId] INT NOT NULL,
                 [errormessage] NVARCHAR(MAX) NULL,
                 [ts_start] DATETIME NOT NULL)");
+            // the run history's fields read the runs and their reports through the metadata
+            SchemaInitDAL.AddMetadataTables(("RunDetail", "_key", "qar", "Fact"), ("RunReportMapping", "_key", "rem", "Fact"));
         }
 
         /// <summary>

@@ -96,12 +96,7 @@ END" }
                 [ShiftEnd] DATETIME NOT NULL,
                 [NeedsCover] BIT NOT NULL DEFAULT (0))");
             // the leave manager's fields read its tables through the metadata: its requests are a fact table, their statuses and types dimensions
-            foreach ((string table, string primaryKey, string alias, string type) in new[] { ("LMS_Request", "Id", "lr", "Fact"), ("LMS_dim_requeststatus", "_key", "lrs", "Dimension"),
-                ("LMS_dim_vacationtype", "_key", "lvt", "Dimension") })
-                if (!SchemaInitDAL.check_row_exist("MetaDataTable", "TableName", table))
-                    Execute("INSERT INTO [MetaDataTable] ([TableName], [PrimaryKeyName], [AliasName], [TableType]) VALUES (@table, @primaryKey, @alias, @type)",
-                        new Dictionary<string, object> { { "table", table }, { "primaryKey", primaryKey }, { "alias", alias }, { "type", type } });
-            SchemaInitDAL.UpdateMetaDataFKs();
+            SchemaInitDAL.AddMetadataTables(("LMS_Request", "Id", "lr", "Fact"), ("LMS_dim_requeststatus", "_key", "lrs", "Dimension"), ("LMS_dim_vacationtype", "_key", "lvt", "Dimension"));
         }
 
         /// <summary>

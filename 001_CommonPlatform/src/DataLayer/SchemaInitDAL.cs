@@ -266,13 +266,23 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static void InitPlatformMetadata()
         {
-            var platformTables = new[] { ("Users", "Id", "usr", "Dimension"), ("dim_UserStatus", "_key", "dus", "Dimension") };
-            foreach (var (table, primaryKey, alias, type) in platformTables)
+            AddMetadataTables(("Users", "Id", "usr", "Dimension"), ("dim_UserStatus", "_key", "dus", "Dimension"));
+        }
+
+        /// <summary>
+        /// Records a module's own tables (name, primary key, alias, Fact or Dimension) as metadata tables where they are missing,
+        /// and points the metadata's fk_ columns at them.
+        /// </summary>
+        public static void AddMetadataTables(params (string Table, string PrimaryKey, string Alias, string Type)[] tables)
+        {
+            foreach (var (table, primaryKey, alias, type) in tables)
             {
                 if (!check_row_exist("MetaDataTable", "TableName", table))
                     Execute("INSERT INTO [MetaDataTable] ([TableName], [PrimaryKeyName], [AliasName], [TableType]) VALUES (@table, @primaryKey, @alias, @type)",
                         new Dictionary<string, object> { { "table", table }, { "primaryKey", primaryKey }, { "alias", alias }, { "type", type } });
             }
+            if (tables.Any(t => t.Type == "Fact"))
+                UpdateMetaDataFKs();
         }
 
         /// <summary>
