@@ -21,6 +21,7 @@ namespace Foundations.ProgramTests
             Assert.Contains(sets["data"], set => (string)set["Name"] == "BrowserDetails" && (string)set["FromTableQuery"] == "UserBrowserDetails");
             JObject found = await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThru/Search?MdsName=Browser", token: admin);
             Assert.Equal("BrowserDetails", (string)found["data"]["mdsTable"].Single()["Name"]);
+            Assert.True((int)(await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThru/DrillthruManager/VU", token: admin))["data"]["vuId"] > 0);
         }
 
         [Fact]
@@ -31,6 +32,9 @@ namespace Foundations.ProgramTests
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable", token: admin))["data"], table => (string)table["TableName"] == "fact_Visit");
             JObject visits = await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable/fact_Visit", token: admin);
             Assert.Equal(("VisitId", "fv", "Fact"), ((string)visits["data"]["PrimaryKeyName"], (string)visits["data"]["AliasName"], (string)visits["data"]["TableType"]));
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataTableRelation", new { TableName = "fact_Visit", RelatedTableName = "dim_Site", FK_Name = "SiteId" }, admin);
+            JToken relation = (await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable/fact_Visit", token: admin))["data"]["MetaDataTableRelation"].Single();
+            Assert.Equal(("dim_Site", "SiteId"), ((string)relation["RelatedTableName"], (string)relation["FK_Name"]));
         }
 
         [Fact]
@@ -46,12 +50,34 @@ namespace Foundations.ProgramTests
         }
 
         [Fact]
+        public async Task J22_AFieldAddedByJson_ReadsBackWithItsFactGroup_IsInTheDrillThroughTool_AndItsFilterListHoldsTheTextConditions()
+        {
+            await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataFactGroup", new { FactGroupName = "Visits" }, admin);
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataDrillThruType", new { DrillThruType = "Site visit" }, admin);
+            JObject palette = await site.Call(HttpMethod.Post, "/API/v3/MetaDataPaletteConfiguration", Site.Form(("CategoryName", "Visits"), ("FieldName", "Site name"), ("DataType", "Text"),
+                ("DisplayInPalette", "true"), ("Available", "true"), ("Filterable", "true"), ("Measurable", "true")), admin);
+            int fieldKey = (int)palette["data"]["FieldKey"];
+            JObject field = await site.Call(HttpMethod.Post, "/API/v3/MetaDataField", new { FieldKey = fieldKey, ColumnName = "Name", TableName = "dim_Site", AliasName = "dsn", FactTableName = "fact_Visit",
+                FactTableJoinKey = "SiteId", FactGroupName = "Visits", DrillThruType = "Site visit", DimensionTableJoinKey = "Id" }, admin);
+            Assert.Equal("Visits", (string)(await site.Call(HttpMethod.Get, "/API/v3/MetaDataField/" + field["data"]["FieldId"], token: admin))["data"]["FactGroupName"]);
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThruTool/metadatas", token: admin))["data"], metaData => (int)metaData["FieldKey"] == fieldKey);
+            JObject filters = await site.Call(HttpMethod.Post, "/API/v3/MetaDataField/GetFilterSearchListMetaDataValue", new { metaDataId = fieldKey, filterValueText = "", filterValues = new string[0] }, admin);
+            Assert.Contains(filters["data"]["filterValueList"], filter => (string)filter["DisplayText"] == "contain [HLTEXT]");
+        }
+
+        [Fact]
         public async Task J23_AMetadataCategory_IsAdded_AndListed()
         {
             string admin = await site.AdminToken();
             await site.Call(HttpMethod.Post, "/API/v3/MetaDataCategory", new { Category = "Staffing", Available = true }, admin);
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataCategory", token: admin))["data"], category => (string)category["Category"] == "Staffing");
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataFactGroup", token: admin))["data"], group => (string)group["FactGroupName"] == "Activity");
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataFactGroup", new { FactGroupName = "Rosters" }, admin);
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataDrillThruType", new { DrillThruType = "Roster" }, admin);
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataFactGroup", token: admin))["data"], group => (string)group["FactGroupName"] == "Rosters");
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataDrillThruType", token: admin))["data"], type => (string)type["DrillThruType"] == "Roster");
         }
 
         [Fact]

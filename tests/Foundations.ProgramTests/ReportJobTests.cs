@@ -1,5 +1,8 @@
+using System.IO.Compression;
+using Foundations.CommonPlatform.DataLayer;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static ValtaTo.Utilities.Helper;
 
 namespace Foundations.ProgramTests
 {
@@ -40,6 +43,25 @@ namespace Foundations.ProgramTests
         }
     
         [Fact]
+        public async Task J13_TheReportsBarLineAndPieCharts_GiveTheSumPerSite_AndItsActionsAnswer()
+        {
+            (int visualUnitId, int workspaceId, _) = await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            async Task<JToken> Chart(VisualUnitViewerType type) => (await site.Call(HttpMethod.Post, "/API/v3/visualunit/executeChart", Site.Form(("visualUnitId", visualUnitId.ToString()),
+                ("dashBoardId", workspaceId.ToString()), ("viewerType", ((int)type).ToString()), ("viewerTypeChanged", "true"), ("tempVisualUnitId", "-1")), admin))["data"]["chartData"];
+            foreach (VisualUnitViewerType type in new[] { VisualUnitViewerType.Bar, VisualUnitViewerType.Line })
+            {
+                JToken chart = await Chart(type);
+                Assert.Equal(new[] { "North 30", "South 5" }, chart["xAxis"]["category"].Zip(chart["dataSeries"].Single()["data"], (site, sum) => site + " " + sum).Order());
+            }
+            Assert.Equal(new[] { "North 30", "South 5" }, (await Chart(VisualUnitViewerType.Pie))["dataSeries"].Select(slice => slice["name"] + " " + slice["data"].Single()).Order());
+            // the user's viewer type goes back to the table
+            await Chart(VisualUnitViewerType.Table);
+            JObject actions = await site.Call(HttpMethod.Post, "/API/v3/visualunit/actions", Site.Form(("visualUnitId", visualUnitId.ToString()), ("dashBoardId", workspaceId.ToString())), admin);
+            Assert.NotEmpty((string)actions["data"]["actionsDisplayAsHtml"]);
+        }
+
+        [Fact]
         public async Task J14_ANewReport_IsMadeInTheWorkspaceFromTheDefaultMeasures_FoundBySearch_AndDeleted()
         {
             (_, int workspaceId, string workspaceGuid) = await ReportData.Make(site);
@@ -54,6 +76,14 @@ namespace Foundations.ProgramTests
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + workspaceGuid, token: admin))["data"]["VisualUnits"], unit => (int)unit["VisualUnitId"] == newId);
             Assert.Contains((await site.Call(HttpMethod.Post, "/API/v3/visualunit/search", Site.Form(("searchCriteria", "searchString"), ("searchValue", "by site")), admin))["data"],
                 unit => (string)unit["name"] == "Minutes by site");
+            // saved as a single value, it gives the minutes of all sites; a preview of it answers with its temporary report
+            object single = new { id = newId, name = "All minutes", viewerType = (int)VisualUnitViewerType.SingleValueMetric, privacyLock = 0, allowDrillThru = "Y", DashBoardId = workspaceId,
+                tempVuId = -1, vuDeId = -1, measures = new[] { new { id = 700, aggregateFunction = "Sum" } }, filterable = new object[0], dimensionRow = new object[0], dimensionCol = new object[0] };
+            await site.Call(HttpMethod.Put, "/API/v3/visualunit/EditSaveVU", single, admin);
+            JObject value = await site.Call(HttpMethod.Post, "/API/v3/visualunit/execute", Site.Form(("VisualUnitId", newId.ToString()), ("WorkspaceId", workspaceId.ToString()),
+                ("ViewerType", ((int)VisualUnitViewerType.SingleValueMetric).ToString())), admin);
+            Assert.Equal(35, (int)JArray.Parse((string)value["data"]["reportData"]).Single()["MeasureValue"]);
+            Assert.True((int)(await site.Call(HttpMethod.Post, "/API/v3/visualunit/Preview", single, admin))["data"]["TempVisualUnitId"] > 0);
 
             Assert.True((bool)(await site.Call(HttpMethod.Delete, "/API/v3/visualunit/DeleteVisualUnit", Site.Form(("VisualUnitId", newId.ToString()), ("DashBoardId", workspaceId.ToString())), admin))["data"]["Value"]);
             Assert.DoesNotContain((await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + workspaceGuid, token: admin))["data"]["VisualUnits"], unit => (int)unit["VisualUnitId"] == newId);
@@ -75,6 +105,40 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Delete, "/API/v3/visualunit/" + visualUnitId + "/DeleteTarget",
                 Site.Form(("visualUnitId", visualUnitId.ToString()), ("dashBoardId", workspaceId.ToString()), ("metaDataId", "700"), ("userTargetId", (string)measure()["UserTargetId"])), admin);
             Assert.Equal(0, (int)measure()["UserTarget"]["Id"]);
+        }
+
+        [Fact]
+        public async Task J17_ADrillThroughOnNorth_ListsItsTwoVisits_ItsCsvHoldsThem_AndTheReportExportsToAWorkbook()
+        {
+            (int visualUnitId, int workspaceId, _) = await ReportData.Make(site);
+            string admin = await site.AdminToken();
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataDrillThruType", new { DrillThruType = "Visit" }, admin);
+            BaseDAL.Execute("UPDATE [MetaDataField] SET [DrillThruType] = 'Visit', [DrillThruDefault] = 'Y' WHERE [FieldKey] = 700");
+            await site.Call(HttpMethod.Post, "/API/v3/MetadataDrillThru", Site.Form(("Name", "Visits"), ("FactGroupName", "Visits"), ("DrillThruType", "Visit"), ("FromTableQuery", "fact_Visit"),
+                ("isDefault", "1"), ("Visible", "true"), ("drillThruSetColumns[0].MetaDataId", "701"), ("drillThruSetColumns[0].FieldName", "Site"), ("drillThruSetColumns[0].DisplayOrder", "1"),
+                ("drillThruSetColumns[1].MetaDataId", "700"), ("drillThruSetColumns[1].FieldName", "Minutes"), ("drillThruSetColumns[1].DisplayOrder", "2")), admin);
+            lock (BaseDAL.Caches)
+                BaseDAL.Caches.Clear();
+
+            object north = new { meId = 700, vuId = visualUnitId, dimDPs = new[] { new { mdId = 701, mdBId = 0, val = "North", drill = 1 } } };
+            JObject drilled = await site.Call(HttpMethod.Post, "/API/v3/Drillthru", new { vuId = visualUnitId, drillThruSetId = -1, dashBoardId = workspaceId, drillThruDP = north, pageSize = 10, pageNumber = 1 }, admin);
+            Assert.Equal(new[] { "North 10", "North 20" }, ((JObject)drilled["data"]["drillThroughDataAsJSON"]).Properties().Select(row => row.Value["Site"] + " " + row.Value["Minutes"]).Order());
+            JObject exported = await site.Call(HttpMethod.Post, "/API/v3/Drillthru/export", new { vuId = visualUnitId, vuTempId = -1, drillThruSetId = -1, dashBoardId = workspaceId, drillThruDP = north, pageSize = 10, pageNumber = 1 }, admin);
+            Assert.EndsWith("\"Site\",\"Minutes\"\r\n\"North\",\"10\"\r\n\"North\",\"20\"\r\n", await Download("/API/v3/Drillthru/DownloadCSV?vuId=" + visualUnitId + "&fileGuid=" + exported["data"]["fileGuid"], admin));
+
+            JObject workbook = await site.Call(HttpMethod.Post, "/API/v3/Drillthru/ExportXlsx", new { visualUnitId, dashBoardId = workspaceId }, admin);
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/Drillthru/Report/" + workbook["data"]["Guid"] + "?fileName=minutes");
+            request.Headers.Add("hl-user-token", admin);
+            using ZipArchive xlsx = new ZipArchive(await (await site.CreateClient().SendAsync(request)).Content.ReadAsStreamAsync());
+            string strings = new StreamReader(xlsx.GetEntry("xl/sharedStrings.xml").Open()).ReadToEnd();
+            Assert.True(strings.Contains("North") && strings.Contains("South"), strings);
+        }
+
+        private async Task<string> Download(string path, string token)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, path);
+            request.Headers.Add("hl-user-token", token);
+            return await (await site.CreateClient().SendAsync(request)).Content.ReadAsStringAsync();
         }
 
         [Fact]
