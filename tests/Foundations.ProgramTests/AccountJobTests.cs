@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;
 using ValtaTo.BusinessLayer;
 using ValtaTo.DataTransferObjects;
@@ -39,7 +41,8 @@ namespace Foundations.ProgramTests
             Foundations.CommonPlatform.DataLayer.BaseDAL.Execute(@"INSERT INTO [OpenIDProviders] ([OpenIdProvider], [OpenIdClientId], [OpenIdClientSecret], [OpenIDISS], [OpenIdTokenURL], [OpenIdRedirectURL])
                 VALUES ('Okta', 'foundations', 'secret', 'https://idp.example', '" + tokenUrl + "', '/sso')");
             ExternalAuthenticationBL.Initialize();
-            Assert.Equal("Okta", (string)(await site.Call(HttpMethod.Get, "/API/v3/SSO/SSOProviders"))["data"][0]["OpenIdProvider"]);
+            JToken provider = (await site.Call(HttpMethod.Get, "/API/v3/SSO/SSOProviders"))["data"][0];
+            Assert.Equal(("Okta", null), ((string)provider["OpenIdProvider"], provider["OpenIdClientSecret"]));
 
             HttpRequestMessage login = new HttpRequestMessage(HttpMethod.Post, "/API/v3/SSO/OpenIDLogin/v1");
             foreach ((string name, string value) in new[] { ("code", "grace@example.org"), ("state", "s1"), ("hlState", "s1"), ("openIdProvider", "okta") })
@@ -47,6 +50,31 @@ namespace Foundations.ProgramTests
             JObject answer = JObject.Parse(await (await site.CreateClient().SendAsync(login)).Content.ReadAsStringAsync());
             JObject me = await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: (string)answer["data"]);
             Assert.Equal("grace@example.org", (string)me["data"]["AccountInfo"]["email"]);
+        }
+
+        [Fact]
+        public async Task J02_ACardOfATrustedRoot_SignsInItsHolder_AndAnUntrustedCardIsRefused()
+        {
+            site.NewUser("piv@example.org", "first-password");
+            // a card's certificate, self-signed (its own root), as the proxy in front hands it on: PEM on one line
+            (string Header, string Thumbprint) Card()
+            {
+                using RSA key = RSA.Create(2048);
+                using X509Certificate2 card = new CertificateRequest("CN=Card Holder, E=piv@example.org", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                    .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+                return (card.ExportCertificatePem().Replace("\n", " "), card.Thumbprint);
+            }
+            async Task<JObject> SignIn(string header)
+            {
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/SSO/PIVSignIn");
+                request.Headers.Add("X-Client-Cert", header);
+                return JObject.Parse(await (await site.CreateClient().SendAsync(request)).Content.ReadAsStringAsync());
+            }
+            (string trusted, string thumbprint) = Card();
+            Foundations.CommonPlatform.DataLayer.AppSettingDAL.CheckAndUpdateAppSetting("PIVTrustedRoot", thumbprint);
+            JObject me = await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: (string)(await SignIn(trusted))["data"]["token"]);
+            Assert.Equal("piv@example.org", (string)me["data"]["AccountInfo"]["email"]);
+            Assert.Equal("Certificate not issued by a trusted authority.", (string)(await SignIn(Card().Header))["statusMessage"]);
         }
 
         [Fact]
@@ -66,6 +94,11 @@ namespace Foundations.ProgramTests
             System.Text.RegularExpressions.Match link = System.Text.RegularExpressions.Regex.Match(site.MailTo("alan@example.org"), @"#resetpassword\?id=(\d+)&(?:amp;)?timeid=(\d+)&(?:amp;)?linkguid=([0-9a-f-]+)");
             (string id, string timeId, string linkGuid) = (link.Groups[1].Value, link.Groups[2].Value, link.Groups[3].Value);
             Assert.True((bool)(await site.Call(HttpMethod.Post, "/API/v3/Page/verifypassword", new { Id = id, TimeId = timeId, linkguid = linkGuid }))["data"]["Value"]);
+            // alan's link sent with another user's id sets no one's password
+            int omarId = site.NewUser("omar@example.org", "omars-password");
+            await site.Call(HttpMethod.Put, "/API/v3/Page/password", Site.Form(("Id", omarId.ToString()), ("TimeId", timeId), ("linkguid", linkGuid),
+                ("Password", await site.Encrypt("hijacked")), ("ReenterPassword", await site.Encrypt("hijacked"))));
+            Assert.True((bool)(await site.SignIn("omar@example.org", "omars-password"))["data"]["Status"]);
             await site.Call(HttpMethod.Put, "/API/v3/Page/password", Site.Form(("Id", id), ("TimeId", timeId), ("linkguid", linkGuid),
                 ("Password", await site.Encrypt("second-password")), ("ReenterPassword", await site.Encrypt("second-password"))));
 

@@ -32,6 +32,9 @@ namespace Foundations.ProgramTests
             Assert.True((bool)(await site.SignIn("pat@example.org", "first-password"))["data"]["Status"]);
             JObject active = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/UsersbyStatus", new { userStatus = "Active" }, admin);
             Assert.Contains(active["data"]["usersData"], user => (string)user["EmailAddress"] == "pat@example.org");
+            int statusField = Foundations.CommonPlatform.DataLayer.BaseDAL.Query<int>("SELECT [FieldKey] FROM [MetaDataPaletteConfiguration] WHERE [FieldName] = 'User Status'").Single();
+            JObject statuses = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/User/AttributesValues", Site.Form(("listid", statusField.ToString()), ("filtertext", "")), admin);
+            Assert.Equal(new[] { "ACTIVE", "DELETED", "FULLY_REGISTERED" }, statuses["data"]["userAttributesValueList"]["ValueList"].Select(status => (string)status["DisplayText"]).Order());
         }
 
         [Fact]
@@ -39,9 +42,15 @@ namespace Foundations.ProgramTests
         {
             string admin = await site.AdminToken();
             await site.Call(HttpMethod.Post, "/API/v3/Invite/SendInvite", new { invitees = new[] { new { FirstName = "Ivy", LastName = "Invitee", EmailAddress = "ivy@example.org" } }, message = "Join our reports" }, admin);
-            Assert.Contains("Join our reports", site.MailTo("ivy@example.org"));
+            string mail = site.MailTo("ivy@example.org");
+            Assert.Contains("Join our reports", mail);
+            Assert.Matches(@"href=""https?://[^/""]+/ux/index\.html#register\?refid=", mail);
             JObject invitees = await site.Call(HttpMethod.Get, "/API/v3/Invite", token: admin);
             Assert.Equal("Invited", (string)invitees["data"].Single(invitee => (string)invitee["EmailAddress"] == "ivy@example.org")["Status"]);
+            await site.Call(HttpMethod.Post, "/API/v3/Account", new { firstName = "Ivy", lastName = "Invitee", emailAddress = "ivy@example.org", password = await site.Encrypt("ivys-password"),
+                ReenterPassword = await site.Encrypt("ivys-password"), AgreeTOS = true });
+            invitees = await site.Call(HttpMethod.Get, "/API/v3/Invite", token: admin);
+            Assert.Equal("Registered", (string)invitees["data"].Single(invitee => (string)invitee["EmailAddress"] == "ivy@example.org")["Status"]);
         }
 
         [Fact]
@@ -54,6 +63,9 @@ namespace Foundations.ProgramTests
 
             Assert.True((bool)(await site.Call(HttpMethod.Post, "/API/v3/Proxy/SwitchToProxyUser", new { userId = danId }, admin))["data"]["SwitchToProxy"]);
             Assert.Equal("dan@example.org", (string)(await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: admin))["data"]["AccountInfo"]["email"]);
+            string dan = (string)(await site.SignIn("dan@example.org", "first-password"))["data"]["data"];
+            await site.Call(HttpMethod.Put, "/API/v3/Account/me/generalSettings", new { firstName = "Daniel", lastName = "Dean" }, dan);
+            Assert.Equal("Daniel", (string)(await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: admin))["data"]["AccountInfo"]["firstName"]);
             await site.Call(HttpMethod.Post, "/API/v3/Proxy/ExitProxyUser", token: admin);
             Assert.Equal(UserBL.BootstrapUserEmail, (string)(await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: admin))["data"]["AccountInfo"]["email"]);
         }
@@ -66,6 +78,16 @@ namespace Foundations.ProgramTests
             (string wsid, int id) = ((string)created["data"]["Guid"], (int)created["data"]["dashBoardId"]);
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Workspace/My", token: admin))["data"], workspace => (string)workspace["wsid"] == wsid);
             Assert.Equal("Quality", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: admin))["data"]["Name"]);
+            // it takes a report and gives it up; checking that it may be deleted leaves it
+            (int minutes, _, _) = await ReportData.Make(site);
+            await site.Call(HttpMethod.Post, "/API/v3/Workspace/" + wsid + "/visualunits", Site.Form(("WorkspaceId", id.ToString()), ("VisualUnits[0].VisualUnitId", minutes.ToString())), admin);
+            Assert.Equal(minutes, (int)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid + "/visualunits", token: admin))["data"].Single()["id"]);
+            await site.Call(HttpMethod.Delete, "/API/v3/Workspace/" + wsid + "/visualunits", Site.Form(("visualUnitId", minutes.ToString())), admin);
+            Assert.Empty((await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid + "/visualunits", token: admin))["data"]);
+            Assert.True((bool)(await site.Call(HttpMethod.Post, "/API/v3/Workspace/CheckDelete", Site.Form(("dashBoardId", id.ToString())), admin))["data"]["allowDelete"]);
+            Assert.Equal("Quality", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: admin))["data"]["Name"]);
+            await site.Call(HttpMethod.Put, "/API/v3/visualunit/favourite", Site.Form(("VisualUnitId", minutes.ToString())), admin);
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Workspace/My", token: admin))["data"], workspace => ((string)workspace["Name"]).EndsWith("Favorites"));
 
             Assert.True((bool)(await site.Call(HttpMethod.Delete, "/API/v3/Workspace/DeleteWorkspace", Site.Form(("dashBoardId", id.ToString())), admin))["data"]["Value"]);
             Assert.DoesNotContain((await site.Call(HttpMethod.Get, "/API/v3/Workspace/My", token: admin))["data"], workspace => (string)workspace["wsid"] == wsid);
@@ -80,7 +102,9 @@ namespace Foundations.ProgramTests
             (string wsid, int id) = ((string)created["data"]["Guid"], (int)created["data"]["dashBoardId"]);
             Assert.Equal("UNAUTHORISED ACCESS", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: eve))["statusMessage"]);
 
-            await site.Call(HttpMethod.Put, "/API/v3/Account/ShareDashBoard_Users", Site.Form(("dashBoardId", id.ToString()), ("userId", eveId.ToString())), admin);
+            JObject shared = await site.Call(HttpMethod.Put, "/API/v3/Account/ShareDashBoard_Users", Site.Form(("dashBoardId", id.ToString()), ("userId", eveId.ToString())), admin);
+            Assert.Equal("Test eve", (string)shared["data"]["sharedUsersName"].Single());
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Notifications/my", token: eve))["data"], notification => (string)notification["TargetText"] == "Foundations Administrator shared the workspace Shared");
             Assert.Equal("SHARE", (string)(await site.Call(HttpMethod.Post, "/API/v3/Account/SharedUsers_Dashboard", Site.Form(("dashBoardId", id.ToString())), admin))["data"].Single()["ShareType"]);
             Assert.Equal("Shared", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: eve))["data"]["Name"]);
         }
