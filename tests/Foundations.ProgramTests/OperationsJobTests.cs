@@ -35,6 +35,11 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Post, "/API/v3/MetaDataTableRelation", new { TableName = "fact_Visit", RelatedTableName = "dim_Site", FK_Name = "SiteId" }, admin);
             JToken relation = (await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable/fact_Visit", token: admin))["data"]["MetaDataTableRelation"].Single();
             Assert.Equal(("dim_Site", "SiteId"), ((string)relation["RelatedTableName"], (string)relation["FK_Name"]));
+            // the database's own tables, their columns and keys, as the catalog gives them
+            Assert.Contains("fact_Visit", (await site.Call(HttpMethod.Get, "/API/v3/MetaDatas/default/Tables", token: admin))["data"]["Value"].Values<string>());
+            Assert.Equal(new[] { "VisitId", "SiteId", "Minutes" }, (await site.Call(HttpMethod.Get, "/API/v3/MetaDatas/default/Tables/fact_Visit", token: admin))["data"]["Value"].Values<string>());
+            Assert.Equal(new[] { "VisitId", "SiteId", "Minutes" }, (await site.Call(HttpMethod.Get, "/API/v3/MetaDatas/Tables/fact_Visit/all", token: admin))["data"]["Value"].Values<string>());
+            Assert.Equal("VisitId", (string)(await site.Call(HttpMethod.Get, "/API/v3/MetaDatas/PrimaryKey/fact_Visit", token: admin))["data"]["Value"]);
         }
 
         [Fact]
@@ -65,6 +70,11 @@ namespace Foundations.ProgramTests
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThruTool/metadatas", token: admin))["data"], metaData => (int)metaData["FieldKey"] == fieldKey);
             JObject filters = await site.Call(HttpMethod.Post, "/API/v3/MetaDataField/GetFilterSearchListMetaDataValue", new { metaDataId = fieldKey, filterValueText = "", filterValues = new string[0] }, admin);
             Assert.Contains(filters["data"]["filterValueList"], filter => (string)filter["DisplayText"] == "contain [HLTEXT]");
+            // a date field's bins
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute(@"INSERT INTO [MetaDataPaletteConfiguration] ([FieldKey], [CategoryName], [FieldName], [DataType]) VALUES (730, 'Visits', 'Visit date', 'HLDate');
+                INSERT INTO [MetaDataBin] ([Name], [SqlColumnText], [BinType], [SortOrder]) VALUES ('By month', 'ColumnName (month)', 'Date', 'Ascending');
+                INSERT INTO [MetaDataBinMap] ([MetaDataId], [MetaDataBinId]) SELECT 730, MAX([Id]) FROM [MetaDataBin]");
+            Assert.Contains((await site.Call(HttpMethod.Post, "/API/v3/MetaDatas/BinList", new { _key = 730 }, admin))["data"], bin => (string)bin["Name"] == "By month");
         }
 
         [Fact]
@@ -88,6 +98,8 @@ namespace Foundations.ProgramTests
             JToken roles = dimensions["data"].Single(dimension => (string)dimension["Name"] == "Roles");
             JObject values = await site.Call(HttpMethod.Post, "/API/v3/AppDimension/GetAppDimensionValues", Site.Form(("Guid", (string)roles["Guid"]), ("PageNumber", "1"), ("PageSize", "50")), admin);
             Assert.Contains("CustomerAdmin", values["data"].ToString());
+            JObject row = await site.Call(HttpMethod.Post, "/API/v3/AppDimension/GetAppDimensionRow", Site.Form(("AppDimensionGuid", (string)roles["Guid"]), ("AppDimensionRowId", "1")), admin);
+            Assert.True((bool)row["data"]["AppDimensionRowTable"].Single()["Available"]);
         }
 
         [Fact]
@@ -135,6 +147,10 @@ namespace Foundations.ProgramTests
         {
             JObject run = await site.Call(HttpMethod.Post, "/api/v3/RunSqlQueries/run", new { SqlRequest = new[] { "SELECT [EmailAddress] FROM [Users] WHERE [Id] = 1" } }, await site.AdminToken());
             Assert.Equal(ValtaTo.BusinessLayer.UserBL.BootstrapUserEmail, (string)run["data"]["QueryResult"]["0"][0]["EmailAddress"]);
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("CREATE PROCEDURE [sp_SiteMinutes] @siteName NVARCHAR(64), @fromDate DATETIME AS BEGIN SELECT 1 END");
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("INSERT INTO [AdminTools] ([Guid], [ToolSPName], [DisplayName]) VALUES ('6f1c2d3e-0000-4000-8000-000000000037', 'sp_SiteMinutes', 'Site minutes')");
+            JObject tool = await site.Call(HttpMethod.Put, "/API/v3/Account/AdminTools", Site.Form(("Guid", "6f1c2d3e-0000-4000-8000-000000000037")), await site.AdminToken());
+            Assert.Equal(new[] { "site Name", "from Date" }, tool["data"]["AdminTool"]["ParamList"].Select(parameter => (string)parameter["Name"]));
             Assert.StartsWith(Path.Combine(Path.GetTempPath(), "foundations-site-"), (string)(await site.Call(HttpMethod.Get, "/API/v3/Utility/databases", token: await site.AdminToken()))["data"].Single()["Name"]);
         }
 

@@ -134,6 +134,16 @@ namespace Foundations.ProgramTests
             Assert.True(strings.Contains("North") && strings.Contains("South"), strings);
         }
 
+        [Fact]
+        public async Task J19_APdfOfAReport_IsRenderedWithItsTitle_AndServedByItsId()
+        {
+            string admin = await site.AdminToken();
+            JObject created = await site.Call(HttpMethod.Post, "/API/v3/pdf/create", new { FileName = "Minutes by site.pdf", ReportUrl = "http://127.0.0.1/ux/index.html#workspace/reports" }, admin);
+            string pdf = await Download("/API/v3/pdf/file/" + created["data"]["objId"], admin);
+            Assert.StartsWith("%PDF-", pdf);
+            Assert.Contains("/Title (Minutes by site)", pdf);
+        }
+
         private async Task<string> Download(string path, string token)
         {
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, path);
