@@ -19,13 +19,7 @@ namespace OpenIdProviderStandIn
         /// </summary>
         public static string Start(string issuer, int port = 0)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
+            port = StandIns.Program.PortOrFree(port);
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();

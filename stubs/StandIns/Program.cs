@@ -13,5 +13,19 @@ namespace StandIns
             Console.WriteLine("OpenID token:  " + OpenIdProviderStandIn.OpenIdProvider.Start("http://127.0.0.1:9010", 9010));
             Thread.Sleep(Timeout.Infinite);
         }
+
+        /// <summary>
+        /// The port, or a free port of this machine when it is 0.
+        /// </summary>
+        public static int PortOrFree(int port)
+        {
+            if (port != 0)
+                return port;
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
     }
 }
