@@ -56,10 +56,14 @@ namespace ValtaTo.DataLayer
             // the option menus of a request: functional areas and types of request (filled by the site), progress and priority
             foreach (string table in new[] { "dim_functionalarea", "dim_progress", "dim_tor", "dim_requestpriority" })
                 SchemaInitHelper.check_create_table(table, "CREATE TABLE [" + table + "] ([_key] INT PRIMARY KEY, [FriendlyName] NVARCHAR(128) NOT NULL)");
-            foreach ((string table, Enum value) in Enum.GetValues<Helper.HelpRequestStatus>().Select(v => ("dim_progress", (Enum)v))
-                .Concat(Enum.GetValues<Helper.RequestPriority>().Where(v => v != Helper.RequestPriority.Undefined).Select(v => ("dim_requestpriority", (Enum)v))))
-                Execute("INSERT INTO [" + table + "] ([_key], [FriendlyName]) SELECT @key, @name WHERE NOT EXISTS (SELECT 1 FROM [" + table + "] WHERE [_key] = @key)",
-                    new Dictionary<string, object> { { "key", Convert.ToInt32(value) }, { "name", value.ToString() } });
+            void Fill(string table, IEnumerable<Enum> values)
+            {
+                foreach (Enum value in values)
+                    SchemaInitHelper.check_insert_row_exist(table, "_key", Convert.ToInt32(value).ToString(), "INSERT INTO [" + table + "] ([_key], [FriendlyName]) VALUES (@key, @name)",
+                        new Dictionary<string, object> { { "key", Convert.ToInt32(value) }, { "name", value.ToString() } });
+            }
+            Fill("dim_progress", Enum.GetValues<Helper.HelpRequestStatus>().Cast<Enum>());
+            Fill("dim_requestpriority", Enum.GetValues<Helper.RequestPriority>().Where(v => v != Helper.RequestPriority.Undefined).Cast<Enum>());
         }
 
         /// <summary>

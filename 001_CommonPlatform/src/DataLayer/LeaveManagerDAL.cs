@@ -81,8 +81,8 @@ END" }
             foreach ((Helper.LMS_LeaveRequestStatus status, string name, string setBy, string fromStates) in new[] { (Helper.LMS_LeaveRequestStatus.APPROVED, "Approved", "approver", "4,2"),
                 (Helper.LMS_LeaveRequestStatus.UNAPPROVED, "Declined", "approver", "4,1"), (Helper.LMS_LeaveRequestStatus.PENDING, "RequestPending", "requester", "2"),
                 (Helper.LMS_LeaveRequestStatus.VACATION_APPROVED, "VacationApproved", "approver", "4"), (Helper.LMS_LeaveRequestStatus.CANCELLED, "Withdrawn", "requester", "4,1,5") })
-                Execute(@"INSERT INTO [LMS_dim_requeststatus] ([_key], [FriendlyName], [Label], [Showifinstate], [ShowOnFormType])
-                          SELECT @key, @name, @name, @states, @types WHERE NOT EXISTS (SELECT 1 FROM [LMS_dim_requeststatus] WHERE [_key] = @key)",
+                SchemaInitHelper.check_insert_row_exist("LMS_dim_requeststatus", "_key", ((int)status).ToString(),
+                    "INSERT INTO [LMS_dim_requeststatus] ([_key], [FriendlyName], [Label], [Showifinstate], [ShowOnFormType]) VALUES (@key, @name, @name, @states, @types)",
                     new Dictionary<string, object> { { "key", (int)status }, { "name", name }, { "states", "{\"showIfInState\":[" + fromStates + "]}" },
                         { "types", "{\"showOnFormType\":[\"" + setBy + "\"]}" } });
             SchemaInitHelper.check_create_table("LMS_dim_vacationtype", @"CREATE TABLE [LMS_dim_vacationtype] (

@@ -271,17 +271,16 @@ namespace ValtaTo.DataLayer
 
         /// <summary>
         /// Records a module's own tables (name, primary key, alias, Fact or Dimension) as metadata tables where they are missing,
-        /// and points the metadata's fk_ columns at them.
+        /// and, when it adds a fact table, points the metadata's fk_ columns at them.
         /// </summary>
         public static void AddMetadataTables(params (string Table, string PrimaryKey, string Alias, string Type)[] tables)
         {
+            bool factAdded = false;
             foreach (var (table, primaryKey, alias, type) in tables)
-            {
-                if (!check_row_exist("MetaDataTable", "TableName", table))
-                    Execute("INSERT INTO [MetaDataTable] ([TableName], [PrimaryKeyName], [AliasName], [TableType]) VALUES (@table, @primaryKey, @alias, @type)",
-                        new Dictionary<string, object> { { "table", table }, { "primaryKey", primaryKey }, { "alias", alias }, { "type", type } });
-            }
-            if (tables.Any(t => t.Type == "Fact"))
+                factAdded |= SchemaInitHelper.check_insert_row_exist("MetaDataTable", "TableName", table,
+                    "INSERT INTO [MetaDataTable] ([TableName], [PrimaryKeyName], [AliasName], [TableType]) VALUES (@table, @primaryKey, @alias, @type)",
+                    new Dictionary<string, object> { { "table", table }, { "primaryKey", primaryKey }, { "alias", alias }, { "type", type } }) && type == "Fact";
+            if (factAdded)
                 UpdateMetaDataFKs();
         }
 

@@ -112,9 +112,10 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static List<int> GetBriefUVUIdList(int userId, int dashBoardId)
         {
-            if (dashBoardId == -4 || dashBoardId == -2)
+            string pseudo = PseudoWorkspace(dashBoardId);
+            if (pseudo != null)
                 return Query<int>(@"SELECT u.[VisualUnitId] FROM [UserVisualUnit] u INNER JOIN [VisualUnit] v ON v.[Id] = u.[VisualUnitId]
-                                    WHERE u.[UserId] = @userId AND v.[Deleted] = 'N' AND u." + PseudoWorkspace(dashBoardId) + " ORDER BY u.[VisualUnitId]",
+                                    WHERE u.[UserId] = @userId AND v.[Deleted] = 'N' AND u." + pseudo + " ORDER BY u.[VisualUnitId]",
                     new Dictionary<string, object> { { "userId", userId } });
             return Query<int>(@"SELECT dv.[VisualUnitId] FROM [DashBoardVisualUnits] dv INNER JOIN [VisualUnit] v ON v.[Id] = dv.[VisualUnitId]
                                 WHERE dv.[DashBoardId] = @dashBoardId AND v.[Deleted] = 'N' ORDER BY dv.[DisplayOrder], dv.[VisualUnitId]",
@@ -122,9 +123,11 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// Which of a user's settings rows belong to the pseudo-workspace: -4, the mailed reports; -2, the favourites.
+        /// Which of a user's settings rows belong to the pseudo-workspace: -4, the mailed reports; -2, the favourites; null for
+        /// a workspace.
         /// </summary>
-        private static string PseudoWorkspace(int dashBoardId) => dashBoardId == -4 ? "[IncludeInEmail] <> 'N'" : "[MyFav] = " + (int)Favourite.Added;
+        private static string PseudoWorkspace(int dashBoardId) =>
+            dashBoardId == -4 ? "[IncludeInEmail] <> 'N'" : dashBoardId == -2 ? "[MyFav] = " + (int)Favourite.Added : null;
 
         /// <summary>
         /// The user's settings for the visual units of a workspace that the user has settings for; of the pseudo-workspaces
@@ -132,8 +135,7 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static List<DTO_UserVisualUnit> GetUserVisualUnitsInfo(int userId, int dashBoardId)
         {
-            string which = dashBoardId == -4 || dashBoardId == -2 ? PseudoWorkspace(dashBoardId)
-                : "[VisualUnitId] IN (SELECT dv.[VisualUnitId] FROM [DashBoardVisualUnits] dv WHERE dv.[DashBoardId] = @dashBoardId)";
+            string which = PseudoWorkspace(dashBoardId) ?? "[VisualUnitId] IN (SELECT dv.[VisualUnitId] FROM [DashBoardVisualUnits] dv WHERE dv.[DashBoardId] = @dashBoardId)";
             return Query<DTO_UserVisualUnit>("SELECT " + UserVisualUnitColumns + " FROM [UserVisualUnit] WHERE [UserId] = @userId AND " + which,
                 new Dictionary<string, object> { { "userId", userId }, { "dashBoardId", dashBoardId } });
         }

@@ -176,7 +176,7 @@ namespace ValtaTo.BusinessLayer
         /// <summary>
         /// The folder of the form schema files, under the content root (made when missing).
         /// </summary>
-        private static string FormSchemaFolder() =>
+        public static string FormSchemaFolder() =>
             Directory.CreateDirectory(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "FormsEngine", "FormSchemaFiles")).FullName;
 
         public static string GenerateFormDefinitions()

@@ -69,15 +69,7 @@ namespace PresentationLayer.Controllers.API_V3
             if (oRequest.objectfound)
             {
                 MemoryStream m = new MemoryStream(oRequest.readobjectbuffer);
-                HttpResponseMessage result = new(HttpStatusCode.OK);
-                result.Content = new StreamContent(m);
-                result.Content.Headers.ContentType = new MediaTypeHeaderValue(Helper.GetMimeMapping(oRequest.fromFile));
-                result.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
-                {
-                    FileName = "\"" + oRequest.fromFile + "\"",
-                };
-
-                 return File(m, Helper.GetMimeMapping(oRequest.fromFile), oRequest.fromFile);
+                return File(m, Helper.GetMimeMapping(oRequest.fromFile), oRequest.fromFile);
             }
             else
             {

@@ -349,7 +349,7 @@ namespace ValtaTo.API.V3
         {
             string path = string.Empty;
             string fileContent = string.Empty;
-            path = System.IO.Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "FormsEngine", "FormSchemaFiles", formData.FormName + ".js");
+            path = System.IO.Path.Combine(FormsGen2BL.FormSchemaFolder(), formData.FormName + ".js");
 
 
             FormsEngineApiDTO_Form formEngineFormObj = new FormsEngineApiDTO_Form();

@@ -26,8 +26,6 @@ namespace ValtaTo.API
     <updatecheck codebase='{json.GetValue("crx")}' version='{json.GetValue("version")}' />
   </app>
 </gupdate>";
-            System.Net.Http.HttpResponseMessage response = new System.Net.Http.HttpResponseMessage(HttpStatusCode.OK);
-			response.Content = new System.Net.Http.StringContent(stringFileContents, Encoding.UTF8, "text/xml");
 			return Content(stringFileContents, "text/xml", Encoding.UTF8);
         }
 
@@ -41,15 +39,6 @@ namespace ValtaTo.API
 [HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\Edge\Extensions\EXTENSION_ID_PLACEHOLDER]
 ""update_url""=""{Helper.GetNodeConfigurationAppSetting(ValtaTo.Utilities.Helper.AppSetting.applicationURL)}/API/Plugin/updates""
 ";
-            System.Net.Http.HttpResponseMessage result = new System.Net.Http.HttpResponseMessage(HttpStatusCode.OK)
-            {
-                Content = new System.Net.Http.StringContent(file)
-            };
-            result.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment");
-            result.Content.Headers.ContentDisposition.FileName = "ValtaTo_Extension.reg";
-            result.Content.Headers.ContentLength = file.Length;
-            result.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-
             return File(Encoding.UTF8.GetBytes(file), "application/json", "ValtaTo_Extension.reg");
         }
 
