@@ -38,6 +38,9 @@ namespace SqlServerStandIn
             connection.CreateFunction("GETDATE", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF"));
             connection.CreateFunction("NEWID", () => Guid.NewGuid().ToString());
             connection.CreateFunction("LEN", (string text) => text?.TrimEnd().Length);
+            // CHARINDEX(find, text): the 1-based position of find in text, 0 when it is not there; case-blind, as the collation
+            connection.CreateFunction("CHARINDEX", (string find, string text) =>
+                find == null || text == null ? (int?)null : text.IndexOf(find, StringComparison.OrdinalIgnoreCase) + 1);
             // PARSENAME('server.database.schema.object', n): the n-th part from the right
             connection.CreateFunction("PARSENAME", (string name, int part) =>
             {

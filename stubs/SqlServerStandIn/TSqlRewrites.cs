@@ -23,6 +23,9 @@ namespace SqlServerStandIn
             (new Regex(@"\)(\s*)(?=INSERT\b)", RegexOptions.IgnoreCase), ");$1"),
             // ISNULL is an operator keyword in SQLite; IFNULL is its ISNULL(value, replacement)
             (new Regex(@"\bISNULL\s*\(", RegexOptions.IgnoreCase), "IFNULL("),
+            // a derived table of VALUES with its column named, (VALUES (a), (b)) AS T(i): SQLite names that column column1
+            (new Regex(@"\(\s*VALUES\s+((?:[^()]|(?<open>\()|(?<-open>\)))*(?(open)(?!)))\)\s*AS\s+(\w+)\s*\(\s*(\w+)\s*\)", RegexOptions.IgnoreCase),
+                "(SELECT column1 AS $3 FROM (VALUES $1)) AS $2"),
             (new Regex(@"\bSCOPE_IDENTITY\s*\(\s*\)", RegexOptions.IgnoreCase), "last_insert_rowid()"),
             (new Regex(@"\bWITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase), ""),
             (new Regex(@"\[?\bdbo\b\]?\.", RegexOptions.IgnoreCase), ""),

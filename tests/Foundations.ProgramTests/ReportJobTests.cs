@@ -76,6 +76,18 @@ namespace Foundations.ProgramTests
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + workspaceGuid, token: admin))["data"]["VisualUnits"], unit => (int)unit["VisualUnitId"] == newId);
             Assert.Contains((await site.Call(HttpMethod.Post, "/API/v3/visualunit/search", Site.Form(("searchCriteria", "searchString"), ("searchValue", "by site")), admin))["data"],
                 unit => (string)unit["name"] == "Minutes by site");
+            // a search field's values that hold a word, nearest first and case-blind; an unavailable value left out
+            BaseDAL.Execute("CREATE TABLE [dim_Area] ([Id] INT PRIMARY KEY, [Area] NVARCHAR(32), [Available] BIT)");
+            BaseDAL.Execute("INSERT INTO [dim_Area] VALUES (1, 'Alpha', 1), (2, 'Beta', 1), (3, 'Gamma', 1), (4, 'Delta', 0)");
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataTable", new { TableName = "dim_Area", PrimaryKeyName = "Id", AliasName = "da", TableType = "Dimension" }, admin);
+            JObject area = await site.Call(HttpMethod.Post, "/API/v3/MetaDataPaletteConfiguration", Site.Form(("CategoryName", "Visits"), ("FieldName", "Area"), ("DataType", "SEARCH"),
+                ("DisplayInPalette", "true"), ("Available", "true"), ("Filterable", "true")), admin);
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataField", new { FieldKey = (int)area["data"]["FieldKey"], ColumnName = "Area", TableName = "dim_Area", AliasName = "da",
+                FactTableName = "fact_Visit", FactTableJoinKey = "SiteId", FactGroupName = "Visits", DimensionTableJoinKey = "Id" }, admin);
+            async Task<IEnumerable<string>> Areas(string text) => (await site.Call(HttpMethod.Post, "/API/v3/MetaDataField/GetFilterSearchListMetaDataValue",
+                new { metaDataId = (int)area["data"]["FieldKey"], filterValueText = text, filterValues = new string[0] }, admin))["data"]["filterValueList"].Select(value => (string)value["DisplayText"]);
+            Assert.Equal(new[] { "Gamma" }, await Areas("mm"));
+            Assert.Equal(new[] { "Alpha", "Gamma", "Beta" }, await Areas("a"));
             // saved as a single value, it gives the minutes of all sites; a preview of it answers with its temporary report
             object single = new { id = newId, name = "All minutes", viewerType = (int)VisualUnitViewerType.SingleValueMetric, privacyLock = 0, allowDrillThru = "Y", DashBoardId = workspaceId,
                 tempVuId = -1, vuDeId = -1, measures = new[] { new { id = 700, aggregateFunction = "Sum" } }, filterable = new object[0], dimensionRow = new object[0], dimensionCol = new object[0] };
@@ -125,6 +137,10 @@ namespace Foundations.ProgramTests
             Assert.Equal(new[] { "North 10", "North 20" }, ((JObject)drilled["data"]["drillThroughDataAsJSON"]).Properties().Select(row => row.Value["Site"] + " " + row.Value["Minutes"]).Order());
             JObject exported = await site.Call(HttpMethod.Post, "/API/v3/Drillthru/export", new { vuId = visualUnitId, vuTempId = -1, drillThruSetId = -1, dashBoardId = workspaceId, drillThruDP = north, pageSize = 10, pageNumber = 1 }, admin);
             Assert.EndsWith("\"Site\",\"Minutes\"\r\n\"North\",\"10\"\r\n\"North\",\"20\"\r\n", await Download("/API/v3/Drillthru/DownloadCSV?vuId=" + visualUnitId + "&fileGuid=" + exported["data"]["fileGuid"], admin));
+            // the row-by-row navigator stays on its data point
+            object south = new { meId = 700, vuId = visualUnitId, dimDPs = new[] { new { mdId = 701, mdBId = 0, val = "South", drill = 1 } } };
+            JObject next = await site.Call(HttpMethod.Post, "/API/v3/Drillthru/-1/" + visualUnitId, new { vuId = visualUnitId, drillThruSetId = -1, dashBoardId = workspaceId, drillThruDP = south, pageSize = 1, pageNumber = 1 }, admin);
+            Assert.Equal("South 5", ((JObject)next["data"]["drillThroughDataAsJSON"]).Properties().Select(row => row.Value["Site"] + " " + row.Value["Minutes"]).Single());
 
             JObject workbook = await site.Call(HttpMethod.Post, "/API/v3/Drillthru/ExportXlsx", new { visualUnitId, dashBoardId = workspaceId }, admin);
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/Drillthru/Report/" + workbook["data"]["Guid"] + "?fileName=minutes");

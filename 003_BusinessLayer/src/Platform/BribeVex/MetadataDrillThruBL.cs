@@ -633,7 +633,7 @@ namespace ValtaTo.BusinessLayer
                     MeasureSet = match.MeasureSet,
                     AllowDrillThru = match.AllowDrillThru,
                     VisualUnitId = match.VisualUnitId,
-                    FilterValue = fv,
+                    FilterValue = "[INCLUDE][ANY][" + fv + "]",
                     AxisType = "F",
                     DisplayOrder = match == null ? 0 : 0
                 };
