@@ -210,13 +210,9 @@ namespace Foundations.ProgramTests
                 functionalmodule = ValtaTo.Utilities.Helper.FunctionalModule.FormsEngine, ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes("site,minutes\nNorth,30\n")),
                 fromFile = "minutes.csv", consumingtype = "csv", encrypt = true
             });
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/ALObject/attachment?fileName=" + stored.guid + ".csv");
-            request.Headers.Add("hl-user-token", await site.AdminToken());
-            HttpResponseMessage attachment = await site.CreateClient().SendAsync(request);
+            HttpResponseMessage attachment = await site.Send(HttpMethod.Get, "/API/v3/ALObject/attachment?fileName=" + stored.guid + ".csv", token: await site.AdminToken());
             Assert.Equal(("text/csv", "site,minutes\nNorth,30\n"), (attachment.Content.Headers.ContentType.MediaType, await attachment.Content.ReadAsStringAsync()));
-            request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/ALObject/ALObjectByFileName?filename=" + stored.guid + ".csv");
-            request.Headers.Add("hl-user-token", await site.AdminToken());
-            HttpResponseMessage byName = await site.CreateClient().SendAsync(request);
+            HttpResponseMessage byName = await site.Send(HttpMethod.Get, "/API/v3/ALObject/ALObjectByFileName?filename=" + stored.guid + ".csv", token: await site.AdminToken());
             Assert.Equal(("minutes.csv", "site,minutes\nNorth,30\n"), (byName.Content.Headers.ContentDisposition.FileName, await byName.Content.ReadAsStringAsync()));
         }
     

@@ -63,7 +63,10 @@ namespace Foundations.ProgramTests
                 configuration.AddInMemoryCollection(new Dictionary<string, string> { { "ConnectionStrings:Foundations", "Data Source=" + databaseFile } }));
         }
 
-        public async Task<JObject> Call(HttpMethod method, string path, object body = null, string token = null)
+        /// <summary>
+        /// The program's answer to a request with the body (content as it is, else JSON) and the token given, as it comes (a file, say).
+        /// </summary>
+        public Task<HttpResponseMessage> Send(HttpMethod method, string path, object body = null, string token = null)
         {
             HttpRequestMessage request = new HttpRequestMessage(method, path);
             if (body is HttpContent content)
@@ -72,7 +75,12 @@ namespace Foundations.ProgramTests
                 request.Content = JsonContent.Create(body);
             if (token != null)
                 request.Headers.Add("hl-user-token", token);
-            HttpResponseMessage response = await CreateClient().SendAsync(request);
+            return CreateClient().SendAsync(request);
+        }
+
+        public async Task<JObject> Call(HttpMethod method, string path, object body = null, string token = null)
+        {
+            HttpResponseMessage response = await Send(method, path, body, token);
             string text = await response.Content.ReadAsStringAsync();
             JObject answer = text.StartsWith("{") ? JObject.Parse(text) : new JObject { ["text"] = text };
             answer["httpStatus"] = (int)response.StatusCode;

@@ -80,12 +80,12 @@ namespace Foundations.ProgramTests
             BaseDAL.Execute("CREATE TABLE [dim_Area] ([Id] INT PRIMARY KEY, [Area] NVARCHAR(32), [Available] BIT)");
             BaseDAL.Execute("INSERT INTO [dim_Area] VALUES (1, 'Alpha', 1), (2, 'Beta', 1), (3, 'Gamma', 1), (4, 'Delta', 0)");
             await site.Call(HttpMethod.Post, "/API/v3/MetaDataTable", new { TableName = "dim_Area", PrimaryKeyName = "Id", AliasName = "da", TableType = "Dimension" }, admin);
-            JObject area = await site.Call(HttpMethod.Post, "/API/v3/MetaDataPaletteConfiguration", Site.Form(("CategoryName", "Visits"), ("FieldName", "Area"), ("DataType", "SEARCH"),
-                ("DisplayInPalette", "true"), ("Available", "true"), ("Filterable", "true")), admin);
-            await site.Call(HttpMethod.Post, "/API/v3/MetaDataField", new { FieldKey = (int)area["data"]["FieldKey"], ColumnName = "Area", TableName = "dim_Area", AliasName = "da",
+            int areaKey = (int)(await site.Call(HttpMethod.Post, "/API/v3/MetaDataPaletteConfiguration", Site.Form(("CategoryName", "Visits"), ("FieldName", "Area"), ("DataType", "SEARCH"),
+                ("DisplayInPalette", "true"), ("Available", "true"), ("Filterable", "true")), admin))["data"]["FieldKey"];
+            await site.Call(HttpMethod.Post, "/API/v3/MetaDataField", new { FieldKey = areaKey, ColumnName = "Area", TableName = "dim_Area", AliasName = "da",
                 FactTableName = "fact_Visit", FactTableJoinKey = "SiteId", FactGroupName = "Visits", DimensionTableJoinKey = "Id" }, admin);
             async Task<IEnumerable<string>> Areas(string text) => (await site.Call(HttpMethod.Post, "/API/v3/MetaDataField/GetFilterSearchListMetaDataValue",
-                new { metaDataId = (int)area["data"]["FieldKey"], filterValueText = text, filterValues = new string[0] }, admin))["data"]["filterValueList"].Select(value => (string)value["DisplayText"]);
+                new { metaDataId = areaKey, filterValueText = text, filterValues = new string[0] }, admin))["data"]["filterValueList"].Select(value => (string)value["DisplayText"]);
             Assert.Equal(new[] { "Gamma" }, await Areas("mm"));
             Assert.Equal(new[] { "Alpha", "Gamma", "Beta" }, await Areas("a"));
             // saved as a single value, it gives the minutes of all sites; a preview of it answers with its temporary report
@@ -143,9 +143,7 @@ namespace Foundations.ProgramTests
             Assert.Equal("South 5", ((JObject)next["data"]["drillThroughDataAsJSON"]).Properties().Select(row => row.Value["Site"] + " " + row.Value["Minutes"]).Single());
 
             JObject workbook = await site.Call(HttpMethod.Post, "/API/v3/Drillthru/ExportXlsx", new { visualUnitId, dashBoardId = workspaceId }, admin);
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/API/v3/Drillthru/Report/" + workbook["data"]["Guid"] + "?fileName=minutes");
-            request.Headers.Add("hl-user-token", admin);
-            using ZipArchive xlsx = new ZipArchive(await (await site.CreateClient().SendAsync(request)).Content.ReadAsStreamAsync());
+            using ZipArchive xlsx = new ZipArchive(await (await site.Send(HttpMethod.Get, "/API/v3/Drillthru/Report/" + workbook["data"]["Guid"] + "?fileName=minutes", token: admin)).Content.ReadAsStreamAsync());
             string strings = new StreamReader(xlsx.GetEntry("xl/sharedStrings.xml").Open()).ReadToEnd();
             Assert.True(strings.Contains("North") && strings.Contains("South"), strings);
         }
@@ -160,12 +158,7 @@ namespace Foundations.ProgramTests
             Assert.Contains("/Title (Minutes by site)", pdf);
         }
 
-        private async Task<string> Download(string path, string token)
-        {
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, path);
-            request.Headers.Add("hl-user-token", token);
-            return await (await site.CreateClient().SendAsync(request)).Content.ReadAsStringAsync();
-        }
+        private async Task<string> Download(string path, string token) => await (await site.Send(HttpMethod.Get, path, token: token)).Content.ReadAsStringAsync();
 
         [Fact]
         public async Task J16_ASnapshotOfAChart_IsFoundInTheFeedByItsNote_AndItsImageIsServed()
@@ -178,9 +171,8 @@ namespace Foundations.ProgramTests
             JObject feed = await site.Call(HttpMethod.Post, "/API/v3/Snapshot/SearchSnapshotsFeed", Site.Form(("searchText", "Monday")), admin);
             Assert.Contains(feed["data"]["snapshotsForFeed"], snapshot => (string)snapshot["Guid"] == guid);
 
-            HttpRequestMessage image = new HttpRequestMessage(HttpMethod.Get, "/API/v3/Snapshot/GetSnapshotImage?visualUnitId=" + visualUnitId + "&snapshotGuid=" + guid + "&userId=1");
-            image.Headers.Add("hl-user-token", admin);
-            byte[] png = await (await site.CreateClient().SendAsync(image)).Content.ReadAsByteArrayAsync();
+            byte[] png = await (await site.Send(HttpMethod.Get, "/API/v3/Snapshot/GetSnapshotImage?visualUnitId=" + visualUnitId + "&snapshotGuid=" + guid + "&userId=1", token: admin))
+                .Content.ReadAsByteArrayAsync();
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
         }
     }

@@ -56,9 +56,7 @@ namespace Foundations.ProgramTests
             string notes = (string)read["data"]["notesAsHtml"];
             Assert.Contains("The PDF export fails", notes);
             string download = System.Text.RegularExpressions.Regex.Match(notes, @"/API/v3/Help/getAttachment\?commentId=\d+").Value;
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, download);
-            request.Headers.Add("hl-user-token", admin);
-            Assert.Equal(new byte[] { 137, 80, 78, 71 }, await (await site.CreateClient().SendAsync(request)).Content.ReadAsByteArrayAsync());
+            Assert.Equal(new byte[] { 137, 80, 78, 71 }, await (await site.Send(HttpMethod.Get, download, token: admin)).Content.ReadAsByteArrayAsync());
         }
 
         [Fact]

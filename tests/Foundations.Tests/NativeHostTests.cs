@@ -20,7 +20,7 @@ namespace Foundations.Tests
 
         public NativeHostTests()
         {
-            int port = FreePort();
+            int port = StandIns.Program.PortOrFree(0);
             serverUrl = "http://127.0.0.1:" + port + "/";
             server.Prefixes.Add(serverUrl);
             server.Start();
@@ -41,15 +41,6 @@ namespace Foundations.Tests
         {
             server.Close();
             Directory.Delete(workFolder, true);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private Process StartHost(params string[] arguments)
