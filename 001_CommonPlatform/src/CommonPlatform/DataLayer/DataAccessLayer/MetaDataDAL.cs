@@ -108,7 +108,7 @@ namespace Foundations.CommonPlatform.DataLayer
             defaultmatchbin.FieldNameSuffix = "";
             defaultmatchbin.SqlColumnName = @"case
                        when ([AliasName1].[[ColumnName1]] is null) then 'Unknown'
-			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / -1 * (60 * 60 * 24)))) / 7 ) * 7)+7 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 7 ) *7   as varchar(12)) + ' days'
+			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / (-1 * (60 * 60 * 24))))) / 7 ) * 7)+7 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 7 ) *7   as varchar(12)) + ' days'
                        else cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 7 ) * 7  as varchar(12)) + '+ to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 7 ) *7 +7 as varchar(12)) + ' days' end ";
             defaultmatchbin.SqlGroupNumber = @" case
                                         when([AliasName1].[[ColumnName1]] is null) then '-99999'
@@ -126,7 +126,7 @@ namespace Foundations.CommonPlatform.DataLayer
             defaultmatchbin.FieldNameSuffix = "";
             defaultmatchbin.SqlColumnName = @"case
                        when ([AliasName1].[[ColumnName1]] is null) then 'Unknown'
-			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / -1 * (60 * 60 * 24)))) / 14 ) * 14)+14 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 14 ) *14   as varchar(12)) + ' days'
+			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / (-1 * (60 * 60 * 24))))) / 14 ) * 14)+14 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 14 ) *14   as varchar(12)) + ' days'
                        else cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 14 ) * 14  as varchar(12)) + '+ to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 14 ) *14 +14 as varchar(12)) + ' days' end ";
             defaultmatchbin.SqlGroupNumber = @" case
                                         when([AliasName1].[[ColumnName1]] is null) then '-99999'
@@ -144,7 +144,7 @@ namespace Foundations.CommonPlatform.DataLayer
             defaultmatchbin.FieldNameSuffix = "";
             defaultmatchbin.SqlColumnName = @"case
                     when ([AliasName1].[[ColumnName1]] is null) then 'Unknown'
-			        when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR([AliasName1].[[ColumnName1]]/ -1 * (60 * 60 * 24)))) / 30 ) *30 +30 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) * 30  as varchar(12)) + ' days'
+			        when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR([AliasName1].[[ColumnName1]]/ (-1 * (60 * 60 * 24))))) / 30 ) *30 +30 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) * 30  as varchar(12)) + ' days'
                     else cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) * 30  as varchar(12)) + '+ to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) *30 +30 as varchar(12)) + ' days' end ";
             defaultmatchbin.SqlGroupNumber = @" case
                                         when([AliasName1].[[ColumnName1]] is null) then '-99999'
@@ -283,7 +283,7 @@ namespace Foundations.CommonPlatform.DataLayer
 
             defaultmatchbin.Name = "US Govt Quarter";
             defaultmatchbin.SqlColumnName = @"'GQ' + cast((DATEPART(qq,[AliasName1].[[ColumnName1]]) % 4) + 1  as varchar)";
-            defaultmatchbin.SqlGroupNumber = @"cast(DATEDIFF(quarter,0,[AliasName1].[[ColumnName1]]) as varchar)";
+            defaultmatchbin.SqlGroupNumber = @"cast((DATEPART(qq,[AliasName1].[[ColumnName1]]) % 4) + 1 as varchar)";
             _internaldefaultmatchbinlist.Add((DTO_MetaDataBin)defaultmatchbin.Clone());
             #endregion
 
@@ -586,16 +586,16 @@ namespace Foundations.CommonPlatform.DataLayer
             defaultmatchbin.Id = 70905;
             defaultmatchbin.Name = "5 percent";
             defaultmatchbin.FieldNameSuffix = "";
-            defaultmatchbin.SqlColumnName = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100 as int) / 5)) * 5 as varchar) + ''";
-            defaultmatchbin.SqlGroupNumber = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100 as int) / 5)) * 5 as varchar)";
+            defaultmatchbin.SqlColumnName = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100) as int) / 5) * 5 as varchar) + ''";
+            defaultmatchbin.SqlGroupNumber = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100) as int) / 5) * 5 as varchar)";
             _internaldefaultmatchbinlist.Add((DTO_MetaDataBin)defaultmatchbin.Clone());
 
             defaultmatchbin.DataType = HLDataType.Percent;
             defaultmatchbin.Id = 70910;
             defaultmatchbin.Name = "10 percent";
             defaultmatchbin.FieldNameSuffix = "";
-            defaultmatchbin.SqlColumnName = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100 as int) / 10)) * 10 as varchar) + ''";
-            defaultmatchbin.SqlGroupNumber = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100 as int) / 10)) * 10 as varchar)";
+            defaultmatchbin.SqlColumnName = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100) as int) / 10) * 10 as varchar) + ''";
+            defaultmatchbin.SqlGroupNumber = @"cast((cast(FLOOR([AliasName1].[[ColumnName1]] * 100) as int) / 10) * 10 as varchar)";
             _internaldefaultmatchbinlist.Add((DTO_MetaDataBin)defaultmatchbin.Clone());
 
             #endregion
