@@ -167,7 +167,7 @@ namespace Foundations.CommonPlatform.DataLayer
 	                        SELECT @table=z.timeline_table from MetaDataTimeline z where z.timeline_chart_type='Scatter'
 
 	
-	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_key
+	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_table_friendlyName
 		                        ,@timestamp = timestamp_column from MetaDataTimeline z where timeline_table = @table
 								
 							IF (OBJECT_ID('dbo.'+@join_table) & OBJECT_ID('dbo.'+@table))  IS NOT NULL
@@ -461,7 +461,7 @@ namespace Foundations.CommonPlatform.DataLayer
 	                        SELECT @table=z.timeline_table from MetaDataTimeline z where z.timeline_chart_type='Scatter'
 
 	
-	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_key
+	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_table_friendlyName
 		                        ,@timestamp = timestamp_column from MetaDataTimeline z where timeline_table = @table
 								
 							IF (OBJECT_ID('dbo.'+@join_table) & OBJECT_ID('dbo.'+@table))  IS NOT NULL
