@@ -155,7 +155,7 @@ namespace ValtaTo.DataLayer
             string where = string.IsNullOrEmpty(filterSQL) ? "1 = 1" : filterSQL;
             if (!string.IsNullOrEmpty(searchText) && fields.Count > 0)
                 where = "(" + where + ") AND (" + string.Join(" OR ", fields.Where(f => !f.Computed).Select(f => "[" + f.Name + "] LIKE @search").DefaultIfEmpty("1 = 1")) + ")";
-            string orderBy = !string.IsNullOrEmpty(sortField) ? "[" + sortField + "] " + (sortDir == "desc" ? "DESC" : "ASC")
+            string orderBy = !string.IsNullOrEmpty(sortField) ? "[" + sortField.Replace("]", "]]") + "] " + (sortDir == "desc" ? "DESC" : "ASC")
                 : string.IsNullOrEmpty(dimension.SortBySQL) ? "[" + key + "]" : dimension.SortBySQL;
             return Page(tableName, where, orderBy, "%" + searchText + "%", pageNumber, displayRows > 0 ? displayRows : pageSize);
         }
