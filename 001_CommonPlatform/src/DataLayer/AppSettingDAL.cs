@@ -53,7 +53,7 @@ namespace Foundations.CommonPlatform.DataLayer
         public static string AppSettingValue(string name, string defaultValue = "", bool force = false)
         {
             DTO_AppSetting setting = FindSetting(name);
-            if (setting != null)
+            if (setting != null && setting.Value != null)
                 return setting.Value;
             if (force)
                 return CheckAndUpdateAppSetting(name, defaultValue);
