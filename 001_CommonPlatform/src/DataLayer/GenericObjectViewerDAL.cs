@@ -71,7 +71,7 @@ namespace ValtaTo.DataLayer
 
         private static Dictionary<string, object> ToParameters(JObject parameters)
         {
-            return (parameters ?? new JObject()).Properties().ToDictionary(property => property.Name, property => (object)property.Value.ToString());
+            return (parameters ?? new JObject()).Properties().ToDictionary(property => property.Name, property => property.Value is JValue value ? value.Value ?? DBNull.Value : (object)property.Value.ToString());
         }
 
         private static Dictionary<string, Tuple<List<string>, List<List<object>>, List<int>, List<int>>> ToObjects(StoredProcResults results)
