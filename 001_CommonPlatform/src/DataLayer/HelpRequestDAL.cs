@@ -79,7 +79,7 @@ namespace ValtaTo.DataLayer
                     { "creatorId", request.CreatorId > 0 ? request.CreatorId : user.Id }, { "status", request.status }, { "priority", (int)request.priority },
                     { "typeOfRequest", request.typeOfRequest }, { "functionalArea", request.functionalArea }, { "now", request.CurrTime }, { "userId", user.Id } });
             HelpCommentDAL.CreateNewHelpRequestComment(new DTO_HelpComment { HelpRequestId = id, UserId = user.Id, NoteGuid = Guid.NewGuid().ToString(), noteType = Helper.NoteType.text,
-                Note = request.Description, CreatedOn = request.CurrTime }, user);
+                Note = request.Description != null && request.Description.Length > 4000 ? request.Description.Substring(0, 4000) : request.Description, CreatedOn = request.CurrTime }, user);
             string[] guids = request.attachmentGuids ?? new string[0];
             for (int i = 0; i < guids.Length; i++)
                 HelpCommentDAL.CreateNewHelpRequestComment(new DTO_HelpComment { HelpRequestId = id, UserId = user.Id, NoteGuid = guids[i], noteType = Helper.NoteType.Attachment,
