@@ -32,7 +32,8 @@ BEGIN
     DECLARE @requesterId INT = JSON_VALUE(@json, '$.data.requesterId'), @start DATETIME = JSON_VALUE(@json, '$.data.startDateTime'), @end DATETIME = JSON_VALUE(@json, '$.data.endDateTime');
     SELECT DISTINCT s.[ProviderKey] FROM [LMS_Shifts] s WHERE s.[ProviderKey] <> @requesterId
         AND NOT EXISTS (SELECT 1 FROM [LMS_Shifts] o WHERE o.[ProviderKey] = s.[ProviderKey] AND o.[ShiftStart] < @end AND o.[ShiftEnd] > @start)
-        AND NOT EXISTS (SELECT 1 FROM [LMS_Request] r WHERE r.[RequesterId] = s.[ProviderKey] AND r.[ts_StartingDateTime] < @end AND r.[ts_EndingDateTime] > @start);
+        AND NOT EXISTS (SELECT 1 FROM [LMS_Request] r WHERE r.[RequesterId] = s.[ProviderKey] AND r.[ts_StartingDateTime] < @end AND r.[ts_EndingDateTime] > @start
+            AND r.[fk_RequestStatus] NOT IN (" + (int)Helper.LMS_LeaveRequestStatus.UNAPPROVED + ", " + (int)Helper.LMS_LeaveRequestStatus.CANCELLED + @"));
 END" },
             { "sp_LMS_UpdateShifts", @"CREATE PROCEDURE [sp_LMS_UpdateShifts] @json NVARCHAR(MAX) AS
 BEGIN
