@@ -110,8 +110,21 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static List<DTO_MetadataDrillThruColumn> GetMetadataDrillThruColumns(int setId)
         {
-            return Query<DTO_MetadataDrillThruColumn>("SELECT " + ColumnColumns + " FROM [MetaDataDrillThruSetColumn] WHERE [MetaDataDrillThruSetId] = @setId AND [DeletedOn] IS NULL ORDER BY ABS([DisplayOrder]), [Id]",
+            var columns = Query<DTO_MetadataDrillThruColumn>("SELECT " + ColumnColumns + " FROM [MetaDataDrillThruSetColumn] WHERE [MetaDataDrillThruSetId] = @setId AND [DeletedOn] IS NULL ORDER BY ABS([DisplayOrder]), [Id]",
                 new Dictionary<string, object> { { "setId", setId } });
+            foreach (DTO_MetadataDrillThruColumn column in columns.Where(c => c.ColumnName == null || c.TableName == null || c.DataType == null))
+            {
+                DTO_MetadataDrillThruColumn field = Query<DTO_MetadataDrillThruColumn>(@"SELECT f.[ColumnName], f.[TableName], p.[DataType]
+                                                                     FROM [MetaDataField] f LEFT JOIN [MetaDataPaletteConfiguration] p ON p.[FieldKey] = f.[FieldKey]
+                                                                     WHERE f.[FieldKey] = @fieldKey",
+                    new Dictionary<string, object> { { "fieldKey", column.MetaDataId } }).FirstOrDefault();
+                if (field == null)
+                    continue;
+                column.ColumnName = column.ColumnName ?? field.ColumnName;
+                column.TableName = column.TableName ?? field.TableName;
+                column.DataType = column.DataType ?? field.DataType;
+            }
+            return columns;
         }
 
         public static List<DTO_MetadataDrillThruColumn> newGetMetadataDrillThruColumns(int setId)
