@@ -256,7 +256,7 @@ namespace Foundations.CommonPlatform.DataLayer
                         --WITH RECOMPILE  
                         AS  
                         BEGIN        
-                        Set NoCount on;declare @expres  VARCHAR(50) = '%[-~`@#$^_""'' +/\|?/{ }&*().!:<> -]% '
+                        Set NoCount on;declare @expres  VARCHAR(50) = '%[-~`@#$^_""''+/\|?/{}&*().!:<>-]%'
                             WHILE PATINDEX(@expres, @SearchString ) > 0 begin
                                SET @SearchString = REPLACE(@SearchString, SUBSTRING(@SearchString, PATINDEX(@expres, @SearchString), 1), ' ')
                             end
@@ -476,9 +476,9 @@ namespace Foundations.CommonPlatform.DataLayer
                 sql_MetaData = "SELECT distinct " + colName + " as DisplayText, "
                         + keyColName + " as _keyvalue "
                         + " FROM " + selectFromClause + " dm "
-                        + "  WHERE " + colName + " like (" + filtervalue + ") ";
+                        + "  WHERE " + colName + " like (@Tag) ";
 
-                DataSet ds = BaseDAL.Query(sql_MetaData);
+                DataSet ds = BaseDAL.Query(sql_MetaData, new Dictionary<string, object>() { { "Tag", filtervalue } });
                 DataRowCollection drc = Helper.GetDataSetRows(ds);
                 foreach (DataRow dr in drc)
                 {
@@ -532,9 +532,9 @@ namespace Foundations.CommonPlatform.DataLayer
             sql_MetaData = "SELECT distinct " + colName + " as DisplayText, "
                     + keyColName + " as _keyvalue "
                     + " FROM " + selectFromClause + " dm "
-                    + "  WHERE ETLOutputKey like (" + outputKey + ") ";
+                    + "  WHERE ETLOutputKey like (@Tag) ";
 
-            DataSet ds = BaseDAL.Query(sql_MetaData);
+            DataSet ds = BaseDAL.Query(sql_MetaData, new Dictionary<string, object>() { { "Tag", outputKey } });
             DataRowCollection drc = Helper.GetDataSetRows(ds);
             foreach (DataRow dr in drc)
             {
@@ -587,9 +587,9 @@ namespace Foundations.CommonPlatform.DataLayer
             sql_MetaData = "SELECT distinct " + colName + " as DisplayText, "
                     + keyColName + " as _keyvalue "
                     + " FROM " + selectFromClause + " dm "
-                    + "  WHERE FriendlyName like (" + outputKey + ") ";
+                    + "  WHERE FriendlyName like (@Tag) ";
 
-            DataSet ds = BaseDAL.Query(sql_MetaData);
+            DataSet ds = BaseDAL.Query(sql_MetaData, new Dictionary<string, object>() { { "Tag", outputKey } });
             DataRowCollection drc = Helper.GetDataSetRows(ds);
             foreach (DataRow dr in drc)
             {
