@@ -70,6 +70,8 @@ namespace Foundations.ProgramTests
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetadataDrillThruTool/metadatas", token: admin))["data"], metaData => (int)metaData["FieldKey"] == fieldKey);
             JObject filters = await site.Call(HttpMethod.Post, "/API/v3/MetaDataField/GetFilterSearchListMetaDataValue", new { metaDataId = fieldKey, filterValueText = "", filterValues = new string[0] }, admin);
             Assert.Contains(filters["data"]["filterValueList"], filter => (string)filter["DisplayText"] == "contain [HLTEXT]");
+            JObject values = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/User/AttributesValues", Site.Form(("listid", fieldKey.ToString()), ("filtertext", "contain")), admin);
+            Assert.Equal(new[] { "contain [HLTEXT]", "not contain [HLTEXT]" }, values["data"]["userAttributesValueList"]["ValueList"].Select(value => (string)value["DisplayText"]).Order());
             // a date field's bins
             Foundations.CommonPlatform.DataLayer.BaseDAL.Execute(@"INSERT INTO [MetaDataPaletteConfiguration] ([FieldKey], [CategoryName], [FieldName], [DataType]) VALUES (730, 'Visits', 'Visit date', 'HLDate');
                 INSERT INTO [MetaDataBin] ([Name], [SqlColumnText], [BinType], [SortOrder]) VALUES ('By month', 'ColumnName (month)', 'Date', 'Ascending');

@@ -64,12 +64,13 @@ namespace Foundations.CommonPlatform.DataLayer
                 columnIdentifier = "DisplayText";
                 tablename = "vwMetaDataFilter";
                 dimensionTableJoinKey = "Id";
+                aliasName = "dm";
                 Sql = " select "
                                     + "  dm.DataType as DataType, "
                                     + "  dm." + columnIdentifier + " as DisplayText , "
                                     + "  dm.DisplayOrder as DisplayOrder, "
                                     + "  dm." + dimensionTableJoinKey + " as KeyValue "
-                                    + " from " + tablename + " dm where dm.Available = 1 and dm.DataType = '" + dataType + "' and HideInPalette=0  order by dm.DisplayOrder ";
+                                    + " from " + tablename + " dm where dm.Available = 1 and dm.DataType = '" + dataType + "' and HideInPalette=0 ";
             }
             if (!string.IsNullOrWhiteSpace(filterValueList))
             {
@@ -120,17 +121,18 @@ namespace Foundations.CommonPlatform.DataLayer
                 {
                     stWords = (stWords.Contains(",")) ? filterValueList.Trim().Split(',').ToList() : stWords;
                     orderParams["orderAll"] = String.Join(", ", stWords);
+                    Sql = "SELECT * FROM (" + Sql + ") vl";
                     Sql += " ORDER BY CASE";
-                    Sql += $" WHEN {columnIdentifier} = @orderAll THEN 1";
+                    Sql += $" WHEN DisplayText = @orderAll THEN 1";
                     if (stWords.Count > 1)
                     {
                         orderParams["orderWord0"] = stWords[0];
                         orderParams["orderWord1"] = stWords[1];
-                        Sql += $" WHEN {columnIdentifier} LIKE '%' + @orderWord0 + '%' AND {columnIdentifier} LIKE '%' + @orderWord1 + '%' THEN 2";
+                        Sql += $" WHEN DisplayText LIKE '%' + @orderWord0 + '%' AND DisplayText LIKE '%' + @orderWord1 + '%' THEN 2";
                     }
                     if (stWords.Count > 1)
                     {
-                        Sql += $" WHEN {columnIdentifier} LIKE '%' + @orderWord0 + '%' OR {columnIdentifier} LIKE '%' + @orderWord1 + '%' THEN 3";
+                        Sql += $" WHEN DisplayText LIKE '%' + @orderWord0 + '%' OR DisplayText LIKE '%' + @orderWord1 + '%' THEN 3";
                     }
                     Sql += " ELSE 4 END, DisplayText";
                 }
@@ -138,6 +140,10 @@ namespace Foundations.CommonPlatform.DataLayer
                 {
                     Sql += " ORDER BY DisplayText ";
                 }
+            }
+            else
+            {
+                Sql += " order by dm.DisplayOrder ";
             }
 
             var lst = new List<DTO_MetaDataValue>();
@@ -179,7 +185,7 @@ namespace Foundations.CommonPlatform.DataLayer
                 tablename = metadataFet[0].tablename.Trim();
                 dataType = metadataFet[0].datatype.Trim();
                 columnIdentifier = metadataFet[0].columnname.Trim();
-                SqlControlFilter = metadataFet[0].SqlControlFilter.Trim();
+                SqlControlFilter = Helper.ConvertToString(metadataFet[0].SqlControlFilter).Trim();
                 dimensionTableJoinKey = metadataFet[0].dimensiontablejoinkey.Trim();
             }
 
@@ -209,11 +215,10 @@ namespace Foundations.CommonPlatform.DataLayer
             {
                 if (dataType == HLDataType.HLString.ToString() || dataType == HLDataType.HLUniqueIdentifier.ToString())
                 {
-                    Sql += @" UNION 
-                        SELECT M.Datatype, '- personalized via user setting -' as DisplayText, 
-                        0 as DisplayOrder, '900001' as KeyValue 
+                    Sql = "select (" + Sql + @") + (
+                        SELECT count(*) 
                         FROM MetaDataPaletteConfiguration M
-	                        WHERE FieldKey = " + metaDataId.ToString() + " AND ShowUserSettingsFilter = 'Y'";
+	                        WHERE FieldKey = " + metaDataId.ToString() + " AND ShowUserSettingsFilter = 'Y') as listcount";
                 }
             }
             var lst = new List<DTO_MetaDataValue>();
@@ -284,9 +289,9 @@ namespace Foundations.CommonPlatform.DataLayer
 
                 sqlCommand = "select distinct dname." + columnIdentifier + " as FriendlyName, dname." + pkname + "  as KeyValue, '''' as SqlFilter " +
                             @"from " + tablename + @" dname
-                            where dname.Available = 1 " + (sqlrestrictfilter != string.Empty ? "AND " + sqlrestrictfilter : "") + @" order by FriendlyName";
+                            where dname.Available = 1 " + (sqlrestrictfilter != string.Empty ? "AND " + sqlrestrictfilter : "") + " AND dname." + pkname + " = @_id" + @" order by FriendlyName";
 
-                result = BaseDAL.Query<DTO_MetaDataValue>(sqlCommand, null);
+                result = BaseDAL.Query<DTO_MetaDataValue>(sqlCommand, new Dictionary<string, object> { { "_id", adetail._internal_types_filterlookup } });
             }
             else
             {
