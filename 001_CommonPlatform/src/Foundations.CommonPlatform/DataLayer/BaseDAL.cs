@@ -119,7 +119,7 @@ namespace Foundations.CommonPlatform.DataLayer
 
         public static int? ExecuteReturnIdentityOrNull(string sql, Dictionary<string, object>? sqlParams = null, int commandTimeout = 0)
         {
-            int returnValue = 0;
+            int? returnValue = null;
             List<SqlParameter?> _sqlParams;
 
             try
@@ -132,7 +132,8 @@ namespace Foundations.CommonPlatform.DataLayer
                 {
                     context.Database.SetCommandTimeout(commandTimeout);
 
-                    returnValue = context.Database.ExecuteSqlRaw(sql, _sqlParams?.ToArray());
+                    sql += ";SELECT CAST(SCOPE_IDENTITY() AS INT)";
+                    returnValue = context.Database.SqlQuery<int?>(sql, _sqlParams?.ToArray()).Single();
                 }
 
                 return returnValue;
@@ -188,7 +189,7 @@ namespace Foundations.CommonPlatform.DataLayer
 
                         // Set Key and Value
                         parameter.ParameterName = key;
-                        parameter.Value = sqlParams[key];
+                        parameter.Value = sqlParams[key] ?? DBNull.Value;
                         parameter.DbType = DbType.String;
 
                         parameters.Add(parameter);
@@ -218,7 +219,7 @@ namespace Foundations.CommonPlatform.DataLayer
 
                         // Set Key and Value
                         parameter.ParameterName = key;
-                        parameter.Value = Params[key];
+                        parameter.Value = Params[key] ?? DBNull.Value;
                         parameter.DbType = DbType.String;
 
                         parameters.Add(parameter);
