@@ -130,19 +130,19 @@ namespace Foundations.CommonPlatform.DataLayer
 
                 var args = new object[13];
                 args[0] = fieldKey;
-                args[1] = columnName;
-                args[2] = tableName;
-                args[3] = aliasName == null ? "NULL" : string.Format("'{0}'", aliasName);
-                args[4] = sqlFilter == null ? "NULL" : string.Format("'{0}'", sqlFilter);
-                args[5] = facttableName;
-                args[6] = factTableJoinKey;
-                args[7] = factGroupName;
-                args[8] = drillThruDefault;
-                args[9] = drillThruType;
-                args[10] = dimensionTableJoinKey;
+                args[1] = columnName?.Replace("'", "''");
+                args[2] = tableName?.Replace("'", "''");
+                args[3] = aliasName == null ? "NULL" : string.Format("'{0}'", aliasName.Replace("'", "''"));
+                args[4] = sqlFilter == null ? "NULL" : string.Format("'{0}'", sqlFilter.Replace("'", "''"));
+                args[5] = facttableName?.Replace("'", "''");
+                args[6] = factTableJoinKey?.Replace("'", "''");
+                args[7] = factGroupName?.Replace("'", "''");
+                args[8] = drillThruDefault?.Replace("'", "''");
+                args[9] = drillThruType?.Replace("'", "''");
+                args[10] = dimensionTableJoinKey?.Replace("'", "''");
 
-                args[11] = getFilterFromFact == null ? "NULL" : string.Format("'{0}'", getFilterFromFact);
-                args[12] = factFilter == null ? "NULL" : string.Format("'{0}'", factFilter);
+                args[11] = getFilterFromFact == null ? "NULL" : string.Format("'{0}'", getFilterFromFact.Replace("'", "''"));
+                args[12] = factFilter == null ? "NULL" : string.Format("'{0}'", factFilter.Replace("'", "''"));
 
                 string sqlload = string.Format(sql, args);
                 var result = SchemaInitHelper.check_insert_row_exist("MetaDataField", "FieldKey", fieldKey.ToString(), sqlload, null);
@@ -579,7 +579,7 @@ namespace Foundations.CommonPlatform.DataLayer
             }
             if (!string.IsNullOrEmpty(aliasname))
             {
-                Query = Query + " and LTRIM(RTRIM(ISNULL( mf.AliasName, md.AliasName)))=@aliasname";
+                Query = Query + ((!string.IsNullOrEmpty(columnName) || metadataId > -1) ? " and" : " WHERE") + " LTRIM(RTRIM(ISNULL( mf.AliasName, md.AliasName)))=@aliasname";
                 Param.Add("aliasname", aliasname);
             }
 
@@ -646,7 +646,7 @@ namespace Foundations.CommonPlatform.DataLayer
             {
                {"sqlFilterCondition",filter.SqlFilterCondition},
             };
-            if (checkFilterCondition != null && (!filter.SqlFilterCondition.ToLower().Equals(checkFilterCondition.SqlFilterCondition.ToLower())))
+            if (checkFilterCondition != null && (!string.Equals(filter.SqlFilterCondition?.ToLower(), checkFilterCondition.SqlFilterCondition?.ToLower())))
             {
                Param.Add("Id", checkFilterCondition.Id);
                var result= Execute(QueryForSQLConditionUpdate, Param);
