@@ -25,11 +25,11 @@ namespace Foundations.CommonPlatform.DataLayer
 
             if (!string.IsNullOrEmpty(filtervalue))
             {
-                sql = "SELECT distinct " + fieldname + " as DisplayText, " + pkname + " as _keyvalue FROM " + tablename + " dm  WHERE " + fieldname + " like (" + filtervalue + ") ";
+                sql = "SELECT distinct " + fieldname + " as DisplayText, " + pkname + " as _keyvalue FROM " + tablename + " dm  WHERE " + fieldname + " like (@Tag) ";
 
                 Stopwatch stopWatch = new Stopwatch();
                 stopWatch.Start();
-                foreach (DataRow dr in Helper.GetDataSetRows(BaseDAL.Query(sql)))
+                foreach (DataRow dr in Helper.GetDataSetRows(BaseDAL.Query(sql, new Dictionary<string, object>() { { "Tag", filtervalue } })))
                 {
                     DTO_FilterValue filterValue = new DTO_FilterValue();
                     filterValue.KeyValue = Helper.ConvertToString(Helper.GetDataRowFieldValue(dr, "_keyvalue")).Trim();
@@ -49,18 +49,18 @@ namespace Foundations.CommonPlatform.DataLayer
                                                      int displayOrder, string columnName)
         {
             string sql = @"SELECT DISTINCT
-                              LTRIM(RTRIM(m.datatype)),
-                              LTRIM(RTRIM(mt_t.TableName)),
-                              LTRIM(RTRIM(mt.PrimaryKeyName)),
-                              LTRIM(RTRIM(mdf.ColumnName)),
-                              LTRIM(RTRIM(mdf.SqlFilter)),
-                              mdf.Get_filterfromFact,
-                              LTRIM(RTRIM(mdf.Fact_Filter)),
+                              LTRIM(RTRIM(m.datatype)) as datatype,
+                              LTRIM(RTRIM(mt_t.TableName)) as tablename,
+                              LTRIM(RTRIM(mt_t.PrimaryKeyName)) as PrimaryKeyName,
+                              LTRIM(RTRIM(mdf.ColumnName)) as ColumnName,
+                              LTRIM(RTRIM(mdf.SqlFilter)) as SqlFilter,
+                              mdf.Get_filterfromFact as Get_filterfromFact,
+                              LTRIM(RTRIM(mdf.Fact_Filter)) as Fact_Filter,
                               LTRIM(RTRIM(mt_f.TableName)) as Facttablename,
-                              LTRIM(RTRIM(mdf.FactTableJoinKey))
-                       FROM metadatatable mdf
-                            INNER JOIN MetadataTable mt_t mdf ON LTRIM(RTRIM(mdf.fk_TableName)) = LTRIM(RTRIM(mt_t.Id))
-                            INNER JOIN MetadataTable mt_f mdf ON LTRIM(RTRIM(mdf.fk_FactTable)) = LTRIM(RTRIM(mt_f.Id))
+                              LTRIM(RTRIM(mdf.FactTableJoinKey)) as FactTableJoinKey
+                       FROM metadatafield mdf
+                            INNER JOIN MetadataTable mt_t ON LTRIM(RTRIM(mdf.fk_TableName)) = LTRIM(RTRIM(mt_t.Id))
+                            INNER JOIN MetadataTable mt_f ON LTRIM(RTRIM(mdf.fk_FactTable)) = LTRIM(RTRIM(mt_f.Id))
                             LEFT JOIN MetaDataPaletteConfiguration m ON m.fieldkey = mdf.Fieldkey
                        WHERE 
                             mdf.DeletedOn is null  AND m.DeletedOn is null AND
@@ -380,7 +380,7 @@ namespace Foundations.CommonPlatform.DataLayer
                                     -- left join MetaDataTable MTF on UPPER(LTRIM(RTRIM(MTF.TableName))) = UPPER(LTRIM(RTRIM(MF.FactTableName)))
                                     WHERE M.Available = 1 AND M.DeletedOn is null AND MF.DeletedOn is null  AND M.CategoryName = @categoryName";
             if (!skipAvailable)
-                sql += " or M.Available=0";
+                sql += " or (M.Available=0 AND M.DeletedOn is null AND MF.DeletedOn is null AND M.CategoryName = @categoryName)";
 
             var parameters = new Dictionary<string, object> { { "categoryName", categoryName ?? string.Empty } };
 
