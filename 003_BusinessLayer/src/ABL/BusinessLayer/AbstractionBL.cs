@@ -89,7 +89,7 @@ namespace ValtaTo.BusinessLayer{
 							ArrayList delFilenames = slot.Value;
 							foreach (string filename in delFilenames)
 							{
-								FileInfo file = new FileInfo(path + @"\" + filename);
+								FileInfo file = new FileInfo(Path.Combine(path, filename));
 								if (file.Exists)
 								{
 									file.Delete();
@@ -120,8 +120,10 @@ namespace ValtaTo.BusinessLayer{
 					ErrorHandler.AppHandleError(tie, "Interruption: exception in Abstraction cleanup Thread: ");
 					Thread.Sleep(300000);   /// to cater for race condition while app pool is recycling or app shutdown
 				}
-				catch(Exception)
+				catch(Exception e)
 				{
+					ErrorHandler.AppHandleError(e, "exception in Abstraction cleanup Thread: ");
+					Thread.Sleep(1800000);
 				}
 			}
 		}
@@ -246,8 +248,10 @@ namespace ValtaTo.BusinessLayer{
 			process.Start();
 
 			// Read outputs
-			var output = await process.StandardOutput.ReadToEndAsync();
-			var error = await process.StandardError.ReadToEndAsync();
+			var outputTask = process.StandardOutput.ReadToEndAsync();
+			var errorTask = process.StandardError.ReadToEndAsync();
+			var output = await outputTask;
+			var error = await errorTask;
 
 			// Wait for exit
 			process.WaitForExit();
@@ -447,8 +451,14 @@ namespace ValtaTo.BusinessLayer{
 						DTO_ObjectStorageAbstraction abs = AbstractionDAL.ReadALObjectFromDBUsingFileName(filename);
 						using(FileStream final = new FileStream(path, FileMode.Open))
 						{
-							data = new byte[abs.originalFileSize];
+							data = new byte[abs.originalFileSize > 0 ? abs.originalFileSize : 0];
 							CryptoStream cs = new CryptoStream(final,decTransform,CryptoStreamMode.Read);
+							if (abs.originalFileSize <= 0)
+							{
+								MemoryStream plain = new MemoryStream();
+								cs.CopyTo(plain);
+								data = plain.ToArray();
+							}
 							int bytesRead = 0;
 							int read;
 							while (bytesRead < data.Length && (read = cs.Read(data, bytesRead, data.Length - bytesRead)) > 0)
