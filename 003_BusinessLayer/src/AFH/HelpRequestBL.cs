@@ -589,7 +589,8 @@ namespace ValtaTo.BusinessLayer
                 resp.MessageResults = MessageResults.Populate(vr).Values.ToList();
             }
             TracerHelper.Info($"Adding a request{request}","Platform", "AddHelpRequest");
-            resp.Status.OperationStatus = MessageStatus.StatusType.Success;
+            if (vr.IsValid)
+                resp.Status.OperationStatus = MessageStatus.StatusType.Success;
             return resp;
         }
 
@@ -667,8 +668,8 @@ namespace ValtaTo.BusinessLayer
             processedHR.percentage_completion = hr.percentage_completion;
             processedHR.actual_hours = hr.actual_hours;
             DTO_User assignedUser = UserBL.GetUserById(hr.assignedTo);
-            processedHR.FirstName = assignedUser.FirstName;
-            processedHR.LastName = assignedUser.LastName;
+            processedHR.FirstName = assignedUser?.FirstName;
+            processedHR.LastName = assignedUser?.LastName;
 
             //Validate Add Help Request
             ValidationResults vr = validateAddHelpRequest(hr);
@@ -773,7 +774,7 @@ namespace ValtaTo.BusinessLayer
                 if (user.Id != id)  //don't send notification to the user that is updating because he knows he updated
                 {
                     //Handle notification to the assignee seperately
-                    if (id == assigneeUser.Id && assigneeUser.Id != oldhelpreq.assignedTo)
+                    if (assigneeUser != null && id == assigneeUser.Id && assigneeUser.Id != oldhelpreq.assignedTo)
                     {
                         var wMsg = $"[Priority: {hr.priority}] Ticket {hr.Id} was assigned to {assigneeUser.FullName} - {hr.Subject}";
 
