@@ -184,6 +184,7 @@ namespace ValtaTo.BusinessLayer {
                 if (!clientDtoRequest.drillThruSearchString.IsNullOrEmpty())
                 {
                     clientDtoRequest.pageNumber = 1;
+                    drillThruVisualUnitWithIdRequest.PageNumber = 1;
                 }
                 drillThruVisualUnitWithIdRequest.InputSearchList = clientDtoRequest.InputSearchList;
 
@@ -288,7 +289,7 @@ namespace ValtaTo.BusinessLayer {
                                     if (formatteddrillthroughmeasurename == clientDtoRequest.CurrentClickedMeasure)
                                     {
                                         drilldown_cellvalue = string.Format("<span class='highlightMeasureVAl' >{0}: <span id='highlightMeasureVAl_" + clientDtoRequest.vuId.ToString() + "'>{1}"
-                                            , clientDtoRequest.CurrentClickedMeasure, clientDtoRequest.cellValue + "</span></span>&nbsp;");
+                                            , Encode(clientDtoRequest.CurrentClickedMeasure, EncodeType.HtmlEncode), Encode(clientDtoRequest.cellValue, EncodeType.HtmlEncode) + "</span></span>&nbsp;");
                                         drillThruVisualUnitWithId.DrillThruInfo.Clear();
                                         drillThruVisualUnitWithId.DrillThruInfo.Add(new KeyValuePair<string, string>(clientDtoRequest.CurrentClickedMeasure, clientDtoRequest.cellValue));
 
@@ -298,7 +299,7 @@ namespace ValtaTo.BusinessLayer {
                                 }
                                 if (clientDtoRequest.isSummaryReport)
                                 {
-                                    htmlDrillThroughInfo.AppendFormat("<span class='label hide'>Value</span>  <span class='value'>{0}{1}</span>", drilldown_cellvalue, clientDtoRequest.MeasureListValue);
+                                    htmlDrillThroughInfo.AppendFormat("<span class='label hide'>Value</span>  <span class='value'>{0}{1}</span>", drilldown_cellvalue, Encode(clientDtoRequest.MeasureListValue, EncodeType.HtmlEncode));
                                     string measureList = clientDtoRequest.MeasureListValue;
                                     var totalbarmeasureKeyVal = measureList.Split(new[] { ':' }, 2);
                                     string measureKey = totalbarmeasureKeyVal[0].Trim();
@@ -313,7 +314,7 @@ namespace ValtaTo.BusinessLayer {
 
                                 else
                                 {
-                                    htmlDrillThroughInfo.AppendFormat("<span class='label'>Value</span>: <span class='value'>{0}</span>", clientDtoRequest.cellValue);
+                                    htmlDrillThroughInfo.AppendFormat("<span class='label'>Value</span>: <span class='value'>{0}</span>", Encode(clientDtoRequest.cellValue, EncodeType.HtmlEncode));
                                     drillThruVisualUnitWithId.DrillThruInfo.Add(new KeyValuePair<string, string>("Value", clientDtoRequest.cellValue));
                                 }
                                 if (clientDtoRequest.isSummaryReport)
@@ -351,7 +352,7 @@ namespace ValtaTo.BusinessLayer {
                                 if (!Helper.IsNullOrEmpty(selecteddimensionlist))
                                 {
                                     htmlDrillThroughInfo.AppendFormat("<span class='label'>{0}</span>: <span class='value'>{1}</span>", string.IsNullOrEmpty(selecteddimensionlist.First().MetaDataBin.Name) ? selecteddimensionlist.First().MetaData.FieldName : selecteddimensionlist.First().MetaDataBin.Name
-                                        , RunVUHelper.RemoveTildeChar((drillThruDimDP.val.Length > 50) ? drillThruDimDP.val.Substring(0, 50) + "..." : drillThruDimDP.val).value);
+                                        , Encode(RunVUHelper.RemoveTildeChar((drillThruDimDP.val.Length > 50) ? drillThruDimDP.val.Substring(0, 50) + "..." : drillThruDimDP.val).value, EncodeType.HtmlEncode));
                                     drillThruVisualUnitWithId.DrillThruInfo.Add(new KeyValuePair<string, string>(string.IsNullOrEmpty(selecteddimensionlist.First().MetaDataBin.Name) ? selecteddimensionlist.First().MetaData.FieldName : selecteddimensionlist.First().MetaDataBin.Name
                                         , string.Format("{0}", RunVUHelper.RemoveTildeChar((drillThruDimDP.val.Length > 50) ? drillThruDimDP.val.Substring(0, 50) + "..." : drillThruDimDP.val).value)));
                                 }
@@ -361,7 +362,7 @@ namespace ValtaTo.BusinessLayer {
                                     if (!Helper.IsNullOrEmpty(selecteddimensionlist))
                                     {
                                         htmlDrillThroughInfo.AppendFormat("<span class='label'>{0}</span>: <span class='value'>{1}</span>", string.IsNullOrEmpty(selecteddimensionlist.First().MetaDataBin.Name) ? selecteddimensionlist.First().MetaData.FieldName : selecteddimensionlist.First().MetaDataBin.Name
-                                            , RunVUHelper.RemoveTildeChar((drillThruDimDP.val.Length > 75) ? drillThruDimDP.val.Substring(0, 75) + "..." : drillThruDimDP.val).value);
+                                            , Encode(RunVUHelper.RemoveTildeChar((drillThruDimDP.val.Length > 75) ? drillThruDimDP.val.Substring(0, 75) + "..." : drillThruDimDP.val).value, EncodeType.HtmlEncode));
                                         drillThruVisualUnitWithId.DrillThruInfo.Add(new KeyValuePair<string, string>(string.IsNullOrEmpty(selecteddimensionlist.First().MetaDataBin.Name) ? selecteddimensionlist.First().MetaData.FieldName : selecteddimensionlist.First().MetaDataBin.Name
                                             , string.Format("{0}", RunVUHelper.RemoveTildeChar((drillThruDimDP.val.Length > 75) ? drillThruDimDP.val.Substring(0, 75) + "..." : drillThruDimDP.val).value)));
 
@@ -372,7 +373,7 @@ namespace ValtaTo.BusinessLayer {
                             if (clientDtoRequest.vudetails_viewerType == (int)VisualUnitViewerType.TotalBarChart)
                             {
                                 var categorydrillthrudetail = visualUnitDTO.MeasureList[1];
-                                htmlDrillThroughInfo.AppendFormat("<br><span class='label'>Value</span>: <span class='value'>{0}</span>", clientDtoRequest.cellValuecategoryName);
+                                htmlDrillThroughInfo.AppendFormat("<br><span class='label'>Value</span>: <span class='value'>{0}</span>", Encode(clientDtoRequest.cellValuecategoryName, EncodeType.HtmlEncode));
                                 drillThruVisualUnitWithId.DrillThruInfo.Add(new KeyValuePair<string, string>("Value", clientDtoRequest.cellValuecategoryName));
                                 htmlDrillThroughInfo.AppendFormat("<span class='label'> Measure</span>: <span class='value'>{0} {1}</span>", helpdrillthruinfo.First().AggregateFunction.ToString(), helpdrillthruinfo.First().MetaData.FieldName);
                                 drillThruVisualUnitWithId.DrillThruInfo.Add(new KeyValuePair<string, string>("Measure", string.Format("{0} {1}", helpdrillthruinfo.First().AggregateFunction.ToString(), helpdrillthruinfo.First().MetaData.FieldName)));
