@@ -299,6 +299,7 @@ namespace ValtaTo.BusinessLayer
                 Guid guid = Helper.ConvertToGuid(request.AppDimensionGuid);
                 dynamic appDimensionRow = request.AppDimensionRow;
                 string details = "";
+                var detailsList = new List<string>();
                 var DimensionDAL = new AppDimensionDAL();
                 DTO_AppDimension appDimension = DimensionDAL.GetAppDimensionByGuid(guid);
 
@@ -346,7 +347,7 @@ namespace ValtaTo.BusinessLayer
 
                         details = "{0} added dimension record:{1} for [{2} : {3} ].]";
                         details = string.Format(details, AuditBL.GetAuditStringForUser(userContext), dsAppDimension.Name, ddtoField.Description, ddtoField.Value);
-                        AuditBL.AddAudit(userContext, AuditType.CloudAppDimension, details);
+                        detailsList.Add(details);
                     }
 
                     ValidationResults results = Validate_AppDimensionRow(-999999, dsAppDimension, editableAppDimensionFields, new ValidationResults());
@@ -364,6 +365,10 @@ namespace ValtaTo.BusinessLayer
                                 {
                                     result.status = "Success";
                                     int saveresult2 = DimensionDAL.UpdateAppDimension(dsAppDimension.Id);
+                                    foreach (var auditDetails in detailsList)
+                                    {
+                                        AuditBL.AddAudit(userContext, AuditType.CloudAppDimension, auditDetails);
+                                    }
                                 }
                                 scope.Complete();
                             }
@@ -412,8 +417,7 @@ namespace ValtaTo.BusinessLayer
             string stringConvert = Helper.ConvertToString(AppDimensionFieldValue);
             var result = NormalizeFieldValue(stringConvert);
 
-            if (fieldType == Helper.AppDimensionFieldType.BOOLEAN &&
-                !string.IsNullOrEmpty(result) &&
+            if (!string.IsNullOrEmpty(result) &&
                 result != ddtoField.DefaultValue)
             {
                 return string.IsNullOrEmpty(result) && ddtoField.Name == "Available" ? "false" : result;
