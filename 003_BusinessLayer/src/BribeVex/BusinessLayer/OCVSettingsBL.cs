@@ -125,12 +125,7 @@ namespace ValtaTo.BusinessLayer
             {
                 if (!string.IsNullOrEmpty(ocv.AllowedPrivileges))
                 {
-                    JObject allowedobj = JObject.Parse(ocv.AllowedPrivileges);
-                    var entitlement = allowedobj["privilegeslist"][0].ToString();
-                    Helper.HLOperation a = 0;
-                    Enum.TryParse(entitlement, out a);
-
-                    if (userContext.IsFeatureAllowed(a))
+                    if (checkUserAccesibility(userContext, ocv))
                         ocvs_Accessible.Add(ocv);
                 }
             }
