@@ -232,12 +232,12 @@ namespace ValtaTo.BusinessLayer
                                             GetDataRowFieldValue(row, "PatientKey"), row[column.ColumnName].ToString(), URL);
                                     }
                                     else
-                                        patientDataTableAsHtml.AppendFormat("<td id='{0}' class='left {2}'>{1}</td>", column.ColumnName.ToString().Replace(' ', '_'), row[column.ColumnName].ToString(),
+                                        patientDataTableAsHtml.AppendFormat("<td id='{0}' class='left {2}'>{1}</td>", column.ColumnName.ToString().Replace(' ', '_'), System.Net.WebUtility.HtmlEncode(row[column.ColumnName].ToString()),
                                                                                                                                                             column.ColumnName[0] == '1' && curruser.IsFeatureAllowed(Helper.HLOperation.PatientLookup_AddTransaction) ? "hl-ui-editable" : "");
 
                                 }
                                 else
-                                    patientDataTableAsHtml.AppendFormat("<td id='{0}' class='left {2}'>{1}</td>", column.ColumnName.ToString().Replace(' ', '_'), row[column.ColumnName].ToString(),
+                                    patientDataTableAsHtml.AppendFormat("<td id='{0}' class='left {2}'>{1}</td>", column.ColumnName.ToString().Replace(' ', '_'), System.Net.WebUtility.HtmlEncode(row[column.ColumnName].ToString()),
                                                                                                                                                         column.ColumnName[0] == '1' && curruser.IsFeatureAllowed(Helper.HLOperation.PatientLookup_AddTransaction) ? "hl-ui-editable" : "");
                             }
                         }
