@@ -47,6 +47,9 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                     }
                 }
 
+                if (visualUnitDetail == null)
+                    return false;
+
                 clientDtoResponse.chartData.xAxis.title = fieldName;
                 clientDtoResponse.chartData.yAxis.title = Utils.RunVUHelper.GetFormattedMeasureName(vuDetail);
 
