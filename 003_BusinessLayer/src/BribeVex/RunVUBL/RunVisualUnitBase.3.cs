@@ -160,7 +160,8 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             // filter button
             if (isFilterAllowed)
             {
-                if (chartSwitch.FilterMetaDataId == vuDetail.MetaDataId &&
+                if (chartSwitch != null &&
+                    chartSwitch.FilterMetaDataId == vuDetail.MetaDataId &&
                     chartSwitch.FilterMetaDataBinId == vuDetail.MetaDataBin.Id)
                 {
                     if (viewerType == VisualUnitViewerType.BarChartHorizontal)
@@ -595,8 +596,8 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             if (clientDtoResponse.totalRows > 900)
             {
                 chartSettings.ShowChartSummation = false;
-                clientDtoResponse.maxCategoriesMessage = string.Format("All {0} of {1} <strong>{2}</strong> values are displayed."
-                    , clientDtoResponse.totalRows, clientDtoResponse.totalRows, WebUtility.HtmlEncode(dim1FieldName));
+                clientDtoResponse.maxCategoriesMessage = string.Format("Only first {0} of {1} <strong>{2}</strong> values are displayed."
+                    , 900, clientDtoResponse.totalRows, WebUtility.HtmlEncode(dim1FieldName));
             }
 
 
