@@ -67,7 +67,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                 if (serverDtoResponse == null || clientDtoRequest.forceRefresh == 1 || VisualUnitBL.IsNewVersionAvailable(serverDtoResponse.VisualUnit, serverDtoResponse.ts_whenrun))
                 {
                     var transactionOptions = CustomTransactionOptions.CreateReadUncommittedTransactionOptions();
-                    serverDtoResponse = VisualUnitBL.RunVisualUnitWithId(userDashBoard.db, dtoRequest, userDB, transactionOptions);
+                    serverDtoResponse = VisualUnitBL.RunVisualUnitWithId(userDashBoard != null ? userDashBoard.db : null, dtoRequest, userDB, transactionOptions);
                 }
                 serverDtoResponse.drilldownDP = clientDtoRequest.drilldownDP;
                 if (clientDtoRequest.drilldownDP != null)
@@ -198,6 +198,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
 
                             //Whenever there is more than 1 measure on same dimensionproperty, such measures should always be on the same Y axis on client
                             //even though they may not be on same scale type (eg. date time series). Such measures are forcefully put on same scale group on server
+                            clientDtoResponse.vuDetails = visualUnit;
                             var svuMeasures = clientDtoResponse.vuDetails.MeasureList.Where(m => m.SingleValueReportId > 0).ToList();
                             foreach (var svuMeasure in svuMeasures)
                             {
@@ -379,7 +380,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                     availableChartTypes = GetAvailableChartTypes(visualUnit, ref chartVariationType);
                     includeInEmail = userVisualUnit.IncludeInEmail;
 
-                    clientDtoResponse.actionsDisplayAsHtml = GetActionsDisplaySection(clientDtoRequest.IsReportFailed, visualUnit, visualUnitId, userContext, viewerType, availableChartTypes, nDataRows, null, includeInEmail, userDashBoard.db.LastUpdatedByUserId, userDashBoard.db, snapShotCount, null, null, clientDtoRequest.dashBoardId).ToString();
+                    clientDtoResponse.actionsDisplayAsHtml = GetActionsDisplaySection(clientDtoRequest.IsReportFailed, visualUnit, visualUnitId, userContext, viewerType, availableChartTypes, nDataRows, null, includeInEmail, userDashBoard != null ? userDashBoard.db.LastUpdatedByUserId : -1, userDashBoard != null ? userDashBoard.db : new DTO_DashBoard(), snapShotCount, null, null, clientDtoRequest.dashBoardId).ToString();
                     clientDtoResponse.paramsActionsDisplayAsHtml = GetParamsActionsDisplaySection(clientDtoRequest.IsReportFailed, visualUnit, visualUnitId, tempVisualUnitId, userContext, viewerType, availableChartTypes, nDataRows, null, null, null).ToString();
 
                 }
@@ -387,7 +388,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             }
             catch (Exception e)
             {
-                clientDtoResponse.actionsDisplayAsHtml = GetActionsDisplaySection(true, visualUnit, visualUnitId, userContext, viewerType, availableChartTypes, nDataRows, null, includeInEmail, userDashBoard.db.LastUpdatedByUserId, userDashBoard.db, snapShotCount, null, null, clientDtoRequest.dashBoardId).ToString();
+                clientDtoResponse.actionsDisplayAsHtml = GetActionsDisplaySection(true, visualUnit, visualUnitId, userContext, viewerType, availableChartTypes, nDataRows, null, includeInEmail, userDashBoard != null ? userDashBoard.db.LastUpdatedByUserId : -1, userDashBoard != null ? userDashBoard.db : new DTO_DashBoard(), snapShotCount, null, null, clientDtoRequest.dashBoardId).ToString();
                 clientDtoResponse.paramsActionsDisplayAsHtml = GetParamsActionsDisplaySection(true, visualUnit, visualUnitId, tempVisualUnitId, userContext, viewerType, availableChartTypes, nDataRows, null, null, null).ToString();
 
                 ErrorHandler.UIHandleError(e, (userContext == null ? "null service client" : userContext.FullName) + "clientDtoRequest:" + clientDtoRequest.ToString());
