@@ -216,8 +216,11 @@ namespace ValtaTo.BusinessLayer
                         {
 
                             DTO_UserVisualUnit vu = new DTO_UserVisualUnit(visualUnit);
-                            detachedVisualUnits.Add(vu);
-                            RemoveVisualUnitFromDashBoard(visualUnitIdNeedingRemoval, workspace.DashBoardId, userContext ); //v3Mode is set to false.
+                            Response_RemoveVisualUnitFromDashBoard removeResponse = RemoveVisualUnitFromDashBoard(visualUnitIdNeedingRemoval, workspace.DashBoardId, userContext ); //v3Mode is set to false.
+                            if (removeResponse.Status.OperationStatus == MessageStatus.StatusType.Success)
+                            {
+                                detachedVisualUnits.Add(vu);
+                            }
                         }
                     }
 
