@@ -235,7 +235,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                     VisualUnitBL.IsNewVersionAvailable(responseRunVisualUnit.VisualUnit, responseRunVisualUnit.ts_whenrun))
                 {
                         TransactionOptions transactionOptions = CustomTransactionOptions.CreateReadUncommittedTransactionOptions();
-                        responseRunVisualUnit = VisualUnitBL.RunVisualUnitWithId(userDashBoardInfo.db, apiRequestRVU, userContext, transactionOptions);
+                        responseRunVisualUnit = VisualUnitBL.RunVisualUnitWithId(userDashBoardInfo == null ? null : userDashBoardInfo.db, apiRequestRVU, userContext, transactionOptions);
                 }
 
                 vuViewerType = responseRunVisualUnit.ViewerType;
@@ -416,7 +416,8 @@ namespace ValtaTo.BusinessLayer.RunVUBL
             }
             catch (Exception exc)
             {
-                clientDtoResponse.actionsDisplayAsHtml = GetActionsDisplaySection(true, visualUnit, visualUnitId, userContext, vuViewerType, availableViewerTypes, totalRows, clientDtoResponse.chartSwitch, "N", userDashBoardInfo.db.LastUpdatedByUserId, userDashBoardInfo.db, snapShotCount, clientDtoResponse.chartSettings, null, clientDtoRequest.dashBoardId, false, false).ToString();
+                if (userDashBoardInfo != null)
+                    clientDtoResponse.actionsDisplayAsHtml = GetActionsDisplaySection(true, visualUnit, visualUnitId, userContext, vuViewerType, availableViewerTypes, totalRows, clientDtoResponse.chartSwitch, "N", userDashBoardInfo.db.LastUpdatedByUserId, userDashBoardInfo.db, snapShotCount, clientDtoResponse.chartSettings, null, clientDtoRequest.dashBoardId, false, false).ToString();
                 clientDtoResponse.paramsActionsDisplayAsHtml = GetParamsActionsDisplaySection(true, visualUnit, visualUnitId, tempVisualUnitId, userContext, vuViewerType, availableViewerTypes, totalRows, clientDtoResponse.chartSwitch, clientDtoResponse.chartSettings, null).ToString();
                 ErrorHandler.UIHandleError(exc, userContext == null ? "null service client" : userContext.FullName);
             }
