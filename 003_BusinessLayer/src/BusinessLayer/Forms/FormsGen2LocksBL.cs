@@ -169,6 +169,8 @@ namespace ValtaTo.BusinessLayer
             }
             catch (Exception ex)
             {
+                if (string.IsNullOrEmpty(ex.Message) || !ex.Message.ToLower().Contains("unique key"))
+                    throw;
                 if (!string.IsNullOrEmpty(ex.Message) && ex.Message.ToLower().Contains("unique key"))
                 {
                     transactionOptions = CustomTransactionOptions.CreateReadCommitedTransactionOptions();
