@@ -434,6 +434,10 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                                 break;
                         }
                     }
+                    if (viewIsNew)
+                    {
+                        dataRowDestination[fieldName] = dataRowSource[fieldName];
+                    }
                     break;
             }
             return;
