@@ -178,7 +178,7 @@ namespace ValtaTo.BusinessLayer
 									""Statement"": [
 									{
 										""Effect"": ""Allow"",
-										""Action"": ""s3:*"",
+										""Action"": [""s3:GetObject"", ""s3:ListBucket"", ""s3:GetBucketLocation""],
 										""Resource"": [""arn:aws:s3:::" + tokenHelper.bucket + @"/*"" , ""arn:aws:s3:::" + tokenHelper.bucket + @"""]
 									}
 									]
