@@ -725,7 +725,7 @@ namespace ValtaTo.BusinessLayer
         public void ClearProxy(DTO_User user)
         {
             DTO_User signedInUser = user != null && !user.trueUser && !string.IsNullOrEmpty(user.proxyMasterUserName)
-                ? UserDAL.GetUserTable("[DisplayName] = @name", new Dictionary<string, object> { { "name", user.proxyMasterUserName } }).Select(row => GetUserById(row.Id)).FirstOrDefault()
+                ? UserDAL.GetUserTable("[DisplayName] = @name", new Dictionary<string, object> { { "name", user.proxyMasterUserName } }).Where(row => UserDAL.GetProxy(row.Id) == user.Id).Select(row => GetUserById(row.Id)).FirstOrDefault()
                 : user;
             if (signedInUser == null)
                 return;
