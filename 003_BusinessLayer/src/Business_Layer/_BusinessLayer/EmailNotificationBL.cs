@@ -46,10 +46,10 @@ namespace ValtaTo.BusinessLayer
             }
             catch (Exception e)
             {
-                EmailNotificationThread.Interrupt();
+                EmailNotificationThread?.Interrupt();
                 TracerHelper.Error("Could not start Email Notification Thread. Error :" + e, "Platform", "Initialize");
                 ErrorHandler.AppHandleError(e, "exception in Email Notification Thread ", "", "");
-                EmailNotificationThread.Join();
+                EmailNotificationThread?.Join();
 
             }
             return false;
@@ -264,7 +264,7 @@ namespace ValtaTo.BusinessLayer
 
 
                             DTO_VisualUnit tmpvu = VisualUnitBL.GetVisualUnit(vuId, userObject, "runtime");
-                            if (vu != null)
+                            if (tmpvu != null)
                             {
                                 if (tmpvu.ViewerType == (Helper.VisualUnitViewerType)999)
                                     continue;
@@ -403,6 +403,10 @@ namespace ValtaTo.BusinessLayer
                                             {
                                                 TracerHelper.Error(string.Format("Exception while generating Report PDF for User {0}:{1}", userObject.EmailAddress, ex.StackTrace), "Platform", "RunAndEmailReportsForUser_Async");
                                             }
+                                            finally
+                                            {
+                                                File.Delete(tempFileNameRoot);
+                                            }
                                         }
 
                                         if (getissues.ToString().Contains("Error in generating the PDF"))
@@ -473,7 +477,7 @@ namespace ValtaTo.BusinessLayer
 
                     sendEmail.Attachment = new System.Net.Mail.Attachment(filePath, mimeType);
 
-                    sendEmail.Attachment.Name = filename + "." + Helper.ListenerType.report.ToString().ToLower();
+                    sendEmail.Attachment.Name = filename + ".pdf";
                 }
 
                 
