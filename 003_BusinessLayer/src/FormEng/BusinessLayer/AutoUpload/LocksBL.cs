@@ -19,6 +19,7 @@ namespace ValtaTo.BusinessLayer
             if (locksCleanup == null)
             {
                 locksCleanup = new Thread(new ThreadStart(LocksCleanupThread));
+                locksCleanup.IsBackground = true;
                 try
                 {
                     locksCleanup.Start();
