@@ -589,6 +589,8 @@ namespace ValtaTo.BusinessLayer
                                                                         drillThruRunReportMapping._key = AutoTestBL.LogRunReportMapping(drillThruRunReportMapping, Helper.OperationType.Insert);
 
                                                                         Response_DrillThruVisualUnitWithId drillResponse = VisualUnitBL.DrillThruVisualUnitWithId(drillRequest, selectedUser, false);
+                                                                        drillThruRunReportMapping.fk_statusId = 2;
+                                                                        AutoTestBL.LogRunReportMapping(drillThruRunReportMapping, Helper.OperationType.Update);
                                                                     }
                                                                 }
                                                             }
