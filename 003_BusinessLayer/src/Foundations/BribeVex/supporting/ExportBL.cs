@@ -547,7 +547,7 @@ namespace ValtaTo.BusinessLayer
                                 int nextNonEmpty = -1;
                                 for (int t = start + 1; t < row.Count && t < totalColumns; t++)
                                 {
-                                    if (!string.IsNullOrEmpty(row[t])) { nextNonEmpty = t; break; }
+                                    if (!string.IsNullOrEmpty(row[t]) || Enumerable.Range(0, r).Any(p => headerRows[p].Count > t && !string.IsNullOrEmpty(headerRows[p][t]))) { nextNonEmpty = t; break; }
                                 }
                                 // if nextNonEmpty == -1 then label extends to end
                                 if (nextNonEmpty > 0)
