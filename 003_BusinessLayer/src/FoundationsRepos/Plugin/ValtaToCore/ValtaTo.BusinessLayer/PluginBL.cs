@@ -67,7 +67,7 @@ namespace ValtaTo.BusinessLayer
 							nsiFile = nsiFile.Replace("$PACSType", firstProperty);
 							break;
 						case "isite":
-							JObject isite = (JObject)pacsConfig.GetValue("isite");
+							JObject isite = (JObject)pacsConfig.GetValue("isite", StringComparison.OrdinalIgnoreCase);
 							nsiFile = nsiFile.Replace("$PACSType", String.Format(@"{0} {1} {2} {3} {4}", 
 									firstProperty,
 									isite.GetValue("serverIp"),
@@ -85,7 +85,7 @@ namespace ValtaTo.BusinessLayer
 					returnMessage += "Generated NSI File...<br/>";
 
 					returnMessage += "Calling NSIS<br/>";
-					string makensisCmd = String.Format("\"{0}\\FoundationsNativeMessagingApp\\buildInstaller.bat {0} > {0}\\nsis.log 2>&1\"",Directory.GetCurrentDirectory());
+					string makensisCmd = String.Format("\"\"{0}\\FoundationsNativeMessagingApp\\buildInstaller.bat\" \"{0}\" > \"{0}\\nsis.log\" 2>&1\"",Directory.GetCurrentDirectory());
 					TracerHelper.Info("PluginsBL: NSIS Call: " + makensisCmd, "Platform", "GenerateInstaller");
 					var startInfo = new ProcessStartInfo("cmd.exe", "/c " + makensisCmd);
 					startInfo.CreateNoWindow = true;
