@@ -30,7 +30,7 @@ namespace ValtaTo.BusinessLayer
                 var allTablenames = ValtaTo.DataLayer.SchemaInitDAL.SanityCheck();
                 if (allTablenames.Count > 0)
                 {
-                    var myMetadataFields = Foundations.CommonPlatform.DataLayer.MetaDataDAL.GetMetaDataFields().OrderBy(m => m.ColumnName).ThenBy(m => m.TableName).DistinctBy(m => m.TableName).ToList();
+                    var myMetadataFields = Foundations.CommonPlatform.DataLayer.MetaDataDAL.GetMetaDataFields().OrderBy(m => m.ColumnName).ThenBy(m => m.TableName).DistinctBy(m => new { m.TableName, m.ColumnName }).ToList();
                     if (myMetadataFields.Count > 0)
                     {
                         myMetadataFields.ForEach(x =>
@@ -38,7 +38,7 @@ namespace ValtaTo.BusinessLayer
                                 x.ColumnName = x.ColumnName.TrimStart().TrimEnd();
                                 x.TableName = x.TableName.TrimStart().TrimEnd();
                                 var isPresent = allTablenames.Any(t => t.TableName == x.TableName.ToLower());
-                                if (!isPresent && !x.TableName.ToLower().Equals("computed") && !x.TableName.ToLower().Equals("bpcomputed") && !x.TableName.ToLower().Equals("singlevaluereport"))
+                                if (!isPresent && !x.TableName.ToLower().Equals("computed") && !x.TableName.ToLower().Equals("bpcomputed") && !x.TableName.ToLower().Equals("singlevaluereport") && !builderTablenames.ToString().Contains("<tr><td>" + x.TableName + "</td><td></td></tr>"))
                                 {
                                     builderTablenames.Append("<tr><td>" + x.TableName + "</td><td></td></tr>");
                                 }
