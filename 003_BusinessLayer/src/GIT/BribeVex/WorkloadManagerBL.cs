@@ -137,9 +137,9 @@ namespace ValtaTo.BusinessLayer
                 case "Hawaii": return "Hawaiian Standard Time";
                 case "Alaska": return "Alaskan Standard Time";
                 case "Puerto_Rico": return "Atlantic Standard Time";
-                case "Guam": return "Chamorro Standard Time";
-                case "Manila": return "Asia/Manila";
-                case "Philippines": return "Philippine Standard Time";
+                case "Guam": return "West Pacific Standard Time";
+                case "Manila": return "Singapore Standard Time";
+                case "Philippines": return "Singapore Standard Time";
                 case "Samoa": return "Samoa Standard Time";
                 case "Virgin_Islands": return "Atlantic Standard Time";
                 default: return "Unknown Time Zone";
