@@ -984,14 +984,14 @@ namespace ValtaTo.BusinessLayer
             if (!req.columnsData.TryGetValue(detail.FieldName, out var raw) || raw is null) return false;
             string formatted = FormatValueForSQL(raw, detail.DataType);
 
-            sb.Append(trimmed.ToLower().Replace(" asc", "").Replace(" desc", ""))
-              .Append(trimmed.ToLower().Contains(" desc") ? " < " : " > ")
+            sb.Append(StripSortDirection(trimmed))
+              .Append(IsDescendingSort(trimmed) ? " < " : " > ")
               .Append(formatted);
 
             if (includeEqualityBlock)
             {
                 sb.Append(" or (")
-                  .Append(trimmed.ToLower().Replace(" asc", "").Replace(" desc", ""))
+                  .Append(StripSortDirection(trimmed))
                   .Append("=")
                   .Append(formatted)
                   .Append(" and ");
@@ -1020,11 +1020,26 @@ namespace ValtaTo.BusinessLayer
             if (!req.columnsData.TryGetValue(detail.FieldName, out var raw) || raw is null) return false;
             string formatted = FormatValueForSQL(raw, detail.DataType);
 
-            sb.Append(trimmed.ToLower().Replace(" asc", "").Replace(" desc", ""))
-              .Append(trimmed.ToLower().Contains(" desc") ? " < " : " > ")
+            sb.Append(StripSortDirection(trimmed))
+              .Append(IsDescendingSort(trimmed) ? " < " : " > ")
               .Append(formatted)
               .Append(" )");
             return true;
+        }
+
+        // True when the sort entry ends with a ` desc` direction suffix.
+        private static bool IsDescendingSort(string sortCol)
+        {
+            return sortCol.ToLower().EndsWith(" desc");
+        }
+
+        // Lower-cased sort entry with only a trailing ` asc` / ` desc` suffix removed.
+        private static string StripSortDirection(string sortCol)
+        {
+            var lower = sortCol.ToLower();
+            if (lower.EndsWith(" desc")) return lower.Substring(0, lower.Length - 5).TrimEnd();
+            if (lower.EndsWith(" asc")) return lower.Substring(0, lower.Length - 4).TrimEnd();
+            return lower;
         }
     }
 }
