@@ -456,22 +456,22 @@ namespace ValtaTo.BusinessLayer
                 FieldDesc = metaDataAPIDTO.FieldDesc,
                 CategoryName = metaDataAPIDTO.CategoryName,
                 DataType = EnumParse<HLDataType>(metaDataAPIDTO.DataType),
-                DisplayInPalette = metaDataAPIDTO.DisplayInPalette ?? metaDataAPIDTO.DisplayInPalette.Value,
-                ScaleId = (Int32)metaDataAPIDTO.ScaleId.Value,
+                DisplayInPalette = metaDataAPIDTO.DisplayInPalette ?? false,
+                ScaleId = (Int32)metaDataAPIDTO.ScaleId.GetValueOrDefault(),
                 RankOrganizer = metaDataAPIDTO.RankOrganizer ?? 0,
                 FunctionNameText = metaDataAPIDTO.FunctionNameText.IsNullOrEmpty() ? string.Empty : metaDataAPIDTO.FunctionNameText.Trim(),
                 CategoryDisplayOrder = metaDataAPIDTO.CategoryDisplayOrder,
                 FieldDisplayOrder = metaDataAPIDTO.FieldDisplayOrder,
-                ShowInUserSettings = metaDataAPIDTO.ShowInUserSettings ?? metaDataAPIDTO.ShowInUserSettings.Value,
-                ShowUserSettingsFilter = metaDataAPIDTO.ShowUserSettingsFilter ?? metaDataAPIDTO.ShowUserSettingsFilter.Value,
-                AddNewVUDefault = metaDataAPIDTO.AddNewVUDefault ?? metaDataAPIDTO.AddNewVUDefault.Value,
-                Available = metaDataAPIDTO.Available ?? metaDataAPIDTO.Available.Value,
-                Measurable = metaDataAPIDTO.Measurable ?? metaDataAPIDTO.Measurable.Value,
-                Filterable = metaDataAPIDTO.Filterable ?? metaDataAPIDTO.Filterable.Value,
+                ShowInUserSettings = metaDataAPIDTO.ShowInUserSettings ?? false,
+                ShowUserSettingsFilter = metaDataAPIDTO.ShowUserSettingsFilter ?? false,
+                AddNewVUDefault = metaDataAPIDTO.AddNewVUDefault ?? false,
+                Available = metaDataAPIDTO.Available ?? false,
+                Measurable = metaDataAPIDTO.Measurable ?? false,
+                Filterable = metaDataAPIDTO.Filterable ?? false,
                 FunctionName = metaDataAPIDTO.FunctionName?.Trim(),
-                DisplayRows = metaDataAPIDTO.DisplayRows != null && metaDataAPIDTO.DisplayRows == 0 ? 10 : metaDataAPIDTO.DisplayRows.Value,
-                Cardinality = metaDataAPIDTO.Cardinality ?? metaDataAPIDTO.Cardinality.Value,
-                IsPii = metaDataAPIDTO.IsPii ?? metaDataAPIDTO.IsPii.Value,
+                DisplayRows = metaDataAPIDTO.DisplayRows == null || metaDataAPIDTO.DisplayRows == 0 ? 10 : metaDataAPIDTO.DisplayRows.Value,
+                Cardinality = metaDataAPIDTO.Cardinality.GetValueOrDefault(),
+                IsPii = metaDataAPIDTO.IsPii ?? false,
             };
 
             return dtoMetaData1;
@@ -1320,9 +1320,9 @@ namespace ValtaTo.BusinessLayer
                                                 totalCount = MetaDataDAL.getTotalCount(columnName, tableName);
                                                 sqlFilters.Clear();
                                                 sqlFilters.Add("FieldKey", metaDataField.FieldKey);
-                                                var metaDataRecord = MetaDataDAL.GetAllMetaDataValues(sqlFilters).FirstOrDefault();
+                                                var metaDataRecord = MetaDataDAL.GetMetaDataPaletteConfiguration(metaDataField.FieldKey);
                                                 metaDataRecord.Cardinality = totalCount;
-                                                ctx.SaveChanges();
+                                                MetaDataDAL.UpdateMetaData(metaDataRecord);
                                             }
                                         }
                                     }
@@ -1376,6 +1376,10 @@ namespace ValtaTo.BusinessLayer
                         SSOClaimsMap.TryAdd(claimString, null);
                         md = new List<int>();
                     }
+                    else
+                    {
+                        SSOClaimsMap.TryGetValue(claimString, out md);
+                    }
                     md.Add(metadataid);
                     List<int> mdOld;
                     if (SSOClaimsMap.TryGetValue(claimString, out mdOld))
@@ -1389,7 +1393,10 @@ namespace ValtaTo.BusinessLayer
             List<string> tableList = new List<string>();
             database = GetConnectionStringForDB(database);
             String sql = "Select name from SysObjects where xtype='U'";
-            tableList = BaseDAL.Query<string>(sql, null);
+            using (FoundationsContext databaseContext = new FoundationsContext(database))
+            {
+                tableList = BaseDAL.Query<string>(databaseContext, sql, new Dictionary<string, object>());
+            }
 
             return tableList;
         }
@@ -1702,7 +1709,7 @@ namespace ValtaTo.BusinessLayer
 
                 if (!IsNullOrEmpty(searchValue))
                 {
-                    metadataFieldValues = metadataFieldValues.Where(m => m.FactGroupName.ToLower().Equals(searchValue.ToLower()));
+                    metadataFieldValues = metadataFieldValues.Where(m => m.FactGroupName != null && m.FactGroupName.ToLower().Equals(searchValue.ToLower()));
                 }
 
                 if (metadataFieldValues != null)
@@ -1765,7 +1772,7 @@ namespace ValtaTo.BusinessLayer
                 if (!IsNullOrEmpty(factTableName))
                 {
                     factTableName = factTableName.ToLower();
-                    metadataFieldValues = metadataFieldValues.Where(a => a.FactTableName.ToLower().Equals(factTableName) || a.TableName.ToLower().Equals(factTableName));
+                    metadataFieldValues = metadataFieldValues.Where(a => (a.FactTableName != null && a.FactTableName.ToLower().Equals(factTableName)) || a.TableName.ToLower().Equals(factTableName));
                 }
 
                 if (metadataFieldValues != null)
@@ -1868,7 +1875,7 @@ namespace ValtaTo.BusinessLayer
                 List<DTO_ImplicitFilter> implicitFilters = MetaDataBL.GetPersonalizationFilters(-1, roleId).ImplicitFilterlist;
                 List<DTO_UserAttribute> attributes = user.GetUserAttributes();
                 if (attributes == null) attributes = new List<DTO_UserAttribute>();
-                var temp = implicitFilters.SelectMany(filter => user.GetUserAttributes(),
+                var temp = implicitFilters.SelectMany(filter => attributes,
                             (filter, attribute) => new { filter, attribute })
                             .Where(a => a.filter.metadataid == a.attribute.MetaDataId)
                             .Select(a => new { filterString = a.attribute.FieldName, values = a.attribute.displaytextandkeyset != null ? a.attribute.displaytextandkeyset.Select(r => r.DisplayText) : new List<string>() })
