@@ -193,7 +193,8 @@ namespace  ValtaTo.BusinessLayer.RunVUBL
 
                                     dtdim = new DrillThruDimDP();
                                     dtdim.mdId = vuDetail_X.MetaDataId;
-                                    dtdim.mdBId = vuDetail_X.MetaDataBin.Id;
+                                    if (vuDetail_X.MetaDataBin != null)
+                                        dtdim.mdBId = vuDetail_X.MetaDataBin.Id;
                                     dtdim.val = data_point;
                                     dtdim.drill = RunVisualUnitBase.CanDrillThru(visualUnit, vuDetail_X, xAxisValue, vuDetail_Y2); ;
                                     dtdp.dimDPs.Add(dtdim);
@@ -314,7 +315,7 @@ namespace  ValtaTo.BusinessLayer.RunVUBL
 
             foreach (var measure in measures)
             {
-                aggergatedDataTable.Columns.Add(RunVUHelper.GetFormattedMeasureName(measure), typeof(long));
+                aggergatedDataTable.Columns.Add(RunVUHelper.GetFormattedMeasureName(measure), typeof(double));
             }
 
             foreach (var measurevuD in measures)
