@@ -86,6 +86,10 @@ namespace ValtaTo.BusinessLayer
 
                     response1 = JsonConvert.DeserializeObject<HLToken>(tempdata1.ToString());
                 }
+                else
+                {
+                    throw new FoundationsException($"Unable to get Credentials. Token service returned {(int)response.StatusCode} ({response.StatusCode}).", "Please check HLCustomer or AWS Configurations");
+                }
 
                 sessionCredentials = new Amazon.Runtime.SessionAWSCredentials(response1.Credentials.AccessKeyId, response1.Credentials.SecretAccessKey, response1.Credentials.SessionToken);
                 TracerHelper.Info("Got authentication token successfully", "Platform", "obtainSessionCredentials");
@@ -189,7 +193,7 @@ namespace ValtaTo.BusinessLayer
                     //check existence first&&overwrite.
                     try
                     {
-                        string[] files = Directory.GetFiles(destnFullFileName);
+                        string[] files = Directory.GetFiles(Path.GetDirectoryName(destnFullFileName), Path.GetFileName(destnFullFileName));
                         if (files.Length != 0)
                         {
                             destnFullFileName = files[0];
@@ -209,7 +213,7 @@ namespace ValtaTo.BusinessLayer
                         }
                     }
                     catch (DirectoryNotFoundException dex) { }
-                    catch (FoundationsException) { }
+                    catch (FoundationsException) { throw; }
                     catch (Exception e) { throw e; }
                     await getObjResponse.WriteResponseStreamToFileAsync(destnFullFileName, false,new System.Threading.CancellationToken()).ConfigureAwait(continueOnCapturedContext: false);
                     string logmessage = $"File downloaded successfully. {destnFullFileName}";
