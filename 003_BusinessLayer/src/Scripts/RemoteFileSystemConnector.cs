@@ -59,7 +59,7 @@ namespace ValtaTo.BusinessLayer
         {
             try
             {
-                System.IO.File.Copy(fileLocation, cloudIdentifier, true);
+                WindowsIdentity.RunImpersonated(safeAccessTokenHandle, () => System.IO.File.Copy(fileLocation, cloudIdentifier, true));
             }
             catch (Exception)
             {
@@ -94,6 +94,7 @@ namespace ValtaTo.BusinessLayer
                             {
                                 TracerHelper.Info(e.Message, "Platform", "downloadFile");
                                 TracerHelper.Info(e.StackTrace, "Platform", "downloadFile");
+                                throw;
                             }
                         }
                     );
