@@ -80,6 +80,7 @@ namespace ValtaTo.BusinessLayer
                             var resUsers1 = userDAL.GetUsers_Role(RoleId);
                             var resUsers2 = UserBL.GetUsers_AndRole(RoleId);
                             var resUsers = resUsers1.Concat(resUsers2).ToList();
+                            status.status = Helper.ConvertToString(Helper.Status.Success);
                             if (resUsers.Count() > 0)
                             {
                                 bool Succeeded = false;
@@ -116,7 +117,8 @@ namespace ValtaTo.BusinessLayer
                             }
 
                             DashBoardBL.ClearDashboardCache(DashBoardId);
-                            scope.Complete();
+                            if (status.status == Helper.ConvertToString(Helper.Status.Success))
+                                scope.Complete();
                         }
                     }
 
