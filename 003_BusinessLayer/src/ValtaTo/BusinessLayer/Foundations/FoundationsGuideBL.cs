@@ -47,6 +47,8 @@ namespace ValtaTo.BusinessLayer
         public static Dictionary<(int, string), List<DTO_FoundationsGuideEAVData>> cached_FoundationsGuideChapters = new Dictionary<(int, string), List<DTO_FoundationsGuideEAVData>>();
         private static string contentGuideIndexName = "";
         private static readonly string contentGuideIndexFormat = "{0}_contentguide_{1}";
+        private static readonly object cachedChaptersLock = new object();
+        private static int populatedNextEsId = 1;
 
         public const string KeyboardShortcutsNote = @"### Global Shortcuts
 
@@ -285,7 +287,10 @@ If your report shows data grouped by **Quarter**, you can:
                     .Text(t => t.Name(LANGUAGE_ENGLISH).Fielddata()))));
 
                 if (!isGuideIndex)
+                {
                     FoundationsGuideDAL.DeleteContentGuide(contentGuideId);
+                    return;
+                }
 
                 int titleid = FoundationsGuideDAL.InsertEAVMaster(-1, 1, "complex", 10, "title", contentGuideId);
                 int imgurlid = FoundationsGuideDAL.InsertEAVMaster(-1, 0, "simple", 10, "img_url", contentGuideId);
@@ -337,7 +342,7 @@ If your report shows data grouped by **Quarter**, you can:
                                                                             {"fk_section", sectionId },
                                                                             { "SlideId", (int?)slide.Attribute("id") },
                                                                             { "Heading", CleanCData(slide.Element("heading")?.Value)},
-                                                                            { "ImgUrl", slide.Element("img-url")?.Value },
+                                                                            { "ImgUrl", slide.Element("img-url")?.Value ?? string.Empty },
                                                                             { "Note", standardizeMarkdown(md.Convert(CleanCData(slide.Element("note")?.Value))) }// Converts HTML to MD
                                                                         };
 
@@ -386,7 +391,8 @@ If your report shows data grouped by **Quarter**, you can:
                             });
                         }
                     }
-                    R2InsertContent();
+                    populatedNextEsId = id;
+                    R2InsertContent().GetAwaiter().GetResult();
                 }
                 catch (FoundationsException foex)
                 {
@@ -421,7 +427,7 @@ If your report shows data grouped by **Quarter**, you can:
                 if (res != null && res.resultData != null && res.resultData.Count > 0 && res.resultData[0].ContainsKey("MaxId") && res.resultData[0]["MaxId"] != null)
                 {
                     if (int.TryParse(res.resultData[0]["MaxId"].ToString(), out int maxId))
-                        return maxId + 1;
+                        return Math.Max(maxId + 1, populatedNextEsId);
                 }
             }
             catch (Exception ex)
@@ -431,7 +437,7 @@ If your report shows data grouped by **Quarter**, you can:
             }
 
             // fallback
-            return 1;
+            return populatedNextEsId;
         }
 
         public static async Task R2InsertContent()
@@ -631,7 +637,10 @@ If your report shows data grouped by **Quarter**, you can:
         public static List<DTO_FoundationsGuideEAVData> GetChapterItems(int chapterId, string language = "en")
         {
             List<DTO_FoundationsGuideEAVData> result = null;
-            cached_FoundationsGuideChapters.TryGetValue((chapterId, language), out result);
+            lock (cachedChaptersLock)
+            {
+                cached_FoundationsGuideChapters.TryGetValue((chapterId, language), out result);
+            }
 
             int version = FoundationsGuideDAL.GetGuideVersion();
 
@@ -692,7 +701,10 @@ If your report shows data grouped by **Quarter**, you can:
                         }
                     }
                 }
-                cached_FoundationsGuideChapters[(chapterId, language)] = result;
+                lock (cachedChaptersLock)
+                {
+                    cached_FoundationsGuideChapters[(chapterId, language)] = result;
+                }
             }
             
 
@@ -1164,7 +1176,8 @@ If your report shows data grouped by **Quarter**, you can:
                 // Move the image from draft to the published folder
                 if (File.Exists(oldPath))
                 {
-                    File.Move(oldPath, destinationPath);
+                    File.Copy(oldPath, destinationPath, true);
+                    File.Delete(oldPath);
                 }
 
                 // Point the entry at the published folder
