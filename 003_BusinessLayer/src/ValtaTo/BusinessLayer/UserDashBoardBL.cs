@@ -567,8 +567,10 @@ namespace ValtaTo.BusinessLayer
         private static void UserDashBoardShareAudit_Task(DTO_User userperformingaction, List<int> oldlist, List<int> newlist)
         {
 
-            if (Helper.IsNullOrEmpty(oldlist) || Helper.IsNullOrEmpty(newlist))
+            if (Helper.IsNullOrEmpty(oldlist) && Helper.IsNullOrEmpty(newlist))
                 return;
+            oldlist = oldlist ?? new List<int>();
+            newlist = newlist ?? new List<int>();
 
             List<int> init_removed_access = oldlist.Where(user => !newlist.Any(user2 => user2 == user)).ToList();
            
