@@ -1307,7 +1307,7 @@ namespace ValtaTo.BusinessLayer
                     StringBuilder mailBody = new StringBuilder();
                     mailBody.AppendFormat(@"<div style=""line-height: 18px; padding: 8px 0 8px 0; margin: 0;"">Dear {0},"
                         , Helper.Encode(destUser.FirstName));
-                    body = "<br>" + message + body;
+                    body = "<br>" + Helper.Encode(message) + body;
                     body +="<br>Kind regards,";
                     body += "<br>Foundations Team</div>";
                     mailBody.Append(body);
