@@ -594,7 +594,7 @@ namespace ValtaTo.BusinessLayer {
                     workspace = GetDashBoard(-4, wsid);
                 }
                 else {
-                    filename = $"Foundations Notifications {workspace.Name} {DateTime.Now.Date.ToString("MM-dd-yyyy")}.pdf";
+                    filename = $"Foundations Notifications {string.Join("_", workspace.Name.Split(Path.GetInvalidFileNameChars()))} {DateTime.Now.Date.ToString("MM-dd-yyyy")}.pdf";
                 }
 
                 string filePath = string.Empty;
