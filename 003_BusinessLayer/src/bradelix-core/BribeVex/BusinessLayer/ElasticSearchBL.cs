@@ -19,7 +19,7 @@ namespace ValtaTo.BusinessLayer
         private static ElasticClient client;
         #endregion
 
-        public static async void Initialize()
+        public static void Initialize()
         {
             Foundations.CoreQuery.ElasticSearchDAL.Initialize();
             try
@@ -46,6 +46,7 @@ namespace ValtaTo.BusinessLayer
                         if (KeepAliveThread == null)
                         {
                             KeepAliveThread = new Thread(KeepAlive_ThreadAsync);
+                            KeepAliveThread.IsBackground = true;
                             KeepAliveThread.Start();
                         }
                     }
