@@ -1102,7 +1102,7 @@ namespace ValtaTo.BusinessLayer
 
                 DTO_VisualUnit request = VisualUnit;
 
-                DTO_DashBoard dashboard = DashBoardDAL.GetDashBoard(request.DashBoardId);
+                DTO_DashBoard dashboard = DashBoardDAL.GetDashBoard(DashBoardId);
                 if (dashboard != null)
                     if (dashboard.PrivacyLock != Helper.PrivacyLock.Open)
                     {
@@ -1644,7 +1644,7 @@ namespace ValtaTo.BusinessLayer
                 visualUnitInfo = GetVisualUnit(request.VisualUnitId, userContext);
             }
 
-            if (!userContext.IsFeatureAllowed(Helper.HLOperation.VisualUnitModify))
+            if (userContext.IsFeatureAllowed(Helper.HLOperation.VisualUnitModify))
             {
                 response.IsEditAllowed = true;
             }
@@ -1941,7 +1941,7 @@ namespace ValtaTo.BusinessLayer
         cumulativelist.AddRange(visualUnitDef.MeasureList);
 
         // Get the Set Columns Expanded for Dynamic Measures in Set == List of ColumnList
-        foreach (DDTO_VisualUnitDetail dtoVUDetail in ddtoVisualUnitDef.MeasureList)
+        foreach (DTO_VisualUnitDetail dtoVUDetail in visualUnitDef.MeasureList)
         {
             if (dtoVUDetail.AxisSubType == Helper.AxisSubType.Set)
             {
@@ -2201,7 +2201,6 @@ namespace ValtaTo.BusinessLayer
                                 {
                                     DDTO_RunVisualUnitResult cachedResult = GetRealTimeVUResponseObjectCache(ddtoVisualUnitDef.Id, userContext, isPersonalizedVu);
                                     if (cachedResult != null) return cachedResult;
-                                    retryCount = 5; 
                                 }
                                 try
                                 {
@@ -2302,6 +2301,7 @@ namespace ValtaTo.BusinessLayer
             if (ddtoRunVisualUnitresult == null)
             {
                 var ex = new Exception("Failed in VisualUnit Run, could not get mutex, see tracer message, outside cacher and run logic:" + ddtoVisualUnitDef.Name + ":" + userContext.FullName + " : tracermsg : " + tracermsg + " <<end tracemsg.");
+                throw ex;
             
             }
             // removing duplicates based on metadataid. 
@@ -2650,7 +2650,7 @@ namespace ValtaTo.BusinessLayer
             vuDetail.FilterDisplayText = filterValues[0].ToString().Replace("[", string.Empty).Replace("]", string.Empty);
             vuDetail._internal_types_filterlookup = filterLookupTypes[0];
         }
-        else if (filterValues != null && filterValues[0] == "from today onwards (including empty dates)")
+        else if (filterValues != null && filterValues.Count > 0 && filterValues[0] == "from today onwards (including empty dates)")
         {
             List<int> filterLookupTypes = new List<int>();
             filterLookupTypes = metaDataDAL.GetFilterforDataType("HLDate", "'from today onwards (including empty dates)'");
@@ -2658,7 +2658,7 @@ namespace ValtaTo.BusinessLayer
             vuDetail.FilterDisplayText = filterValues[0].ToString().Replace("[", string.Empty).Replace("]", string.Empty);
             vuDetail._internal_types_filterlookup = filterLookupTypes[0];
         }
-        else if (filterValues != null && filterValues[0].IndexOf("from") >= 0 && filterValues[0].IndexOf("including empty dates") > 0)
+        else if (filterValues != null && filterValues.Count > 0 && filterValues[0].IndexOf("from") >= 0 && filterValues[0].IndexOf("including empty dates") > 0)
         {
             List<int> filterLookupTypes = new List<int>();
             filterLookupTypes = metaDataDAL.GetFilterforDataType("HLDate", "'from \\[%\\] \\[%\\] onwards (including empty dates)'   escape '\\'");
@@ -2666,7 +2666,7 @@ namespace ValtaTo.BusinessLayer
             vuDetail.FilterDisplayText = filterValues[0].ToString().Replace("[", string.Empty).Replace("]", string.Empty);
             vuDetail._internal_types_filterlookup = filterLookupTypes[0];
         }
-        else if (filterValues != null && filterValues[0] == "in the past")
+        else if (filterValues != null && filterValues.Count > 0 && filterValues[0] == "in the past")
         {
             List<int> filterLookupTypes = new List<int>();
             filterLookupTypes = metaDataDAL.GetFilterforDataType("HLDate", "'in the past'");
