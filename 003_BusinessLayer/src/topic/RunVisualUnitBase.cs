@@ -182,7 +182,7 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                         user_SaveUserVisualUnitViewerReq.VisualUnitId = response.VisualUnit.VisualUnitId;
                         user_SaveUserVisualUnitViewerReq.UpdateViewerType = (VisualUnitViewerType)clientDtoRequest.viewerType;
                         user_SaveUserVisualUnitViewerReq.TableSettings = clientDtoRequest.tableSettings;
-                        DTO_UserVisualUnit user = UserVisualUnitBL.GetUserVisualUnit(tempVisualUnitId != -1 ? tempVisualUnitId : origVisualUnitId, currentUser);
+                        DTO_UserVisualUnit user = UserVisualUnitBL.GetUserVisualUnit(tempVisualUnitId != -1 && tempVisualUnitId != 0 ? tempVisualUnitId : origVisualUnitId, currentUser);
                         if (user != null)
                         {
                             user_SaveUserVisualUnitViewerReq.IncludeInEmail = user.IncludeInEmail;
@@ -350,7 +350,8 @@ namespace ValtaTo.BusinessLayer.RunVUBL
                 TracerHelper.Info("Release Debugging:  inside exception message:" + ex.Message + " stacktrace:" + ex.StackTrace, "Platform", "_RunVisualUnitTableWithId");
                 currentUser = userContext;
 
-                runVisualUnitTableWithId.vuDetails.FilterableList = visualUnit.FilterableList;
+                if (runVisualUnitTableWithId.vuDetails != null && visualUnit != null)
+                    runVisualUnitTableWithId.vuDetails.FilterableList = visualUnit.FilterableList;
 
                 if (currentUser.IsFeatureAllowed(HLOperation.editAnalyticsContent))
                 {
