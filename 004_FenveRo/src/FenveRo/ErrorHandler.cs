@@ -83,7 +83,7 @@ namespace ValtaTo.Utilities
 
         public static void FlushQueue()
         {
-            SendErrorEmail(true);
+            SendErrorEmail(false);
         }
         private static void SendErrorEmail_Thread()
         {
@@ -232,6 +232,8 @@ namespace ValtaTo.Utilities
 
 
                     }
+                    if (!gotosleep)
+                        break;
                 }
         }
 
