@@ -30,6 +30,8 @@ namespace FoundationsNativeMessagingApp.PacsViewers
 
         public override void close(string close_accession, string close_mrn)
         {
+            if (pipeServer == null)
+                return;
             sw.AutoFlush = true;
             JObject close = new JObject();
             close.Add("command", "close");
@@ -101,7 +103,7 @@ namespace FoundationsNativeMessagingApp.PacsViewers
 
         public override void loadOrder(Dictionary<string, object> parameters)
         {
-            if(pipeServer.IsConnected == false || pipeClient.HasExited)   // the driver started (by name, mono runs it under another)
+            if(pipeServer == null || pipeServer.IsConnected == false || pipeClient.HasExited)   // the driver started (by name, mono runs it under another)
             {
                 launchViewer(serverIp, imageSuiteDSN, userName, passWord);
             }
