@@ -67,7 +67,7 @@ namespace ValtaTo.CommonPlatform
 
         public static System.Collections.Generic.List<bool> DisplayInPaletteVal
         {
-            get { return _displayInPaletteVal; }
+            get { return _displayInPaletteVal ?? (_displayInPaletteVal = new System.Collections.Generic.List<bool>()); }
             set { _displayInPaletteVal = value; }
         }
 
