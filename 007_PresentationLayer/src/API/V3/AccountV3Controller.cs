@@ -199,7 +199,7 @@ namespace ValtaTo.API.V3
             output.Append("<tr class='admin-row-header'>"); // header
             foreach (DataColumn col in table.Columns)
             {
-                output.AppendFormat("<td>{0}</td>", col.ColumnName);
+                output.AppendFormat("<td>{0}</td>", WebUtility.HtmlEncode(col.ColumnName));
             }
 
             output.Append("</tr>");
@@ -211,7 +211,7 @@ namespace ValtaTo.API.V3
 
                 foreach (DataColumn col in table.Columns)
                 {
-                    output.AppendFormat("<td>{0}</td>", row[col.ColumnName]);
+                    output.AppendFormat("<td>{0}</td>", WebUtility.HtmlEncode(Convert.ToString(row[col.ColumnName])));
                 }
 
                 output.Append("</tr>");
@@ -476,12 +476,12 @@ namespace ValtaTo.API.V3
             ainfo.DisplayMode = request.DisplayMode;
 
             // If fav workspace changed and we have a new value set it
-            if (request.UserFavWorkspace != user.userprefs.UserFavWorkspace)
+            if (request.UserFavWorkspace != user.userprefs?.UserFavWorkspace)
             {
                 UserPreferencesBL.SetUserPreferencex(user.Id, Helper.UserPreference.UserFavWorkspace, request.UserFavWorkspace,user);
             }
 
-            if (request.DeveloperMode!=user.userprefs.DeveloperMode)
+            if (request.DeveloperMode!=user.userprefs?.DeveloperMode)
             {
                 UserBL.SetUserPreference(user.Id, typeof(bool), Helper.UserPreference.DeveloperMode, request.DeveloperMode);
             }
@@ -762,7 +762,7 @@ namespace ValtaTo.API.V3
 
             mevo.providerId = (attributes != null && attributes.Count > 0 && attributes.First().KeyValues != null) ? attributes.First().KeyValues[0] : -1;
 
-            mevo.DeveloperMode = user.userprefs.DeveloperMode;
+            mevo.DeveloperMode = user.userprefs?.DeveloperMode ?? false;
             return mevo;
         }
 
@@ -903,7 +903,7 @@ namespace ValtaTo.API.V3
                 TracerHelper.Error("Catching exception in v3/signin", "Platform", "LogOn");
                 ErrorHandler.UIHandleError(ex, "--v3/logon--:" + request.EmailAddress);
                 response.data = "Sorry, sign in failed. ";
-                response.MessageResults.Add(new MessageResult(ValtaTo.Utilities.Helper.MessageResultFieldTypes.AccountFields.ToString(), ex.Message, ValtaTo.Utilities.Helper.Status.Informational, ex.StackTrace));
+                response.MessageResults.Add(new MessageResult(ValtaTo.Utilities.Helper.MessageResultFieldTypes.AccountFields.ToString(), "Sorry, sign in failed.", ValtaTo.Utilities.Helper.Status.Informational, string.Empty));
             }
 
             return response;
