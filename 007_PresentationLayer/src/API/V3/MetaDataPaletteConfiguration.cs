@@ -152,6 +152,7 @@ namespace ValtaTo.API.V3
 
         [Route("")]
         [HttpOptions]
+        [NonAction]
         public IActionResult CreateMetaDataOptions()
         {
             OptionsHeaderProvider.addOptionHeadersToResponse(HttpContext);
@@ -353,8 +354,8 @@ namespace ValtaTo.API.V3
                 dtoMetaData.ScaleId = metaDataAPIDTO.ScaleId;
                 dtoMetaData.RankOrganizer = metaDataAPIDTO.RankOrganizer;
                 dtoMetaData.FunctionNameText = metaDataAPIDTO.FunctionNameText != null ? metaDataAPIDTO.FunctionNameText.Trim() : metaDataAPIDTO.FunctionNameText;
-                dtoMetaData.CategoryDisplayOrder = dtoMetaData.CategoryDisplayOrder;
-                dtoMetaData.FieldDisplayOrder = dtoMetaData.FieldDisplayOrder;
+                dtoMetaData.CategoryDisplayOrder = metaDataAPIDTO.CategoryDisplayOrder;
+                dtoMetaData.FieldDisplayOrder = metaDataAPIDTO.FieldDisplayOrder;
 
                 dtoMetaData.ShowInUserSettings = metaDataAPIDTO.ShowInUserSettings;
                 dtoMetaData.ShowUserSettingsFilter = metaDataAPIDTO.ShowUserSettingsFilter;
