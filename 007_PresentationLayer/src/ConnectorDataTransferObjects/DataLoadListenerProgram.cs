@@ -18,8 +18,8 @@ public class DataLoadListenerProgram: ValtaTo.CommonPlatform.ApiDTO
         Id =  loadprogram.Id;
         ListenerId = loadprogram.ListenerId;
         Guid = loadprogram.Guid;
-        Available = "N";
-        IsDefault = "N";
+        Available = loadprogram.Available;
+        IsDefault = loadprogram.IsDefault;
         LoadFileSourcePath = loadprogram.LoadFileSourcePath;
         LoadFileProcessPath = loadprogram.LoadFileProcessPath;
         LoadLogFileSourcePath = loadprogram.LoadLogFileSourcePath;
