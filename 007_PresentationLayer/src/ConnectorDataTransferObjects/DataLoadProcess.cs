@@ -16,8 +16,8 @@ public class DataLoadProcess : ValtaTo.CommonPlatform.ApiDTO
         Id = loadProcess.Id;
         ListenerId = loadProcess.ListenerId;
         LoadNumber = loadProcess.LoadNumber;
-        StartedOn = null;
-        EndedOn = null;
+        StartedOn = loadProcess.StartedOn;
+        EndedOn = loadProcess.EndedOn;
         Status = loadProcess.Status;
         Message = loadProcess.Message;
 
