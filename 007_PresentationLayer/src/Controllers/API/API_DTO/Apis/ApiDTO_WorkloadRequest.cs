@@ -62,6 +62,7 @@ namespace ValtaTo.PresentationLayer
         public ApiDTO_WorkloadRequest(DTO_WorkloadRequest dtoWorlLoadRequest)
         {
             this.id = dtoWorlLoadRequest.id;
+            this.actualRequesterId = dtoWorlLoadRequest.actualRequesterId;
             this.siteId = dtoWorlLoadRequest.siteId;
             this.priority = dtoWorlLoadRequest.priority;
             this.requestType = dtoWorlLoadRequest.requestType;
