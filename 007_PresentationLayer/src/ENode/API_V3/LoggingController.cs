@@ -46,7 +46,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API_V3
             {
                 string dirname = Path.GetDirectoryName(filePath)!;
                 string fullDirPath = Path.GetFullPath(dirname);
-                string tempFile = fullDirPath + "\\tempFile.log";
+                string tempFile = fullDirPath + "\\tempFile_" + Guid.NewGuid().ToString("N") + ".log";
                 System.IO.File.Copy(filePath, tempFile);
                 if (System.IO.File.Exists(tempFile))
                 {
@@ -55,7 +55,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API_V3
                     {
                         foreach (var line in lines)
                         {
-                            response.data +="<br>"+ line;
+                            response.data +="<br>"+ HttpUtility.HtmlEncode(line);
                         }
 
                     }
