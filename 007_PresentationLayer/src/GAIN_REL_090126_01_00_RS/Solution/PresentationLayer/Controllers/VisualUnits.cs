@@ -1176,7 +1176,11 @@ namespace ValtaTo.API.V3
                 }
                 if(reqVisualUnitData.tempVuId >0 && reqVisualUnitData.id !=  reqVisualUnitData.tempVuId)
                 {
-                    VisualUnitDAL.DeleteVisualUnitList(new List<int>() { reqVisualUnitData.tempVuId });
+                    DTO_VisualUnit tempVisualUnit = VisualUnitBL.GetVisualUnit(reqVisualUnitData.tempVuId);
+                    if (tempVisualUnit != null && tempVisualUnit.UserId == loggedInUser.Id)
+                    {
+                        VisualUnitDAL.DeleteVisualUnitList(new List<int>() { reqVisualUnitData.tempVuId });
+                    }
                 }
 
                 //maintaining the viewer type changed, for rebuild UI instead of refreshing.
