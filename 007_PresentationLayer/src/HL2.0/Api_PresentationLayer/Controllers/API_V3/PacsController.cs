@@ -34,7 +34,7 @@ namespace PresentationLayer.Controllers.API_V3
             {
                 case "intelerad":
                     //url for intelerad to get pacs session
-                    string endPoint2 = "UserAuthentication?action=createSession&username=" + pacsUserName + "&authToken=" + ((JObject)appSettingsObj.GetValue(configKey))?.GetValue("authToken") + "&pacsUser=foundations&clientId=" + ((JObject)appSettingsObj.GetValue(configKey))?.GetValue("clientId");
+                    string endPoint2 = "UserAuthentication?action=createSession&username=" + Uri.EscapeDataString(pacsUserName) + "&authToken=" + ((JObject)appSettingsObj.GetValue(configKey))?.GetValue("authToken") + "&pacsUser=foundations&clientId=" + ((JObject)appSettingsObj.GetValue(configKey))?.GetValue("clientId");
 
                     using (var client = new HttpClient())
                     {
