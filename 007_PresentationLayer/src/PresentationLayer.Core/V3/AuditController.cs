@@ -93,7 +93,7 @@ public class AuditController : ControllerBase
             AuditFrom = (string.IsNullOrEmpty(request.auditFrom) ? null : (new DateTime?(DateTime.ParseExact(request.auditFrom.Trim(), "MM/dd/yyyy h:mm tt", System.Globalization.CultureInfo.InvariantCulture)))),
             AuditTo = (string.IsNullOrEmpty(request.auditTo) ? null : (new DateTime?(DateTime.ParseExact(request.auditTo.Trim(), "MM/dd/yyyy h:mm tt", System.Globalization.CultureInfo.InvariantCulture)))),
             AuditUser = request.auditUser,
-            AuditMessage = request.auditMessage.Trim(),
+            AuditMessage = request.auditMessage?.Trim(),
             PageNumber = ((request.pageNumber <= 0) ? 1 : request.pageNumber),
             PageSize = ((request.pageSize > 0 && request.pageSize < 500) ? request.pageSize : 200)
         };
