@@ -86,7 +86,7 @@ public class UploadFilesController : ControllerBase
             throw new FoundationsException("Please contact SystemAdmin.", ListenerBL.Validation_err_message_hints["Please contact SystemAdmin."]);
         }
 
-        return new UploadFilesAPIdto_Upload() { Value = true };
+        return new UploadFilesAPIdto_Upload() { Value = string.IsNullOrEmpty(msg) };
 
     }
 
@@ -151,7 +151,7 @@ public class UploadFilesController : ControllerBase
                         string listenerPath = Path.Combine(listener.ListenerProgramList[0].LoadFileDownloadPath, "downloader", "data");
                         using (MemoryStream ms = new MemoryStream(dTOUploadFileDetails.FileInBytes))
                         {
-                            using (FileStream filenew = new FileStream(Path.Combine(listenerPath, dTOUploadFileDetails.FileName), FileMode.Create, System.IO.FileAccess.ReadWrite))
+                            using (FileStream filenew = new FileStream(Path.Combine(listenerPath, Path.GetFileName(dTOUploadFileDetails.FileName)), FileMode.Create, System.IO.FileAccess.ReadWrite))
                             {
                                 ms.WriteTo(filenew);
                                 apiDTO_UploadFileDetails.StatusCode = 1;
