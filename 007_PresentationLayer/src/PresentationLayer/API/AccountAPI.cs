@@ -172,12 +172,11 @@ namespace ValtaTo.PresentationLayer
             this.ShareType = string.Empty;
         }
 
-        public ApiDTO_ShareUserInfo(DTO_ShareUserInfo request)
+        public ApiDTO_ShareUserInfo(DTO_ShareUserInfo request) : this()
         {
             if (request == null)
             {
-                ApiDTO_ShareUserInfo r = new ApiDTO_ShareUserInfo();
-                r.MessageResults.Add(new MessageResult("SharedUsers", "UNAUTHORIZED ACCESS", Helper.Status.Error, string.Empty));
+                this.MessageResults.Add(new MessageResult("SharedUsers", "UNAUTHORIZED ACCESS", Helper.Status.Error, string.Empty));
                 return;
             }
             this.UserId = request.UserId;
