@@ -119,8 +119,8 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
 
         private void EnforceV3Response(ObjectResult response)
         {
-            bool isValidSetOfApiDTOsInResult = (response.Value != null &&
-                response.Value.GetType().IsSubclassOf(typeof(ApiDTO))) || response.Value.GetType() == typeof(HLResponse);
+            bool isValidSetOfApiDTOsInResult = response.Value != null &&
+                (response.Value.GetType().IsSubclassOf(typeof(ApiDTO)) || response.Value.GetType() == typeof(HLResponse));
             if(!isValidSetOfApiDTOsInResult)
             {
                 object val = response.Value;
@@ -145,7 +145,7 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
             {
                 resultType = resultEnumerable.FirstOrDefault();
             }
-            object messageResults = resultType.GetType().GetProperty("MessageResults") != null ? resultType.GetType().GetProperty("MessageResults").GetValue(resultType, null) : null;
+            object messageResults = resultType != null && resultType.GetType().GetProperty("MessageResults") != null ? resultType.GetType().GetProperty("MessageResults").GetValue(resultType, null) : null;
             ICollection resultEnum = resultValue as ICollection;
             if (resultEnum != null)
             {
