@@ -26,6 +26,10 @@ public class Log4netController : ControllerBase
     [RequiresAuthorizationFor(new HLOperation[] { HLOperation.VIEW_ERROR_LOGS }, false)]
     public Log4netApiDTO_Log4netConfig SaveLog4netConfig(Log4netApiDTO_Log4netConfig config)
     {
+        DTO_User loggedInUser = ControllerHelper.GetLoggedInUser(Request);
+        if(loggedInUser.UserTypeNum != UserType.SYSADMIN)
+            throw new FoundationsException("Sorry, you are not allowed to access this page.", "");
+
         var dtoConfig = new Log4netDTO_Log4netConfig
         {
             TracerLog = config.TracerLog,
@@ -46,7 +50,7 @@ public class Log4netController : ControllerBase
     }
 
     [HttpOptions]
-    [Route("")]
+    [Route("", Order = 1)]
     public IActionResult GetLogFileDataOptions()
     {
         OptionsHeaderProvider.addOptionHeadersToResponse(this.HttpContext);
