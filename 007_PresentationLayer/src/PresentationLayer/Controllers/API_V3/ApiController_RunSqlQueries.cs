@@ -7,6 +7,7 @@ using static ValtaTo.Utilities.Helper;
 using Microsoft.AspNetCore.Mvc;
 using PresentationLayer.APIDTOs;
 using System;
+using System.Text.RegularExpressions;
 
 namespace ValtaTo.PresentationLayer.Controllers.API_V3
 {
@@ -58,6 +59,10 @@ namespace ValtaTo.PresentationLayer.Controllers.API_V3
                                 }
 
                             }
+                        if (Regex.IsMatch(Regex.Replace(query, @"'[^']*'|\[[^\]]*\]", " "), @"\b(truncate|update|delete|alter|insert|create|drop)\b", RegexOptions.IgnoreCase))
+                        {
+                            isSqlError = 1;
+                        }
                         
                         if (!words[0].ToLower().StartsWith("select") || isSqlError == 1)
                         {
