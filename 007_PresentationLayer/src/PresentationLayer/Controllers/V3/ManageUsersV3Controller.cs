@@ -154,6 +154,10 @@ namespace ValtaTo.API.V3
             if (UserId > 0)
             {
                 DTO_User currentUser = ControllerHelper.GetLoggedInUser(Request);
+                if (UserId != currentUser.Id && !currentUser.IsFeatureAllowed(HLOperation.EDIT_USER))
+                {
+                    throw new Exception("Critical Error - Unauthorised access - GetUserSavedAttributes");
+                }
                 DTO_User user = UserBL.GetUserById(UserId, false);
                 savedAttributes.userSavedAttributes = user.GetUserAttributes();
                 savedAttributes.providerFullName = "";
