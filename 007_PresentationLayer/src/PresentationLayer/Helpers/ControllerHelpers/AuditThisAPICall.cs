@@ -69,7 +69,7 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
         {
             AddTraceHelperInfo(string.Empty,
                     actionContext.HttpContext.Request);
-            timeExecutingString = DateTime.Now;
+            actionContext.HttpContext.Items[(this, nameof(timeExecutingString))] = DateTime.Now;
 
             if(this.auditMessageString != null)
             {
@@ -93,7 +93,7 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
 
             string methodCallDescriptionString = AddTraceHelperInfo( "OnActionExecuting - " , actionExecutedContext.HttpContext.Request);
             string actionString = string.Empty;
-            TimeSpan serviceProcessSpan = DateTime.Now.Subtract(timeExecutingString);
+            TimeSpan serviceProcessSpan = DateTime.Now.Subtract((DateTime)actionExecutedContext.HttpContext.Items[(this, nameof(timeExecutingString))]);
             AuditBL.AddActivity( Helper.SafeToString( actionExecutedContext.HttpContext.Connection.RemoteIpAddress ) , userObject.Id ,ActivityType.AUDIT_TRAIL  , methodCallDescriptionString,serviceProcessSpan );
          }
 
