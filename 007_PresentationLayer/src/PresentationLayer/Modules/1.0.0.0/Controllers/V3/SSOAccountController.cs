@@ -61,7 +61,7 @@ namespace ValtaTo.API.V3
             using (var chain = new X509Chain())
             {
                 // Configure chain to allow self-signed certificates
-                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
                 chain.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
                 chain.ChainPolicy.UrlRetrievalTimeout = TimeSpan.FromSeconds(5);
 
@@ -79,12 +79,12 @@ namespace ValtaTo.API.V3
                     // Log chain status errors
                     foreach (var status in chain.ChainStatus)
                     {
-                        // Ignore revocation errors when checks are disabled
+                        // Ignore revocation errors when status cannot be determined
                         // 0x80092013 = CRYPT_E_NO_REVOCATION_CHECK (offline revocation)
                         if (status.Status == X509ChainStatusFlags.RevocationStatusUnknown ||
                              status.Status == X509ChainStatusFlags.OfflineRevocation)
                         {
-                            // Skip revocation errors since we disabled revocation checking
+                            // Skip revocation errors when status cannot be determined
                             continue;
                         }
 
