@@ -184,6 +184,9 @@ namespace Foundations.ProgramTests
         {
             JObject ping = await site.Call(HttpMethod.Get, "/API/v3/Utility/ping");
             Assert.Equal((200, "alive"), ((int)ping["httpStatus"], (string)ping["statusMessage"]));
+            // the front end is served, the settings beside it are not
+            Assert.Equal(HttpStatusCode.OK, (await site.Send(HttpMethod.Get, "/ux/index.html")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await site.Send(HttpMethod.Get, "/appsettings.json")).StatusCode);
         }
     }
 }

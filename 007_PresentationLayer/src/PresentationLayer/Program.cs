@@ -95,12 +95,12 @@ public class Program
             .AddCertificate(options =>
             {
                 // Configure allowed certificate types
-                options.AllowedCertificateTypes = CertificateTypes.All;
+                options.AllowedCertificateTypes = CertificateTypes.Chained;
 
                 // Configure certificate validation
-                options.RevocationMode = X509RevocationMode.NoCheck;
-                options.ValidateCertificateUse = false;
-                options.ValidateValidityPeriod = false;
+                options.RevocationMode = X509RevocationMode.Online;
+                options.ValidateCertificateUse = true;
+                options.ValidateValidityPeriod = true;
                 options.Events = new CertificateAuthenticationEvents
                 {
                     OnCertificateValidated = context =>
@@ -208,6 +208,8 @@ public class Program
         app.UseSystemWebAdapters();
         app.MapDefaultControllerRoute();
         app.MapControllers();                   // ?? for API
+        string installerPath = Path.Combine(Directory.GetCurrentDirectory(), "FoundationsNativeMessagingInstaller.exe");
+        app.MapGet("/FoundationsNativeMessagingInstaller.exe", () => File.Exists(installerPath) ? Results.File(installerPath, "application/octet-stream") : Results.NotFound());
 
         string connectionString = app.Configuration.GetConnectionString(app.Configuration.GetSection("ConnectionStrings").GetChildren().First().Key.ToString());
         AppSettingBL.InitializeApplication(connectionString);
@@ -221,7 +223,8 @@ public class Program
         return new StaticFileOptions
         {
             ContentTypeProvider = provider,
-            FileProvider = new PhysicalFileProvider(Directory.GetCurrentDirectory()),
+            FileProvider = new PhysicalFileProvider(Path.Combine(Directory.GetCurrentDirectory(), "ux")),
+            RequestPath = "/ux",
             ServeUnknownFileTypes = true
         };
     }
