@@ -33,7 +33,7 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
                 {
                     ErrorHandler.AppHandleError(context.Exception, userEmail);
                 }
-                context.Result = new ContentResult { Content = "An unexpected error occurred while processing the request." };
+                context.Result = new ContentResult { Content = "An unexpected error occurred while processing the request.", StatusCode = 500 };
             }
         }
 
