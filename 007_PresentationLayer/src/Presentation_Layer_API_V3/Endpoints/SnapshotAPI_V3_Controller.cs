@@ -106,7 +106,7 @@ public class SnapshotController : ControllerBase
                     deleteSnapshotLink = "";
                 }
 
-                response.createdInfoAsHtml = string.Format("<div class='snapshot-info'><span class='strong sub-info'>By</span> <span>{0}</span> <span class='strong sub-info'>on</span> <span title='{1}'>{2}</span></div><div class='delete-snapshot-btn'>{3}</div>", snapshotCreatedByFullName, Helper.GetDateTimeFormattedFull(dsSnapshot.CreatedOn), Helper.GetDateTimeFormattedDiff(DateTime.Now, dsSnapshot.CreatedOn), deleteSnapshotLink);
+                response.createdInfoAsHtml = string.Format("<div class='snapshot-info'><span class='strong sub-info'>By</span> <span>{0}</span> <span class='strong sub-info'>on</span> <span title='{1}'>{2}</span></div><div class='delete-snapshot-btn'>{3}</div>", snapshotCreatedByFullName.Encode(EncodeType.HtmlEncode), Helper.GetDateTimeFormattedFull(dsSnapshot.CreatedOn), Helper.GetDateTimeFormattedDiff(DateTime.Now, dsSnapshot.CreatedOn), deleteSnapshotLink);
 
                 response.createdByFullName = snapshotCreatedByFullName;
 
@@ -151,7 +151,7 @@ public class SnapshotController : ControllerBase
     public ActionResult ProcessRequest(int visualUnitId, string snapshotGuid, int userId)
     {
 
-        DTO_User loggedInUser = BusinessLayer.UserBL.GetUserById(userId, false, false);
+        DTO_User loggedInUser = ControllerHelper.GetLoggedInUser(Request);
         try
         {
             DTO_VisualUnit visualUnit = BusinessLayer.VisualUnitBL.GetVisualUnit(visualUnitId, loggedInUser, "displaytime", true, false);
@@ -223,7 +223,7 @@ public class SnapshotController : ControllerBase
                 sbNote.AppendFormat("<li id='row_snapshot_note_{0}'>", guid);
                 sbNote.AppendFormat("<div class='note' style='word-wrap: break-word'>{0}</div>", dsSnapshotNote.Note.Encode(EncodeType.HtmlEncode).ConvertBreaks());
                 sbNote.AppendFormat("<div class='note-wrapper'>");
-                sbNote.AppendFormat("<div class='note-info smaller'><div>{0}</div><div class='sub-info' title='{1}'>{2}</div></div>", fullName, createdOnCompleteText, createdOnText);
+                sbNote.AppendFormat("<div class='note-info smaller'><div>{0}</div><div class='sub-info' title='{1}'>{2}</div></div>", fullName.Encode(EncodeType.HtmlEncode), createdOnCompleteText, createdOnText);
                 if (dsSnapshotNote.UserId == signedInUserId)
                 {
                     sbNote.AppendFormat("<div class='note-actions'><a id='link_delete_snapshot_note_{0}' href='javascript:void(0);' onclick=\"javascript:valtaToWorkspaceVU.showDeleteSnapshotNoteDialog('{1}', '{2}'); return false;\">Delete</a></div>", id, id, guid);
