@@ -77,7 +77,7 @@ namespace ValtaTo.API.V3
                 clientDtoResponse = AP_StatCaseManagerBL.RunStatCase_Form(visualUnit, signedInUser, reqRunVUData);
                 clientDtoResponse.vuDetails = visualUnit;
                 clientDtoResponse.viewerType = VisualUnitViewerType.STAT_PORTAL;
-                clientDtoResponse.actionsDisplayAsHtml = AP_StatCaseManagerBL.GetActionsDisplaySection_ActivePanel(visualUnit, clientDtoResponse.userContext, VisualUnitViewerType.STAT_PORTAL, null, 0, null, "No", websiteDTO.PrivacyLock, websiteDTO.AppGUID);
+                clientDtoResponse.actionsDisplayAsHtml = AP_StatCaseManagerBL.GetActionsDisplaySection_ActivePanel(visualUnit, clientDtoResponse.userContext, VisualUnitViewerType.STAT_PORTAL, null, 0, null, "No", websiteDTO?.PrivacyLock ?? Utilities.Helper.PrivacyLock.None, websiteDTO?.AppGUID);
 
                 clientDtoResponse.statusCode = OperationStatusCode.Success;
                 ApiDtoResponse = new ApiDtoRunActivePanel(clientDtoResponse);
@@ -93,7 +93,7 @@ namespace ValtaTo.API.V3
                     return ApiDtoResponse;
                 }
 
-                clientDtoResponse.actionsDisplayAsHtml = AP_StatCaseManagerBL.GetActionsDisplaySection_ActivePanel(visualUnit, clientDtoResponse.userContext, VisualUnitViewerType.STAT_PORTAL, null, 0, null, "No", websiteDTO.PrivacyLock, websiteDTO.AppGUID);
+                clientDtoResponse.actionsDisplayAsHtml = AP_StatCaseManagerBL.GetActionsDisplaySection_ActivePanel(visualUnit, clientDtoResponse.userContext, VisualUnitViewerType.STAT_PORTAL, null, 0, null, "No", websiteDTO?.PrivacyLock ?? Utilities.Helper.PrivacyLock.None, websiteDTO?.AppGUID);
                 clientDtoResponse.displayMessage = "Something went wrong. We have informed the support team. Please try the operation again.";
                 clientDtoResponse.statusCode = OperationStatusCode.RecordNotFound;
 
