@@ -82,7 +82,7 @@ namespace Foundations.ProgramTests
             (int minutes, _, _) = await ReportData.Make(site);
             await site.Call(HttpMethod.Post, "/API/v3/Workspace/" + wsid + "/visualunits", Site.Form(("WorkspaceId", id.ToString()), ("VisualUnits[0].VisualUnitId", minutes.ToString())), admin);
             Assert.Equal(minutes, (int)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid + "/visualunits", token: admin))["data"].Single()["id"]);
-            await site.Call(HttpMethod.Delete, "/API/v3/Workspace/" + wsid + "/visualunits", Site.Form(("visualUnitId", minutes.ToString())), admin);
+            Assert.True((bool)(await site.Call(HttpMethod.Delete, "/API/v3/Workspace/" + wsid + "/visualunits", Site.Form(("visualUnitId", minutes.ToString())), admin))["data"]["Value"]);
             Assert.Empty((await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid + "/visualunits", token: admin))["data"]);
             Assert.True((bool)(await site.Call(HttpMethod.Post, "/API/v3/Workspace/CheckDelete", Site.Form(("dashBoardId", id.ToString())), admin))["data"]["allowDelete"]);
             Assert.Equal("Quality", (string)(await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + wsid, token: admin))["data"]["Name"]);

@@ -350,7 +350,7 @@ namespace ValtaTo.API.V3
             DTO_User userContext = ControllerHelper.GetLoggedInUser(Request);
 
             var workspaces = UserDashBoardBL.GetFilteredDashBoardsList(userContext.Id, userContext, search.searchValue)
-            .GroupBy(x => x.db.Name)
+            .GroupBy(x => x.db.DashBoardId)
                 .Select(g => g.First())
                 .ToList();
             return workspaces.Select(workspaceL =>
@@ -407,7 +407,7 @@ namespace ValtaTo.API.V3
                 }
                 apiWorkspace.VisualUnits.ForEach(vu =>
                 {
-                    DTO_VisualUnit visualunit = new DTO_VisualUnit();
+                    DTO_VisualUnit visualunit = VisualUnitBL.GetVisualUnit(vu.VisualUnitId, userContext, "displaytime", false, false) ?? new DTO_VisualUnit();
                     vu.AvailableViewerTypes = RunVUBL.RunVisualUnitBase.GetAvailableChartTypes(visualunit, ref chartVariationType);
                     vu.AddedToFavourite = favourites.Contains(vu.VisualUnitId);
                 });
@@ -839,7 +839,7 @@ namespace ValtaTo.API.V3
             {
                 response.MessageResults.Add(new MessageResult(MessageResultFieldTypes.operationMessage.ToString(),"Invalid Detach Request", Status.Error));
             }
-            return new ApiDTO_Bool { Value = true, MessageResults = response.MessageResults };
+            return new ApiDTO_Bool { Value = response.Status.OperationStatus == MessageStatus.StatusType.Success, MessageResults = response.MessageResults };
         }
     }
 
