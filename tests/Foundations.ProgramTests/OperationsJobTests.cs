@@ -30,6 +30,7 @@ namespace Foundations.ProgramTests
             await ReportData.Make(site);
             string admin = await site.AdminToken();
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable", token: admin))["data"], table => (string)table["TableName"] == "fact_Visit");
+            Assert.Equal(System.Net.HttpStatusCode.OK, (await site.Send(HttpMethod.Options, "/API/v3/MetaDataTable")).StatusCode);
             JObject visits = await site.Call(HttpMethod.Get, "/API/v3/MetaDataTable/fact_Visit", token: admin);
             Assert.Equal(("VisitId", "fv", "Fact"), ((string)visits["data"]["PrimaryKeyName"], (string)visits["data"]["AliasName"], (string)visits["data"]["TableType"]));
             await site.Call(HttpMethod.Post, "/API/v3/MetaDataTableRelation", new { TableName = "fact_Visit", RelatedTableName = "dim_Site", FK_Name = "SiteId" }, admin);

@@ -97,6 +97,7 @@ namespace ValtaTo.API.V3
 
         [Route("")]
         [HttpOptions]
+        [NonAction]
         public IActionResult CreateMetaDataTableOptions()
         {
             OptionsHeaderProvider.addOptionHeadersToResponse(HttpContext);
@@ -126,6 +127,7 @@ namespace ValtaTo.API.V3
         /// </summary>
         [Route("")]
         [HttpOptions]
+        [NonAction]
         public IActionResult UpdateMetaDataTableOptions()
         {
             OptionsHeaderProvider.addOptionHeadersToResponse(HttpContext);
