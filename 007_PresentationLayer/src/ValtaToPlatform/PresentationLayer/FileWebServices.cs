@@ -64,7 +64,7 @@ namespace ValtaTo.PresentationLayer
 
                             using (var ms = new MemoryStream(request.FileInBytes))
                             {
-                                using (FileStream stream = new FileStream(Path.Combine(uploadPath, request.FileName), FileMode.Create, FileAccess.ReadWrite))
+                                using (FileStream stream = new FileStream(Path.Combine(uploadPath, Path.GetFileName(request.FileName)), FileMode.Create, FileAccess.ReadWrite))
                                 {
                                     ms.WriteTo(stream);
                                     response.StatusCode = 1;
