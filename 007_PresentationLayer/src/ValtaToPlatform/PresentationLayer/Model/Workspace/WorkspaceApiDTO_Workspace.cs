@@ -43,6 +43,8 @@ namespace ValtaTo.PresentationLayer
             set
             {
                 _Privacy = value.ConvertToInt32();
+                if (Privacy == null)
+                    Privacy = new WorkspaceApiDTO_PrivacyLock();
                 Privacy.Value = _Privacy;
             }
         }
