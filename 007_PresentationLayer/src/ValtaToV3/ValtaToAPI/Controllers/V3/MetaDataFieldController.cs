@@ -58,6 +58,7 @@ namespace ValtaTo.API.V3
             catch (Exception err)
             {
                 ErrorHandler.UIHandleError(err, (null == loggedInUser ? "null service client" : loggedInUser.FullName) + "clientDtoRequest:" + reqGetFilterValueList.ToString());
+                metaDataFilterValueeAPI = null;
             }
 
             if (metaDataFilterValueeAPI != null)
