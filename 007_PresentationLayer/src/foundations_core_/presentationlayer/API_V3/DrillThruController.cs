@@ -24,7 +24,7 @@ namespace PresentationLayer.Controllers.API_V3;
 [Route("API/v3/Drillthru")]
 public class DrillThruController : ControllerBase
 {
-    [Route("")]
+    [Route("{drillThruSetId:int}/{visualunitId:int}")]
     [HttpOptions]
     public IActionResult DrillThruVisualUnitWithId()
     {
