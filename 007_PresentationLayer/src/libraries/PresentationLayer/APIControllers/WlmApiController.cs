@@ -72,6 +72,15 @@ namespace ValtaTo.API
 
         }
 
+        private static void AssertWlmPermission(DataTransferObjects.DTO_User user)
+        {
+            var listOfHLOperation = new List<HLOperation> { HLOperation.WORKLOAD_MANAGER_READ, HLOperation.WORKLOAD_MANAGER_WRITE };
+            if (UserOperationsBL.AssertContext(user, listOfHLOperation, false) != MessageStatus.StatusType.VALID)
+            {
+                throw new FoundationsException("Authorization Failed.", "WLM Operation is not permitted", false);
+            }
+        }
+
         [Microsoft.AspNetCore.Mvc.HttpGet("perms")]
         [RequiresAuthentication]
         public WlmAPIDTO_WlmPermissions GetPermissions()
@@ -119,9 +128,10 @@ namespace ValtaTo.API
 
         [Microsoft.AspNetCore.Mvc.HttpGet("list/{statusCode}")]
         [RequiresAuthentication]
-        public HLResponse GetList([Microsoft.AspNetCore.Mvc.FromBody] List<int> siteIds, [Microsoft.AspNetCore.Mvc.FromQuery] int statusCode)
+        public HLResponse GetList([Microsoft.AspNetCore.Mvc.FromBody] List<int> siteIds, [Microsoft.AspNetCore.Mvc.FromRoute] int statusCode)
         {
             DataTransferObjects.DTO_User user = ControllerHelper.GetLoggedInUser(Request);
+            AssertWlmPermission(user);
 
             HLResponse response = new HLResponse();
 
@@ -172,7 +182,10 @@ namespace ValtaTo.API
             listOfHLOperation.Add(HLOperation.WORKLOAD_MANAGER_READ);
             listOfHLOperation.Add(HLOperation.WORKLOAD_MANAGER_WRITE);
 
-            UserOperationsBL.AssertContext(user, listOfHLOperation, false);
+            if (UserOperationsBL.AssertContext(user, listOfHLOperation, false) != MessageStatus.StatusType.VALID)
+            {
+                throw new FoundationsException("Authorization Failed.", "WLM Operation is not permitted", false);
+            }
             List<DTO_WorkloadRequest> WlmList = WorkloadManagerBL.GetWlmList(siteIds, statusCode);
 
             if (WlmList != null)
@@ -206,6 +219,7 @@ namespace ValtaTo.API
         [RequiresAuthentication]
         public ApiDTO_WorkloadRequest GetWlmRecord(int recordid)
         {
+            AssertWlmPermission(ControllerHelper.GetLoggedInUser(Request));
             DTO_WorkloadRequest dTO_WorkloadRequest = WorkloadManagerBL.GetWlmRecord(recordid);
             ApiDTO_WorkloadRequest apiDTO_WorkloadRequest = new ApiDTO_WorkloadRequest(dTO_WorkloadRequest);
             if (apiDTO_WorkloadRequest != null)
@@ -278,6 +292,7 @@ namespace ValtaTo.API
         {
 
             HLResponse response = new HLResponse();
+            AssertWlmPermission(ControllerHelper.GetLoggedInUser(Request));
             List<DTO_wlmComment> WlmList = WorkloadManagerBL.GetWlmComments(requestId);
             if (WlmList != null)
             {
