@@ -49,10 +49,10 @@ namespace ValtaTo.API.V3
                         PacsConfiguration.PACSSpecificConfiguration["baseURL"] = ((JObject)settings.GetValue(firstProperty)).GetValue("url")?.ToString();
                         break;
                     case "isite":
-                        PacsConfiguration.PACSSpecificConfiguration = settings.GetValue("isite").ToObject<Dictionary<string, string>>();
+                        PacsConfiguration.PACSSpecificConfiguration = settings.GetValue(firstProperty).ToObject<Dictionary<string, string>>();
                         break;
                     case "visage":
-                        PacsConfiguration.PACSSpecificConfiguration = settings.GetValue("visage").ToObject<Dictionary<string, string>>();
+                        PacsConfiguration.PACSSpecificConfiguration = settings.GetValue(firstProperty).ToObject<Dictionary<string, string>>();
                         break;
                     default:
                         break;
