@@ -125,8 +125,21 @@ namespace ValtaTo.API.V3
                         ValidationMessageResult.HelpMessage = Status.ERROR;
                         return LeaveRequest;
                     }
+                    if (RequesterProvider == null)
+                    {
+                        LeaveRequest.MessageResults.Add(ValidationMessageResult);
+                        ValidationMessageResult.HelpMessage = Status.ERROR;
+                        return LeaveRequest;
+                    }
                     if (RequesterProvider.ProviderKey != LeaveRequest.requester.jsonSafeId)
                         RequestForOtherUser = true;
+                    if (RequestForOtherUser && !CurrentUser.IsFeatureAllowed(HLOperation.LEAVE_MANAGE))
+                    {
+                        ValidationMessageResult.Message = "Leave request access denied";
+                        ValidationMessageResult.HelpMessage = Status.ERROR;
+                        LeaveRequest.MessageResults.Add(ValidationMessageResult);
+                        return LeaveRequest;
+                    }
                     if (RequestForOtherUser)
                     { 
                         Dictionary<string, object> usersCondition = new Dictionary<string, object>
@@ -355,6 +368,13 @@ namespace ValtaTo.API.V3
                 return LeaveRequest;
             }
             DTO_LeaveApplication requestOldDetails = BusinessLayer.LeaveManagerBL.GetLeaveDetails(LeaveRequest.id);
+            if (requestOldDetails == null)
+            {
+                ValidationMessageResult.Message = "Leave request not found";
+                ValidationMessageResult.HelpMessage = Status.ERROR;
+                LeaveRequest.MessageResults.Add(ValidationMessageResult);
+                return LeaveRequest;
+            }
             LeaveRequest.modifiedByUser = new ApiDTO_MinimalProvider(LoggedInProvider);
             LeaveRequest.approvedByUser = (requestOldDetails.ApproverUserId == -1 || requestOldDetails.ApproverUserId == LoggedInProvider.ProviderKey)
                                             && (LeaveRequest.requestStatus == (int)LMS_LeaveRequestStatus.APPROVED || LeaveRequest.requestStatus == (int)LMS_LeaveRequestStatus.UNAPPROVED)
