@@ -270,9 +270,9 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
             if (dtoVisualUnit.UserId > 0)
             {
                 user = UserBL.GetUserShallowById(dtoVisualUnit.UserId);
-                if (userContext != null)
+                if (user != null)
                 {
-                    lastUpdatedByUserName = string.Format("{0} {1}", userContext.FirstName, userContext.LastName);
+                    lastUpdatedByUserName = string.Format("{0} {1}", user.FirstName, user.LastName);
                 }
             }
             else
