@@ -355,11 +355,11 @@ namespace PresentationLayer.Controllers.API_V3
                         if (contentType == "image/jpeg" || contentType == "image/png" || contentType == "image/svg+xml")
                         {
 
-                            notes.Append("<div class='note'><p>" + Helper.ConvertBreaks(Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode)) + "</p><a href='" + downloadpath + "' target='_blank'><img src=" + downloadpath + " style='max-height:100px;max-width:100px;'/></a><div>" + data.fromFile + "<a href='" + downloadpath + "' style='margin-left:10px;'>Download</a></div></div>");
+                            notes.Append("<div class='note'><p>" + Helper.ConvertBreaks(Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode)) + "</p><a href='" + downloadpath + "' target='_blank'><img src=" + downloadpath + " style='max-height:100px;max-width:100px;'/></a><div>" + Helper.Encode(data.fromFile, Helper.EncodeType.HTMLEncode) + "<a href='" + downloadpath + "' style='margin-left:10px;'>Download</a></div></div>");
                         }
                         else
                         {
-                            notes.Append("<div class='note'><p>" + Helper.ConvertBreaks(Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode)) + "</p><a href='" + downloadpath + "' target='_blank'><img src='" + Helper.GetFullyQualifiedApplicationPath() + "/images/file-icon-md.png' style='max-height:100px;max-width:100px;'/></a><div>" + data.fromFile + "<a href='" + downloadpath + "' style='margin-left:10px;'>Download</a></div></div>");
+                            notes.Append("<div class='note'><p>" + Helper.ConvertBreaks(Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode)) + "</p><a href='" + downloadpath + "' target='_blank'><img src='" + Helper.GetFullyQualifiedApplicationPath() + "/images/file-icon-md.png' style='max-height:100px;max-width:100px;'/></a><div>" + Helper.Encode(data.fromFile, Helper.EncodeType.HTMLEncode) + "<a href='" + downloadpath + "' style='margin-left:10px;'>Download</a></div></div>");
                         }
                     }
                     else
@@ -368,16 +368,16 @@ namespace PresentationLayer.Controllers.API_V3
                             && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
                         if (isUrl)
                         {
-                            notes.AppendFormat("<div class='note'> <a href='{0}' target='_blank'>{1}</a></div>", Helper.ConvertBreaks(Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode)), dRow.Note);
+                            notes.AppendFormat("<div class='note'> <a href='{0}' target='_blank'>{1}</a></div>", Helper.ConvertBreaks(Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode)), Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode));
                         }
                         else
                         {
-                            notes.AppendFormat("<div class='note'>{0}</div>", dRow.Note);
+                            notes.AppendFormat("<div class='note'>{0}</div>", Helper.ConvertBreaks(Helper.Encode(dRow.Note, Helper.EncodeType.HTMLEncode)));
                         }
 
                     }
                     notes.AppendFormat("<div class='note-wrapper'>");
-                    notes.AppendFormat("<div class='note-info smaller'><div>{0}</div><div class='sub-info apply-timeago' title='{1}'>{2}</div></div>", fullName, dRow.CreatedOn.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"), dRow.CreatedOn.ToString("yyyy-MM-ddTHH:mm:ssKZ"));
+                    notes.AppendFormat("<div class='note-info smaller'><div>{0}</div><div class='sub-info apply-timeago' title='{1}'>{2}</div></div>", Helper.Encode(fullName, Helper.EncodeType.HTMLEncode), dRow.CreatedOn.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"), dRow.CreatedOn.ToString("yyyy-MM-ddTHH:mm:ssKZ"));
                     if (dRow.UserId != signedInUserId)
                     {
                         notes.Append("<div class='note-actions'>&nbsp;</div>");
@@ -392,7 +392,6 @@ namespace PresentationLayer.Controllers.API_V3
             else
             {
                 notes.Append("<li id='row_snapshot_note_0' class='no-notes'>No notes found.</li>");
-                throw new FoundationsException("Internal Server Error : No Help RequestNotes Found", "No Help RequestNotes Found");
             }
 
             return notes.ToString();
