@@ -182,6 +182,7 @@ namespace ValtaTo.API.V3
 
         [Route("")]
         [HttpOptions]
+        [NonAction]
         public IActionResult CreateMetadataDrillThruSet()
         {
             OptionsHeaderProvider.addOptionHeadersToResponse(HttpContext);
@@ -228,6 +229,7 @@ namespace ValtaTo.API.V3
 
         [Route("")]
         [HttpOptions]
+        [NonAction]
         public IActionResult UpdateMetadataDrillThruSet()
         {
             OptionsHeaderProvider.addOptionHeadersToResponse(HttpContext);
@@ -282,6 +284,7 @@ namespace ValtaTo.API.V3
         //OPTIONS request to Patch MDS
         [Route("")]
         [HttpOptions]
+        [NonAction]
         public IActionResult PatchMetadataDrillThruSet()
         {
             OptionsHeaderProvider.addOptionHeadersToResponse(HttpContext);
