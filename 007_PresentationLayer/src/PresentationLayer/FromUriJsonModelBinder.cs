@@ -27,19 +27,7 @@ namespace ValtaTo.PresentationLayer.ControllerHelpers
 
 		public Task BindModelAsync(ModelBindingContext bindingContext)
 		{
-			try
-			{
-				var name = bindingContext.ModelName;
-				var str = bindingContext.ActionContext.HttpContext.Request.Query.FirstOrDefault(x => x.Key == name).Value;
-				var validModelType = bindingContext.ModelType;
-				var obj = JsonConvert.DeserializeObject((string)str, validModelType);
-				bindingContext.Model = obj;
-				bindingContext.Result = ModelBindingResult.Success(obj);
-			}
-			catch
-			{
-				bindingContext.Result = ModelBindingResult.Failed();
-			}
+			bindingContext.Result = BindModel(bindingContext) ? ModelBindingResult.Success(bindingContext.Model) : ModelBindingResult.Failed();
 			return Task.FromResult("completed");
 		}
 
