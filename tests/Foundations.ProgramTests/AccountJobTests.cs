@@ -75,6 +75,14 @@ namespace Foundations.ProgramTests
             JObject me = await site.Call(HttpMethod.Get, "/API/v3/Account/me", token: (string)(await SignIn(trusted))["data"]["token"]);
             Assert.Equal("piv@example.org", (string)me["data"]["AccountInfo"]["email"]);
             Assert.Equal("Certificate not issued by a trusted authority.", (string)(await SignIn(Card().Header))["statusMessage"]);
+            // the header of a caller on another machine, with no proxy in front, is not taken for a card
+            Microsoft.AspNetCore.Http.HttpContext direct = await site.Server.SendAsync(context =>
+            {
+                context.Connection.RemoteIpAddress = System.Net.IPAddress.Parse("192.0.2.10");
+                context.Request.Path = "/API/v3/SSO/PIVSignIn";
+                context.Request.Headers["X-Client-Cert"] = trusted;
+            });
+            Assert.Equal("Client Certificate is not found.", (string)JObject.Parse(await new StreamReader(direct.Response.Body).ReadToEndAsync())["statusMessage"]);
         }
 
         [Fact]
@@ -129,6 +137,11 @@ namespace Foundations.ProgramTests
             Assert.Contains(wrong["data"]["MessageResults"], result => (string)result["Message"] == UserBL.ERR_OLD_PASSWORD_WRONG);
             await site.Call(HttpMethod.Put, "/API/v3/Account/me/password", new { oldPassword = await site.Encrypt("first-password"), newPassword = await site.Encrypt("second-password"), ReenterPassword = await site.Encrypt("second-password") }, token);
             Assert.True((bool)(await site.SignIn("linus@example.org", "second-password"))["data"]["Status"]);
+            // changed with the other settings, the password is not sent back
+            HttpResponseMessage settings = await site.Send(HttpMethod.Put, "/API/v3/Account/me", new { AccountInfo = new { firstName = "Linus", lastName = "Pauling", oldPassword = await site.Encrypt("second-password"),
+                newPassword = await site.Encrypt("third-password"), ReenterPassword = await site.Encrypt("third-password") } }, token);
+            Assert.DoesNotContain("-password", await settings.Content.ReadAsStringAsync());
+            Assert.True((bool)(await site.SignIn("linus@example.org", "third-password"))["data"]["Status"]);
         }
 
         [Fact]

@@ -91,6 +91,15 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Post, "/API/v3/MetaDataDrillThruType", new { DrillThruType = "Roster" }, admin);
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataFactGroup", token: admin))["data"], group => (string)group["FactGroupName"] == "Rosters");
             Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/MetaDataDrillThruType", token: admin))["data"], type => (string)type["DrillThruType"] == "Roster");
+            // a user who may only view reads the lists, and adds to none of them
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("INSERT INTO [Roles] ([Name]) VALUES ('Viewer')");
+            Foundations.CommonPlatform.DataLayer.BaseDAL.Execute("INSERT INTO [RolePrivileges] ([RoleId], [SecEnum]) SELECT [Id], @view FROM [Roles] WHERE [Name] = 'Viewer'", new Dictionary<string, object> { { "view", (int)ValtaTo.Utilities.Helper.HLOperation.View } });
+            site.NewUser("viewer@example.org", "viewers-password", "Viewer");
+            string viewer = (string)(await site.SignIn("viewer@example.org", "viewers-password"))["data"]["data"];
+            Assert.Equal(200, (int)(await site.Call(HttpMethod.Get, "/API/v3/MetaDataCategory", token: viewer))["httpStatus"]);
+            Assert.Equal(new[] { 403, 403, 403 }, new[] { await site.Call(HttpMethod.Post, "/API/v3/MetaDataCategory", new { Category = "Viewing", Available = true }, viewer),
+                await site.Call(HttpMethod.Post, "/API/v3/MetaDataFactGroup", new { FactGroupName = "Viewing" }, viewer),
+                await site.Call(HttpMethod.Post, "/API/v3/MetaDataDrillThruType", new { DrillThruType = "Viewing" }, viewer) }.Select(answer => (int)answer["httpStatus"]));
         }
 
         [Fact]
@@ -124,6 +133,11 @@ namespace Foundations.ProgramTests
             Assert.Equal(201, (int)logged["statusCode"]);
             using var log = new StreamReader(new FileStream(Path.Combine(AppContext.BaseDirectory, "logs", "FoundationsTrace.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             Assert.Contains("Chart failed to draw", log.ReadToEnd());
+            // the client's log file is kept under the caller's own id, whatever id the form names
+            var upload = new MultipartFormDataContent { { new StringContent("999"), "userId" }, { new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("chart failed")), "file", "client.log" } };
+            await site.Call(HttpMethod.Post, "/API/v3/ClientSideExceptions/UploadLogs", upload, await site.AdminToken());
+            Assert.Equal(new[] { ValtaTo.BusinessLayer.UserBL.GetUserByEmail(ValtaTo.BusinessLayer.UserBL.BootstrapUserEmail, false).Id + "-client.log" },
+                Foundations.CommonPlatform.DataLayer.BaseDAL.Query<string>("SELECT [FromFile] FROM [ObjectStorageAbstraction] WHERE [FromFile] LIKE '%client.log'"));
         }
 
         [Fact]

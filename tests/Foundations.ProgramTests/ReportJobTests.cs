@@ -96,6 +96,10 @@ namespace Foundations.ProgramTests
                 ("ViewerType", ((int)VisualUnitViewerType.SingleValueMetric).ToString())), admin);
             Assert.Equal(35, (int)JArray.Parse((string)value["data"]["reportData"]).Single()["MeasureValue"]);
             Assert.True((int)(await site.Call(HttpMethod.Post, "/API/v3/visualunit/Preview", single, admin))["data"]["TempVisualUnitId"] > 0);
+            // the measure sets to edit it with
+            BaseDAL.Execute("INSERT INTO [MetaDataMeasureSet] ([Name], [Guid]) VALUES ('Visit measures', NEWID())");
+            int setKey = BaseDAL.Query<int>("SELECT MAX([MeasureSetKey]) FROM [MetaDataMeasureSet]").Single();
+            Assert.Contains((await site.Call(HttpMethod.Get, "/API/v3/visualunit/GetMeasureSetsForVUEdit", token: admin))["data"], set => (int)set["MeasureSetList"].Single()["Id"] == setKey);
 
             Assert.True((bool)(await site.Call(HttpMethod.Delete, "/API/v3/visualunit/DeleteVisualUnit", Site.Form(("VisualUnitId", newId.ToString()), ("DashBoardId", workspaceId.ToString())), admin))["data"]["Value"]);
             Assert.DoesNotContain((await site.Call(HttpMethod.Get, "/API/v3/Workspace/" + workspaceGuid, token: admin))["data"]["VisualUnits"], unit => (int)unit["VisualUnitId"] == newId);

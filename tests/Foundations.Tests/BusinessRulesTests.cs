@@ -76,6 +76,8 @@ namespace Foundations.Tests
 
             RoleBL.DeleteRolePrivilege(role, (int)HLOperation.SHARE_DASHBOARD, admin);
             Assert.False(UserBL.GetUserById(userId, false, false).IsFeatureAllowed(HLOperation.SHARE_DASHBOARD));
+            // a check for a specific privilege fails for a user without it, as any other check does
+            Assert.Equal(MessageStatus.StatusType.Failed, UserOperationsBL.AssertContext(UserBL.GetUserById(userId, false, false), new List<HLOperation> { HLOperation.SHARE_DASHBOARD }, true));
 
             DTO_FeatureSecurity restricted = FeatureSecurityDAL.RuntimeSecurityList.Values.FirstOrDefault(f => f.Restricted);
             if (restricted != null)
@@ -97,10 +99,9 @@ namespace Foundations.Tests
             connector.obtainSessionCredentials("selfupdater");
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "monthly report");
-            connector.uploadFile(file, "PDF/report.pdf");
-            string stored = Path.Combine(folder, "foundations-objects", "PDF", "report.pdf");
-            for (int i = 0; i < 100 && !File.Exists(stored); i++)
-                await Task.Delay(100);
+            // the upload is done when its task is
+            await connector.uploadFile(file, "PDF/report.pdf");
+            Assert.True(File.Exists(Path.Combine(folder, "foundations-objects", "PDF", "report.pdf")));
 
             string downloaded = await connector.downloadFile("PDF/report.pdf", Path.Combine(folder, "download") + Path.DirectorySeparatorChar);
             Assert.Equal("monthly report", File.ReadAllText(downloaded));

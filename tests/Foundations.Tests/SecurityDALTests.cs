@@ -129,6 +129,17 @@ namespace Foundations.Tests
         }
 
         [Fact]
+        public void ADevice_IsDeregisteredOnlyFromTheUserItIsRegisteredTo()
+        {
+            DeviceDAL.Initialize();
+            ValtaTo.BusinessLayer.DeviceBL.RegisterDevice(new DTO_Device { DeviceId = "phone-1", UserId = 3, Name = "Phone" });
+
+            Assert.False(ValtaTo.BusinessLayer.DeviceBL.DeregisterDevice("phone-1", 4));
+            Assert.True(ValtaTo.BusinessLayer.DeviceBL.DeregisterDevice("phone-1", 3));
+            Assert.Null(ValtaTo.BusinessLayer.DeviceBL.GetDeviceByDeviceId("phone-1"));
+        }
+
+        [Fact]
         public void TheFavouriteWorkspace_SetUnderOneName_IsReadUnderAnother_AndHelpShowsOnce()
         {
             UserPreferencesDAL.Initialize();

@@ -74,6 +74,15 @@ namespace Foundations.Tests
         }
 
         [Fact]
+        public void AReportsValues_AreWrittenByTheirType_ASmallDoubleWithItsDecimals_AndAnAgeInDaysInYearsOrMonths()
+        {
+            Assert.Equal(("3.75", "12.50", "1,234"), (ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 3.75, true), ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 12.5, true),
+                ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 1234, true)));
+            Assert.Equal(("2 yrs", "1.5 mth", "20 day"), (ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 730, true), ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 45, true),
+                ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 20, true)));
+        }
+
+        [Fact]
         public void AFilterThatMatchesNothing_GivesNoRows_AndAReportWithoutMeasureOrDimension_IsRefused()
         {
             Assert.Empty(new VisualUnitDAL().RunVisualUnitWithParams(null, SumOfMinutes(true, "[INCLUDE] [ANY] [Nowhere]"), 700).VisualUnitData.Tables[0].Rows);

@@ -42,6 +42,15 @@ namespace ValtaTo.DataLayer
                 new Dictionary<string, object> { { "deviceId", deviceId }, { "userId", userId } }).First() > 0;
         }
 
+        /// <summary>
+        /// Removes the device's registration to the user; false when it isn't registered to that user.
+        /// </summary>
+        public static bool DeregisterDevice(string deviceId, int userId)
+        {
+            return Execute("DELETE FROM [Devices] WHERE [DeviceId] = @deviceId AND [UserId] = @userId",
+                new Dictionary<string, object> { { "deviceId", deviceId }, { "userId", userId } }) > 0;
+        }
+
         public static DTO_Device GetDeviceByDeviceId(string deviceId)
         {
             return Query<DTO_Device>("SELECT [Id], [DeviceId], [UserId], [Name], [RegisteredOn] FROM [Devices] WHERE [DeviceId] = @deviceId",

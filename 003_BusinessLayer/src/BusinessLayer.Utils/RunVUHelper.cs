@@ -132,7 +132,7 @@ namespace ValtaTo.BusinessLayer.Utils
                     {
                         if (dataPoint < 10)
                         {
-                            dataPointStr = string.Format("{0:0}", dataPoint);
+                            dataPointStr = string.Format("{0:0.00}", dataPoint);
                         }
                         else if (dataPoint < 1000)
                             dataPointStr = string.Format("{0:0.00}", dataPoint);
@@ -184,10 +184,10 @@ namespace ValtaTo.BusinessLayer.Utils
                     break;
                 case HLDataType.Age:
                     int years = (int)Math.Floor(dataPoint / 365);
-                    if (years > 365)
+                    if (years > 0)
                         dataPointStr = string.Format("{0} yrs", (dataPoint / 365));
                     else if (dataPoint > 30)
-                        dataPointStr = string.Format("{0} mth", (dataPoint / 12));
+                        dataPointStr = string.Format("{0} mth", (dataPoint / 30));
                     else
                         dataPointStr = string.Format("{0} day", dataPoint);
                     break;

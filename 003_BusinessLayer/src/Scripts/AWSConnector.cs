@@ -129,7 +129,7 @@ namespace ValtaTo.BusinessLayer
         /// </summary>
         /// <param name="fileLocation">The physical file location</param>
         /// <param name="cloudIdentifier">Cloud Item Identifier, in S3 Bucket, it would be the Key</param>
-        public async void uploadFile(string fileLocation, string cloudIdentifier)
+        public async Task uploadFile(string fileLocation, string cloudIdentifier)
         {
             bool uploadOpnStatus = false;
             try

@@ -55,11 +55,12 @@ namespace ValtaTo.BusinessLayer
             }
         }
 
-        public void uploadFile(string fileLocation, string cloudIdentifier)
+        public Task uploadFile(string fileLocation, string cloudIdentifier)
         {
             try
             {
                 WindowsIdentity.RunImpersonated(safeAccessTokenHandle, () => System.IO.File.Copy(fileLocation, cloudIdentifier, true));
+                return Task.CompletedTask;
             }
             catch (Exception)
             {

@@ -607,7 +607,7 @@ namespace ValtaTo.BusinessLayer{
 				string path = Path.Combine(filePath);
 
 				string filename = obj.functionalmodule.ToString() + "/" + obj.guid + "." + obj.consumingtype;
-				cloudConnector.uploadFile(path, filename);	
+				cloudConnector.uploadFile(path, filename).GetAwaiter().GetResult();	
 			}
 			catch(Exception e)
 			{

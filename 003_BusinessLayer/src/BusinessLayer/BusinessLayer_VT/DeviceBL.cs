@@ -37,7 +37,7 @@ namespace ValtaTo.BusinessLayer
         {
             try
             {
-                return DeviceDAL.IsDeviceRegisteredToUser(deviceId, userId);
+                return DeviceDAL.DeregisterDevice(deviceId, userId);
             }
             catch (Exception)
             {

@@ -533,8 +533,6 @@ namespace ValtaTo.API.V3
                 emailNewDictValues = Helper.ConvertToBool(user.userprefs == null ? null : user.userprefs.EmailNewDictValues),
                 emailListenerActivity = Helper.ConvertToBool(user.userprefs == null ? null : user.userprefs.EmailListenerActivity),
                 engine = Helper.ConvertToBool(user.engineversion),
-                newPassword = acctInfo.newPassword,
-                oldPassword = acctInfo.oldPassword,
 
             };
             response.privileges = features;

@@ -56,7 +56,7 @@ namespace ValtaTo.BusinessLayer
                 if (ok) break;
             }
 
-            if (!ok && !specificPrivilege)
+            if (!ok)
             {
                 TracerHelper.Info("Security exception:" + user.FullName + ", securitycode:" + securitycodes[0].ToString() + ", specificPrivilege" + specificPrivilege.ToString(), "Platform", "AssertContext");
 

@@ -396,11 +396,14 @@ If your report shows data grouped by **Quarter**, you can:
                 }
                 catch (FoundationsException foex)
                 {
+                    FoundationsGuideDAL.DeleteContentGuide(contentGuideId);
                     ErrorHandler.SendCriticalEmail("CRITICAL ERROR INTERVENTION NEEDED", foex.ToString());
                     Console.Write(foex.ToString());
                 }
                 catch (Exception ex)
                 { 
+                    FoundationsGuideDAL.DeleteContentGuide(contentGuideId);
+                    ErrorHandler.AppHandleError(ex, "Foundations guide content not loaded", "", "");
                     Console.Write(ex.ToString());
                 }
             }

@@ -54,7 +54,7 @@ namespace ValtaTo.API.V3
                     MemoryStream ms = new MemoryStream();
                     stream.CopyTo(ms);
 
-                    string name = $"{logFile.userId}-{filename}";
+                    string name = $"{ValtaTo.PresentationLayer.ControllerHelpers.ControllerHelper.GetLoggedInUser(Request).Id}-{filename}";
 
                     DTO_ObjectStorageAbstraction objectStore = new DTO_ObjectStorageAbstraction
                     {

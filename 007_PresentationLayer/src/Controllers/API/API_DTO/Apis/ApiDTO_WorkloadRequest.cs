@@ -69,6 +69,10 @@ namespace ValtaTo.PresentationLayer
             this.examTypeCode = dtoWorlLoadRequest.examTypeCode;
             this.startingDateTime = dtoWorlLoadRequest.startingDateTime;
             this.endingDateTime = dtoWorlLoadRequest.endingDateTime;
+            this.startingDate = dtoWorlLoadRequest.startingDate;
+            this.startingTime = dtoWorlLoadRequest.startingTime;
+            this.endingDate = dtoWorlLoadRequest.endingDate;
+            this.endingTime = dtoWorlLoadRequest.endingTime;
             this.ts_creationDateTime = dtoWorlLoadRequest.ts_creationDateTime;
             this.ts_modificationDateTime = dtoWorlLoadRequest.ts_modificationDateTime;
             this.modifiedByUserId = dtoWorlLoadRequest.modifiedByUserId;

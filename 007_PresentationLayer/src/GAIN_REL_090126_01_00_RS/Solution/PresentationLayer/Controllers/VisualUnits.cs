@@ -1342,7 +1342,7 @@ namespace ValtaTo.API.V3
                 {
                     VisualUnitApiDTO_MeasureSetResponse measureSetResponse = new VisualUnitApiDTO_MeasureSetResponse();
 
-                    measureSetResponse.MeasureSetList[i].Id = value.Id;
+                    measureSetResponse.MeasureSetList.Add(new VisualUnitApiDTO_MeasureSet { Id = value.Id });
                     response.Add(measureSetResponse);
                     i++;
                 }

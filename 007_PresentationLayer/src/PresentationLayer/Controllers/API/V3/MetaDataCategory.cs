@@ -49,7 +49,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API.V3
         [Route("")]
         [HttpPost]
         [RequiresAuthentication]
-        [RequiresAuthorizationFor(new HLOperation[] { HLOperation.View }, true)]
+        [RequiresAuthorizationFor(new HLOperation[] { HLOperation.MetaDataManipulation }, true)]
         public MetaDataApiDTO_MetaDataCategory AddCategory(MetaDataApiDTO_MetaDataCategory category)
         {
             if (category != null && !string.IsNullOrEmpty(category.Category))

@@ -47,7 +47,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API.V3
         [Route("")]
         [HttpPost]
         [RequiresAuthentication]
-        [RequiresAuthorizationFor(new HLOperation[] { HLOperation.View }, true)]
+        [RequiresAuthorizationFor(new HLOperation[] { HLOperation.MetaDataManipulation }, true)]
         public MetaDataApiDTO_MetadataDrillThruType AddMetaDataDrillthruType(MetaDataApiDTO_MetadataDrillThruType drillthrutype)
         {
             if (drillthrutype != null && !string.IsNullOrEmpty(drillthrutype.DrillThruType))

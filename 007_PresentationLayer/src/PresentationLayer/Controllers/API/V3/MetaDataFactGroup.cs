@@ -45,7 +45,7 @@ namespace ValtaTo.PresentationLayer.Controllers.API.V3
         [Route("")]
         [HttpPost]
         [RequiresAuthentication]
-        [RequiresAuthorizationFor(new HLOperation[] { HLOperation.View }, true)]
+        [RequiresAuthorizationFor(new HLOperation[] { HLOperation.MetaDataManipulation }, true)]
         public MetaDataApiDTO_MetadataFactGroup AddMetaDataFactGroup(MetaDataApiDTO_MetadataFactGroup factgroup)
         {
             if (factgroup != null && !string.IsNullOrEmpty(factgroup.FactGroupName))

@@ -145,10 +145,10 @@ namespace ValtaTo.API.V3
             HLResponse hlResponse = new HLResponse();
             if (clientCert == null)
             {
-                // Retrieve PIV certificate from header (Apache)
+                // Retrieve PIV certificate from header (Apache, in front on this machine)
                 string certPem = Request.Headers["X-Client-Cert"];
 
-                if (!string.IsNullOrEmpty(certPem))
+                if (!string.IsNullOrEmpty(certPem) && HttpContext.Connection.RemoteIpAddress != null && IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
                 {
                     try
                     {
