@@ -1,6 +1,7 @@
 using System.Data;
 using Foundations.CommonPlatform.DataLayer;
 using ValtaTo.BusinessLayer.RunVUBL;
+using ValtaTo.BusinessLayer.Utils;
 using ValtaTo.DataLayer;
 using ValtaTo.DataTransferObjects;
 using Xunit;
@@ -76,10 +77,10 @@ namespace Foundations.Tests
         [Fact]
         public void AReportsValues_AreWrittenByTheirType_ASmallDoubleWithItsDecimals_AndAnAgeInDaysInYearsOrMonths()
         {
-            Assert.Equal(("3.75", "12.50", "1,234"), (ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 3.75, true), ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 12.5, true),
-                ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 1234, true)));
-            Assert.Equal(("2 yrs", "1.5 mth", "20 day"), (ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 730, true), ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 45, true),
-                ValtaTo.BusinessLayer.Utils.RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 20, true)));
+            Assert.Equal(("3.75", "12.50", "1,234"), (RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 3.75, true), RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 12.5, true),
+                RunVUHelper.GetFormattedDataPoint(HLDataType.Double, 1234, true)));
+            Assert.Equal(("2 yrs", "1.5 mth", "20 day"), (RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 730, true), RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 45, true),
+                RunVUHelper.GetFormattedDataPoint(HLDataType.Age, 20, true)));
         }
 
         [Fact]

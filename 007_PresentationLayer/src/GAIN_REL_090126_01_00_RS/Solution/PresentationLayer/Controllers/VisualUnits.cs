@@ -1337,14 +1337,12 @@ namespace ValtaTo.API.V3
             List<DTO_MeasureSet> visualUnits = MetaDataBL.GetMeasureSets(loggedInUser);
             if (visualUnits != null)
             {
-                int i = 0;
                 foreach (DTO_MeasureSet value in visualUnits)
                 {
                     VisualUnitApiDTO_MeasureSetResponse measureSetResponse = new VisualUnitApiDTO_MeasureSetResponse();
 
                     measureSetResponse.MeasureSetList.Add(new VisualUnitApiDTO_MeasureSet { Id = value.Id });
                     response.Add(measureSetResponse);
-                    i++;
                 }
                 return response;
             }

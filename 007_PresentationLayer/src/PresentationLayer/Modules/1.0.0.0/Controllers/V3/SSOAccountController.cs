@@ -148,7 +148,7 @@ namespace ValtaTo.API.V3
                 // Retrieve PIV certificate from header (Apache, in front on this machine)
                 string certPem = Request.Headers["X-Client-Cert"];
 
-                if (!string.IsNullOrEmpty(certPem) && HttpContext.Connection.RemoteIpAddress != null && IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
+                if (!string.IsNullOrEmpty(certPem) && HttpContext.Connection.RemoteIpAddress is IPAddress caller && IPAddress.IsLoopback(caller))
                 {
                     try
                     {
