@@ -4,7 +4,7 @@ using Xunit;
 namespace Foundations.ProgramTests
 {
     /// <summary>
-    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J32–J42, J50).
+    /// The metadata administration and operations jobs over HTTP (jobs.md J20–J25, J30, J32–J42, J50).
     /// </summary>
     [Collection("Site")]
     public class OperationsJobTests
@@ -179,6 +179,17 @@ namespace Foundations.ProgramTests
         }
 
         [Fact]
+        public async Task J30_AFinancialTransactionOrCaseNote_ThatTheWarehouseCannotRecord_IsAnsweredAsFailed()
+        {
+            // the stand-in runs no stored procedure, so the warehouse's ProcedureAddFinancialTransaction and AddCaseNote fail
+            string admin = await site.AdminToken();
+            JObject transaction = await site.Call(HttpMethod.Post, "/API/v3/ActivePanel/AddFinancialTransactions", Site.Form(("ft.accessionnumber", "ABC123"), ("ft.transactiontype", "Charge"), ("ft.value", "25")), admin);
+            Assert.Equal((400, "FINANCIAL TRANSACTION NOT ADDED"), ((int)transaction["statusCode"], (string)transaction["data"]["MessageResults"][0]["Message"]));
+            JObject note = await site.Call(HttpMethod.Post, "/API/v3/ActivePanel/AddCaseNote", Site.Form(("cn.accessionnumber", "ABC123"), ("cn.note", "Called back")), admin);
+            Assert.Equal((400, "CASE NOTE NOT ADDED"), ((int)note["statusCode"], (string)note["data"]["MessageResults"][0]["Message"]));
+        }
+
+        [Fact]
         public async Task J42_APacsViewersAudit_IsRecordedInTheAuditTrail()
         {
             string admin = await site.AdminToken();
@@ -198,6 +209,9 @@ namespace Foundations.ProgramTests
             JObject cipher = await site.Call(HttpMethod.Get, "/API/v3/App/EncryptString/" + Uri.EscapeDataString("{\"Key\":\"Patient\"}"), token: admin);
             string salt = (string)ValtaTo.BusinessLayer.AppSettingBL.GetAppSettingValue("EncryptionSalt", "TempSalt", true);
             Assert.Equal("{\"Key\":\"Patient\"}", ValtaTo.Utilities.Helper.GetDecryptedstring((string)cipher["data"]["Value"], salt));
+            // each encryption has a nonce of its own: the same text gives another cipher
+            JObject again = await site.Call(HttpMethod.Get, "/API/v3/App/EncryptString/" + Uri.EscapeDataString("{\"Key\":\"Patient\"}"), token: admin);
+            Assert.NotEqual((string)cipher["data"]["Value"], (string)again["data"]["Value"]);
             Assert.Equal("Object Context Viewer key not found.", (string)(await site.Call(HttpMethod.Post, "/API/v3/SmartObject", new { ciphertxt = "" }, admin))["statusMessage"]);
         }
     

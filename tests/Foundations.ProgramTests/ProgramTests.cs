@@ -135,10 +135,10 @@ namespace Foundations.ProgramTests
             _ = Server;
             Response_UserRegister registered = new UserBL().Register(new Request_UserRegister
             {
-                FirstName = "Test", LastName = email.Split('@')[0], EmailAddress = email, Password = password, ReenterPassword = password, AgreeTOS = true,
-                RoleId = ValtaTo.DataLayer.RoleDAL.GetRoleInfo(role)
+                FirstName = "Test", LastName = email.Split('@')[0], EmailAddress = email, Password = password, ReenterPassword = password, AgreeTOS = true
             });
-            ValtaTo.DataLayer.UserDAL.UpdateUser(registered.UserId, new Dictionary<string, object> { { "UserStatusId", (int)ValtaTo.Utilities.Helper.UserStatus.ACTIVE } });
+            ValtaTo.DataLayer.UserDAL.UpdateUser(registered.UserId, new Dictionary<string, object>
+                { { "UserStatusId", (int)ValtaTo.Utilities.Helper.UserStatus.ACTIVE }, { "RoleId", ValtaTo.DataLayer.RoleDAL.GetRoleInfo(role) } });
             ValtaTo.DataLayer.UserDAL.ForgetCachedUser(registered.UserId);
             return registered.UserId;
         }

@@ -22,7 +22,7 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Post, "/API/v3/Account", new
             {
                 firstName = "Pat", lastName = "Pending", emailAddress = "pat@example.org", password = await site.Encrypt("first-password"),
-                ReenterPassword = await site.Encrypt("first-password"), AgreeTOS = true
+                ReenterPassword = await site.Encrypt("first-password"), AgreeTOS = true, roleId = ValtaTo.DataLayer.RoleDAL.GetRoleInfo("CustomerAdmin")
             });
             JObject waiting = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/UsersbyStatus", new { userStatus = "FULLY_REGISTERED" }, admin);
             int patId = (int)waiting["data"]["usersData"].Single(user => (string)user["EmailAddress"] == "pat@example.org")["Id"];
@@ -31,7 +31,8 @@ namespace Foundations.ProgramTests
             await site.Call(HttpMethod.Put, "/API/v3/ManageUsers", Site.Form(("userId", patId.ToString())), admin);
             Assert.True((bool)(await site.SignIn("pat@example.org", "first-password"))["data"]["Status"]);
             JObject active = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/UsersbyStatus", new { userStatus = "Active" }, admin);
-            Assert.Contains(active["data"]["usersData"], user => (string)user["EmailAddress"] == "pat@example.org");
+            // a registration names no role of its own: the approved user holds the User role
+            Assert.Equal(ValtaTo.DataLayer.RoleDAL.GetRoleInfo("User"), (int)active["data"]["usersData"].Single(user => (string)user["EmailAddress"] == "pat@example.org")["RoleId"]);
             int statusField = Foundations.CommonPlatform.DataLayer.BaseDAL.Query<int>("SELECT [FieldKey] FROM [MetaDataPaletteConfiguration] WHERE [FieldName] = 'User Status'").Single();
             JObject statuses = await site.Call(HttpMethod.Post, "/API/v3/ManageUsers/User/AttributesValues", Site.Form(("listid", statusField.ToString()), ("filtertext", "")), admin);
             Assert.Equal(new[] { "ACTIVE", "DELETED", "FULLY_REGISTERED" }, statuses["data"]["userAttributesValueList"]["ValueList"].Select(status => (string)status["DisplayText"]).Order());

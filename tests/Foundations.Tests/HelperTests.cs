@@ -28,6 +28,7 @@ namespace Foundations.Tests
         {
             Assert.Equal(-1, Helper.ConvertToInt32("-1"));
             Assert.Equal(42, Helper.ConvertToInt32(42L));
+            Assert.Equal(1, Helper.ConvertToInt32(true));
             Assert.Equal(2.5, Helper.ConvertToDouble("2.5"));
             Assert.True(Helper.ConvertToBool("Yes"));
             Assert.True(Helper.ConvertToBool(1));

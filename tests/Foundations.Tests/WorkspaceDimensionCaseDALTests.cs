@@ -77,7 +77,12 @@ namespace Foundations.Tests
             Assert.True(dal.IsAppDimensionFieldValueExists("Regions", "Name", "North", "Id", -999999));
             Assert.False(dal.IsAppDimensionFieldValueExists("Regions", "Name", "North", "Id", 1));
 
-            new VisualUnitDetailDAL().Create(new DTO_VisualUnitDetail { MetaDataId = 7, AxisType = "F", FilterValue = "1", FilterDisplayText = "North" }, CreateVisualUnit("By region"));
+            // filters on Regions.Name (field 7) show the new name as a whole value; a filter on another field keeps its text
+            BaseDAL.Execute("INSERT INTO [MetaDataField] ([FieldKey], [TableName], [ColumnName]) VALUES (7, 'Regions', 'Name')");
+            int byRegion = CreateVisualUnit("By region");
+            new VisualUnitDetailDAL().Create(new DTO_VisualUnitDetail { MetaDataId = 7, AxisType = "F", FilterValue = "1", FilterDisplayText = "North" }, byRegion);
+            new VisualUnitDetailDAL().Create(new DTO_VisualUnitDetail { MetaDataId = 7, AxisType = "F", FilterValue = "1", FilterDisplayText = "Include any of [North; Northwest]" }, byRegion);
+            new VisualUnitDetailDAL().Create(new DTO_VisualUnitDetail { MetaDataId = 8, AxisType = "F", FilterValue = "1", FilterDisplayText = "North" }, byRegion);
             var edited = new DDTO_AppDimensionField { Name = "Name", Value = "Northeast", DataType = System.Data.DbType.String, UpdateFilters = true };
             edited.OldValue = dal.GetAppDimOldValue("Regions", "Name", 1, "Id");
             Assert.Equal("North", edited.OldValue);
@@ -85,7 +90,7 @@ namespace Foundations.Tests
             dal.UpdateVUDetail_Filter_DimensionUpdate("Regions", 1, edited, "Id");
 
             Assert.Equal("Northeast", dal.GetAppDimOldValue("Regions", "Name", 1, "Id"));
-            Assert.Equal("Northeast", BaseDAL.Query<string>("SELECT [FilterDisplayText] FROM [VisualUnitDetail]").Single());
+            Assert.Equal(new[] { "Northeast", "Include any of [Northeast; Northwest]", "North" }, BaseDAL.Query<string>("SELECT [FilterDisplayText] FROM [VisualUnitDetail] ORDER BY [Id]"));
             Assert.Equal(1, dal.GetAppDimensionRows(dal.GetAppDimensionByGuid(Guid.Parse(guid)), "Id", 1, 10).Item2);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Foundations.CommonPlatform.DataLayer;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
@@ -229,14 +230,20 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// Where visual units' filters show the field's old value, shows its new value.
+        /// Where visual units' filters on the table's field show its old value as a whole value (the text, or a value in
+        /// its brackets between "; " or "__"), shows its new value; the filters changed.
         /// </summary>
         public int UpdateVUDetail_Filter_DimensionUpdate(string tableName, int rowId, DDTO_AppDimensionField field, string key)
         {
             if (string.IsNullOrEmpty(field.OldValue))
                 return 0;
-            return Execute("UPDATE [VisualUnitDetail] SET [FilterDisplayText] = REPLACE([FilterDisplayText], @oldValue, @newValue) WHERE [FilterDisplayText] LIKE @like",
-                new Dictionary<string, object> { { "oldValue", field.OldValue }, { "newValue", field.Value ?? string.Empty }, { "like", "%" + field.OldValue + "%" } });
+            Regex oldValue = new Regex(@"(?<=^|\[|; |__)" + Regex.Escape(field.OldValue) + @"(?=$|\]|; |__)");
+            DataTable filters = Query(@"SELECT [Id], [FilterDisplayText] FROM [VisualUnitDetail] WHERE [MetaDataId] IN
+                                        (SELECT [FieldKey] FROM [MetaDataField] WHERE [TableName] = @tableName AND [ColumnName] = @columnName)",
+                new Dictionary<string, object> { { "tableName", tableName }, { "columnName", field.Name } }).Tables[0];
+            return filters.Rows.Cast<DataRow>().Where(filter => oldValue.IsMatch(Helper.ConvertToString(filter["FilterDisplayText"])))
+                .Sum(filter => Execute("UPDATE [VisualUnitDetail] SET [FilterDisplayText] = @text WHERE [Id] = @id", new Dictionary<string, object>
+                    { { "text", oldValue.Replace(Helper.ConvertToString(filter["FilterDisplayText"]), match => field.Value ?? string.Empty) }, { "id", filter["Id"] } }));
         }
 
         /// <summary>

@@ -228,7 +228,8 @@ namespace ValtaTo.BusinessLayer
         #region Registration
 
         /// <summary>
-        /// Registers a user, who waits for confirmation of the e-mail address and an administrator's approval.
+        /// Registers a user in the User role, who waits for confirmation of the e-mail address and an administrator's
+        /// approval, which may give another role.
         /// </summary>
         public Response_UserRegister Register(Request_UserRegister request)
         {
@@ -255,7 +256,7 @@ namespace ValtaTo.BusinessLayer
                 LastName = request.LastName.Trim(),
                 EmailAddress = request.EmailAddress.Trim().ToLower(),
                 EmailGuid = Guid.NewGuid().ToString(),
-                RoleId = request.RoleId > 0 ? request.RoleId : RoleDAL.GetRoleInfo("User"),
+                RoleId = RoleDAL.GetRoleInfo("User"),
                 UserStatusId = UserStatus.FULLY_REGISTERED,
                 UserTypeNum = UserType.User,
                 OrganizationName = request.OrganizationName,

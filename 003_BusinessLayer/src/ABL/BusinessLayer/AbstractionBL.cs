@@ -179,6 +179,7 @@ namespace ValtaTo.BusinessLayer{
 			catch(Exception e)
 			{
 				TracerHelper.Error("Exception in AbstractionBL.CreateObject : " + e?.ToString(), "Platform", "CreateTemporaryStreamWriter");
+				throw;
 			}
 			return obj;
 		}

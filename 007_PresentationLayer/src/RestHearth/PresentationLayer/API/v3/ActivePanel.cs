@@ -201,6 +201,7 @@ namespace ValtaTo.API.V3
             {
                 clientDtoResponse.statusCode = OperationStatusCode.RecordNotFound;
                 clientDtoResponse.status.OperationStatus = DataTransferObjects.MessageStatus.StatusType.ERROR;
+                ApiDtoResponse.MessageResults.Add(new MessageResult(MessageResultFieldTypes.Miscellaneous.ToString(), "FINANCIAL TRANSACTION NOT ADDED", Status.Fail, string.Empty));
 
                 ErrorHandler.UIHandleError(exc, signedInUser.LastName);
             }
@@ -226,6 +227,7 @@ namespace ValtaTo.API.V3
             {
                 clientDtoResponse.statusCode = OperationStatusCode.RecordNotFound;
                 clientDtoResponse.status.OperationStatus = DataTransferObjects.MessageStatus.StatusType.ERROR;
+                ApiDtoResponse.MessageResults.Add(new MessageResult(MessageResultFieldTypes.Miscellaneous.ToString(), "CASE NOTE NOT ADDED", Status.Fail, string.Empty));
 
                 ErrorHandler.UIHandleError(exc, signedInUser.FullName);
             }
