@@ -241,9 +241,16 @@ namespace ValtaTo.DataLayer
             DataTable filters = Query(@"SELECT [Id], [FilterDisplayText] FROM [VisualUnitDetail] WHERE [MetaDataId] IN
                                         (SELECT [FieldKey] FROM [MetaDataField] WHERE [TableName] = @tableName AND [ColumnName] = @columnName)",
                 new Dictionary<string, object> { { "tableName", tableName }, { "columnName", field.Name } }).Tables[0];
-            return filters.Rows.Cast<DataRow>().Where(filter => oldValue.IsMatch(Helper.ConvertToString(filter["FilterDisplayText"])))
-                .Sum(filter => Execute("UPDATE [VisualUnitDetail] SET [FilterDisplayText] = @text WHERE [Id] = @id", new Dictionary<string, object>
-                    { { "text", oldValue.Replace(Helper.ConvertToString(filter["FilterDisplayText"]), match => field.Value ?? string.Empty) }, { "id", filter["Id"] } }));
+            int changed = 0;
+            foreach (DataRow filter in filters.Rows)
+            {
+                string text = Helper.ConvertToString(filter["FilterDisplayText"]);
+                string newText = oldValue.Replace(text, match => field.Value ?? string.Empty);
+                if (newText != text)
+                    changed += Execute("UPDATE [VisualUnitDetail] SET [FilterDisplayText] = @text WHERE [Id] = @id",
+                        new Dictionary<string, object> { { "text", newText }, { "id", filter["Id"] } });
+            }
+            return changed;
         }
 
         /// <summary>
